@@ -1,0 +1,118 @@
+#region using
+#endregion
+
+namespace DorlaTia.BlackfinCore
+{
+	internal class BlackfinBoardTypes
+	{
+		#region Nested type: BoardBytes
+		public enum BoardBytes : byte
+		{
+			CANNode		    = 3,
+			IP			    = 5,
+			Relay		    = 4,
+			StandaloneCANMaster = 2,
+			OldCANMaster        = 6,
+			CANMaster		    = 7
+		}
+		#endregion
+		#region Nested type: BoardStrings
+		internal static class BoardStrings
+		{
+			internal const string CAN_NODE			    = "CAN Node";
+			internal const string IP						= "IP";											
+			internal const string RELAY				    = "Relay";
+			internal const string CAN_MASTER   		    = "CAN Master";
+			internal const string UNKNOWN					= "Unknown";
+			internal const string VALCAM					= "ValCam";
+			internal const string GAZELLE_IP_UNVERIFIED		= "IP (Unverified)";
+			internal const string GAZELLE_COMBINED			= "Video IP Master";
+			internal const string GAZELLE_IP_MASTER			= "IP Master";
+			internal const string GAZELLE_NODE				= "Node";
+			internal const string GAZELLE_RELAY				= "Relay";
+			internal const string GAZELLE_CANMASTER			= "CAN Master";
+
+		}
+		#endregion
+		#region Nested type: DSPBoardTypes
+		//DSP Board Types
+		public enum DSPBoardTypes : byte
+		{
+			RELAYCAN = 1,
+			CAN = 2,
+			DUALCAN_LO = 3,
+			IPCAN = 4,
+			GAZELLE = 5,
+			DUALCAN_HI = 7,
+			VALCAM_HI = 253,
+			VALCAM_LO = 254
+		}
+		#endregion
+		#region Nested type: GazelleBoardBytes
+		public enum GazelleBoardBytes : byte
+		{
+			VideoIP			= 0x01,
+			Node			= 0x03,
+			Relay			= 0x04,
+			IPOnlyMaster    = 0x05,
+			CANMaster		= 0x06
+		}
+		#endregion
+		#region Methods
+
+		/// <summary>
+		/// Board byte meanings depend on the DSP variant. Variant 5 uses the second family of
+		/// labels, and unlisted combinations return Unknown.
+		/// </summary>
+		internal static string GetBoardString(byte dspVariant, byte boardByte)
+		{
+			if (dspVariant == 5)
+			{
+				if (boardByte == 1)
+				{
+					return BoardStrings.GAZELLE_COMBINED;
+				}
+				if (boardByte == 5)
+				{
+					return BoardStrings.GAZELLE_IP_MASTER;
+				}
+				if (boardByte == 3)
+				{
+					return BoardStrings.GAZELLE_NODE;
+				}
+				if (boardByte == 4)
+				{
+					return BoardStrings.GAZELLE_RELAY;
+				}
+				if (boardByte == 6)
+				{
+					return BoardStrings.GAZELLE_CANMASTER;
+				}
+			}
+			else
+			{
+				if (boardByte == 3)
+				{
+					return BoardStrings.CAN_NODE;
+				}
+				if (boardByte == 5)
+				{
+					return BoardStrings.IP;
+				}
+				if (boardByte == 4)
+				{
+					return BoardStrings.RELAY;
+				}
+				// Board bytes 7, 6 and 2 all show as CAN Master.
+				if (boardByte == 7 || boardByte == 6 || boardByte == 2)
+				{
+					return BoardStrings.CAN_MASTER;
+				}
+			}
+			return BoardStrings.UNKNOWN;
+		}
+
+
+		#endregion
+	}
+}

@@ -1,0 +1,7 @@
+namespace CommsModel
+{
+    /// <summary>
+    /// task results
+    /// </summary>
+    internal enum CommsTaskResult { PASS, FAIL, CANCELED }
+}

@@ -1,0 +1,9 @@
+using System.ComponentModel;
+
+namespace UniversalModel
+{
+    /// <summary>
+    /// Bluetooth low energy constants
+    /// </summary>
+    public enum BluetoothLowEnergyEnum { [Description("Disabled")]None, [Description("iBeacon")]iBeacon }
+}

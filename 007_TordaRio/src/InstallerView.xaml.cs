@@ -1,0 +1,132 @@
+using System;
+using System.CodeDom.Compiler;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Interop;
+using System.Windows.Media;
+using System.Diagnostics.CodeAnalysis;
+
+namespace TordaRio
+{
+    /// <summary>
+    /// Interaction logic for InstallerView.xaml
+    /// </summary>
+    public class InstallerView : Window, System.Windows.Markup.IComponentConnector
+    {
+        public InstallerView(InstallerViewModel viewModel)
+        {
+            DataContext = viewModel;
+
+            // Burn shows its splash screen until told otherwise, so it is closed only once this
+            // window has loaded and replaces it.
+            Loaded += (sender, e) => { SetupToolBootstrapper.Model.Engine.CloseSplashScreen(); };
+
+            // Run blocks in Dispatcher.Run, so closing the window must end that loop or the
+            // bootstrapper never reaches Engine.Quit.
+            Closed += delegate { Dispatcher.InvokeShutdown(); };
+
+            InitializeComponent();
+            ResizeInit();
+        }
+
+        public void ResizeInit()
+        {
+            this.SourceInitialized += new EventHandler(InitializeWindowSource);
+        }
+
+        /// <summary>
+        /// Blocks the calling thread until the window closes and the dispatcher shuts down.
+        /// </summary>
+        public void Run()
+        {
+            Show();
+
+            // Create and run dispatch loop.
+            System.Windows.Threading.Dispatcher.Run();
+        }
+
+        protected override void OnMouseLeftButtonDown(MouseButtonEventArgs e)
+        {
+            base.OnMouseLeftButtonDown(e);
+
+            try
+            {
+                // Only a direct caller can pass null here; the throw is caught straight away, so
+                // such a call does nothing.
+                if (e == null)
+                {
+                    throw new ArgumentNullException("e");
+                }
+
+                // DragMove throws unless the left button is down, so the window is dragged only
+                // while it is still held.
+                if (e.LeftButton == MouseButtonState.Pressed)
+                {
+                    DragMove();
+                }
+            }
+            catch (ArgumentNullException) { }
+        }
+
+        /// <summary>
+        /// Returns zero and leaves handled false, so every message still reaches the default window
+        /// handling.
+        /// </summary>
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref Boolean handled)
+        {
+            return IntPtr.Zero;
+        }
+
+        private HwndSource hwndSource;
+        private const Int32 WMSYSCOMMAND = 0x0112;
+
+        /// <summary>
+        /// The HwndSource exists only after SourceInitialized, so the hook cannot be added in the
+        /// constructor.
+        /// </summary>
+        private void InitializeWindowSource(object sender, EventArgs e)
+        {
+            hwndSource = PresentationSource.FromVisual(sender as Visual) as HwndSource;
+            hwndSource.AddHook(new HwndSourceHook(WndProc));
+        }
+
+        #region InitializeComponent
+        private bool _contentLoaded;
+
+        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        public void InitializeComponent()
+        {
+            if (_contentLoaded)
+            {
+                return;
+            }
+            _contentLoaded = true;
+            Uri resourceLocater = new Uri("/TordaRio;component/installerview.xaml", UriKind.Relative);
+            Application.LoadComponent(this, resourceLocater);
+        }
+
+        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
+        [SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "After InitializeComponent is called this method will not be acessable.")]
+        [SuppressMessage("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
+        [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "The method is Auto-generated")]
+        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
+        {
+            // Connection id 1 is the root window element, which gets the Loaded handler declared
+            // in the XAML.
+            switch (connectionId)
+            {
+                case 1:
+                    ((InstallerView)target).Loaded += Window_Loaded;
+                    return;
+            }
+            _contentLoaded = true;
+        }
+        #endregion
+
+        private void Window_Loaded(object sender, RoutedEventArgs e)
+        {
+        }
+    }
+}
