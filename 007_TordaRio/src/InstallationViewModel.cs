@@ -359,7 +359,7 @@ namespace TordaRio {
                 {
                     this.installLocation = value;
                     this.NotifyPropertyChanged("InstallLocation");
-                    // This call only evaluates the predicate and does not raise CanExecuteChanged.
+                    // DelegateCommand.CanExecute raises CanExecuteChanged when the result changes.
                     this.SetupOptionsOk.CanExecute(null);
                 }
             }
@@ -394,8 +394,7 @@ namespace TordaRio {
                 {
                     this.licenceAccepted = value;
                     this.NotifyPropertyChanged("LicenceAccepted");
-                    // As with InstallLocation, this call only evaluates the predicate and does not
-                    // raise CanExecuteChanged.
+                    // As with InstallLocation, this raises CanExecuteChanged when the result changes.
                     this.LicenceAgreementOk.CanExecute(null);
                 }
             }
@@ -415,7 +414,7 @@ namespace TordaRio {
             {
                 // Only an explicit No keeps the installer open. Closing the dialog any other way
                 // still closes the view.
-                if (MessageBoxResult.No == MessageBox.Show(SetupToolBootstrapper.View, Resource.ARE_SURE_CANCEL, Resource.ERROR_DIALOG_TITLE, MessageBoxButton.YesNo, MessageBoxImage.Warning))
+                if (MessageBoxResult.No == MessageBox.Show(SetupToolBootstrapper.View, Resource.ARE_SURE_CANCEL, String.Format(Resource.ERROR_DIALOG_TITLE, SetupToolBootstrapper.ProductName), MessageBoxButton.YesNo, MessageBoxImage.Warning))
                     return;
             }
             SetupToolBootstrapper.View.Close();
@@ -455,7 +454,7 @@ namespace TordaRio {
             {
                 // Answering No sets Canceled back to false, so a cancel that is still pending can
                 // be withdrawn from this dialog.
-                this.Canceled = MessageBoxResult.Yes == MessageBox.Show(SetupToolBootstrapper.View, Resource.ARE_SURE_CANCEL, Resource.ERROR_DIALOG_TITLE, MessageBoxButton.YesNo, MessageBoxImage.Warning);
+                this.Canceled = MessageBoxResult.Yes == MessageBox.Show(SetupToolBootstrapper.View, Resource.ARE_SURE_CANCEL, String.Format(Resource.ERROR_DIALOG_TITLE, SetupToolBootstrapper.ProductName), MessageBoxButton.YesNo, MessageBoxImage.Warning);
                 // Title and ShowCancelInstallationButton are computed from Canceled and raise no
                 // notification of their own, so they are raised here.
                 this.NotifyPropertyChanged("Title");
@@ -547,7 +546,7 @@ namespace TordaRio {
                     // the engine waits on that.
                     SetupToolBootstrapper.View.Dispatcher.Invoke((Action)(() =>
                     {
-                        MessageBox.Show(SetupToolBootstrapper.View, e.ErrorMessage, Resource.ERROR_DIALOG_TITLE, MessageBoxButton.OK, MessageBoxImage.Error);
+                        MessageBox.Show(SetupToolBootstrapper.View, e.ErrorMessage, String.Format(Resource.ERROR_DIALOG_TITLE, SetupToolBootstrapper.ProductName), MessageBoxButton.OK, MessageBoxImage.Error);
                     }));
                 }
 

@@ -13,7 +13,7 @@ namespace TordaRio
     /// <summary>
     /// Interaction logic for InstallerView.xaml
     /// </summary>
-    public class InstallerView : Window, System.Windows.Markup.IComponentConnector
+    public partial class InstallerView : Window
     {
         public InstallerView(InstallerViewModel viewModel)
         {
@@ -91,39 +91,6 @@ namespace TordaRio
             hwndSource = PresentationSource.FromVisual(sender as Visual) as HwndSource;
             hwndSource.AddHook(new HwndSourceHook(WndProc));
         }
-
-        #region InitializeComponent
-        private bool _contentLoaded;
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/TordaRio;component/installerview.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), EditorBrowsable(EditorBrowsableState.Never)]
-        [SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "After InitializeComponent is called this method will not be acessable.")]
-        [SuppressMessage("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily")]
-        [SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "The method is Auto-generated")]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            // Connection id 1 is the root window element, which gets the Loaded handler declared
-            // in the XAML.
-            switch (connectionId)
-            {
-                case 1:
-                    ((InstallerView)target).Loaded += Window_Loaded;
-                    return;
-            }
-            _contentLoaded = true;
-        }
-        #endregion
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {

@@ -13,7 +13,7 @@ namespace TordaRio
     /// <summary>
     /// Interaction logic for InstallerViewUnbranded.xaml
     /// </summary>
-    public class InstallerViewUnbranded : Window, System.Windows.Markup.IComponentConnector
+    public partial class InstallerViewUnbranded : Window
     {
         public InstallerViewUnbranded(InstallerViewModel viewModel)
         {
@@ -105,27 +105,5 @@ namespace TordaRio
         {
             return IntPtr.Zero;
         }
-
-        #region InitializeComponent
-        private bool _contentLoaded;
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
-        public void InitializeComponent()
-        {
-            if (_contentLoaded)
-            {
-                return;
-            }
-            _contentLoaded = true;
-            Uri resourceLocater = new Uri("/TordaRio;component/installerviewunbranded.xaml", UriKind.Relative);
-            Application.LoadComponent(this, resourceLocater);
-        }
-
-        [DebuggerNonUserCode, GeneratedCode("PresentationBuildTasks", "4.0.0.0"), SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes", Justification = "After InitializeComponent is called this method will not be acessable."), SuppressMessage("Microsoft.Maintainability", "CA1502:AvoidExcessiveComplexity", Justification = "The method is Auto-generated"), SuppressMessage("Microsoft.Performance", "CA1800:DoNotCastUnnecessarily"), EditorBrowsable(EditorBrowsableState.Never)]
-        void System.Windows.Markup.IComponentConnector.Connect(int connectionId, object target)
-        {
-            _contentLoaded = true;
-        }
-        #endregion
    }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 
+[assembly: Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication(typeof(TordaRio.SetupToolBootstrapper))]
+
 namespace TordaRio
 {
     public class SetupToolBootstrapper : Microsoft.Tools.WindowsInstallerXml.Bootstrapper.BootstrapperApplication
