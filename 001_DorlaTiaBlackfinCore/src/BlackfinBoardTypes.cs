@@ -5,6 +5,12 @@ namespace DorlaTia.BlackfinCore
 {
 	internal class BlackfinBoardTypes
 	{
+		/// <summary>
+		/// The DSP board type of a unit with an IP board, whose board byte then needs checking
+		/// against the IP board itself.
+		/// </summary>
+		internal const byte IPBoardType = (byte)DSPBoardTypes.GAZELLE;
+		internal const byte IOBoardByte = (byte)BoardBytes.IP;
 		#region Nested type: BoardBytes
 		public enum BoardBytes : byte
 		{

@@ -791,7 +791,7 @@ namespace DorlaTia.BlackfinCore
 				{
 					To = to,
 					From = this.Address,
-					Command = (ushort)Commands.DEBUG,
+					Command = (byte)Commands.DEBUG,
 					Priority = 1
 				}
 			);
@@ -842,7 +842,7 @@ namespace DorlaTia.BlackfinCore
 					(
 						new PacketHeader()
 						{
-							Command = (ushort)Commands.PING,
+							Command = (byte)Commands.PING,
 							To = packet.GetHeaderIncoming().From,
 							From = this.Address,
 							Local = (byte)(packet.GetHeaderIncoming().From == 0 ? 1 : 0),
@@ -900,7 +900,7 @@ namespace DorlaTia.BlackfinCore
 				{
 					To = 0,
 					From = 0,
-					Command = (ushort)Commands.PING,
+					Command = (byte)Commands.PING,
 					Local = 1,
 					Priority = 1,
 				}
@@ -1130,7 +1130,7 @@ namespace DorlaTia.BlackfinCore
 					{
 						To = recipient,
 						From = Address,
-						Command = (ushort)Commands.REPORT_EXISTENCE,
+						Command = (byte)Commands.REPORT_EXISTENCE,
 						Priority = 1,
 					}
 				);
@@ -1148,7 +1148,7 @@ namespace DorlaTia.BlackfinCore
 			(
 				new PacketHeader()
 				{
-					Command = (ushort)Commands.DISCOVERY_REQUEST,
+					Command = (byte)Commands.DISCOVERY_REQUEST,
 					From = m_AddressID,
 					To = 0,
 					Local = 1,
@@ -1172,7 +1172,7 @@ namespace DorlaTia.BlackfinCore
 				{
 					To = original_sender,
 					From = this.Address,
-					Command = (ushort)Commands.REPORT_EXISTENCE,
+					Command = (byte)Commands.REPORT_EXISTENCE,
 					Priority = 1,
 				}
 			);
@@ -1194,7 +1194,7 @@ namespace DorlaTia.BlackfinCore
 				{
 					To = 0,
 					From = this.Address,
-					Command = (ushort)Commands.DISCOVERY_REQUEST,
+					Command = (byte)Commands.DISCOVERY_REQUEST,
 					Priority = 1,
 
 				}
@@ -1212,7 +1212,7 @@ namespace DorlaTia.BlackfinCore
 				{
 					To = 0,
 					From = Address,
-					Command = (ushort)Commands.PING,
+					Command = (byte)Commands.PING,
 					Priority = 1,
 				}
 			);
@@ -1223,7 +1223,7 @@ namespace DorlaTia.BlackfinCore
 
 		internal void BroadcastPong(byte subCommand)
 		{
-			Packet packet = new Packet(new PacketHeader() { To = 0, From = Address, Command = (ushort)Commands.PONG, Priority = 1 });
+			Packet packet = new Packet(new PacketHeader() { To = 0, From = Address, Command = (byte)Commands.PONG, Priority = 1 });
 			packet.WriteByte(subCommand);
 			packet.WriteFooter();
 			SendPacket(packet);

@@ -1,6 +1,5 @@
 #region Using...
 using System.Net.Sockets;
-using Pritara.BlackfinAPI.Impl;
 using Pritara.BlackfinAPI.Interfaces;
 
 namespace DorlaTia.BlackfinCore
@@ -20,4 +19,15 @@ namespace DorlaTia.BlackfinCore
     internal delegate void BlackfinEventHandler<T>(object sender, BlackfinEventArgs<T> data);
 
     #endregion
+
+    /// <summary>
+    /// Values that describe a unit.
+    /// </summary>
+    internal static class BlackfinDevice
+    {
+        /// <summary>
+        /// The Build number that marks the safe image (VirtualBlackfin.FirmwareVersion.IsSafeImage).
+        /// </summary>
+        internal const ushort SAFE_IMAGE_APPLICATION_ID = 0x29;
+    }
 }

@@ -42,6 +42,7 @@ namespace DorlaTia.BlackfinCore
         RESET_UNIT = 0x06,
         STREAM_REQUEST = 0x07,
         NESTED_COMMAND = 0x08, /*Encapsulate with one packet hiding in another one*/
+        CAN_WRAPPER = NESTED_COMMAND,
         ENCAPSULATED = 0x09, /*Allows you to encapsulate one device message into another one*/
         DATETIME = 0x0A, /*Request / provides system time and date*/
         HEARTBEAT = 0x0B,
@@ -118,13 +119,15 @@ namespace DorlaTia.BlackfinCore
     /// Sub commands for the date and time command
     /// </summary>
     [Flags]
-    enum DateTimeSubCommand : byte
+    enum DateTimeSubCommands : byte
     {
         DATE_TIME_GET = 0,
         /// <summary>
         /// Equals 1, following GET, so set and get differ only in this byte.
         /// </summary>
         DATE_TIME_SET,
+        GET = DATE_TIME_GET,
+        SET = DATE_TIME_SET,
     }
 
     /// <summary>
@@ -231,13 +234,14 @@ namespace DorlaTia.BlackfinCore
         GETDEFAULTTABLE,
         GETDEFAULTENTRY,
         SETENTRY_DELAYED,
+        WRITE_FLASH_TABLE = WRITETABLE,
     }
 
     /// <summary>
     /// File system manipulation in binary datagram form
     /// </summary>
     [Flags]
-    enum FileSystemSubCommands : byte
+    enum FilesystemSubCommands : byte
     {
         FS_DIR_QUERY = 0x0,
         FS_DIR_REPLY,
@@ -248,7 +252,13 @@ namespace DorlaTia.BlackfinCore
         /// <summary>
         /// This is 6, counting up from FS_DIR_QUERY at 0.
         /// </summary>
-        FS_DATA_FAIL
+        FS_DATA_FAIL,
+        /// <summary>
+        /// Directory entry reads by name; a long-name reply is matched to its request under the
+        /// short-name code.
+        /// </summary>
+        READ_ENTRY_SHORT_NAME,
+        READ_ENTRY_LONG_NAME,
     }
 
 
@@ -276,7 +286,9 @@ namespace DorlaTia.BlackfinCore
     public enum ColdfireSubCommands : byte
     {
         GET_NET_CONFIG_FILE = 0x4,
-        SET_NET_CONFIG_FILE = 0x5
+        SET_NET_CONFIG_FILE = 0x5,
+        GET_NET_CONFIG = GET_NET_CONFIG_FILE,
+        SET_NET_CONFIG = SET_NET_CONFIG_FILE,
     }
 
     /// <summary>

@@ -60,9 +60,10 @@ namespace DorlaTia.BlackfinCore
                 TypeId = typeId
             };
 
-            // The last packet is cut short to the bytes that remain, so a bad size cannot make the
-            // read run past the end.
-            var bytesAvailable = size;
+            // The size and type bytes are already read, so the rest of the entry is what remains
+            // of the size. The last packet is cut short to the bytes that remain, so a bad size
+            // cannot make the read run past the end.
+            var bytesAvailable = size - 1 - new GenericLogSizeReader().CalculateNumberOfSizeBytes(size);
             if ( data.Count < bytesAvailable )
                 bytesAvailable = data.Count;
 

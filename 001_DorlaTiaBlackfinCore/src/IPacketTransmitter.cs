@@ -32,6 +32,6 @@ namespace DorlaTia.BlackfinCore
         void UpdateIDs(byte commsID, ushort rnd_id);
         void PacketTimedOut(PacketEventArgs args);
 
-        uint GetPendingPacketsCount(byte command, byte? subCommand);
+        uint GetPendingPacketsCount(byte command, byte? subCommand = null);
     }
 }

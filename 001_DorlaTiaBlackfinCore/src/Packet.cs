@@ -8,6 +8,11 @@ namespace DorlaTia.BlackfinCore
 {
     internal class Packet : StandardPacket
     {
+        /// <summary>
+        /// The product byte that requests pass to WriteHeader.
+        /// </summary>
+        public const byte DEFAULT_RESPONSE_VALUE = 0x15;
+
         UInt32 m_Header;
         Boolean m_headerWritten;
         byte[] converter = new byte[8];

@@ -40,7 +40,7 @@ namespace DorlaTia.BlackfinCore
         internal AutoResetEvent EventWaitHandle { get { return m_AutoResetEvent; } }
 
 
-        internal enum Result { SUCCEEDED, TIMED_OUT, CANCELLED }
+        internal enum Result { SUCCEEDED, TIMED_OUT, CANCELLED, SUCCESS = SUCCEEDED }
 
         protected PacketEventArgs()
         {}

@@ -10,6 +10,15 @@ namespace DorlaTia.BlackfinCore
     {
         private readonly IPacketTransmitter m_packetTransmitter;
 
+        /// <summary>
+        /// People counter sub-commands.
+        /// </summary>
+        private static class PeopleCounter
+        {
+            internal const byte SUBC_RESULT_DATA = (byte)PeopleCounterSubCommands.COUNTS;
+            internal const byte SUBC_RESET_COUNTS = (byte)PeopleCounterSubCommands.RESET_COUNTS;
+        }
+
         internal event BlackfinEventHandler<CountDataCommsStruct> CurrentCountDataEvent;
 
         internal PeopleCounterCommands(IPacketTransmitter packetTransmitter)

@@ -11,6 +11,8 @@ namespace DorlaTia.BlackfinCore
     {
         PATH = 0x01,
         INITN = 0x02,
-        BOTH = 0x03
+        BOTH = 0x03,
+        Full = PATH,
+        Init = INITN,
     }
 }

@@ -10,6 +10,15 @@ namespace DorlaTia.BlackfinCore
     {
         private readonly IPacketTransmitter m_packetTransmitter;
 
+        /// <summary>
+        /// The acknowledgements under which reset replies are matched.
+        /// </summary>
+        private static class ResetUnit
+        {
+            internal const byte SUBC_RESET_UNIT = (byte)ResetUnitSubCommands.PKT_RESET_UNIT_ACK;
+            internal const byte SUBC_RESET_IPBOARD = (byte)ResetUnitSubCommands.PKT_RESET_UNIT_IPBOARD_ACK;
+        }
+
         internal ResetUnitCommands(IPacketTransmitter packetTransmitter)
         {
             m_packetTransmitter = packetTransmitter;

@@ -10,6 +10,26 @@ namespace DorlaTia.BlackfinCore
     {
         private readonly IPacketTransmitter m_packetTransmitter;
 
+        /// <summary>
+        /// Fields of a stream request: the command byte holds the command code above the
+        /// transport priority, and the last byte picks a stream or a single shot.
+        /// </summary>
+        private static class Stream
+        {
+            internal const byte COMMAND_MASK = 0x3F;
+            internal const byte TRANSPORT_MASK = 0x03;
+            internal const byte BLACKFIN_STREAM_STREAM = (byte)StreamSubCommands.POLL;
+            internal const byte BLACKFIN_STREAM_SINGLESHOT = (byte)StreamSubCommands.SINGLESHOT;
+        }
+
+        /// <summary>
+        /// Heartbeat sub-commands that can be streamed.
+        /// </summary>
+        private static class Heartbeat
+        {
+            internal const byte SUBC_RESULT_DATA_INDIVIDUAL_COUNTERS = 0x01;
+        }
+
         internal StreamCommands(IPacketTransmitter packetTransmitter)
         {
             m_packetTransmitter = packetTransmitter;

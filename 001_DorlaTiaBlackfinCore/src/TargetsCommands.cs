@@ -10,6 +10,14 @@ namespace DorlaTia.BlackfinCore
     {
         private readonly IPacketTransmitter m_packetTransmitter;
 
+        /// <summary>
+        /// Retracker target sub-commands.
+        /// </summary>
+        private static class Target
+        {
+            internal const byte SUBC_POSLIST = (byte)RetrackerTgtSubCommands.POSLIST;
+        }
+
         public event BlackfinEventHandler<SimpleTargetCommsStruct>
             TargetPacketReceivedEvent;
 

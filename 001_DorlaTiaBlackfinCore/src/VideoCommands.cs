@@ -3,6 +3,7 @@ using System.IO;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using DorlaTia.Base;
 
 namespace DorlaTia.BlackfinCore
 {

@@ -919,6 +919,15 @@ namespace DorlaTia.BlackfinCore
 			WARMING_UP  = 0x02
 		}
 		#endregion
+		#region Nested type: SPECIAL_IDS
+		/// <summary>
+		/// Product bytes given to Packet.WriteHeader.
+		/// </summary>
+		internal enum SPECIAL_IDS : byte
+		{
+			DEBUG = Packet.DEFAULT_RESPONSE_VALUE
+		}
+		#endregion
 
 	}
 }

@@ -9,6 +9,14 @@ namespace DorlaTia.BlackfinCore
         private readonly IPacketTransmitter packetTransmitter;
 
         /// <summary>
+        /// The command code of this class.
+        /// </summary>
+        private static class Command
+        {
+            internal const byte WORLDINFO = (byte)Commands.WORLD_INFO;
+        }
+
+        /// <summary>
         /// Completes on whichever of WorldInfo, PathMap or the reset acknowledgement is set; each
         /// setter signals that data was received.
         /// </summary>

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Threading;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.WorldInfoCommands;
+using static DorlaTia.BlackfinCore.WorldInfoCommands;
 
 namespace Pritara.ApiExtensions {
 	/// <summary>
