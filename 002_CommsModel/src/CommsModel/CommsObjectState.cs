@@ -461,6 +461,10 @@ namespace CommsModel
     {
       Gen4 = 0,
       Gazelle = 1,
+      // Names some callers use for the Gen4 units (IP board, video, restore checks).
+      Cheetah = Gen4,
+      Eagle = Gen4,
+      Lark = Gen4,
     }
 
 
@@ -548,17 +552,17 @@ namespace CommsModel
                 UInt16 frameSyncCorrections = (UInt16)reader.ReadInt16();
                 if ((frameSyncCorrections & 0x10) == 0x10)
                 {
-                  inWarmup = VirtualBlackfin.WarmupState.Warming;
+                  inWarmup = VirtualBlackfin.WarmupState.WARMING_UP;
                 }
                 else
                 {
-                  inWarmup = VirtualBlackfin.WarmupState.Warm;
+                  inWarmup = VirtualBlackfin.WarmupState.WARMED_UP;
                 }
               }
               catch (Exception)
               {
                 // if we can't set it, fall back to old rules
-                inWarmup = VirtualBlackfin.WarmupState.Unknown;
+                inWarmup = VirtualBlackfin.WarmupState.NOT_PRESENT;
               }
             }
           }
@@ -566,16 +570,16 @@ namespace CommsModel
         else
         {
           // we have an entry, but it's invalid
-          inWarmup = VirtualBlackfin.WarmupState.Unknown;
+          inWarmup = VirtualBlackfin.WarmupState.NOT_PRESENT;
         }
       }
       else
       {
         // if we don't return that kind of entry, we don't know, fall back to
         // falling back.
-        inWarmup = VirtualBlackfin.WarmupState.Unknown;
+        inWarmup = VirtualBlackfin.WarmupState.NOT_PRESENT;
       }
-      // Any missing, unready or short entry gives Unknown, so a change from Warm to Unknown also
+      // Any missing, unready or short entry gives NOT_PRESENT, so a change from WARMED_UP to it also
       // raises the callback.
       if (oldInWarmup != inWarmup)
       {

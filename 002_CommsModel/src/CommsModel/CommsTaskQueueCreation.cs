@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 
 namespace CommsModel
 {

@@ -1,6 +1,6 @@
 using System;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 
 namespace CommsModel
 {
@@ -37,13 +37,13 @@ namespace CommsModel
                 // waiting on this task would never continue.
                 switch (replyResult)
                 {
-                    case PacketEventArgs.Result.PASS:
+                    case PacketEventArgs.Result.SUCCEEDED:
                         handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                         break;
-                    case PacketEventArgs.Result.CANCEL:
+                    case PacketEventArgs.Result.CANCELLED:
                         handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Delete video sessions task cancelled" });
                         break;
-                    case PacketEventArgs.Result.TIMEOUT:
+                    case PacketEventArgs.Result.TIMED_OUT:
                         handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Delete video sessions task timed out" });
                         break;
                 }

@@ -1,6 +1,6 @@
 using System;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.DebugCommands;
+using static DorlaTia.BlackfinCore.DebugCommands;
 using UniversalModel;
 
 namespace CommsModel
@@ -38,13 +38,13 @@ namespace CommsModel
 
                 switch (result)
                 {
-                    case PacketEventArgs.Result.PASS:
+                    case PacketEventArgs.Result.SUCCEEDED:
                         handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                         break;
-                    case PacketEventArgs.Result.CANCEL:
+                    case PacketEventArgs.Result.CANCELLED:
                         handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "flash LEDs task cancelled" });
                         break;
-                    case PacketEventArgs.Result.TIMEOUT:
+                    case PacketEventArgs.Result.TIMED_OUT:
                         handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "flash LEDs task timed out" });
                         break;
                 }

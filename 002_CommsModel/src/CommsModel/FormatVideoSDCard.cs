@@ -1,6 +1,6 @@
 using System;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 
 namespace CommsModel
 {
@@ -32,13 +32,13 @@ namespace CommsModel
 
                 switch (replyResult)
                 {
-                    case PacketEventArgs.Result.PASS:
+                    case PacketEventArgs.Result.SUCCEEDED:
                         handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                         break;
-                    case PacketEventArgs.Result.CANCEL:
+                    case PacketEventArgs.Result.CANCELLED:
                         handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Format video SD card task cancelled" });
                         break;
-                    case PacketEventArgs.Result.TIMEOUT:
+                    case PacketEventArgs.Result.TIMED_OUT:
                         handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Format video SD card task timed out" });
                         break;
                 }

@@ -3,7 +3,7 @@ namespace CommsModel
 	using System;
 	using GeneralMessage = DorlaTia.BlackfinCore.CountLogCommands.GeneralLogAddressPacketEventArgs;
 	using DorlaTia.BlackfinCore;
-	using DorlaTia.BlackfinCore.CountLogCommands;
+	using static DorlaTia.BlackfinCore.CountLogCommands;
 	using System.Linq;
 
 	// Comms task used to execute a APP_LOG2_ADDRESS_QUERY command
@@ -43,7 +43,7 @@ namespace CommsModel
 
 				switch (result)
 				{
-					case PacketEventArgs.Result.PASS:
+					case PacketEventArgs.Result.SUCCEEDED:
 						// A PASS reply with no entry list is reported as FAIL, so FirstEntry and
 						// LastEntry are only set when real data came back.
 						if (resultArgs.AddressInfo.Entries != null)
@@ -59,10 +59,10 @@ namespace CommsModel
 							handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Get address query task request failed" });
 						}
 						break;
-					case PacketEventArgs.Result.CANCEL:
+					case PacketEventArgs.Result.CANCELLED:
 						handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get address query task cancelled" });
 						break;
-					case PacketEventArgs.Result.TIMEOUT:
+					case PacketEventArgs.Result.TIMED_OUT:
 						handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Get address query task timed out" });
 						break;
 				}

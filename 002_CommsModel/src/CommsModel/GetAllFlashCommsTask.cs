@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.FlashTableCommands;
+using static DorlaTia.BlackfinCore.FlashTableCommands;
 
 namespace CommsModel
 {
@@ -55,7 +55,7 @@ namespace CommsModel
           entriesResultArgs.ReplyHandlerEvent -= entriesHandler;
           // The token is checked as well as the result because a cancel can land after the last
           // read already replied, and that reply would otherwise report a pass.
-          if ((entriesResult == PacketEventArgs.Result.CANCELED) || cancelToken.Canceled)
+          if ((entriesResult == PacketEventArgs.Result.CANCELLED) || cancelToken.Canceled)
           {
             // It's possible that we canceled on the last flash read, have to make sure we check the last packet for success
             handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get all flash, flash entries task cancelled" });
@@ -96,7 +96,7 @@ namespace CommsModel
           // request gets singleTimeout, not the doubled TimeOut.
           commsObject.CoreVbf.FlashTableCommands.WriteGetFlashTableEntriesAsync(indiciesResultArgs.FlashTable.FlashEntries, singleTimeout, entriesArgs);
         }
-        else if (indiciesResult == PacketEventArgs.Result.CANCELED)
+        else if (indiciesResult == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get all flash, flash indicies task cancelled" });
         }

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
-using DorlaTia.BlackfinCore.DebugCommands;
-using DorlaTia.BlackfinCore.FlashTableCommands;
+using static DorlaTia.BlackfinCore.DebugCommands;
+using static DorlaTia.BlackfinCore.FlashTableCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -82,7 +82,7 @@ namespace CommsModel
             handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
           }
         }
-        else if (result == PacketEventArgs.Result.CANCELED)
+        else if (result == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get Build task cancelled" });
         }
@@ -127,7 +127,7 @@ namespace CommsModel
             commsObject.GazelleWebFilesVersion = resultArgs.DebugInfo.WebFilesVersion;
             handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
           }
-          else if (result == PacketEventArgs.Result.CANCELED)
+          else if (result == PacketEventArgs.Result.CANCELLED)
           {
             handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get Build task cancelled" });
           }
@@ -179,7 +179,7 @@ namespace CommsModel
 
           handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
         }
-        else if (result == PacketEventArgs.Result.CANCELED)
+        else if (result == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get Build task cancelled" });
         }

@@ -33,7 +33,7 @@ namespace CommsModel
             replyResultArgs.ReplyHandlerEvent -= replyHandler;
             cancelToken.CanceledEvent -= cancelHandler;
 
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                // Stored only on success, so a cancelled or timed-out read keeps the previous
                // settings.
@@ -41,11 +41,11 @@ namespace CommsModel
 
                handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload() );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get coldfire settings task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Get coldfire settings task timed out" } );
             }

@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.CountLogCommands;
+using static DorlaTia.BlackfinCore.CountLogCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -64,7 +64,7 @@ namespace CommsModel
             handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Cancelled = false, Error = true, InfoString = "Get count log entries exception while copying logs" });
           }
         }
-        else if (replyResult == PacketEventArgs.Result.CANCELED)
+        else if (replyResult == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get count log entries cancelled" });
         }

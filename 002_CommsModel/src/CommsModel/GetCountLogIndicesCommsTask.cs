@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.CountLogCommands;
+using static DorlaTia.BlackfinCore.CountLogCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -36,7 +36,7 @@ namespace CommsModel
           commsObject.CountLog.OldestEntry = replyArgs.CountLog.OldestEntry;
           handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
         }
-        else if (replyResult == PacketEventArgs.Result.CANCELED)
+        else if (replyResult == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get count log indices cancelled" });
         }

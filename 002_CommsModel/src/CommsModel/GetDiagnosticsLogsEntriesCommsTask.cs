@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.DiagnosticsCommands;
+using static DorlaTia.BlackfinCore.DiagnosticsCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -60,7 +60,7 @@ namespace CommsModel
             handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Cancelled = false, Error = true, InfoString = "Get device logs exception while copying logs" });
           }
         }
-        else if (replyResult == PacketEventArgs.Result.CANCELED)
+        else if (replyResult == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get device logs cancelled" });
         }

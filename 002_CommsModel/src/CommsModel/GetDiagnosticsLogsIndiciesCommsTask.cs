@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.DiagnosticsCommands;
+using static DorlaTia.BlackfinCore.DiagnosticsCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -35,7 +35,7 @@ namespace CommsModel
           commsObject.DiagnosticsLog.OldestEntry = replyArgs.DeviceLog.OldestEntry;
           handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
         }
-        else if (replyResult == PacketEventArgs.Result.CANCELED)
+        else if (replyResult == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get device logs cancelled" });
         }

@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.FilesystemCommands;
+using static DorlaTia.BlackfinCore.FilesystemCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -51,7 +51,7 @@ namespace CommsModel
           DirectoryContents = resultArgs.DirContents;
           handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
         }
-        else if (result == PacketEventArgs.Result.CANCELED)
+        else if (result == PacketEventArgs.Result.CANCELLED)
         {
           handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Get directory contents task cancelled" });
         }

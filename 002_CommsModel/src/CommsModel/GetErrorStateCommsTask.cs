@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.DiagnosticsCommands;
+using static DorlaTia.BlackfinCore.DiagnosticsCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -45,14 +45,14 @@ namespace CommsModel
                 diagnosticsLogPacketEventArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (result == PacketEventArgs.Result.OK)
+                if (result == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // State is updated before the callback so the handler sees the new error
                     // level.
                     commsObject.ErrorLevel = resultArgs.ErrorLevel;
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (result == PacketEventArgs.Result.Canceled)
+                else if (result == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -62,7 +62,7 @@ namespace CommsModel
 
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (result == PacketEventArgs.Result.Timeout)
+                else if (result == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.FilesystemCommands;
+using static DorlaTia.BlackfinCore.FilesystemCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -81,7 +81,7 @@ namespace CommsModel
                 filesystemFileDataPacketEventArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (result == PacketEventArgs.Result.OK)
+                if (result == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // An OK reply without a collected data section is still treated as a failure,
                     // and FileDataSection is left unchanged.
@@ -102,7 +102,7 @@ namespace CommsModel
                         handler(CommsTaskResult.FAIL, errorResultPayload);
                     }
                 }
-                else if (result == PacketEventArgs.Result.Canceled)
+                else if (result == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -112,7 +112,7 @@ namespace CommsModel
 
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (result == PacketEventArgs.Result.Timeout)
+                else if (result == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

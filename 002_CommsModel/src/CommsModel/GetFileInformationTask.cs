@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.FilesystemCommands;
+using static DorlaTia.BlackfinCore.FilesystemCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -66,14 +66,14 @@ namespace CommsModel
                 filesystemFileQueryPacketEventArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (result == PacketEventArgs.Result.OK)
+                if (result == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // FileDesc is assigned before the callback so the pass handler can read it; on
                     // failure it keeps its previous value, null for a new task.
                     FileDesc = resultArgs.FileDesc;
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (result == PacketEventArgs.Result.Canceled)
+                else if (result == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -83,7 +83,7 @@ namespace CommsModel
 
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (result == PacketEventArgs.Result.Timeout)
+                else if (result == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

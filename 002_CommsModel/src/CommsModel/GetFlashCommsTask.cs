@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DorlaTia.BlackfinCore.FlashTableCommands;
+using static DorlaTia.BlackfinCore.FlashTableCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -51,7 +51,7 @@ namespace CommsModel
                 replyResultArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (replyResult == PacketEventArgs.Result.OK)
+                if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // Update the Flash entries in the CommsObjectState.
                     foreach (var flashEntry in replyResultArgs.FlashTable.FlashEntries)
@@ -66,7 +66,7 @@ namespace CommsModel
 
                     handler(CommsTaskResult.PASS, resultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.Canceled)
+                else if (replyResult == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -75,7 +75,7 @@ namespace CommsModel
                     };
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.Timeout)
+                else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

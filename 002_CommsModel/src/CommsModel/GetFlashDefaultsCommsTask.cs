@@ -44,7 +44,7 @@ namespace CommsModel
             replyResultArgs.ReplyHandlerEvent -= replyHandler;
             cancelToken.CanceledEvent -= cancelHandler;
 
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                // On success the handler gets a FlashTableCommsTaskResultPayload holding the
                // returned entries; other outcomes get the standard payload.
@@ -56,11 +56,11 @@ namespace CommsModel
 
                handler( CommsTaskResult.PASS, result );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Flash get default entries task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Flash get default entries task timed out" } );
             }

@@ -33,7 +33,7 @@ namespace CommsModel
             replyResultArgs.ReplyHandlerEvent -= replyHandler;
             cancelToken.CanceledEvent -= cancelHandler;
 
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                // The returned entries are copied into a new payload, so callers always get a list,
                // which may be empty.
@@ -45,11 +45,11 @@ namespace CommsModel
 
                handler( CommsTaskResult.PASS, result );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Flash get default table task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Flash get default table task timed out" } );
             }

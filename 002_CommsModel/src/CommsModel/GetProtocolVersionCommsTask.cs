@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.DebugCommands;
+using static DorlaTia.BlackfinCore.DebugCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -41,14 +41,14 @@ namespace CommsModel
                 replyArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (replyResult == PacketEventArgs.Result.OK)
+                if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // Stored before the callback so the pass handler sees the new protocol
                     // version.
                     commsObject.ProtocolVersion = replyArgs.DebugInfo.ProtocolVersion;
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == PacketEventArgs.Result.Canceled)
+                else if (replyResult == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -57,7 +57,7 @@ namespace CommsModel
                     };
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.Timeout)
+                else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

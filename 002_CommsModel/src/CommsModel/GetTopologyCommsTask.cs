@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.TopologyCommands;
+using static DorlaTia.BlackfinCore.TopologyCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -58,7 +58,7 @@ namespace CommsModel
 
                 // A set token is reported as cancelled even when the reply came back OK, so no
                 // topology is merged after cancellation.
-                if (replyResult == PacketEventArgs.Result.Canceled || cancelToken.Canceled)
+                if (replyResult == PacketEventArgs.Result.CANCELLED || cancelToken.Canceled)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -67,7 +67,7 @@ namespace CommsModel
                     };
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.OK)
+                else if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                 {
                     if (commsObject.Topology == null)
                     {
@@ -88,7 +88,7 @@ namespace CommsModel
 
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == PacketEventArgs.Result.Timeout)
+                else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

@@ -1,5 +1,5 @@
 using System;
-using DorlaTia.BlackfinCore.DateTimeCommands;
+using static DorlaTia.BlackfinCore.DateTimeCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -40,13 +40,13 @@ namespace CommsModel
                 replyResultArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (replyResult == PacketEventArgs.Result.OK)
+                if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // UnitTime is set before the callback so the pass handler can read it.
                     commsObject.UnitTime = replyResultArgs.Time;
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == PacketEventArgs.Result.Canceled)
+                else if (replyResult == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -55,7 +55,7 @@ namespace CommsModel
                     };
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.Timeout)
+                else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

@@ -57,13 +57,13 @@ namespace CommsModel
                         // case and the handler is never called.
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
                                 handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload(){} );
                                 break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                    {
@@ -73,7 +73,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -71,11 +71,11 @@ namespace CommsModel
                     CompletedFrames.AddRange(replyResultArgs.CompletedFrames);
                 }
 
-                if (replyResult == PacketEventArgs.Result.OK)
+                if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                 {
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == PacketEventArgs.Result.Canceled)
+                else if (replyResult == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -84,7 +84,7 @@ namespace CommsModel
                     };
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.Timeout)
+                else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 using DorlaTia.BlackfinCore;
 
 namespace CommsModel
@@ -47,7 +47,7 @@ namespace CommsModel
                 replyResultArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (replyResult == PacketEventArgs.Result.OK)
+                if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                 {
                     // Schedules are appended, so running the task twice duplicates them.
                     foreach (var schedule in replyResultArgs.Schedules)
@@ -56,7 +56,7 @@ namespace CommsModel
                     }
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == PacketEventArgs.Result.Canceled)
+                else if (replyResult == PacketEventArgs.Result.CANCELLED)
                 {
                     var cancelledResultPayload = new StandardCommsTaskResultPayload
                     {
@@ -65,7 +65,7 @@ namespace CommsModel
                     };
                     handler(CommsTaskResult.CANCELED, cancelledResultPayload);
                 }
-                else if (replyResult == PacketEventArgs.Result.Timeout)
+                else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                 {
                     var errorResultPayload = new StandardCommsTaskResultPayload
                     {

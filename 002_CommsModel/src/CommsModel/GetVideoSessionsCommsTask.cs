@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 
 namespace CommsModel
 {
@@ -72,7 +72,7 @@ namespace CommsModel
 
                     // Only Success, Canceled and Timeout are handled; any other result never calls
                     // the handler.
-                    if (replyResult == PacketEventArgs.Result.Success)
+                    if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                     {
                         DeviceStorageCapacityKB = replyResultArgs.StorageCapacityKB;
                         DeviceStorageFreeCapacityKB = replyResultArgs.StorageFreeCapacityKB;
@@ -86,11 +86,11 @@ namespace CommsModel
 
                         handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                     }
-                    else if (replyResult == PacketEventArgs.Result.Canceled)
+                    else if (replyResult == PacketEventArgs.Result.CANCELLED)
                     {                        
                         handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Get video sessions task cancelled" });
                     }
-                    else if (replyResult == PacketEventArgs.Result.Timeout)
+                    else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                     {                        
                         handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Get video sessions task timed out" });
                     }

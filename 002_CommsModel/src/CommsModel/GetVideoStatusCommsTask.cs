@@ -1,5 +1,5 @@
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.VideoCommands;
+using static DorlaTia.BlackfinCore.VideoCommands;
 
 namespace CommsModel
 {
@@ -40,18 +40,18 @@ namespace CommsModel
                     replyResultArgs.ReplyHandlerEvent -= replyHandler;
                     cancelToken.CanceledEvent -= cancelHandler;
 
-                    if (replyResult == PacketEventArgs.Result.Success)
+                    if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                     {
                         // Status stays at its previous value unless the reply succeeds.
                         Status = replyResultArgs.Status;
 
                         handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                     }
-                    else if (replyResult == PacketEventArgs.Result.Canceled)
+                    else if (replyResult == PacketEventArgs.Result.CANCELLED)
                     {
                         handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Get video status task cancelled" });
                     }
-                    else if (replyResult == PacketEventArgs.Result.Timeout)
+                    else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                     {
                         handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Get video status task timed out" });
                     }

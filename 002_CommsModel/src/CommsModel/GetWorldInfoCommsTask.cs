@@ -1,5 +1,5 @@
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.WorldInfoCommands;
+using static DorlaTia.BlackfinCore.WorldInfoCommands;
 
 namespace CommsModel
 {
@@ -34,18 +34,18 @@ namespace CommsModel
                     replyResultArgs.ReplyHandlerEvent -= replyHandler;
                     cancelToken.CanceledEvent -= cancelHandler;
 
-                    if (replyResult == PacketEventArgs.Result.Success)
+                    if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                     {
                         // This overwrites the shared object state only when the reply succeeds; a
                         // timeout or cancel leaves the old value in place.
                         commsObject.WorldInfo = replyResultArgs.WorldInfo;
                         handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                     }
-                    else if (replyResult == PacketEventArgs.Result.Canceled)
+                    else if (replyResult == PacketEventArgs.Result.CANCELLED)
                     {
                         handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "World info task cancelled" });
                     }
-                    else if (replyResult == PacketEventArgs.Result.Timeout)
+                    else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                     {
                         handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "World info task timed out" });
                     }

@@ -1,12 +1,23 @@
 namespace CommsModel
 {
     /// <summary>
-    /// The result of one task; the runners read InfoString as the error text on FAIL.
+    /// represents the result of a comms task; the runners read InfoString as the error text on FAIL.
     /// </summary>
     internal interface ICommsTaskResultPayload
     {
+        /// <summary>
+        /// status flag
+        /// </summary>
         bool Error { get; }
+
+        /// <summary>
+        /// status flag
+        /// </summary>
         bool Cancelled { get; }
+
+        /// <summary>
+        /// additional information about the status of the last comms command
+        /// </summary>
         string InfoString { get; }
     }
 

@@ -50,7 +50,7 @@ namespace CommsModel
                         // Results other than OK, Canceled and TimedOut give no callback at all.
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
 
                                 // Here Status is taken from the Successful flag, not from State,
@@ -68,7 +68,7 @@ namespace CommsModel
                                  break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                                 {
@@ -78,7 +78,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                                 {

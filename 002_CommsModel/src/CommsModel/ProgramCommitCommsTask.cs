@@ -44,7 +44,7 @@ namespace CommsModel
                         // Results other than OK, Canceled and TimedOut produce no callback.
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
 
                                  // The raw State is cast to ProgramStatus, so Busy is possible;
@@ -60,7 +60,7 @@ namespace CommsModel
                                  break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                    {
@@ -70,7 +70,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                {

@@ -49,7 +49,7 @@ namespace CommsModel
                         // Results other than OK, Canceled and TimedOut produce no callback.
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
                                 // Check the all the requested blocks were erased
                                 bool blocksErasedCorrectly = (replyResultArgs.ErasedBlocks.Except( BlockAddresses ).Count() == 0 && BlockAddresses.Except( replyResultArgs.ErasedBlocks ).Count() == 0);
@@ -69,7 +69,7 @@ namespace CommsModel
                                  break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                    {
@@ -79,7 +79,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                {

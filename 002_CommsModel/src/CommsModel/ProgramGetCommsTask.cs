@@ -49,7 +49,7 @@ namespace CommsModel
 
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
 
                                 // Only BlockData is filled in; Status is left at its default, Busy
@@ -65,7 +65,7 @@ namespace CommsModel
                                  break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                    {
@@ -75,7 +75,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                {

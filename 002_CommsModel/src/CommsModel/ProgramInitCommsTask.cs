@@ -60,7 +60,7 @@ namespace CommsModel
                         // Results other than OK, Canceled and TimedOut produce no callback.
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
                                 // Status comes from Successful, so it is only ever Ok or Error.
                                 ProgramStatusCommsTaskResultPayload payload = new ProgramStatusCommsTaskResultPayload()
@@ -75,7 +75,7 @@ namespace CommsModel
                                  break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                    {
@@ -85,7 +85,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                {

@@ -1,5 +1,5 @@
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.DiagnosticsCommands;
+using static DorlaTia.BlackfinCore.DiagnosticsCommands;
 
 namespace CommsModel
 {
@@ -34,7 +34,7 @@ namespace CommsModel
                     replyArgs.ReplyHandlerEvent -= replyHandler;
                     cancelToken.CanceledEvent -= cancelHandler;
 
-                    if (replyResult == PacketEventArgs.Result.Success)
+                    if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                     {
                         // Local state is cleared only after the device has confirmed, so a timeout
                         // or cancel leaves the local log matching the uncleared device.
@@ -47,11 +47,11 @@ namespace CommsModel
 
                         handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());                     
                     }
-                    else if (replyResult == PacketEventArgs.Result.Canceled)
+                    else if (replyResult == PacketEventArgs.Result.CANCELLED)
                     {
                         handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Reset device logs cancelled" });
                     }
-                    else if (replyResult == PacketEventArgs.Result.Timeout)
+                    else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                     {
                         handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Reset Device logs timed out" });
                     }

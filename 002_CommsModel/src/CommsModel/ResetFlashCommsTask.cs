@@ -33,15 +33,15 @@ namespace CommsModel
             cancelToken.CanceledEvent -= cancelHandler;
 
             // A result other than success, cancel or timeout leaves the handler uncalled.
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload() );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Reset flash task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Reset flash task timed out" } );
             }

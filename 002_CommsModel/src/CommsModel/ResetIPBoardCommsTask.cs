@@ -49,13 +49,13 @@ namespace CommsModel
                         // Results other than OK, Canceled and TimedOut produce no callback.
                         switch( result )
                         {
-                            case PacketEventArgs.Result.OK:
+                            case PacketEventArgs.Result.SUCCEEDED:
                             {
                                 handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload(){} );
                                 break;
                             }
 
-                            case PacketEventArgs.Result.Canceled:
+                            case PacketEventArgs.Result.CANCELLED:
                             {
                                 handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload()
                                                                    {
@@ -65,7 +65,7 @@ namespace CommsModel
                                 break;
                             }
 
-                            case PacketEventArgs.Result.TimedOut:
+                            case PacketEventArgs.Result.TIMED_OUT:
                             {
                                 handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload()
                                                                {

@@ -1,5 +1,5 @@
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.ColdfireCommands;
+using static DorlaTia.BlackfinCore.ColdfireCommands;
 
 namespace CommsModel
 {
@@ -35,18 +35,18 @@ namespace CommsModel
                     replyResultArgs.ReplyHandlerEvent -= replyHandler;
                     cancelToken.CanceledEvent -= cancelHandler;
 
-                    if (replyResult == PacketEventArgs.Result.Success)
+                    if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                     {
                         // The local copy changes only on success, so a timeout or cancel leaves
                         // the old settings recorded.
                         commsObject.ColdfireSettings = dataToSet;
                         handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                     }
-                    else if (replyResult == PacketEventArgs.Result.Canceled)
+                    else if (replyResult == PacketEventArgs.Result.CANCELLED)
                     {
                         handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Set coldfire settings task cancelled" });
                     }
-                    else if (replyResult == PacketEventArgs.Result.Timeout)
+                    else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                     {
                         handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Set coldfire settings task timed out" });
                     }

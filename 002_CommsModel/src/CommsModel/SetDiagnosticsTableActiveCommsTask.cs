@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.DiagnosticsCommands;
+using static DorlaTia.BlackfinCore.DiagnosticsCommands;
 
 namespace CommsModel
 {
@@ -42,15 +42,15 @@ namespace CommsModel
                     replyResultArgs.ReplyHandlerEvent -= replyHandler;
                     cancelToken.CanceledEvent -= cancelHandler;
 
-                    if (replyResult == PacketEventArgs.Result.Success)
+                    if (replyResult == PacketEventArgs.Result.SUCCEEDED)
                     {                        
                         handler.Invoke(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                     }
-                    else if (replyResult == PacketEventArgs.Result.Canceled)
+                    else if (replyResult == PacketEventArgs.Result.CANCELLED)
                     {
                         handler.Invoke(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Set diagnostics table active task cancelled" });
                     }
-                    else if (replyResult == PacketEventArgs.Result.Timeout)
+                    else if (replyResult == PacketEventArgs.Result.TIMED_OUT)
                     {
                         handler.Invoke(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Set diagnostics table active task timed out" });
                     }

@@ -48,7 +48,7 @@ namespace CommsModel
 
             // A result other than success, cancel or timeout calls no handler, so the caller gets
             // no completion for it.
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                // Local state is updated only after the device confirms the write, so a timed-out
                // or cancelled write leaves the cached entries unchanged.
@@ -59,11 +59,11 @@ namespace CommsModel
 
                handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload() );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Set Flash comms task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Set flash comms task timed out" } );
             }

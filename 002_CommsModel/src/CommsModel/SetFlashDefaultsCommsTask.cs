@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.FlashTableCommands;
+using static DorlaTia.BlackfinCore.FlashTableCommands;
 
 namespace CommsModel
 {
@@ -42,15 +42,15 @@ namespace CommsModel
 
                 // a result other than Success, Canceled or Timeout never calls the handler, so the
                 // queue gets no completion for it.
-                if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Success)
+                if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.SUCCEEDED)
                 {
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Canceled)
+                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.CANCELLED)
                 {
                     handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Flash set defaults task cancelled" });
                 }
-                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Timeout)
+                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.TIMED_OUT)
                 {
                     handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Flash set defaults task timed out" });
                 }

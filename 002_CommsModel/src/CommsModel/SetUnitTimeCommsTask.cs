@@ -1,6 +1,6 @@
 using System;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.DateTimeCommands;
+using static DorlaTia.BlackfinCore.DateTimeCommands;
 
 namespace CommsModel
 {
@@ -34,15 +34,15 @@ namespace CommsModel
                 replyResultArgs.ReplyHandlerEvent -= replyHandler;
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Success)
+                if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.SUCCEEDED)
                 {
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Canceled)
+                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.CANCELLED)
                 {
                     handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Set time task cancelled" });
                 }
-                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Timeout)
+                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.TIMED_OUT)
                 {
                     handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Set time task timed out" });
                 }

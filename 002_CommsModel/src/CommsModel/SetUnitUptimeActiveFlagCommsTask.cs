@@ -1,6 +1,6 @@
 using System;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.DiagnosticsCommands;
+using static DorlaTia.BlackfinCore.DiagnosticsCommands;
 
 namespace CommsModel
 {
@@ -31,15 +31,15 @@ namespace CommsModel
                 // the cancel subscription is removed on every reply result, including timeouts.
                 cancelToken.CanceledEvent -= cancelHandler;
 
-                if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Success)
+                if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.SUCCEEDED)
                 {
                     handler(CommsTaskResult.PASS, new StandardCommsTaskResultPayload());
                 }
-                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Canceled)
+                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.CANCELLED)
                 {
                     handler(CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload { Cancelled = true, InfoString = "Set Unit uptime active flag task cancelled" });
                 }
-                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.Timeout)
+                else if (replyResult == DorlaTia.BlackfinCore.PacketEventArgs.Result.TIMED_OUT)
                 {
                     // a timeout is reported as FAIL with Error set, not as CANCELED.
                     handler(CommsTaskResult.FAIL, new StandardCommsTaskResultPayload { Error = true, InfoString = "Set Unit uptime active flag task timed out" });

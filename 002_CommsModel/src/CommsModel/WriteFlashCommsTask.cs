@@ -36,15 +36,15 @@ namespace CommsModel
 
             // Results other than success, cancel or timeout are ignored, and the handler is not
             // called.
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload() );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "Write Flash task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Write Flash task timed out" } );
             }

@@ -36,15 +36,15 @@ namespace CommsModel
             cancelToken.CanceledEvent -= cancelHandler;
 
             // A result that is not success, cancel or timeout leaves the handler uncalled.
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload() );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true,  InfoString = "Write single shot stream request task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "Write single shot stream request task task timed out" });
             }

@@ -39,16 +39,16 @@ namespace CommsModel
             cancelToken.CanceledEvent -= cancelHandler;
             
             // A result other than success, cancel or timeout leaves the handler uncalled.
-            if ( replyResult == PacketEventArgs.Result.propSucceed )
+            if ( replyResult == PacketEventArgs.Result.SUCCEEDED )
             {
                // Call back to inform caller that the schedules have been set
                handler( CommsTaskResult.PASS, new StandardCommsTaskResultPayload() );
             }
-            else if ( replyResult == PacketEventArgs.Result.Cancel )
+            else if ( replyResult == PacketEventArgs.Result.CANCELLED )
             {
                handler( CommsTaskResult.CANCELED, new StandardCommsTaskResultPayload() { Cancelled = true, InfoString = "write video schedules task cancelled" } );
             }
-            else if ( replyResult == PacketEventArgs.Result.PropTimeout )
+            else if ( replyResult == PacketEventArgs.Result.TIMED_OUT )
             {
                handler( CommsTaskResult.FAIL, new StandardCommsTaskResultPayload() { Error = true, InfoString = "write video schedules task timed out" } );
             }

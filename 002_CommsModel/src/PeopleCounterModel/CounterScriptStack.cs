@@ -402,7 +402,7 @@ namespace PeopleCounterModel
             }
             if (element is CounterScriptOperator)
             {
-                if ((element as CounterScriptOperator).Operator.OperatorType == CounterScriptOperatorType.OPERATION_TYPE.BINARY)
+                if ((element as CounterScriptOperator).Operator.OperatorType == CounterScriptOperatorType.OPType.BINARY)
                 {
                     return StackCheckElementsType.OPERATOR_BINARY;
                 }

@@ -208,7 +208,7 @@ namespace PeopleCounterModel
 			{
 				if (AvailableCounterTypes.BASIC_LINE == counter.CounterType)
 				{
-					BasicCounterParser.LineCounterModel lineCounterModel = BasicCounterParser.ExtractBasicCounterInformation(counter);
+					BasicCounterParserInfo lineCounterModel = BasicCounterParser.ExtractBasicCounterInformation(counter);
 					if (lineCounterModel.LineNumber == lineIndex)
 					{
 						return counter;

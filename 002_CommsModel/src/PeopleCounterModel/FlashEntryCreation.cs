@@ -341,7 +341,7 @@ namespace PeopleCounterModel
 
             // Empty or null input yields an entry with size 0 and no data buffer for every type
             // except strings, which go through setString so an empty string is still encoded.
-            if(String.IsNullOrEmpty(data) && typeValue != Flash_Data_Types.FLASH_STRING)
+            if(String.IsNullOrEmpty(data) && typeValue != Flash_Data_Types.STRING)
             {
                 flashEntry = new BlackfinFlashEntry();
                 flashEntry.KeyID = key;
@@ -352,23 +352,23 @@ namespace PeopleCounterModel
             {
                 switch (typeValue)
                 {
-                    case Flash_Data_Types.FLASH_INT16:
+                    case Flash_Data_Types.SHORT:
                         flashEntry = CreateShortFlashEntryFromString(key, data);
                         break;
 
-                    case Flash_Data_Types.FLASH_INT32:
+                    case Flash_Data_Types.LONG:
                         flashEntry = CreateLongFlashEntryFromString(key, data);
                         break;
 
-                    case Flash_Data_Types.FLASH_FLOAT:
+                    case Flash_Data_Types.FLOAT:
                         flashEntry = CreateFloatFlashEntryFromString(key, data);
                         break;
 
-                    case Flash_Data_Types.FLASH_STRING:
+                    case Flash_Data_Types.STRING:
                         flashEntry = CreateStringFlashEntry(key, data);
                         break;
 
-                    case Flash_Data_Types.FLASH_INT8:
+                    case Flash_Data_Types.BYTE:
                         flashEntry = CreateByteFlashEntryFromString(key, data);
                         break;
 

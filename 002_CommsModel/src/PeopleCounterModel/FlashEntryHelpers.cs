@@ -121,7 +121,7 @@ namespace PeopleCounterModel
                 using (BinaryReader br = new BinaryReader(ms))
                     switch (type)
                     {
-                        case Flash_Data_Types.Data_Type_Float:
+                        case Flash_Data_Types.FLOAT:
                             // KeySize is in bytes and the division truncates. Example: KeySize 10
                             // reads 2 floats and ignores the last 2 bytes.
                             for (i = 0; i < entry.KeySize / sizeof(float); i++)
@@ -129,7 +129,7 @@ namespace PeopleCounterModel
                                 returnList.Add(br.ReadSingle());
                             }
                             break;
-                        case Flash_Data_Types.Data_Type_Long:
+                        case Flash_Data_Types.LONG:
                             for (i = 0; i < entry.KeySize / sizeof(int); i++)
                             {
                                 returnList.Add(br.ReadInt32());
@@ -137,19 +137,19 @@ namespace PeopleCounterModel
                             break;
                         // Values of this type are read as 2-byte signed shorts, matching getShort
                         // and getShortList. Example: KeySize 6 yields 3 values.
-                        case Flash_Data_Types.Data_Type_DWORD:
+                        case Flash_Data_Types.SHORT:
                             for (i = 0; i < entry.KeySize / sizeof(short); i++)
                             {
                                 returnList.Add(br.ReadInt16());
                             }
                             break;
-                        case Flash_Data_Types.Data_Type_String:
+                        case Flash_Data_Types.STRING:
                             // Unlike getString, trailing NUL characters are kept in the returned
                             // text.
                             UTF8Encoding utf8 = new UTF8Encoding();
                             returnList.Add(utf8.GetString(entry.Data, 0, entry.KeySize));
                             break;
-                        case Flash_Data_Types.Data_Type_SHORT:
+                        case Flash_Data_Types.CHAR:
                             // These two cases read one byte per KeySize unit, so KeySize 4 yields
                             // 4 bytes.
                             for (i = 0; i < entry.KeySize; i++)
@@ -157,7 +157,7 @@ namespace PeopleCounterModel
                                 returnList.Add(br.ReadByte());
                             }
                             break;
-                        case Flash_Data_Types.Data_Type_CHAR:
+                        case Flash_Data_Types.BYTE:
                             for (i = 0; i < entry.KeySize; i++)
                             {
                                 returnList.Add(br.ReadByte());
@@ -189,7 +189,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getString Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getString entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_String) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.STRING) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getString entry is not of type string");
 
 
@@ -216,7 +216,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setString Entry can not be null");
             if (value == null)
                 throw new ArgumentNullException("value", "FlashEntryHelpers.setString value can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_String) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.STRING) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setString entry is not of type string");
 
             try
@@ -245,7 +245,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getShort Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getShort entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getShort entry is not of type short");
 
 
@@ -269,7 +269,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getShortList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getShortList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getShortList entry is not of type short");
 
 
@@ -295,7 +295,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getLongList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getLongList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Long) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.LONG) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getLongList entry is not of type long");
 
 
@@ -327,7 +327,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getUShortList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getUShortList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getUShortList entry is not of type short");
 
 
@@ -356,7 +356,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getByteList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getByteList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_CHAR) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.BYTE) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getByteList entry is not of type byte");
 
 
@@ -381,7 +381,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setShort Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setShort entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setShort entry is not of type short");
 
 
@@ -409,7 +409,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setShortList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setShortList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setShortList entry is not of type short");
 
 
@@ -438,7 +438,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getUShort Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getUShort entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getUShort entry is not of type short");
 
 
@@ -460,7 +460,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setUShort Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setUShort entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setUShort entry is not of type short");
 
 
@@ -483,7 +483,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setUShortList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setUShortList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_DWORD) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.SHORT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setUShortList entry is not of type short");
 
 
@@ -511,7 +511,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getLong Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getLong entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Long) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.LONG) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getLong entry is not of type long");
 
 
@@ -533,7 +533,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getULong Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getULong entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Long) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.LONG) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getULong entry is not of type long");
 
 
@@ -559,7 +559,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setULong Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setULong entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Long) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.LONG) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setULong entry is not of type long");
 
 
@@ -582,7 +582,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setLong Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setLong entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Long) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.LONG) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setLong entry is not of type long");
 
 
@@ -605,7 +605,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setLongList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setLongList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Long) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.LONG) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setLongList entry is not of type long");
 
 
@@ -629,7 +629,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setByteList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setByteList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_CHAR) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.BYTE) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setByteList entry is not of type byte");
 
 
@@ -656,7 +656,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getByte Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getByte entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_CHAR) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.BYTE) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getByte entry is not of type byte");
 
 
@@ -681,7 +681,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setByte Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setByte entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_CHAR) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.BYTE) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setByte entry is not of type byte");
 
 
@@ -707,7 +707,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.getFloat Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.getFloat entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Float) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.FLOAT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.getFloat entry is not of type float");
 
 
@@ -729,7 +729,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setFloat Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setFloat entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Float) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.FLOAT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setFloat entry is not of type float");
 
 
@@ -752,7 +752,7 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("entry", "FlashEntryHelpers.setFloatList Entry can not be null");
             if (entry.Data == null)
                 throw new NullReferenceException("FlashEntryHelpers.setFloatList entry.Data can not be null");
-            if (isEntryCorrectType(entry, Flash_Data_Types.Data_Type_Float) == false)
+            if (isEntryCorrectType(entry, Flash_Data_Types.FLOAT) == false)
                 throw new InvalidOperationException("FlashEntryHelper.setFloatList entry is not of type float");
 
 

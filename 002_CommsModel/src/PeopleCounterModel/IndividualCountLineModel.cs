@@ -6,7 +6,6 @@ using System.Windows;
 
 using DorlaTia.BlackfinCore;
 
-using BlackfinDev;
 
 
 namespace PeopleCounterModel

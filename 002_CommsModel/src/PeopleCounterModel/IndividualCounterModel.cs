@@ -2,7 +2,6 @@ using System;
 
 using System.Windows;
 
-using BlackfinDev;
 
 using System.Reflection;
 

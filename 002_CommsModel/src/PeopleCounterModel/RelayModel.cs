@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using CommsModel.CommsObjectState;
+using static CommsModel.CommsObjectState;
 using DorlaTia.BlackfinCore;
 using UniversalModel;
 
@@ -19,7 +19,7 @@ namespace PeopleCounterModel
         private const short MIN_HEARTBEAT_PULSEWIDTH = 10;
         private const short MAX_HEARTBEAT_PULSEWIDTH = 1000;
 
-        private const short DEFAULT_LINE_PULSEWIDTH = 30;
+        private const ushort DEFAULT_LINE_PULSEWIDTH = 30;
 
 
         private static readonly List<UInt16> RequiredNewFlashSettingIDs;

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.CountLogCommands;
-using DorlaTia.BlackfinCore.FilesystemCommands;
+using static DorlaTia.BlackfinCore.CountLogCommands;
+using static DorlaTia.BlackfinCore.FilesystemCommands;
 using CommsModel;
 using System.IO;
 using System.Linq;
@@ -84,7 +84,7 @@ namespace UniversalModel
                                                           0,
                                                           startEntry.EntryAddress,
                                                           (lastEntry.EntryAddress + lastEntry.EntrySize) - startEntry.EntryAddress);
-            fileLoaderModel.GetFile(description, 0, memStream, dataHandler);
+            fileLoaderModel.GetFile(description, 0, memStream, dataHandler, null);
         }
 
         internal CommsTaskQueueCancellationToken GetBluetoothAddressIndexes(GeneralLogType type, Action<CommsTaskResult, AddressEntry, AddressEntry> handler)

@@ -102,7 +102,7 @@ namespace UniversalModel
 
             // Low octet is the classic mode, high octet the low energy mode; 0x0201 gives classic
             // 1 and low energy 2.
-            var flash = flashEntries.FindFlashEntry(0x4800).getUShort();
+            var flash = FlashEntryHelpers.getUShort(FlashEntryHelpers.FindFlashEntry(flashEntries, 0x4800));
 
             // mode has 2 octets
             byte classicOctet = (byte)(flash & ClassicMask);
@@ -113,11 +113,11 @@ namespace UniversalModel
 
             // Stored as a long entry but narrowed to uint; values above uint range lose their high
             // bits.
-            var flashSPP = flashEntries.FindFlashEntry(0x4801).getULong();
+            var flashSPP = FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(flashEntries, 0x4801));
             this.settings.SPPTimeout = (uint)flashSPP;
 
             // Needs at least 13 words; fewer throws when indexing below.
-            var flashBeacon = flashEntries.FindFlashEntry(0x4802).getUShortList();
+            var flashBeacon = FlashEntryHelpers.getUShortList(FlashEntryHelpers.FindFlashEntry(flashEntries, 0x4802));
             var flashBeaconArray = flashBeacon.ToArray();            
 
             List<Byte> bytes = new List<Byte>();

@@ -5,7 +5,7 @@ namespace UniversalModel
     using System.ComponentModel;
 
     using CommsModel;
-    using DorlaTia.BlackfinCore.FilesystemCommands;
+    using static DorlaTia.BlackfinCore.FilesystemCommands;
 
     /// <summary>
     /// model for reading directory contents and file information
@@ -124,7 +124,7 @@ namespace UniversalModel
                             // list.
                             this.cancelTokens.Remove(cancelToken);
 
-                            if (result == CommsTaskResult.SUCCESS)
+                            if (result == CommsTaskResult.PASS)
                             {
                                 // Contents are only replaced on success; on failure the previous
                                 // result stays.
@@ -180,7 +180,7 @@ namespace UniversalModel
                     {
                         this.cancelTokens.Remove(cancelToken);
 
-                        if (result == CommsTaskResult.SUCCESS)
+                        if (result == CommsTaskResult.PASS)
                         {
                             this.FileDesc = fileInfoTask.FileDesc;
                         }

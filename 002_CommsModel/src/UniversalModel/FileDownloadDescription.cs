@@ -1,7 +1,7 @@
 namespace UniversalModel
 {
     using System;
-    using DorlaTia.BlackfinCore.FilesystemCommands;
+    using static DorlaTia.BlackfinCore.FilesystemCommands;
 
     /// <summary>
     /// describes the part of a remote file to download

@@ -7,7 +7,7 @@ namespace UniversalModel
     using System.Linq;
     using System.Threading;
     using CommsModel;
-    using DorlaTia.BlackfinCore.FilesystemCommands;
+    using static DorlaTia.BlackfinCore.FilesystemCommands;
 
     /// <summary>
     /// model for downloading a file
@@ -278,7 +278,7 @@ namespace UniversalModel
         {
             // Failed chunk: retried at the same address without decrementing the active count,
             // since the request slot stays in use.
-            if (commsResult != CommsTaskResult.SUCCESS || fileDataSection == null)
+            if (commsResult != CommsTaskResult.PASS || fileDataSection == null)
             {
                 System.Threading.Interlocked.Increment(ref this.failures);
                 
@@ -402,7 +402,7 @@ namespace UniversalModel
 
                             FileDataSection fileDataSection = null;
 
-                            if (result == CommsTaskResult.SUCCESS)
+                            if (result == CommsTaskResult.PASS)
                             {
                                 fileDataSection = fileDataTask.FileDataSection;
                             }

@@ -196,7 +196,7 @@ namespace UniversalModel
                         new List<CommsModel.CommsObjectState>() { this.master },
                         (result, deviceErrors, payloads) =>
                         {
-                            if (result == CommsModel.CommsTaskResult.Success)
+                            if (result == CommsModel.CommsTaskResult.PASS)
                             {
                                 // Parsing happens only on success, so after a failed read the
                                 // properties keep their previous values.

@@ -1643,11 +1643,11 @@ namespace UniversalModel
                 {
                     switch (cos.Lens)
                     {
-                        case LensType.Short:
-                        case LensType.Medium:
-                        case LensType.Long:
-                        case LensType.Stereo:
-                        case LensType.STHQ:
+                        case LensType.TRK_LENS_60:
+                        case LensType.TRK_LENS_40:
+                        case LensType.TRK_LENS_20:
+                        case LensType.TRK_LENS_90:
+                        case LensType.TRK_LENS_50:
                             break;
 
                         default:

@@ -199,10 +199,10 @@ namespace UniversalModel
                     break;
                 case ValidationState.VALIDATE_POSITION:
                     PeopleCounterPositionChecks.UnitPositioningResults results = this.peopleCounterDeviceModel.ValidatePositions(this.groupModel);
-                    // Any result other than INVALID passes, even one carrying warnings. On INVALID
+                    // Any result other than ERRORS passes, even one carrying warnings. On ERRORS
                     // the state parks at CONFIGURE_POSITION, and warnings are reported together
                     // with the errors.
-                    if (results.Result != PeopleCounterPositionChecks.UnitPositioningResult.INVALID)
+                    if (results.Result != PeopleCounterPositionChecks.UnitPositioningResults.ResultEnum.ERRORS)
                     {
                         this.CurrentValidationState = ValidationState.SAVE_VIDEO_IDS;
                         this.CallValidationStepPassed(ValidationState.VALIDATE_POSITION);
@@ -471,7 +471,7 @@ namespace UniversalModel
             // and an empty group passes.
             foreach (var unit in group.AllUnitsMinusTools)
             {
-                String basicBuildVersion = unit.MainImage.Build;
+                UInt16 basicBuildVersion = unit.MainImage.Build;
                 if ((basicBuildVersion != BuildVersionValidator.MajorSDIGatewayBuildVersion)
                     && !BuildVersionValidator.VerifyPeopleCounterNetworkUnitVersion(unit.BuildVersion, BuildVersionValidator.MinBuildVersion))
                 {

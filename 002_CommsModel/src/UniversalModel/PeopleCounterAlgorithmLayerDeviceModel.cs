@@ -10,12 +10,10 @@ using PeopleCounterModel;
 using DorlaTia.BlackfinCore;
 using CommsModel;
 using System.Reflection;
-using DetectorModel;
+using Translations = DetectorModel.Translations;
 using System.Xml.Linq;
 using System.IO;
-using UniversalModel.PeopleCounters;
 using PritaraTime;
-using SharedGUI.Utilities;
 using Pritara.ApiExtensions;
 
 namespace UniversalModel
@@ -469,24 +467,24 @@ namespace UniversalModel
 
         internal void TurnOnGroupStreams()
         {
-            // STREAM12's period is set before the stream is turned on. Nodes on a ValCam board
-            // never get REPLY_8.
+            // The count results stream's period is set before the stream is turned on. Nodes on a
+            // ValCam board never get the targets stream.
             foreach (StreamData stream in this.groupModel.Master.CoreVbf.StreamList)
             {
-                if (stream.commandcode == (uint)Commands.STREAM12)
+                if (stream.commandcode == (uint)Commands.PEOPLE_COUNTER)
                 {
                     stream.period = 3;
                 }
             }
 
-            this.groupModel.Master.CoreVbf.ToggleStream(Commands.STREAM12, true);
-            this.groupModel.Master.CoreVbf.ToggleStream(Commands.GETINFO, true);
+            this.groupModel.Master.CoreVbf.ToggleStream(Commands.PEOPLE_COUNTER, true);
+            this.groupModel.Master.CoreVbf.ToggleStream(Commands.DIAGNOSTICS, true);
 
             foreach (CommsObjectState node in this.groupModel.AllVirtualBlackfins)
             {
                 if (node.Board != "ValCam")
                 {
-                    node.CoreVbf.ToggleStream(Commands.REPLY_8, true);
+                    node.CoreVbf.ToggleStream(Commands.RETRACKER_TGT, true);
                 }
             }
         }
@@ -502,7 +500,7 @@ namespace UniversalModel
 
             foreach (CommsObjectState node in this.groupModel.AllVirtualBlackfins)
             {
-                node.CoreVbf.ToggleStream(Commands.REPLY_8, false);
+                node.CoreVbf.ToggleStream(Commands.RETRACKER_TGT, false);
             }
         }
 

@@ -103,31 +103,31 @@ namespace UniversalModel
                 // gives an error outside 220..480 and a warning for 220..249 or 451..480.
                 switch (commsObject.Lens)
                 {
-                    case LensType.Wide:
+                    case LensType.TRK_LENS_60:
                         warningThresholdMin = 250;
                         warningThresholdMax = 450;
                         errorThresholdMin = 220;
                         errorThresholdMax = 480;
                         break;
-                    case LensType.WideMedium:
+                    case LensType.TRK_LENS_50:
                         warningThresholdMin = 320;
                         warningThresholdMax = 550;
                         errorThresholdMin = 280;
                         errorThresholdMax = 590;
                         break;
-                    case LensType.Medium:
+                    case LensType.TRK_LENS_40:
                         warningThresholdMin = 400;
                         warningThresholdMax = 700;
                         errorThresholdMin = 350;
                         errorThresholdMax = 750;
                         break;
-                    case LensType.Narrow:
+                    case LensType.TRK_LENS_20:
                         warningThresholdMin = 800;
                         warningThresholdMax = 1450;
                         errorThresholdMin = 700;
                         errorThresholdMax = 1550;
                         break;
-                    case LensType.Fisheye:
+                    case LensType.TRK_LENS_90:
                         warningThresholdMin = 250;
                         warningThresholdMax = 450;
                         errorThresholdMin = 225;
@@ -686,7 +686,7 @@ namespace UniversalModel
             double minOverlap = 0.0d;
             switch (vbf.Lens)
             {
-                case LensType.Narrow:
+                case LensType.TRK_LENS_20:
                 {
                         minOverlap = 0.288903548304638*perspectiveValue - 0.137123940571479;
                         // Halving turns the fitted width into a half-width, to match the square
@@ -694,25 +694,25 @@ namespace UniversalModel
                         minOverlap *= 0.5; // as we treat min overlap as radius
                         break;
                 }
-                case LensType.Medium:
+                case LensType.TRK_LENS_40:
                 {
                         minOverlap = 0.621520483630245 * perspectiveValue - 0.323717471264623;
                         minOverlap *= 0.5; // as we treat min overlap as radius
                         break;
                 }
-                case LensType.WideMedium:
+                case LensType.TRK_LENS_50:
                 {
                         minOverlap = 0.800458785755749 * perspectiveValue - 0.38844499661278;
                         minOverlap *= 0.5; // as we treat min overlap as radius
                         break;
                 }
-                case LensType.Wide:
+                case LensType.TRK_LENS_60:
                 {
                         minOverlap = 0.979027823 * perspectiveValue - 0.369109627;
                         minOverlap *= 0.5; // as we treat min overlap as radius
                         break;
                 }
-                case LensType.Fisheye:
+                case LensType.TRK_LENS_90:
                 {
                         minOverlap = 1.956569 * perspectiveValue - 0.95413;
                         minOverlap *= 0.5; // as we treat min overlap as radius

@@ -9,7 +9,7 @@ using System.Xml;
 using CommsModel;
 using DorlaTia;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.VirtualBlackfin;
+using static DorlaTia.BlackfinCore.VirtualBlackfin;
 
 using System.Security.Cryptography;
 

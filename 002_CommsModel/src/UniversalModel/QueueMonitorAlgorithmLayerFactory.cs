@@ -27,7 +27,7 @@ namespace UniversalModel
                 // Units of device type 2 are left out of the check, so a group that holds only
                 // those units is accepted.
                 if (state.DeviceType != 2u
-                    && !BuildVersionValidator.VerifyQueueMonitorNetworkUnitVersion(state.BuildVersion))
+                    && !BuildVersionValidator.VerifyQueueMonitorNetworkUnitVersion(state.BuildVersion, 0))
                 {
                     return false;
                 }

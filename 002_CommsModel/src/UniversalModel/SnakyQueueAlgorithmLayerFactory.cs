@@ -23,7 +23,7 @@ namespace UniversalModel
             foreach (CommsObjectState state in group.AllVirtualBlackfins)
             {
                 if (state.DeviceType != 2u
-                    && !BuildVersionValidator.VerifySnakyQueueNetworkUnitVersion(state.BuildVersion))
+                    && !BuildVersionValidator.VerifySnakyQueueNetworkUnitVersion(state.BuildVersion, 0))
                 {
                     return false;
                 }

@@ -88,7 +88,7 @@ namespace UniversalModel
                                     // world info query.
                                     if (cos.DeviceType != 2u &&
                                         !BuildVersionValidator.IsCANIOModule(cos.BuildVersion) &&
-                                        !BuildVersionValidator.VerifySDIGatewayNetworkUnitVersion(cos.BuildVersion))
+                                        !BuildVersionValidator.VerifySDIGatewayNetworkUnitVersion(cos.BuildVersion, 0))
                                     {
                                         filteredObjects.Add(cos);
                                     }

@@ -474,7 +474,7 @@ namespace UniversalModel
                         }
                         byte[] fileHeader = Encoding.UTF8.GetBytes(fileHeaderString);
                         indexTable.Write(fileHeader, 0, fileHeader.Length);
-                        uint tempUnitSerial = FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(videoUnit.FlashEntries, (int)(FlashEntry.Addresses.PCB_SERIAL_NUMBER)));
+                        uint tempUnitSerial = FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(videoUnit.FlashEntries, (ushort)(Flash_General.GENERAL_SERIALNUM)));
                         indexStreamWriter.Write(tempUnitSerial);
                         indexStreamWriter.Write((ushort)this.VideoSession.timeZoneOffset.TotalMinutes);
                         indexStreamWriter.Write(this.VideoSession.StartTime);

@@ -6,7 +6,7 @@ using System.ComponentModel;
 
 using CommsModel;
 using DorlaTia.BlackfinCore;
-using DorlaTia.BlackfinCore.FilesystemCommands;
+using static DorlaTia.BlackfinCore.FilesystemCommands;
 using PritaraTime;
 
 namespace UniversalModel
@@ -189,7 +189,7 @@ namespace UniversalModel
                 }
 
                 FileDownloadDescription fileDesc = new FileDownloadDescription(
-                    DirectoryIDs.INDEX_TABLE_DIR_ID,
+                    DirectoryIDs.ScheduledVDT,
                     VideoSession.ID,
                     vdtDownloadSoFar,
                     vdtFileDesc.Size - vdtDownloadSoFar);
@@ -243,7 +243,7 @@ namespace UniversalModel
                 }
 
                 FileDownloadDescription fileDesc = new FileDownloadDescription(
-                    DirectoryIDs.DATA_DIR_ID,
+                    DirectoryIDs.ScheduledVDF,
                     VideoSession.ID,
                     vdfDownloadSoFar,
                     vdfFileDesc.Size - vdfDownloadSoFar);
@@ -322,8 +322,8 @@ namespace UniversalModel
 
         void GetFileInformation(Action<CommsTaskResult, FileDescription, FileDescription> handler)
         {
-            var vdtFileInfo = new GetFileInformationTask(DirectoryIDs.INDEX_TABLE_DIR_ID, VideoSession.ID);
-            var vdfFileInfo = new GetFileInformationTask(DirectoryIDs.DATA_DIR_ID, VideoSession.ID);
+            var vdtFileInfo = new GetFileInformationTask(DirectoryIDs.ScheduledVDT, VideoSession.ID);
+            var vdfFileInfo = new GetFileInformationTask(DirectoryIDs.ScheduledVDF, VideoSession.ID);
             var fileQueue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory>();
             // The data file query is queued before the index table query; the queue runner is
             // sequential, so they run in that order.
