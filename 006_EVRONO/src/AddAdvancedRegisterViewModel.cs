@@ -8,6 +8,7 @@ using JaldeRix.Commands;
 using VelriBex;
 using EVRONO.Windows;
 using UniversalModel;
+using Events = EVRONO;
 
 namespace EVRONO
 {
@@ -322,11 +323,11 @@ namespace EVRONO
                         Show = false
                     });
 
-                    if (result == CommsTaskResult.Correct)
+                    if (result == CommsTaskResult.PASS)
                     {
                         VelriBex.PritaraEventManager.GetInstance().FireEvent(new Events.CounterSettingsUpdateEvent());
                     }
-                    else if (result == CommsTaskResult.Error)
+                    else if (result == CommsTaskResult.FAIL)
                     {
                         Events.GlobalErrorDialogEvent errorEvent;
                         errorEvent = new Events.GlobalErrorDialogEvent();

@@ -289,9 +289,9 @@ namespace EVRONO
         {
             if (this.AlgorithmLayer is PeopleCounterAlgorithmLayer)
             {
-                // A sequential register needs at least two count lines in Instant or Triggered_CL
-                // mode; for example, one Instant and one Triggered_CL line is enough.
-                this.CanCreateSequentialRegister = this.AlgorithmLayer.DeviceModel.CountLines.CountLines.FindAll(i => i.CountMode == CountMode.Instant || i.CountMode == CountMode.Triggered_CL).Count >= 2;
+                // A sequential register needs at least two count lines in an immediate count
+                // mode, with or without anti-dither.
+                this.CanCreateSequentialRegister = this.AlgorithmLayer.DeviceModel.CountLines.CountLines.FindAll(i => i.CountMode == CountMode.IMMEDIATE || i.CountMode == CountMode.IMMEDIATE_ANTI_DITHER).Count >= 2;
                 // An alternative register needs at least two enabled count lines.
                 this.CanCreateAlternativeRegister = this.AlgorithmLayer.DeviceModel.CountLines.CountLines.FindAll(i => i.Enabled == true).Count >= 2;
                 this.NotifyPropertyChanged("CanCreateBasicRegister");
@@ -326,11 +326,11 @@ namespace EVRONO
                 {
                     PritaraEventManager.GetInstance().FireEvent<GlobalSaveCounterSettingsDialogEvent>(new GlobalSaveCounterSettingsDialogEvent { Show = false });
 
-                    if (result == CommsTaskResult.Success)
+                    if (result == CommsTaskResult.PASS)
                     {
                         PritaraEventManager.GetInstance().FireEvent<CounterSettingsUpdateEvent>(new CounterSettingsUpdateEvent());
                     }
-                    else if (result == CommsTaskResult.FailedWriteToDevice)
+                    else if (result == CommsTaskResult.FAIL)
                     {
                         GlobalErrorDialogEvent goe = new GlobalErrorDialogEvent();
                         goe.Show = true;
@@ -356,7 +356,7 @@ namespace EVRONO
         {
             // Only Alternative, Sequential and Summation registers open an editor; any other
             // counter type does nothing.
-            if (register.Model.CounterType == AvailableCounterTypes.Alternative)
+            if (register.Model.CounterType == AvailableCounterTypes.ALTERNATIVE)
             {
                 // The true flag together with the register's identity and counter model opens the
                 // child view model as an edit of an existing register, not a new one.
@@ -364,13 +364,13 @@ namespace EVRONO
                 this.addAlternativeRegisterViewModel.ShowAdvancedRegisterView();
                 this.NotifyPropertyChanged("AddAlternativeRegisterViewModel");
             }
-            else if (register.Model.CounterType == AvailableCounterTypes.Sequential)
+            else if (register.Model.CounterType == AvailableCounterTypes.SEQUENTIAL)
             {
                 this.addSequentialRegisterViewModel = new AddSequentialRegisterViewModel(this.AlgorithmLayer, register.Model.Identity, true, register.Model.CounterModel);
                 this.addSequentialRegisterViewModel.ShowAdvancedRegisterView();
                 this.NotifyPropertyChanged("AddSequentialRegisterViewModel");
             }
-            else if (register.Model.CounterType == AvailableCounterTypes.Summation)
+            else if (register.Model.CounterType == AvailableCounterTypes.SUMMATION)
             {
                 this.addSummationRegisterViewModel = new AddSummationRegisterViewModel(this.AlgorithmLayer, register.Model.Identity, true, register.Model.CounterModel);
                 this.addSummationRegisterViewModel.ShowAdvancedRegisterView();

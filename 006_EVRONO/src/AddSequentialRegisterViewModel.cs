@@ -209,7 +209,7 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// Only enabled lines in On or OnDiff count mode can be used. New entries take the group
+        /// Only enabled lines in an immediate count mode can be used. New entries take the group
         /// master's build version, whereas edit mode uses each line's own parent build version.
         /// </summary>
         protected override void InitialiseLinesForAdd()
@@ -217,7 +217,7 @@ namespace EVRONO
             foreach (IndividualCountLineModel countline in AlgorithmLayer.DeviceModel.CountLines.CountLines)
             {
                 if (countline.Enabled == true
-                    && (countline.CountMode == CountMode.On || countline.CountMode == CountMode.OnDiff))
+                    && (countline.CountMode == CountMode.IMMEDIATE || countline.CountMode == CountMode.IMMEDIATE_ANTI_DITHER))
                 {
                     IndividualCounterModel counter = AlgorithmLayer.DeviceModel.Counters.GetBasicCounterForLine(countline.Index);
                     RegisterModel model = new RegisterModel(counter, countline, AlgorithmLayer.GroupModel.Master.BuildVersion);
@@ -241,7 +241,7 @@ namespace EVRONO
             IEnumerable<IndividualCountLineModel> countlinesAvailable = AlgorithmLayer.DeviceModel.CountLines.CountLines.Where<IndividualCountLineModel>(
                 c => countlinesInUse.Contains(c) == false
                     && c.Enabled == true 
-                    && (c.CountMode == CountMode.On || c.CountMode == CountMode.OnDiff));
+                    && (c.CountMode == CountMode.IMMEDIATE || c.CountMode == CountMode.IMMEDIATE_ANTI_DITHER));
 
             foreach (IndividualCountLineModel countline in countlinesInUse)
             {

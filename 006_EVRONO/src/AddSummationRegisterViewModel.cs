@@ -176,23 +176,23 @@ namespace EVRONO
         {            
             foreach (var c in this.AlgorithmLayer.DeviceModel.Counters.Counters)
             {
-                // Registers are skipped so a summation register cannot be built from another
-                // register.
-                if (c.CounterType != PeopleCounterModel.AvailableCounterTypes.Registers) // Only registers can be used
+                // Disabled counter slots are skipped, so only the registers in use can be
+                // summed.
+                if (c.CounterType != PeopleCounterModel.AvailableCounterTypes.DISABLED) // Only registers can be used
                 {
                     PeopleCounterModel.IndividualCountLineModel countline = null;
-                    // An advanced counter is linked to a count line by the first RAW operand of
-                    // its first script stack; this throws if the script has no stack or no RAW
+                    // A line register is linked to a count line by the first L operand of its
+                    // first script stack; this throws if the script has no stack or no L
                     // operand, and First throws if no count line has that index.
-                    if (c.CounterType == PeopleCounterModel.AvailableCounterTypes.Advanced)
+                    if (c.CounterType == PeopleCounterModel.AvailableCounterTypes.BASIC_LINE)
                     {
                         // Drill down into the script
-                        var lineIndex = c.CounterScript.GetAllStacks()[0].GetOperandsByType(PeopleCounterModel.CounterScriptOperand.OP.RAW)[0].OperandIndex;
+                        var lineIndex = c.CounterScript.GetAllStacks()[0].GetOperandsByType(PeopleCounterModel.CounterScriptOperand.OP.L)[0].OperandIndex;
                         countline = this.AlgorithmLayer.DeviceModel.CountLines.CountLines.First(line => line.Index == lineIndex);
                     }
 
-                    // Every counter not of register type is offered, whether basic or advanced;
-                    // only advanced ones carry a count line, others pass null.
+                    // Every register in use is offered, whatever its type; only line registers
+                    // carry a count line, others pass null.
                     RegisterModel rm = new RegisterModel(c, countline, ((AlgorithmLayerBase)this.AlgorithmLayer).GroupModel.Master.BuildVersion);
                     RegisterViewModel rvm = new RegisterViewModel(rm);
                     this.AvailableLinesOrRegisters.Add(rvm);
@@ -213,7 +213,7 @@ namespace EVRONO
             // register, and is not the counter being edited, so a register cannot be added to
             // itself.
             var availableCounters = this.AlgorithmLayer.DeviceModel.Counters.Counters.
-                Where(c => (!countersInUse.ContainsKey(c) && c.CounterType != PeopleCounterModel.AvailableCounterTypes.Registers)
+                Where(c => (!countersInUse.ContainsKey(c) && c.CounterType != PeopleCounterModel.AvailableCounterTypes.DISABLED)
                 && (c.CounterIndex != this.counterModel.CounterIndex));
             foreach (var term in countersInUse)
             {
@@ -238,12 +238,12 @@ namespace EVRONO
         /// <returns>The count line</returns>
         private PeopleCounterModel.IndividualCountLineModel GetCountlineFromCounter(PeopleCounterModel.IndividualCounterModel counter)
         {
-            // Returns null for any counter that is not advanced.
+            // Returns null for any counter that is not a line register.
             PeopleCounterModel.IndividualCountLineModel retval = null;
-            if (counter.CounterType == PeopleCounterModel.AvailableCounterTypes.Advanced)
+            if (counter.CounterType == PeopleCounterModel.AvailableCounterTypes.BASIC_LINE)
             {
                 // Drill down into the script
-                var lineIndex = counter.CounterScript.GetAllStacks()[0].GetOperandsByType(PeopleCounterModel.CounterScriptOperand.OP.RAW)[0].OperandIndex;
+                var lineIndex = counter.CounterScript.GetAllStacks()[0].GetOperandsByType(PeopleCounterModel.CounterScriptOperand.OP.L)[0].OperandIndex;
                 retval = this.AlgorithmLayer.DeviceModel.CountLines.CountLines.First(line => line.Index == lineIndex);
             }
 

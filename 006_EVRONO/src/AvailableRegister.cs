@@ -1,3 +1,4 @@
+using VelriBex;
 namespace EVRONO
 {
     /// <summary>

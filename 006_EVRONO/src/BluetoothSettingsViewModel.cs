@@ -176,17 +176,17 @@ namespace EVRONO
             {
                 // Harvesting maps to Mode1 only. Any other classic mode reads as disabled, and
                 // clearing the option always sets Disabled.
-                return ClassicMode == UniversalModel.BluetoothClassicEnum.Mode1;
+                return ClassicMode == UniversalModel.BluetoothClassicEnum.MacAddressScanning;
             }
             set
             {
                 if (value)
                 {
-                    ClassicMode = UniversalModel.BluetoothClassicEnum.Mode1;
+                    ClassicMode = UniversalModel.BluetoothClassicEnum.MacAddressScanning;
                 }
                 else
                 {
-                    ClassicMode = UniversalModel.BluetoothClassicEnum.Disabled;
+                    ClassicMode = UniversalModel.BluetoothClassicEnum.None;
                 }
             }
         }
@@ -197,7 +197,7 @@ namespace EVRONO
             set
             {
                 //If changing away from ibeacons, restore the stored ibeacon values.
-                if (value != BluetoothLowEnergyEnum.IBeacon && settings.LowEnergyMode == BluetoothLowEnergyEnum.IBeacon)
+                if (value != BluetoothLowEnergyEnum.iBeacon && settings.LowEnergyMode == BluetoothLowEnergyEnum.iBeacon)
                 {
                     BeaconId = settings.UUID.ToString();
                     Major = settings.Major.ToString();
@@ -224,7 +224,7 @@ namespace EVRONO
             set { settings.SPPTimeout = (uint)value; }
         }
 
-        public bool IsIBeacon { get { return LowEnergyMode == BluetoothLowEnergyEnum.IBeacon; } }
+        public bool IsIBeacon { get { return LowEnergyMode == BluetoothLowEnergyEnum.iBeacon; } }
 
         public BluetoothTxPowerEnum TxPower
         {
@@ -404,7 +404,7 @@ namespace EVRONO
             deviceModel.WriteBluetoothSettings(result =>
             {
                 PritaraEventManager.GetInstance().FireEvent<GlobalSaveCounterSettingsDialogEvent>(new GlobalSaveCounterSettingsDialogEvent() { Show = false });
-                if (result == CommsTaskResult.Failure)
+                if (result == CommsTaskResult.FAIL)
                 {
                     GlobalErrorDialogEvent e = new GlobalErrorDialogEvent();
                     e.Show = true;

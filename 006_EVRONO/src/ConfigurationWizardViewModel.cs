@@ -11,7 +11,7 @@ using JaldeRix.Commands;
 using VelriBex;
 using UniversalModel;
 using CommsModel;
-using EVRONO.Windows;
+using Resource = EVRONO.Windows.Resource;
 
 namespace EVRONO
 {
@@ -136,13 +136,13 @@ namespace EVRONO
 			{ 
 				new UnitsOfMeasurement 
 				{
-					Measurement = JaldeRix.UnitOfMeasurement.Metric, 
+					Measurement = JaldeRix.UnitOfMeasurement.METRE, 
 					MeasurementString = Resource.METRIC
 				},
 
 				new UnitsOfMeasurement 
 				{
-					Measurement = JaldeRix.UnitOfMeasurement.Imperial, 
+					Measurement = JaldeRix.UnitOfMeasurement.YARD, 
 					MeasurementString = Resource.IMPERIAL
 				} 
 			};
@@ -413,15 +413,15 @@ namespace EVRONO
 				this.selectedUnits = value;
 				// Any value other than Metric is treated as Imperial. MainViewModel's static
 				// setting is updated as well, so the choice reaches the rest of the application.
-				if (this.selectedUnits.Measurement == JaldeRix.UnitOfMeasurement.Metric)
+				if (this.selectedUnits.Measurement == JaldeRix.UnitOfMeasurement.METRE)
 				{ 
 					this.UnitMeasure = Resource.CM;
-					MainViewModel.CurrentUnitsOfMeasurement = JaldeRix.UnitOfMeasurement.Metric;
+					MainViewModel.CurrentUnitsOfMeasurement = JaldeRix.UnitOfMeasurement.METRE;
 				}
 				else
 				{
 					this.UnitMeasure = Resource.INCHES;
-					MainViewModel.CurrentUnitsOfMeasurement = JaldeRix.UnitOfMeasurement.Imperial;
+					MainViewModel.CurrentUnitsOfMeasurement = JaldeRix.UnitOfMeasurement.YARD;
 				}
 
 				// UnitMeasure's own setter raises no notification, so the change is announced

@@ -7,7 +7,7 @@ using JaldeRix;
 using JaldeRix.Commands;
 using JaldeRix.Converters;
 using VelriBex;
-using EVRONO.Windows;
+using Resource = EVRONO.Windows.Resource;
 using PeopleCounterModel;
 using UniversalModel;
 using System.Globalization;
@@ -132,7 +132,7 @@ namespace EVRONO
         {
             get
             {
-                string value = (MainViewModel.CurrentUnitsOfMeasurement == UnitOfMeasurement.Centimeters) ? Resource.CM : Resource.INCHES;
+                string value = (MainViewModel.CurrentUnitsOfMeasurement == UnitOfMeasurement.METRE) ? Resource.CM : Resource.INCHES;
                 return value;
             }
         }
@@ -276,18 +276,18 @@ namespace EVRONO
             {
                 switch (this.model.Lens)
                 {
-                    case DorlaTia.BlackfinCore.LensType.Lens60DegreeBlackfinLens:
+                    case DorlaTia.BlackfinCore.LensType.TRK_LENS_60:
                         return "60 " + Resource.DEGREES;
 
-                    case DorlaTia.BlackfinCore.LensType.Lens40DegreeBlackfinLens:
+                    case DorlaTia.BlackfinCore.LensType.TRK_LENS_40:
                         return "40 " + Resource.DEGREES;
 
-                    case DorlaTia.BlackfinCore.LensType.Lens20DegreeBlackfinLens:
+                    case DorlaTia.BlackfinCore.LensType.TRK_LENS_20:
                         return "20 " + Resource.DEGREES;
 
-                    case DorlaTia.BlackfinCore.LensType.Lens50Degree:
+                    case DorlaTia.BlackfinCore.LensType.TRK_LENS_50:
                         return "50 " + Resource.DEGREES;
-                    case DorlaTia.BlackfinCore.LensType.Lens90DegreeBlackfinLens:
+                    case DorlaTia.BlackfinCore.LensType.TRK_LENS_90:
                         return "90 " + Resource.DEGREES;
                     default:
                         return "Invalid";
@@ -349,11 +349,11 @@ namespace EVRONO
                                                                     new GlobalSaveCounterSettingsDialogEvent { Show = false });
 
                     // refresh the ui by doing network validation
-                    if (pass == CommsTaskResult.Pass)
+                    if (pass == CommsTaskResult.PASS)
                     {
                         PritaraEventManager.GetInstance().FireEvent<RestartNetworkValidationEvent>(new RestartNetworkValidationEvent());
                     }
-                    else if (pass == CommsTaskResult.Fail)
+                    else if (pass == CommsTaskResult.FAIL)
                     {
                         // show the error dialog with retry and done options
                         GlobalErrorDialogEvent event1 = new GlobalErrorDialogEvent();
@@ -430,7 +430,7 @@ namespace EVRONO
             {
                 PritaraEventManager.GetInstance().FireEvent<GlobalSaveCounterSettingsDialogEvent>(
                                                                     new GlobalSaveCounterSettingsDialogEvent { Show = false });
-                if (pass == CommsTaskResult.Pass)
+                if (pass == CommsTaskResult.PASS)
                 {
                     // Positions are written first; the master change only happens after the write
                     // succeeds.
@@ -444,7 +444,7 @@ namespace EVRONO
                         PritaraEventManager.GetInstance().FireEvent<CounterSettingsUpdateEvent>(new CounterSettingsUpdateEvent());
                     }
                 }
-                else if (pass == CommsTaskResult.Fail)
+                else if (pass == CommsTaskResult.FAIL)
                 {
                     // show the error dialog with retry and done options
                     GlobalErrorDialogEvent event1 = new GlobalErrorDialogEvent();

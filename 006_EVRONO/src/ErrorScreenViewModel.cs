@@ -5,7 +5,7 @@ using JaldeRix;
 using JaldeRix.Commands;
 using VelriBex;
 using System.Windows;
-using EVRONO.Windows;
+using Resource = EVRONO.Windows.Resource;
 
 namespace EVRONO
 {

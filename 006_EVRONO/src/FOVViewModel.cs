@@ -21,10 +21,10 @@ namespace EVRONO
             // assigned rather than added.
             commsObjectState.WarmupStatusUpdated = () =>
                 {
-                    // The sensor image stream is only needed during colour warm-up. It is turned
-                    // off once warm-up ends or moves to greyscale.
-                    if (cos.InWarmup == VirtualBlackfin.WarmupState.NONE ||
-                        cos.InWarmup == VirtualBlackfin.WarmupState.WARMING_UP_GRAY_SCALE)
+                    // The diagnostics stream is only needed while the unit warms up. It is turned
+                    // off once warm-up ends or the unit stops reporting it.
+                    if (cos.InWarmup == VirtualBlackfin.WarmupState.WARMED_UP ||
+                        cos.InWarmup == VirtualBlackfin.WarmupState.NOT_PRESENT)
                     {
                         TurnOffWarmupStream();
                     }
@@ -85,14 +85,14 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// True only in colour-mode warm-up. Greyscale warm-up counts as not warming up, to match
-        /// the stream handling above.
+        /// True only while the unit reports that it is warming up; an unknown state counts as not
+        /// warming up, to match the stream handling above.
         /// </summary>
         public bool IsWarmingUp
         {
             get
             {
-                if (commsObjectState.InWarmup == VirtualBlackfin.WarmupState.WARMING_UP_COLOR_MODE)
+                if (commsObjectState.InWarmup == VirtualBlackfin.WarmupState.WARMING_UP)
                 { 
                     return true;
                 }
@@ -105,7 +105,7 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// Lens types outside the five known angles map to Angle_None.
+        /// Lens types outside the five known angles map to NotSupported.
         /// </summary>
         public LensAngle LensAngle
         {
@@ -113,18 +113,18 @@ namespace EVRONO
             {
                 switch (commsObjectState.Lens)
                 {
-                    case LensType.LENS_20_DEGREE:
-                        return LensAngle.Angle_20;
-                    case LensType.LENS_40_DEGREE:
-                        return LensAngle.Angle_40;
-                    case LensType.LENS_50_DEGREE:
-                        return LensAngle.Angle_50;
-                    case LensType.LENS_60_DEGREE:
-                        return LensAngle.Angle_60;
-                    case LensType.LENS_90_DEGREE:
-                        return LensAngle.Angle_90;
+                    case LensType.TRK_LENS_20:
+                        return LensAngle.Degrees20;
+                    case LensType.TRK_LENS_40:
+                        return LensAngle.Degrees40;
+                    case LensType.TRK_LENS_50:
+                        return LensAngle.Degrees50;
+                    case LensType.TRK_LENS_60:
+                        return LensAngle.Degrees60;
+                    case LensType.TRK_LENS_90:
+                        return LensAngle.Degrees90;
                     default:
-                        return LensAngle.Angle_None;
+                        return LensAngle.NotSupported;
                 }
             }
             set
@@ -185,16 +185,16 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// Turns on the sensor image stream used during warm-up.
+        /// Turns on the diagnostics stream that reports the warm-up state.
         /// </summary>
         internal void TurnOnWarmupStream()
         {
-            commsObjectState.CoreVbf.ToggleStream(Commands.SENSOR_IMAGE, true);
+            commsObjectState.CoreVbf.ToggleStream(Commands.DIAGNOSTICS, true);
         }
 
         internal void TurnOffWarmupStream()
         {
-            commsObjectState.CoreVbf.ToggleStream(Commands.SENSOR_IMAGE, false);
+            commsObjectState.CoreVbf.ToggleStream(Commands.DIAGNOSTICS, false);
         }
 
         /// <summary>
@@ -208,15 +208,15 @@ namespace EVRONO
             int height = cos.Height;
             switch (cos.Lens)
             {
-                case LensType.LENS_20_DEGREE:
+                case LensType.TRK_LENS_20:
                     return Convert.ToInt32(((.288903548304638 * height) - 13.7123940571479) * 0.5);
-                case LensType.LENS_40_DEGREE:
+                case LensType.TRK_LENS_40:
                     return Convert.ToInt32(((.621520483630245 * height) - 32.3717471264623) * 0.5);
-                case LensType.LENS_50_DEGREE:
+                case LensType.TRK_LENS_50:
                     return Convert.ToInt32(((.800458785755749 * height) - 38.844499661278) * 0.5);
-                case LensType.LENS_60_DEGREE:
+                case LensType.TRK_LENS_60:
                     return Convert.ToInt32(((.979027823 * height) - 36.9109627) * 0.5);
-                case LensType.LENS_90_DEGREE:
+                case LensType.TRK_LENS_90:
                     return Convert.ToInt32(((1.956569 * height) - 95.413) * 0.5);
                 default:
                     return 300;

@@ -11,7 +11,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using UniversalModel;
-using EVRONO.Windows;
+using Resource = EVRONO.Windows.Resource;
 
 
 namespace EVRONO
@@ -131,8 +131,8 @@ namespace EVRONO
 
         public UnitOfMeasurement CurrentUnitsOfMeasurement
         {
-            // Throws if MainViewModel is not set when a binding reads this.
-            get { return this.MainViewModel.CurrentUnitsOfMeasurement; }
+            // Reads the application-wide setting held by MainViewModel.
+            get { return MainViewModel.CurrentUnitsOfMeasurement; }
         }
 
         public EditCounterSettingsViewModel SelectedCounter
@@ -313,13 +313,13 @@ namespace EVRONO
 
                switch (result)
                {
-                   case CommsTaskResult.Success:
+                   case CommsTaskResult.PASS:
                        return;
                }
 
                switch (result)
                {
-                   case CommsTaskResult.Failed:
+                   case CommsTaskResult.FAIL:
                        var evt = new GlobalErrorDialogEvent();
                        evt.Show = true;
                        evt.ErrorTitle = Resource.COUNTLINE_WRITE_FAIL_TITLE;
@@ -562,8 +562,8 @@ namespace EVRONO
 
         /// <summary>
         /// A line can be deleted only when more than one enabled count line remains and no counters
-        /// depend on it. If the line has a basic counter and that counter is the only one apart
-        /// from the system count-in-area counter, deleting is refused.
+        /// depend on it. If the line has a basic counter and that counter is the only register in
+        /// use, deleting is refused.
         /// </summary>
         private bool CanDeleteCountLine(CountlineViewModel countline)
         {
@@ -574,14 +574,14 @@ namespace EVRONO
             {
                 var basicCountsWithoutSystemCounter =
                     from c in algorithmLayerModel.DeviceModel.Counters.Counters
-                    where c.CounterType != AvailableCounterTypes.SystemCountInAreaCounter
+                    where c.CounterType != AvailableCounterTypes.DISABLED
                     select c;
 
                 if (basicCountsWithoutSystemCounter.Count() == 1)
                     return false;
                 // Counters that depend on the line's basic counter also count toward blocking the
                 // deletion.
-                totalDependants += algorithmLayerModel.DeviceModel.Counters.GetDependantCounters(counterModel, CountersModel.DepedancySearchType.Basic).Count;
+                totalDependants += algorithmLayerModel.DeviceModel.Counters.GetDependantCounters(counterModel, CountersModel.DepedancySearchType.C_TYPE_ONLY).Count;
             }
 
             // Find the number of countlines that are enabled

@@ -1,12 +1,10 @@
 using JaldeRix.Commands;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using HelpModel;
 using System.Windows.Controls;
 using System.Windows;
 using System.Windows.Threading;
 using VelriBex;
-using VelriBex.Helpers;
 using System.Security.Cryptography;
 using EVRONO.Windows;
 

@@ -569,7 +569,7 @@ namespace EVRONO
         {
             this.deviceModel.IPSettingModel.GetIPSettingsFromDeviceAsync((result) =>
             {
-                if (result == CommsTaskResult.Success)
+                if (result == CommsTaskResult.PASS)
                 {
                     // Mask is set before address because address validation reads SubnetMask; DHCP
                     // is set last so its setter sees the freshly loaded values.
@@ -866,7 +866,7 @@ namespace EVRONO
                 // Only Failed shows the error dialog, whose Retry resends the same values and
                 // whose Done closes everything; any other result counts as success and triggers a
                 // settings refresh.
-                if (result == CommsTaskResult.Failed)
+                if (result == CommsTaskResult.FAIL)
                 {
                     var eventPayload = new GlobalErrorDialogEvent();
                     eventPayload.Show = true;

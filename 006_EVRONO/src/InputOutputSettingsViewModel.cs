@@ -1,5 +1,4 @@
-using PritaraApiExtensions;
-using PritaraApiExtensions.ViewModels;
+using Pritara.ApiExtensions;
 using JaldeRix.Commands;
 using VelriBex;
 using PeopleCounterModel;
@@ -450,7 +449,7 @@ namespace EVRONO
                     CANIOViewModel cm = new CANIOViewModel(this)
                     {
                         Pullup = channel.EnablePullUp,
-                        Normally = channel.Polarity == CANIOChannelModel.CANIOPolarity.ActiveLow ? 0 : 1,
+                        Normally = channel.Polarity == CANIOChannelModel.CANIOPolarity.NORMALLY_OPEN ? 0 : 1,
                         ChannelID = channel.ChannelID,
                         IsCANIO = true,
                     };
@@ -466,7 +465,7 @@ namespace EVRONO
                         cm.Name = "CAN IO R" + (channel.ChannelID - 8);
                         cm.IsCANIORelay = true;
                     }
-                    if (cm.IsCANIORelay || channel.State == CANIOChannelModel.ChannelState.AsRelay)
+                    if (cm.IsCANIORelay || channel.State == CANIOChannelModel.ChannelState.OUTPUT)
                     {
                         // CAN IO relay settings use a zero-based RelayID, so channel N is matched
                         // against RelayID N - 1. For example, channel 9 (shown as "CAN IO R1")
@@ -496,15 +495,15 @@ namespace EVRONO
                     }
                     else
                     {
-                        cm.Normally = channel.Polarity == CANIOChannelModel.CANIOPolarity.ActiveLow ? 0 : 1;
+                        cm.Normally = channel.Polarity == CANIOChannelModel.CANIOPolarity.NORMALLY_OPEN ? 0 : 1;
                     }
 
-                    // Channel state maps to usage: Disabled → 0, None (input) → 1, AsRelay → 2.
-                    if (channel.State == CANIOChannelModel.ChannelState.Disabled)
+                    // Channel state maps to usage: DISABLE → 0, INPUT → 1, OUTPUT → 2.
+                    if (channel.State == CANIOChannelModel.ChannelState.DISABLE)
                     {
                         cm.Usage = 0;
                     }
-                    else if (channel.State == CANIOChannelModel.ChannelState.None)
+                    else if (channel.State == CANIOChannelModel.ChannelState.INPUT)
                     {
                         cm.Usage = 1;
                     }
@@ -547,7 +546,7 @@ namespace EVRONO
                     // Only channels used as relays get selections. These are the counters linked
                     // to their zero-based relay ID, plus a heartbeat when the relay has one
                     // enabled.
-                    if (channel.State == CANIOChannelModel.ChannelState.AsRelay)
+                    if (channel.State == CANIOChannelModel.ChannelState.OUTPUT)
                     {
 
                         foreach (RelayCounterModel relayCounter in relayModel.RelayCounters.Where(c => c.Enabled && c.OnRelay != null && c.OnRelay.RelayID == channel.ChannelID - 1 && c.OnRelay.OnCANIO))
@@ -579,7 +578,7 @@ namespace EVRONO
                 foreach (IndividualCounterModel counterModel in this.AlgorithmLayer.DeviceModel.Counters.Counters)
                 {
                     // Determine whether this counter is associated with any of the CAN IO implementation
-                    if (counterModel.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                    if (counterModel.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                     {
                         var counterInfo = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counterModel);
                         // Check if the counter is associated with the current input
@@ -644,8 +643,8 @@ namespace EVRONO
 
                 foreach (IndividualCounterModel counter in this.AlgorithmLayer.DeviceModel.Counters.Counters)
                 {
-                    // TimeSpan and Dwell counters are not offered as relay sources.
-                    if (counter.CounterType != AvailableCounterTypes.TimeSpan && counter.CounterType != AvailableCounterTypes.DwellCounter)
+                    // Disabled and corrupt counters are not offered as relay sources.
+                    if (counter.CounterType != AvailableCounterTypes.DISABLED && counter.CounterType != AvailableCounterTypes.CORRUPT)
                     {
                         canio.AvailableRegisterPool.Add(new AvailableRegister(canio) { Enabled = true, Name = counter.CounterName });
                     }
@@ -750,7 +749,7 @@ namespace EVRONO
                         foreach (IndividualCounterModel counter in this.AlgorithmLayer.DeviceModel.Counters.Counters)
                         {
                             // Determine whether this counter is associated with any of the CAN IO implementation
-                            if (counter.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                            if (counter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                             {
                                 var counterInfo = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counter);
                                 // Check if the counter is associated with the current input
@@ -772,7 +771,7 @@ namespace EVRONO
                         // The external counter is removed only when nothing depends on it,
                         // searched deeply. Otherwise the input is switched back to input use (1)
                         // once the user closes the dialog.
-                        List<IndividualCounterModel> dependants = this.AlgorithmLayer.DeviceModel.Counters.GetDependantCounters(externalCounter, CountersModel.DepedancySearchType.Deep);
+                        List<IndividualCounterModel> dependants = this.AlgorithmLayer.DeviceModel.Counters.GetDependantCounters(externalCounter, CountersModel.DepedancySearchType.ALL);
                         // Depending on number of dependants we need to take action
                         if (dependants.Count > 0)
                         {
@@ -1008,7 +1007,7 @@ namespace EVRONO
                         {
                             foreach(IndividualCounterModel counterRegister in AlgorithmLayer.DeviceModel.Counters.Counters)
                             {
-                                if (counterRegister.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                                if (counterRegister.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                                 {
                                     var info = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counterRegister);
                                     if (info.ExternalNumber == (channel.ChannelID - 1))
@@ -1026,11 +1025,11 @@ namespace EVRONO
                     {
                         // Inputs keep the polarity picked by the user. Outputs are always stored
                         // active-high, because their polarity lives in the relay settings.
-                        channel.Polarity = canIOViewModel.Normally == 0 ? CANIOChannelModel.CANIOPolarity.ActiveLow : CANIOChannelModel.CANIOPolarity.ActiveHigh;
+                        channel.Polarity = canIOViewModel.Normally == 0 ? CANIOChannelModel.CANIOPolarity.NORMALLY_OPEN : CANIOChannelModel.CANIOPolarity.NORMALLY_CLOSED;
                     }
                     else
                     {
-                        channel.Polarity = CANIOChannelModel.CANIOPolarity.ActiveHigh;
+                        channel.Polarity = CANIOChannelModel.CANIOPolarity.NORMALLY_CLOSED;
                     }
 
                     if (canIOViewModel.IsInput)
@@ -1070,11 +1069,11 @@ namespace EVRONO
 
                     // A channel that was an input (None) and is no longer one loses its external
                     // counter. This deletion happens before the new state is written.
-                    if (channel.State == CANIOChannelModel.ChannelState.None && canIOViewModel.Usage != 1)
+                    if (channel.State == CANIOChannelModel.ChannelState.INPUT && canIOViewModel.Usage != 1)
                     {
                         foreach(IndividualCounterModel counterRegister in AlgorithmLayer.DeviceModel.Counters.Counters)
                         {
-                            if (counterRegister.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                            if (counterRegister.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                             {
                                 var info = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counterRegister);
                                 if (info.ExternalNumber == (channel.ChannelID - 1))
@@ -1086,27 +1085,27 @@ namespace EVRONO
                         }
                     }
 
-                    // Usage 0 = disabled, 1 = input (State None), 2 = relay output (State
-                    // AsRelay). This matches the mapping used when the list is generated.
+                    // Usage 0 = disabled, 1 = input (State INPUT), 2 = relay output (State
+                    // OUTPUT). This matches the mapping used when the list is generated.
                     if (canIOViewModel.Usage == 0)
                     {
-                        channel.State = CANIOChannelModel.ChannelState.Disabled;
+                        channel.State = CANIOChannelModel.ChannelState.DISABLE;
                         // A disabled channel is reset to neutral defaults, so old pull-up, gate
                         // and polarity values are not left on the device.
                         channel.EnablePullUp = false;
                         channel.MaxPulseWidthGate = null;
                         channel.MinPulseWidthGate = null;
-                        channel.Polarity = CANIOChannelModel.CANIOPolarity.ActiveHigh;
+                        channel.Polarity = CANIOChannelModel.CANIOPolarity.NORMALLY_CLOSED;
 
 
                     }
                     else if (canIOViewModel.Usage == 1)
                     {
-                        channel.State = CANIOChannelModel.ChannelState.None;
+                        channel.State = CANIOChannelModel.ChannelState.INPUT;
                         bool nameFound = false;
                         foreach (IndividualCounterModel counterRegister in AlgorithmLayer.DeviceModel.Counters.Counters)
                         {
-                            if (counterRegister.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                            if (counterRegister.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                             {
                                 var info = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counterRegister);
                                 if (info.ExternalNumber == (channel.ChannelID - 1))
@@ -1130,7 +1129,7 @@ namespace EVRONO
                     }
                     else
                     {
-                        channel.State = CANIOChannelModel.ChannelState.AsRelay;
+                        channel.State = CANIOChannelModel.ChannelState.OUTPUT;
                         RelaySettingsModel rm = relayModel.RelaySettings.FirstOrDefault(c => c.RelayIndex.OnCANIO && c.RelayIndex.RelayID == channel.ChannelID - 1);
                         if (rm == null)
                         {
@@ -1378,7 +1377,7 @@ namespace EVRONO
                     {
                         foreach (IndividualCounterModel counterRegister in AlgorithmLayer.DeviceModel.Counters.Counters)
                         {
-                            if (counterRegister.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                            if (counterRegister.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                             {
                                 var info = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counterRegister);
                                 if (info.ExternalNumber == channelID)
@@ -1398,7 +1397,7 @@ namespace EVRONO
                         bool nameFound = false;
                         foreach (IndividualCounterModel counterRegister in AlgorithmLayer.DeviceModel.Counters.Counters)
                         {
-                            if (counterRegister.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                            if (counterRegister.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                             {
                                 var info = BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counterRegister);
                                 if (info.ExternalNumber == channelID)
@@ -1448,9 +1447,9 @@ namespace EVRONO
             // Otherwise those counters would lose their source.
             foreach(IndividualCounterModel counter in this.AlgorithmLayer.DeviceModel.Counters.Counters)
             {
-                if (counter.CounterType == AvailableCounterTypes.ExternalBasicCounter)
+                if (counter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                 {
-                    var list = this.AlgorithmLayer.DeviceModel.Counters.GetDependantCounters(counter, CountersModel.DepedancySearchType.Deep);
+                    var list = this.AlgorithmLayer.DeviceModel.Counters.GetDependantCounters(counter, CountersModel.DepedancySearchType.ALL);
                     if (list.Count > 0)
                     {
                         dependants = true;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using VelriBex;
 using UniversalModel;
-using JaldeRix.ViewModels;
 using PritaraTime;
 using JaldeRix.Commands;
 using System.Windows;
@@ -72,7 +71,7 @@ namespace EVRONO
 			{
 				// The DeviceID length limit depends on the master firmware: builds newer than the
 				// CAN/IO support build allow 159 characters, older ones allow 59.
-				if (this.masterBuildVersion.BuildRevisionGreaterThan(BuildVersionValidator.CANIOSupportMinBuildVersion))
+				if (BuildVersionValidator.BuildRevisionGreaterThan(this.masterBuildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion))
 				{
 					return 159;
 				}
@@ -354,7 +353,7 @@ namespace EVRONO
 			parentDialog = parent;
 			// Features are gated by the firmware revision. When this is false, UserString
 			// validation is skipped, so that field never blocks Save.
-			this.SupportsAllFeatures = this.masterBuildVersion.BuildRevisionGreaterThan(BuildVersionValidator.TimeZoneSupportMinBuildVersion);
+			this.SupportsAllFeatures = BuildVersionValidator.BuildRevisionGreaterThan(this.masterBuildVersion, BuildVersionValidator.TimeZoneSupportMinBuildVersion);
 
 			SaveCommand = new DelegateCommand(ExecuteSave, CanExecuteSave);
 			RetryButton = new DelegateCommand(ExecuteRetry, CanExecuteRetry);
@@ -661,11 +660,11 @@ namespace EVRONO
 					{
 						VelriBex.PritaraEventManager.GetInstance().FireEvent(new GlobalSaveCounterSettingsDialogEvent() { Show = false });
 
-						if (result == CommsTaskResult.Success)
+						if (result == CommsTaskResult.PASS)
 						{
 							VelriBex.PritaraEventManager.GetInstance().FireEvent(new CounterSettingsUpdateEvent());
 						}
-						else if (result == CommsTaskResult.Failure)
+						else if (result == CommsTaskResult.FAIL)
 						{
 							var error = new GlobalErrorDialogEvent
 							{
@@ -730,11 +729,11 @@ namespace EVRONO
 					GetDeviceDateTime();
 					VelriBex.PritaraEventManager.GetInstance().FireEvent(new GlobalSaveCounterSettingsDialogEvent() { Show = false });
 
-					if (result == CommsTaskResult.Success)
+					if (result == CommsTaskResult.PASS)
 					{
 						VelriBex.PritaraEventManager.GetInstance().FireEvent(new ModalDialogEvent { Show = true, Transparent = false });
 					}
-					else if (result == CommsTaskResult.Failure)
+					else if (result == CommsTaskResult.FAIL)
 					{
 						var error = new GlobalErrorDialogEvent
 						{
@@ -790,7 +789,7 @@ namespace EVRONO
                 (result) =>
                 {
                     CommunicationsSlow = false;
-                    if (result == CommsTaskResult.Success)
+                    if (result == CommsTaskResult.PASS)
                     {
                         getDeviceDateTimeFailures = 0;
                         // Device time is converted to local time and formatted with the general

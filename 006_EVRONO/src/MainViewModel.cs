@@ -8,7 +8,7 @@ using Pritara.ApiExtensions;
 using JaldeRix;
 using JaldeRix.Commands;
 using VelriBex;
-using EVRONO.Windows;
+using Resource = EVRONO.Windows.Resource;
 using PeopleCounterModel;
 using CommsModel;
 using UniversalModel;
@@ -329,7 +329,7 @@ namespace EVRONO
 
             var boardType = this.peopleCounterAlgorithmLayer.GroupModel.Master.Board;
 
-            if (this.mainWizardViewModel.CommsManagerInstance.GetConnectionType() == CommsConnectionPoint.ConnectionType.CommsLibTcp)
+            if (this.mainWizardViewModel.CommsManagerInstance.GetConnectionType() == CommsConnectionPoint.ConnectionType.IP)
             {
                 // The board name must match one of these strings exactly. Other boards, and any
                 // non-TCP connection, leave the IP settings hidden.
@@ -438,14 +438,13 @@ namespace EVRONO
                         RightButtonText = Resource.BUTTON_CONFIRM_NO,
                         LeftButtonIsDefault = true,
                         RightButtonIsCancel = true,
-                        Show = true,
                         RightButtonCommand = new DelegateCommand(o => PritaraEventManager.GetInstance().FireEvent(new GlobalButtonDialogEvent() { Show = false }), o => true),
                         LeftButtonCommand = new DelegateCommand(o =>
                         {
                             PritaraEventManager.GetInstance().FireEvent(new GlobalButtonDialogEvent() { Show = false });
                             // The match needs both the Tamper counter type and the shared register
                             // name. If no counter matches, nothing is removed or saved.
-                            var tamperRegister = this.groundplaneViewModel.AlgorithmLayerModel.DeviceModel.Counters.Counters.FirstOrDefault(t => t.CounterType == AvailableCounterTypes.Tamper && t.CounterName == tamperRegisterName);
+                            var tamperRegister = this.groundplaneViewModel.AlgorithmLayerModel.DeviceModel.Counters.Counters.FirstOrDefault(t => t.CounterType == AvailableCounterTypes.TAMPER && t.CounterName == tamperRegisterName);
                             if (tamperRegister != null)
                             {
                                 // The counter and its associated entities are removed before
@@ -504,7 +503,6 @@ namespace EVRONO
                             LeftButtonVisibility = Visibility.Collapsed,
                             RightButtonText = Resource.BUTTONTEXT_OK,
                             RightButtonIsDefault = true,
-                            Show = true,
                             Height = 30,
                             RightButtonCommand = new DelegateCommand((o) =>
                             {
@@ -531,7 +529,6 @@ namespace EVRONO
                             LeftButtonVisibility = Visibility.Collapsed,
                             RightButtonText = Resource.BUTTONTEXT_OK,
                             RightButtonIsDefault = true,
-                            Show = true,
                             Height = 30,
                             RightButtonCommand = new DelegateCommand((o) =>
                             {

@@ -6,7 +6,6 @@ using System.Windows;
 using CommsModel;
 using JaldeRix.Commands;
 using VelriBex;
-using VelriBex.Algorithm;
 using Microsoft.Win32;
 using EVRONO.Windows;
 using UniversalModel;
@@ -166,7 +165,7 @@ namespace EVRONO
 
         /// <summary>
         /// Begins network-layer validation. CommsManagerInstance must be set first, otherwise this
-        /// throws. The handler is called once the chosen algorithm layer reaches PerformingUnitFix.
+        /// throws. The handler is called once the chosen algorithm layer passes its last step, SET_DIAGNOSTICS_STREAMING.
         /// </summary>
         internal void StartNetworkValidation(Action<PeopleCounterAlgorithmLayer, NetworkLayerModel> validationCompleteHandler)
         {
@@ -191,10 +190,10 @@ namespace EVRONO
 
             this.networkLayerModel.ValidationStepPassed = (state) =>
             {
-                // Any passed step other than CountingNetworkFound simply advances validation.
+                // Any passed step other than CREATE_GROUPINGS simply advances validation.
                 // Finding a counting network means stopping here to choose or validate an
                 // algorithm layer.
-                if (state == NetworkLayerModel.ValidationState.CountingNetworkFound)
+                if (state == NetworkLayerModel.ValidationState.CREATE_GROUPINGS)
                 {
                     if (this.networkLayerModel.AllAlgorithms.Count > 1)
                     {
@@ -256,12 +255,12 @@ namespace EVRONO
             this.networkLayerModel.ValidationStepFailed = (state, result, errors) =>
             {
                 // A missing unit is not fatal, so validation just continues.
-                if (state == NetworkLayerModel.ValidationState.Error_UnitMissing)
+                if (state == NetworkLayerModel.ValidationState.CHECK_IDS)
                 {
                     this.networkLayerModel.ContinueValidateNetworkLayer();
 
                 }
-                else if (state == NetworkLayerModel.ValidationState.RelayMasterIdentificationNeeded)
+                else if (state == NetworkLayerModel.ValidationState.CHECK_RELAY_PRESENT)
                 {
                     this.relayWizardViewModel = new NewRelayWizardViewModel(this.commsManager, this.networkLayerModel);
                     this.NotifyPropertyChanged("RelayWizardViewModel");
@@ -276,7 +275,7 @@ namespace EVRONO
                         this.networkLayerModel.SetRelayMaster(master, nodes);
                     };
                 }
-                else if (state == NetworkLayerModel.ValidationState.Error_CommsFail)
+                else if (state == NetworkLayerModel.ValidationState.CHECK_ERROR_STATE)
                 {
                     // The fatal states below offer no retry. The only button left saves a
                     // diagnostic log.
@@ -290,7 +289,7 @@ namespace EVRONO
                     this.ErrorScreenViewModel.DoneButtonText = Resource.WIZARD_SAVE_DIAGNOSTIC_LOG;
                     this.ErrorScreenViewModel.DoneHandler = this.SaveDiagnosticLog;
                 }
-                else if (state == NetworkLayerModel.ValidationState.Error_VersionsOutOfSync)
+                else if (state == NetworkLayerModel.ValidationState.CHECK_BUILD_VERSIONS)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_UNABLE_TO_CONTINUE_TITLE;
@@ -302,7 +301,7 @@ namespace EVRONO
                     this.ErrorScreenViewModel.DoneButtonText = Resource.WIZARD_SAVE_DIAGNOSTIC_LOG;
                     this.ErrorScreenViewModel.DoneHandler = this.SaveDiagnosticLog;
                 }
-                else if (state == NetworkLayerModel.ValidationState.Error_LensNotSet)
+                else if (state == NetworkLayerModel.ValidationState.CHECK_LENS_TYPE)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_UNABLE_TO_CONTINUE_TITLE;
@@ -314,7 +313,7 @@ namespace EVRONO
                     this.ErrorScreenViewModel.DoneButtonText = Resource.WIZARD_SAVE_DIAGNOSTIC_LOG;
                     this.ErrorScreenViewModel.DoneHandler = this.SaveDiagnosticLog;
                 }
-                else if (state == NetworkLayerModel.ValidationState.Error_UnsupportedVersion)
+                else if (state == NetworkLayerModel.ValidationState.CHECK_PROTOCOL_VERSIONS)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_UNABLE_TO_CONTINUE_TITLE;
@@ -326,7 +325,7 @@ namespace EVRONO
                     this.ErrorScreenViewModel.DoneButtonText = Resource.WIZARD_SAVE_DIAGNOSTIC_LOG;
                     this.ErrorScreenViewModel.DoneHandler = this.SaveDiagnosticLog;
                 }
-                else if (state == NetworkLayerModel.ValidationState.CommsMissMatch)
+                else if (state == NetworkLayerModel.ValidationState.CREATE_GROUPINGS)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_UNABLE_TO_CONTINUE_TITLE;
@@ -339,13 +338,13 @@ namespace EVRONO
                     this.ErrorScreenViewModel.DoneHandler = this.SaveDiagnosticLog;
                 }
 
-                else if (state == NetworkLayerModel.ValidationState.ErrorOnGetDeviceType ||
-                    state == NetworkLayerModel.ValidationState.NoUnitsFound ||
-                    state == NetworkLayerModel.ValidationState.ErrorOnValidateUnits ||
-                    state == NetworkLayerModel.ValidationState.ErrorOnWaiting ||
-                    state == NetworkLayerModel.ValidationState.ErrorOnRequestingNetworkMap ||
-                    state == NetworkLayerModel.ValidationState.ErrorOnGettingBlockNumber ||
-                    state == NetworkLayerModel.ValidationState.Error_CouldNotPollUnit)
+                else if (state == NetworkLayerModel.ValidationState.GATHER_ERROR_STATE ||
+                    state == NetworkLayerModel.ValidationState.SET_IDS ||
+                    state == NetworkLayerModel.ValidationState.GATHER_BUILD_VERSIONS ||
+                    state == NetworkLayerModel.ValidationState.GATHER_PROTOCOL_VERSIONS ||
+                    state == NetworkLayerModel.ValidationState.GATHER_GROUPINGS_INFO ||
+                    state == NetworkLayerModel.ValidationState.GATHER_FLASH_TABLE ||
+                    state == NetworkLayerModel.ValidationState.SET_RELAY_MASTER)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_COMMS_ERROR_TITLE;
@@ -392,9 +391,9 @@ namespace EVRONO
                     PritaraEventManager.GetInstance().FireEvent(new ModalDialogEvent { Show = true });
                     this.ShowCollectingCounterSettings = true;
 
-                    // DoingNothing means no validation is in progress, so there is nothing to
+                    // END means validation has finished, so there is nothing to
                     // continue.
-                    if (this.networkLayerModel.CurrentValidationState != NetworkLayerModel.ValidationState.DoingNothing)
+                    if (this.networkLayerModel.CurrentValidationState != NetworkLayerModel.ValidationState.END)
                     {
                         this.networkLayerModel.ContinueValidateNetworkLayer();
                     }
@@ -411,7 +410,7 @@ namespace EVRONO
                 PritaraEventManager.GetInstance().FireEvent(new ModalDialogEvent { Show = true });
                 this.ShowCollectingCounterSettings = true;
 
-                if (this.networkLayerModel.CurrentValidationState != NetworkLayerModel.ValidationState.DoingNothing)
+                if (this.networkLayerModel.CurrentValidationState != NetworkLayerModel.ValidationState.END)
                 {
                     this.networkLayerModel.ContinueValidateNetworkLayer();
                 }
@@ -435,9 +434,9 @@ namespace EVRONO
             this.peopleCounterAlgorithmLayer = alg;
             alg.ValidationStepPassed = (state) =>
             {
-                // PerformingUnitFix is the terminal success step: the collecting screen is hidden,
+                // SET_DIAGNOSTICS_STREAMING is the terminal success step: the collecting screen is hidden,
                 // the unit check timer starts, and the completion handler is called.
-                if (state == PeopleCounterAlgorithmLayer.ValidationState.PerformingUnitFix)
+                if (state == PeopleCounterAlgorithmLayer.ValidationState.SET_DIAGNOSTICS_STREAMING)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.commsManager.StartUnitCheckTimer();
@@ -456,7 +455,7 @@ namespace EVRONO
             {
                 // A new network has no unit positions yet. The configuration wizard collects them,
                 // and they are handed back to the layer through SetUnitPositions.
-                if (state == PeopleCounterAlgorithmLayer.ValidationState.WaitingOnUnitPositions)
+                if (state == PeopleCounterAlgorithmLayer.ValidationState.VALIDATE_POSITION)
                 {
                     this.ShowCollectingCounterSettings = false;
                     newNetworkDetectedViewModel.ShowNewNetworkDetectedView = true;
@@ -478,7 +477,7 @@ namespace EVRONO
                         };
                     };
                 }
-                else if (state == PeopleCounterAlgorithmLayer.ValidationState.WaitingForConfirmationOfDifferentLocations)
+                else if (state == PeopleCounterAlgorithmLayer.ValidationState.VALIDATE_NODE_LIST)
                 {
                     // A non-modal two-button dialog. OK accepts the new node list through
                     // SetNodeList, while Cancel, which is also the default button, calls
@@ -517,7 +516,7 @@ namespace EVRONO
                     PritaraEventManager.GetInstance().FireEvent(warningFigure);
                 }
 
-                else if (state == PeopleCounterAlgorithmLayer.ValidationState.ErrorVersionMismatch)
+                else if (state == PeopleCounterAlgorithmLayer.ValidationState.CHECK_BUILD_VERSIONS)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_UNABLE_TO_CONTINUE_TITLE;
@@ -529,11 +528,11 @@ namespace EVRONO
                     this.ErrorScreenViewModel.DoneButtonText = Resource.WIZARD_SAVE_DIAGNOSTIC_LOG;
                     this.ErrorScreenViewModel.DoneHandler = this.SaveDiagnosticLog;
                 }
-                else if (state == PeopleCounterAlgorithmLayer.ValidationState.ErrorRebootFailed ||
-                         state == PeopleCounterAlgorithmLayer.ValidationState.ErrorChangingNodeLocations ||
-                         state == PeopleCounterAlgorithmLayer.ValidationState.ErrorOnCheckingNodePositions ||
-                         state == PeopleCounterAlgorithmLayer.ValidationState.ErrorOnRequestingSettings ||
-                         state == PeopleCounterAlgorithmLayer.ValidationState.ErrorOnSettingDefaultSettings)
+                else if (state == PeopleCounterAlgorithmLayer.ValidationState.SET_COUNTER_STATUS || state == PeopleCounterAlgorithmLayer.ValidationState.RESET_DEVICE_LOGS ||
+                         state == PeopleCounterAlgorithmLayer.ValidationState.SAVE_NODE_LIST ||
+                         state == PeopleCounterAlgorithmLayer.ValidationState.CONFIGURE_POSITION ||
+                         state == PeopleCounterAlgorithmLayer.ValidationState.GET_WORLD_INFO || state == PeopleCounterAlgorithmLayer.ValidationState.SET_DIAGNOSTICS_STREAMING ||
+                         state == PeopleCounterAlgorithmLayer.ValidationState.SAVE_VIDEO_IDS)
                 {
                     this.ShowCollectingCounterSettings = false;
                     this.ErrorScreenViewModel.ErrorTitle = Resource.WIZARD_ERROR_COMMS_ERROR_TITLE;
@@ -575,7 +574,7 @@ namespace EVRONO
                     PritaraEventManager.GetInstance().FireEvent(new ModalDialogEvent { Show = true });
                     this.ShowCollectingCounterSettings = true;
 
-                    if (alg.CurrentValidationState != PeopleCounterAlgorithmLayer.ValidationState.DoingNothing)
+                    if (alg.CurrentValidationState != PeopleCounterAlgorithmLayer.ValidationState.END)
                     {
                         alg.ContinueValidateAlgorithmLayer();
                     }
@@ -592,7 +591,7 @@ namespace EVRONO
                 PritaraEventManager.GetInstance().FireEvent(new ModalDialogEvent { Show = true });
                 this.ShowCollectingCounterSettings = true;
 
-                if (alg.CurrentValidationState != PeopleCounterAlgorithmLayer.ValidationState.DoingNothing)
+                if (alg.CurrentValidationState != PeopleCounterAlgorithmLayer.ValidationState.END)
                 {
                     alg.ContinueValidateAlgorithmLayer();
                 }
@@ -677,10 +676,10 @@ namespace EVRONO
 
         private Boolean IsValidating()
         {
-            // Only two states count as not validating: the network layer has found a counting
-            // network and the chosen algorithm layer has reached PerformingUnitFix. Every other
+            // Only two states count as not validating: the network layer has ended, having found a counting
+            // network and the chosen algorithm layer has reached END. Every other
             // combination, including a null network layer, reports true.
-            if (this.networkLayerModel != null && NetworkLayerModel.ValidationState.CountingNetworkFound == this.networkLayerModel.CurrentValidationState)
+            if (this.networkLayerModel != null && NetworkLayerModel.ValidationState.END == this.networkLayerModel.CurrentValidationState)
             {
                 // A counting network was found but no algorithm layer has been chosen yet, so
                 // validation is still in progress.
@@ -688,7 +687,7 @@ namespace EVRONO
                 {
                     return true;
                 }
-                else if (PeopleCounterAlgorithmLayer.ValidationState.PerformingUnitFix == this.peopleCounterAlgorithmLayer.CurrentValidationState)
+                else if (PeopleCounterAlgorithmLayer.ValidationState.END == this.peopleCounterAlgorithmLayer.CurrentValidationState)
                 {
                     return false;
                 }

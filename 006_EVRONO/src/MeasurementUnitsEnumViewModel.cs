@@ -2,6 +2,7 @@ namespace EVRONO
 {
     using System.Xml.Serialization;
     using DetectorModel;
+    using VelriBex;
 
     /// <summary>
     /// Class to manage data entered about the unit by the user.

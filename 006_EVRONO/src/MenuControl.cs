@@ -354,14 +354,14 @@ namespace EVRONO
             // box. The ticks are set only in UnitsOfMeasurementChangedHandler, not here.
             ShowMenuOptions = false;
             // Use the MainViewmodel rather than the Settings.  This updates the active model, and sets this value in settings.
-            MainViewModel.CurrentUnitsOfMeasurement = UnitOfMeasurement.Imperial;
+            MainViewModel.CurrentUnitsOfMeasurement = UnitOfMeasurement.YARD;
         }
 
         private void Metric_Click(object sender, RoutedEventArgs e)
         {
             ShowMenuOptions = false;
             // Use the MainViewmodel rather than the Settings.  This updates the active model, and sets this value in settings.
-            MainViewModel.CurrentUnitsOfMeasurement = UnitOfMeasurement.Metric;
+            MainViewModel.CurrentUnitsOfMeasurement = UnitOfMeasurement.METRE;
         }
 
         /// <summary>
@@ -549,7 +549,7 @@ namespace EVRONO
         {
             if (metric != null)
             {
-                if (MainViewModel.CurrentUnitsOfMeasurement == UnitOfMeasurement.Metric)
+                if (MainViewModel.CurrentUnitsOfMeasurement == UnitOfMeasurement.METRE)
                 {
                     metric.TickVisibility = System.Windows.Visibility.Visible;
                     imperial.TickVisibility = System.Windows.Visibility.Collapsed;

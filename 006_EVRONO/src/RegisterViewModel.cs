@@ -1,6 +1,7 @@
 using System.Windows.Input;
 using System.Windows.Media;
 using JaldeRix.Commands;
+using VelriBex;
 namespace EVRONO
 {
     /// <summary>

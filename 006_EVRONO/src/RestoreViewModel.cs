@@ -106,7 +106,7 @@ namespace EVRONO
         {
             get
             {
-                return commsManager != null && commsManager.GetConnectionType() == CommsConnectionPoint.ConnectionType.Serial;
+                return commsManager != null && commsManager.GetConnectionType() == CommsConnectionPoint.ConnectionType.SERIAL;
             }
         }
 
@@ -347,7 +347,7 @@ namespace EVRONO
 
                 // Starts as a format failure, so a parse that throws leaves this value and the
                 // corrupt-file message is shown.
-                var parseResult = new PeopleCounterRestoreModel.ParseRestoreInfo() { Result = PeopleCounterRestoreModel.ParseRestoreResult.FileFormat };
+                var parseResult = new PeopleCounterRestoreModel.ParseRestoreInfo() { Result = PeopleCounterRestoreModel.ParseRestoreResult.FAIL };
 
                 List<CommsObjectState> fileSettings = new List<CommsObjectState>();
 
@@ -362,7 +362,7 @@ namespace EVRONO
                     }
                 }
 
-                if (parseResult.Result == PeopleCounterRestoreModel.ParseRestoreResult.Success)
+                if (parseResult.Result == PeopleCounterRestoreModel.ParseRestoreResult.PASS)
                 {
                     // Item1 false means the file does not match the connected network. Item2 holds
                     // the detail appended to the message.
@@ -771,7 +771,7 @@ namespace EVRONO
                 )
             };
             
-            if (result == CommsTaskResult.Success)
+            if (result == CommsTaskResult.PASS)
             {
                 hasRestoredUnit = true;
                 

@@ -214,24 +214,24 @@ namespace EVRONO
                 foreach(IndividualCounterModel individualCounterModel in this.AlgorithmLayer.DeviceModel.Counters.Counters)
                 {
                     // don't add any disabled counter lines.
-                    if(individualCounterModel.CounterType != AvailableCounterTypes.Disabled)
+                    if(individualCounterModel.CounterType != AvailableCounterTypes.DISABLED)
                     {
                         IndividualCountLineModel countLine = null;
-                        if (individualCounterModel.CounterType == AvailableCounterTypes.Basic)
+                        if (individualCounterModel.CounterType == AvailableCounterTypes.BASIC_LINE)
                         {
                             // A basic counter's line is found from the first operand of type
-                            // PPLCNT in its first script stack; a counter with no stack or no such
+                            // L in its first script stack; a counter with no stack or no such
                             // operand throws here, and First throws if no count line has that
                             // index.
-                            lineIndex = individualCounterModel.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.PPLCNT)[0].OperandIndex;
+                            lineIndex = individualCounterModel.CounterScript.GetAllStacks()[0].GetOperandsByType(CounterScriptOperand.OP.L)[0].OperandIndex;
                             countLine = this.AlgorithmLayer.DeviceModel.CountLines.CountLines.First(line => line.Index == lineIndex);
                         }
                         RegisterModel registerModel = new RegisterModel(individualCounterModel, countLine, this.AlgorithmLayer.GroupModel.Master.BuildVersion);
                             
                         RegisterViewModel regModel = new RegisterViewModel(registerModel);
-                        // Advanced and tamper registers show no edit button; only basic and other
+                        // Custom and tamper registers show no edit button; only basic and other
                         // editable types can be opened for editing.
-                        regModel.ShowEdit = !(registerModel.CounterType == AvailableCounterTypes.Advanced || registerModel.CounterType == AvailableCounterTypes.Tamper);
+                        regModel.ShowEdit = !(registerModel.CounterType == AvailableCounterTypes.CUSTOM || registerModel.CounterType == AvailableCounterTypes.TAMPER);
                         regModel.DeleteButton = new DelegateCommand(this.DeleteRegister, this.CanDeleteRegister);
                         regModel.EditButton = new DelegateCommand(this.EditRegister, this.CanEditRegister);
                         this.Registers.Add(regModel);
@@ -259,7 +259,7 @@ namespace EVRONO
                 bool tamperAvailable = false;
                 if (BuildVersionValidator.BuildRevisionGreaterThan(this.AlgorithmLayer.GroupModel.Master.BuildVersion, BuildVersionValidator.MinTamperDetectBuildVersion))
                 {
-                    enableTamper = this.Registers.Any(r => r.Model.CounterType == AvailableCounterTypes.Tamper);
+                    enableTamper = this.Registers.Any(r => r.Model.CounterType == AvailableCounterTypes.TAMPER);
                     // The tamper option stays available unless all 32 registers are in use, in
                     // which case it is available only if a tamper register already holds one of
                     // them.
@@ -298,12 +298,12 @@ namespace EVRONO
         /// <returns>true if there is a dependency issue</returns>
         public bool AreThereDependenciesOnTheTamperRegister()
         {
-            RegisterViewModel regModel = this.Registers.FirstOrDefault(r => r.Model.CounterType == AvailableCounterTypes.Tamper);
+            RegisterViewModel regModel = this.Registers.FirstOrDefault(r => r.Model.CounterType == AvailableCounterTypes.TAMPER);
             if (regModel != null)
             {
                 // Returns true and shows the dependent counter names when any counter on the
                 // counter layer relies on the tamper register.
-                List<IndividualCounterModel> dependencies = this.algorithmLayer.DeviceModel.Counters.GetDependantCounters(regModel.Model.CounterModel, CountersModel.DepedancySearchType.CounterLayer);
+                List<IndividualCounterModel> dependencies = this.algorithmLayer.DeviceModel.Counters.GetDependantCounters(regModel.Model.CounterModel, CountersModel.DepedancySearchType.C_TYPE_ONLY);
                 if (dependencies.Count > 0)
                 {
                     this.ShowDependenciesError(dependencies);
@@ -370,7 +370,7 @@ namespace EVRONO
             {
                 PritaraEventManager.GetInstance().FireEvent(new GlobalSaveCounterSettingsDialogEvent { Show = false });
 
-                if (result == CommsModel.CommsTaskResult.Success)
+                if (result == CommsModel.CommsTaskResult.PASS)
                 {
                     PritaraEventManager.GetInstance().FireEvent(new CounterSettingsUpdateEvent());
 
@@ -388,7 +388,7 @@ namespace EVRONO
                     if (resetSystemCounts)
                         this.countValesModel.ResetSystemCounts(this.resetSystemCountCallback);
                 }
-                else if (result == CommsModel.CommsTaskResult.Fail)
+                else if (result == CommsModel.CommsTaskResult.FAIL)
                 {
                     GlobalErrorDialogEvent errEvt = new GlobalErrorDialogEvent
                     {
@@ -426,7 +426,7 @@ namespace EVRONO
             RegisterViewModel regModel = obj as RegisterViewModel;
             if (regModel != null)
             {
-                List<IndividualCounterModel> dependencies = this.algorithmLayer.DeviceModel.Counters.GetDependantCounters(regModel.Model.CounterModel, CountersModel.DepedancySearchType.CounterLayer);
+                List<IndividualCounterModel> dependencies = this.algorithmLayer.DeviceModel.Counters.GetDependantCounters(regModel.Model.CounterModel, CountersModel.DepedancySearchType.C_TYPE_ONLY);
                 if (dependencies.Count > 0)
                 {
                     this.ShowDependenciesError(dependencies);
@@ -461,7 +461,7 @@ namespace EVRONO
                         // Only a basic register whose line no other counter still uses offers to
                         // delete the line; that dialog then does the save itself, so the save
                         // below is skipped.
-                        if(type == AvailableCounterTypes.Basic && 
+                        if(type == AvailableCounterTypes.BASIC_LINE && 
                             this.algorithmLayer.DeviceModel.Counters.GetDependantCounters(iclm).Count == 0)
                         {
                             this.QueryUserDeleteCountLineForBasicRegister(iclm);
@@ -486,11 +486,11 @@ namespace EVRONO
                 if (this.Registers.Count > 1)
                 {
                     // Called from CanExecute, so it also updates which delete buttons are shown:
-                    // with more than one register every non-advanced one can be deleted, and a
+                    // with more than one register every non-custom one can be deleted, and a
                     // single remaining register cannot.
                     foreach (RegisterViewModel regModel in this.Registers.Where(r => r.ShowDelete == false))
                     {
-                        if(regModel.Model.CounterType != AvailableCounterTypes.Advanced)
+                        if(regModel.Model.CounterType != AvailableCounterTypes.CUSTOM)
                         {
                             regModel.ShowDelete = true;
                         }
@@ -652,7 +652,7 @@ namespace EVRONO
         {
             RegisterViewModel regModel = obj as RegisterViewModel;
 
-            if(regModel.Model.CounterType == AvailableCounterTypes.Basic)
+            if(regModel.Model.CounterType == AvailableCounterTypes.BASIC_LINE)
             {
                 this.EditBasicRegisterHandler((regModel as RegisterViewModel).Model.CountLineModel);
             }
@@ -739,9 +739,9 @@ namespace EVRONO
                     {
                         foreach (IndividualCounterModel counter in this.AlgorithmLayer.DeviceModel.Counters.Counters)
                         {
-                            // While any STGAccumulator counter exists, no new register can be
+                            // While any custom counter exists, no new register can be
                             // added even if free counters remain.
-                            if (counter.CounterType == AvailableCounterTypes.STGAccumulator)
+                            if (counter.CounterType == AvailableCounterTypes.CUSTOM)
                             {
                                 return false;
                             }

@@ -41,11 +41,11 @@ namespace EVRONO
 
                 if (streaming == true)
                 {
-                    cos.CoreVbf.ToggleStream(Commands.SendTargets, true);
+                    cos.CoreVbf.ToggleStream(Commands.RETRACKER_TGT, true);
                 }
                 else
                 {
-                    cos.CoreVbf.ToggleStream(Commands.SendTargets, false);
+                    cos.CoreVbf.ToggleStream(Commands.RETRACKER_TGT, false);
                     // Clears the targets when streaming stops, so stale targets are not left on
                     // screen.
                     Targets.Clear();

@@ -338,7 +338,7 @@ namespace EVRONO
         private void LoadGlobalCountMode()
         {
             // Defaults apply when there is no model, and for any stored mode not matched below.
-            // DEFERRED_ANTIDITHERING is one such mode, so it loads as deferred with both
+            // DEFERRED is one such mode, so it loads as deferred with both
             // checkboxes cleared.
             this.selectedCountMode = CountModeEnum.DEFERRED;
             this.antiDither = false;
@@ -351,11 +351,11 @@ namespace EVRONO
                 // the deferred mode.
                 switch (this.algModel.DeviceModel.AdvancedTuningSettingsModel.GlobalCountMode)
                 {
-                    case CountMode.DEFERRED_COUNT_UTURNS:
+                    case CountMode.DEFERRED_COUNT_U_TURNS:
                         this.countUTurns = true;
                         break;
 
-                    case CountMode.IMMEDIATE_ANTIDITHERING:
+                    case CountMode.IMMEDIATE_ANTI_DITHER:
                         this.antiDither = true;
                         this.selectedCountMode = CountModeEnum.IMMEDIATE;
                         break;
@@ -376,16 +376,16 @@ namespace EVRONO
         /// </summary>
         private void SaveGlobalCountMode()
         {
-            // This reverses the loading step. Deferred plus U-turns gives DEFERRED_COUNT_UTURNS,
-            // and deferred alone gives DEFERRED_ANTIDITHERING, whatever AntiDither holds. The
+            // This reverses the loading step. Deferred plus U-turns gives DEFERRED_COUNT_U_TURNS,
+            // and deferred alone gives DEFERRED, whatever AntiDither holds. The
             // CountUTurns value is likewise ignored for immediate mode.
             if (this.selectedCountMode == CountModeEnum.DEFERRED)
             {
-                this.algModel.DeviceModel.AdvancedTuningSettingsModel.GlobalCountMode = this.countUTurns ? CountMode.DEFERRED_COUNT_UTURNS : CountMode.DEFERRED_ANTIDITHERING;
+                this.algModel.DeviceModel.AdvancedTuningSettingsModel.GlobalCountMode = this.countUTurns ? CountMode.DEFERRED_COUNT_U_TURNS : CountMode.DEFERRED;
             }
             else if (this.SelectedCountMode == CountModeEnum.IMMEDIATE)
             {
-                this.algModel.DeviceModel.AdvancedTuningSettingsModel.GlobalCountMode = this.antiDither ? CountMode.IMMEDIATE_ANTIDITHERING : CountMode.IMMEDIATE;
+                this.algModel.DeviceModel.AdvancedTuningSettingsModel.GlobalCountMode = this.antiDither ? CountMode.IMMEDIATE_ANTI_DITHER : CountMode.IMMEDIATE;
             }
 
             // This writes even when the mode value is unchanged, for example when the checkbox for
@@ -413,7 +413,7 @@ namespace EVRONO
                         // showing.
                         PritaraEventManager.GetInstance().FireEvent<GlobalSaveCounterSettingsDialogEvent>(new GlobalSaveCounterSettingsDialogEvent { Show = false });
 
-                        if (result == CommsTaskResult.Success)
+                        if (result == CommsTaskResult.PASS)
                         {
                             // Passing null refreshes every binding, so the panel shows what the
                             // model now holds after the write.
@@ -423,7 +423,7 @@ namespace EVRONO
 
                         // Only Fail raises the retry or dismiss prompt. Retry runs the same full
                         // write again, and Done just hides the prompt.
-                        if (result == CommsTaskResult.Fail)
+                        if (result == CommsTaskResult.FAIL)
                         {
                             GlobalErrorDialogEvent ge = new GlobalErrorDialogEvent();
                             ge.Show = true;

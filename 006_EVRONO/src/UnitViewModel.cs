@@ -76,11 +76,11 @@ namespace EVRONO
 				// angle and no error.
 				switch (this.cos.Lens)
 				{					
-					case LensType.Lens20Degree: degrees = "20"; break;
-					case LensType.Lens40Degree: degrees = "40"; break;
-					case LensType.Lens50Degree: degrees = "50"; break;
-					case LensType.Lens60Degree: degrees = "60"; break;
-					case LensType.Lens90Degree: degrees = "90"; break;
+					case LensType.TRK_LENS_20: degrees = "20"; break;
+					case LensType.TRK_LENS_40: degrees = "40"; break;
+					case LensType.TRK_LENS_50: degrees = "50"; break;
+					case LensType.TRK_LENS_60: degrees = "60"; break;
+					case LensType.TRK_LENS_90: degrees = "90"; break;
 				}
 
 				return degrees;

@@ -241,7 +241,7 @@ namespace EVRONO
 			{
 				// A new frame shows that the unit is streaming again, so both the recording and
 				// the error flags are cleared.
-				if (status == VideoModel.LiveVideoStatus.NewFrame && frame.Frame != null)
+				if (status == VideoModel.LiveVideoStatus.FrameOK && frame.Frame != null)
 				{
 					VideoImage = frame.Frame.GetBitmap();
 

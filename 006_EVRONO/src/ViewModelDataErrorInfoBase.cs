@@ -2,6 +2,7 @@ namespace EVRONO
 {
     using System.Collections.Generic;
     using System.ComponentModel;
+    using VelriBex;
 
     /// <summary>
     /// Base viewmodels DataErrorInfo

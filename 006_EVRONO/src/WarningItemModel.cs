@@ -1,5 +1,4 @@
 using System;
-using Pritara.PeopleCounters;
 
 namespace EVRONO
 {

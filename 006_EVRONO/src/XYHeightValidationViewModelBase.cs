@@ -4,7 +4,7 @@ using System.Windows.Data;
 using CommsModel;
 using DorlaTia.BlackfinCore;
 using JaldeRix;
-using EVRONO.Windows;
+using Resource = EVRONO.Windows.Resource;
 using EVRONO.Windows.Converters;
 
 namespace EVRONO
@@ -32,7 +32,7 @@ namespace EVRONO
         /// <summary>
         /// Represents the lens type for counter settings.
         /// </summary>
-        private LensType lens = LensType.Lens60DegreeBlackfinLens;
+        private LensType lens = LensType.TRK_LENS_60;
 
         /// <summary>
         /// Validation state of the X Position.
@@ -481,31 +481,31 @@ namespace EVRONO
 
             switch (lens)
             {
-                case LensType.Lens60DegreeBlackfinLens:
+                case LensType.TRK_LENS_60:
                     heightValidationRanges.HeightMinWarningBoundary = 250;
                     heightValidationRanges.HeightMaxWarningBoundary = 450;
                     heightValidationRanges.HeightMinErrorBoundary = 220;
                     heightValidationRanges.HeightMaxErrorBoundary = 480;
                     break;
-                case LensType.Lens50Degree:
+                case LensType.TRK_LENS_50:
                     heightValidationRanges.HeightMinWarningBoundary = 320;
                     heightValidationRanges.HeightMaxWarningBoundary = 550;
                     heightValidationRanges.HeightMinErrorBoundary = 280;
                     heightValidationRanges.HeightMaxErrorBoundary = 590;
                     break;
-                case LensType.Lens40DegreeBlackfinLens:
+                case LensType.TRK_LENS_40:
                     heightValidationRanges.HeightMinWarningBoundary = 400;
                     heightValidationRanges.HeightMaxWarningBoundary = 700;
                     heightValidationRanges.HeightMinErrorBoundary = 350;
                     heightValidationRanges.HeightMaxErrorBoundary = 750;
                     break;
-                case LensType.Lens20DegreeBlackfinLens:
+                case LensType.TRK_LENS_20:
                     heightValidationRanges.HeightMinWarningBoundary = 800;
                     heightValidationRanges.HeightMaxWarningBoundary = 1450;
                     heightValidationRanges.HeightMinErrorBoundary = 700;
                     heightValidationRanges.HeightMaxErrorBoundary = 1550;
                     break;
-                case LensType.Lens90DegreeBlackfinLens:
+                case LensType.TRK_LENS_90:
                     heightValidationRanges.HeightMinWarningBoundary = 250;
                     heightValidationRanges.HeightMaxWarningBoundary = 450;
                     heightValidationRanges.HeightMinErrorBoundary = 225;
@@ -526,7 +526,7 @@ namespace EVRONO
         {
             string overRangeLimit = string.Empty;
 
-            if (MainViewModel.CurrentUnitsOfMeasurement == UnitOfMeasurement.Inches)
+            if (MainViewModel.CurrentUnitsOfMeasurement == UnitOfMeasurement.YARD)
             {
                 // The -10000..10000 cm range shown in inches: 10000 / 2.54 floored gives 3937, so
                 // the text reads "-3937 to 3937".

@@ -1,5 +1,7 @@
+using System.Collections;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
 using System.Xml.Linq;
 using EVRONO.Windows;
 using Xunit;
@@ -7,24 +9,32 @@ using Xunit;
 namespace EVRONO.Tests
 {
 	/// <summary>
-	/// The program's string table, read through its designer class (built into this assembly with the resx,
-	/// as EVRONO itself can't load under Mono).
+	/// The program's string table as EVRONO embeds it, against the keys its designer class reads (the designer's
+	/// ResourceManager can't run under Mono, which lacks the WPF assembly of EVRONO's ThemeInfo attribute).
 	/// </summary>
 	public class ResourceTests
 	{
 		[Fact]
 		public void EveryStringIsPresentAndHelpTopicsLoadAsHelpDocuments()
 		{
-			PropertyInfo[] strings = typeof(Resource).GetProperties(BindingFlags.Public | BindingFlags.Static)
-				.Where(p => p.PropertyType == typeof(string)).ToArray();
-			Assert.Equal(362, strings.Length);
-			Assert.Empty(strings.Where(p => p.GetValue(null) == null).Select(p => p.Name));
+			string[] keys = typeof(Resource).GetProperties(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static)
+				.Where(p => p.PropertyType == typeof(string)).Select(p => p.Name).ToArray();
+			Assert.Equal(362, keys.Length);
+			Hashtable table = new Hashtable();
+			using (ResourceReader reader = new ResourceReader(typeof(Resource).Assembly.GetManifestResourceStream("EVRONO.Windows.Resource.resources")))
+			{
+				foreach (DictionaryEntry entry in reader)
+				{
+					table[entry.Key] = entry.Value;
+				}
+			}
+
+			Assert.Empty(keys.Where(k => !(table[k] is string)));
 
 			// The six topics ResourceHelpTopicManager serves, checked the way HelpModel reads them.
-			foreach (string topic in new[] { Resource.help_tuningsettings, Resource.help_registertypes, Resource.help_countmodes,
-				Resource.help_canio, Resource.help_backuprestore, Resource.help_bluetooth })
+			foreach (string topic in new[] { "help_tuningsettings", "help_registertypes", "help_countmodes", "help_canio", "help_backuprestore", "help_bluetooth" })
 			{
-				XElement document = XDocument.Parse(topic).Element("helpdocument");
+				XElement document = XDocument.Parse((string)table[topic]).Element("helpdocument");
 				XElement header = document.Element("header");
 				Assert.NotEmpty(header.Element("keywords").Value);
 				Assert.NotEmpty(header.Element("category").Value);

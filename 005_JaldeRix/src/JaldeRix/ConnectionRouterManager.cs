@@ -74,8 +74,8 @@ namespace JaldeRix
                 {
                     Disconnect();
                 }
-                // Dropping the cached server list makes any later FindCountingNetwork throw until
-                // a details fetch fills it again.
+                // Dropping the cached server list makes any later FindCountingNetwork find nothing
+                // until a details fetch fills it again.
                 CounterServers = null;
             }
         }
@@ -115,8 +115,11 @@ namespace JaldeRix
         /// <returns>Found counting network or null</returns>
         public ConnectionRouterCountingNetwork FindCountingNetwork(string serialNumber)
         {
-            // Throws NullReferenceException if no details fetch has completed since construction
-            // or Shutdown, because CounterServers is then null.
+            // Finds nothing if no details fetch has completed since construction or Shutdown.
+            if (CounterServers == null)
+            {
+                return null;
+            }
             foreach (ConnectionRouterCounterServer counterServer in CounterServers)
             {
                 foreach (ConnectionRouterCountingNetwork network in counterServer.CountingNetworks)

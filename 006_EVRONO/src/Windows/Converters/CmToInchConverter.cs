@@ -32,7 +32,7 @@ namespace EVRONO.Windows.Converters
                 // integer
                 if (value != null)
                 {
-                    if (uom == UnitOfMeasurement.Centimeters)
+                    if (uom == UnitOfMeasurement.METRE)
                     {
                         int result = Convert.ToInt32(value, CultureInfo.InvariantCulture);
 
@@ -107,7 +107,7 @@ namespace EVRONO.Windows.Converters
                 // integer
                 if (value != null)
                 {
-                    if (uom == UnitOfMeasurement.Centimeters)
+                    if (uom == UnitOfMeasurement.METRE)
                     {
                         return Convert.ToInt32(value, CultureInfo.InvariantCulture);
                     }

@@ -1,0 +1,11 @@
+namespace DetectorModel
+{
+    /// <summary>
+    /// The system of units the user enters and reads lengths in.
+    /// </summary>
+    public enum MeasurementUnit
+    {
+        Metric,
+        Imperial
+    }
+}
