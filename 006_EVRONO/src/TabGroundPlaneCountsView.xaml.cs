@@ -67,6 +67,13 @@ namespace EVRONO
                 (this.AddLine as DelegateCommand).RaiseCanExecuteChanged();
             });
 
+            // A restore that ends asks for the system counts to be reset; its handler runs when
+            // the unit has answered.
+            PritaraEventManager.GetInstance().HandleEvent<ResetSystemCountsEvent>((ResetSystemCountsEvent payload) =>
+            {
+                this.countValesModel.ResetSystemCounts(payload.CompletionHandler);
+            });
+
             this.resetSystemCountCallback = new Action<bool>(this.ResetSystemCountLinesFailed);
             
             this.NotifyPropertyChanged(null);
