@@ -37,5 +37,14 @@ namespace EVRONO.Views
         {
             ((GroundplaneViewModel)((FrameworkElement)sender).Tag).CountLines_MouseRightButtonDown(sender, e);
         }
+
+        /// <summary>
+        /// A count line dragged to a new place is written back to the unit.
+        /// </summary>
+        private void Countline_Initialized(object sender, System.EventArgs e)
+        {
+            CountlineControl control = (CountlineControl)sender;
+            control.CountlineChangedEvent += points => ((GroundplaneViewModel)control.Tag).SaveBackCountlines();
+        }
     }
 }
