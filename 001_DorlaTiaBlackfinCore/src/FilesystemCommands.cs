@@ -381,6 +381,12 @@ namespace DorlaTia.BlackfinCore
                     ReplyHandlerEvent(result, this);
                 }
             }
+
+            /// <summary>The refusal (06) answers the same request as the data reply (05).</summary>
+            internal override bool IsPacket(Packet pkt, byte command, byte subCommand)
+            {
+                return base.IsPacket(pkt, command, subCommand == (byte)PacketCommandID.Subcommand06 ? (byte)PacketCommandID.Subcommand05 : subCommand);
+            }
         }
     }
 }

@@ -232,6 +232,12 @@ namespace DorlaTia.BlackfinCore
                 return;
             }
 
+            // A live frame request's acknowledgement: VirtualBlackfin completes the single shot.
+            if (args is StreamCommands.SingleShotStreamPacketEventArgs)
+            {
+                return;
+            }
+
             // specific case
 
             if (args is VideoPacketEventArgs == false)

@@ -401,7 +401,7 @@ namespace CommsModel
     {
       // Targets is an ObservableCollection that may be bound to the UI, so it is only changed on
       // the dispatcher thread.
-      this.dispatcher.BeginInvoke(new Action(() =>
+      this.dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
       {
         ObservableCollection<SimpleTarget> newTargets = args.m_Data.m_SimpleTargetList;
 
@@ -472,7 +472,7 @@ namespace CommsModel
     {
       // The event is raised on the dispatcher thread, not on the comms thread that received the
       // packet.
-      this.dispatcher.BeginInvoke(new Action(() =>
+      this.dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
       {
         if (CurrentCountsDataEvent != null)
         {
@@ -488,7 +488,7 @@ namespace CommsModel
       if (this.dispatcher != null)
       {
         // Falls back to parsing on the calling thread when there is no dispatcher.
-        this.dispatcher.BeginInvoke(new Action<BlackfinEventArgs<DiagnosticTable>>(ParseDiagnosticsStream), args);
+        this.dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action<BlackfinEventArgs<DiagnosticTable>>(ParseDiagnosticsStream), args);
       }
       else
       {

@@ -90,7 +90,7 @@ namespace CommsModel
                     {
                         // The enumerator is shared; only the wrapper is new, so MoveNext above has
                         // already advanced the queue.
-                        InternalState newState = new InternalState(state.FinalHandler, state.CurrentTask);
+                        InternalState newState = new InternalState(state.FinalHandler, state.CurrentTask) { Payloads = state.Payloads };
                         ExecuteTask(newState, cancelToken);
                     }
                     else if (state.FinalHandler != null)

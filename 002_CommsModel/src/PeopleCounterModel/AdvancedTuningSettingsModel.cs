@@ -123,9 +123,9 @@ namespace PeopleCounterModel
 					DiscriminationSensitivity = 99; 
 				}
 			}
-			// Both arguments are the build version, so the IRC4 check here looks at the build
-			// string, not the product ID.
-			if (IsExtendedGroupingModeSupported(buildVersion, buildVersion))
+			// flag2 says whether the product ID (entry 13) is an IRC4 one, which lowers the build
+			// the mode needs.
+			if (IsExtendedGroupingModeSupported(buildVersion, flag2 ? "IRC4" : string.Empty))
 			{
 				if (flag2)
 				{

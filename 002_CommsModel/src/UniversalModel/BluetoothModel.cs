@@ -164,7 +164,7 @@ namespace UniversalModel
             // the firmware does not use little-endian for these datums
             this.settings.Major = flashBeaconArray[8];
             this.settings.Minor = flashBeaconArray[9];            
-            this.settings.TxPower = (BluetoothTxPowerEnum)(flashBeaconArray[10]);         
+            this.settings.TxPower = (BluetoothTxPowerEnum)(short)(flashBeaconArray[10]);         
             this.settings.AdInterval = flashBeaconArray[11];
             this.settings.AdTimeout = flashBeaconArray[12];
         }

@@ -816,8 +816,7 @@ namespace UniversalModel
                                 }
                                 else
                                 {
-                                    handler(true);
-                                    return;
+                                    continue;
                                 }
                             }
 
@@ -832,7 +831,7 @@ namespace UniversalModel
                                     waitHandles.Add(commsEntry.WaitHandle);
                                 }
 
-                                WaitHandle.WaitAll(waitHandles.ToArray());
+                                if (waitHandles.Count > 0) { WaitHandle.WaitAll(waitHandles.ToArray()); }
 
                                 foreach (AutoResetEvent commsEntry in waitHandles)
                                 {

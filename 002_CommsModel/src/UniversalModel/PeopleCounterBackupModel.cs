@@ -1091,8 +1091,8 @@ namespace UniversalModel
 
             using (System.Security.Cryptography.Aes aesAlgo = new System.Security.Cryptography.AesManaged())
             {
-                System.Security.Cryptography.Rfc2898DeriveBytes sKey = new System.Security.Cryptography.Rfc2898DeriveBytes("BACKUP_PASSWORD_PLACEHOLDER", System.Text.Encoding.UTF8.GetBytes("BACKUP_SALT_PLACEHOLDER"));
-                System.Security.Cryptography.Rfc2898DeriveBytes sIV = new System.Security.Cryptography.Rfc2898DeriveBytes("BACKUP_SALT_PLACEHOLDER", System.Text.Encoding.UTF8.GetBytes("BACKUP_PASSWORD_PLACEHOLDER"));
+                System.Security.Cryptography.Rfc2898DeriveBytes sKey = new System.Security.Cryptography.Rfc2898DeriveBytes("someRandomValue", System.Text.Encoding.UTF8.GetBytes("AnotherRandomValue"));
+                System.Security.Cryptography.Rfc2898DeriveBytes sIV = new System.Security.Cryptography.Rfc2898DeriveBytes("AnotherRandomValue", System.Text.Encoding.UTF8.GetBytes("someRandomValue"));
 
                 aesAlgo.Key = sKey.GetBytes(16);
                 aesAlgo.IV = sIV.GetBytes(16);

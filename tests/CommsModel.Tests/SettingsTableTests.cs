@@ -1,0 +1,83 @@
+using System.Linq;
+using DeviceStandIn;
+using PeopleCounterModel;
+using Xunit;
+
+namespace CommsModel.Tests
+{
+    /// <summary>
+    /// A unit's settings table through the flash comms tasks run by CommsManager.
+    /// </summary>
+    [Collection("units")]
+    public sealed class SettingsTableTests
+    {
+        private const ushort SiteName = 3;
+        private const ushort Height = 0x1800;
+
+        private readonly UnitLink link;
+
+        public SettingsTableTests(UnitLink link)
+        {
+            this.link = link;
+        }
+
+        [Fact]
+        public void ASettingSetAndWrittenIsReadBackAndAResetGivesTheDefaultsBack()
+        {
+            CommsObjectState unit = this.link[2];
+            QueueOutcome set = this.link.Execute(unit, CommsTaskQueueCreation.CreateSetFlashEntriesTaskQueue(new[] { FlashEntryCreation.CreateStringFlashEntry(SiteName, "North mall") }));
+            Assert.Equal(CommsTaskResult.PASS, set.Result);
+            Assert.Equal(StandInUnit.FlashString("North mall"), this.link.Unit(2).StoredSettings[SiteName]);
+
+            var get = new GetFlashCommsTask(new ushort[] { SiteName });
+            QueueOutcome read = this.link.Execute(unit, get);
+            Assert.Equal(CommsTaskResult.PASS, read.Result);
+            Assert.Equal("North mall", FlashEntryHelpers.getString(read.Payload<FlashTableCommsTaskResultPayload>(get).Entries.Single()));
+
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, new ResetFlashCommsTask()).Result);
+            var getAfterReset = new GetFlashCommsTask(new ushort[] { SiteName });
+            QueueOutcome reread = this.link.Execute(unit, getAfterReset);
+            Assert.Equal(CommsTaskResult.PASS, reread.Result);
+            Assert.Equal(string.Empty, FlashEntryHelpers.getString(reread.Payload<FlashTableCommsTaskResultPayload>(getAfterReset).Entries.Single()));
+            Assert.Equal(string.Empty, FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, SiteName)));
+        }
+
+        [Fact]
+        public void GetAllFlashReadsEveryEntryOfTheTable()
+        {
+            CommsObjectState unit = this.link[1];
+
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, new GetAllFlashCommsTask()).Result);
+
+            Assert.Equal(this.link.Unit(1).Settings.Keys, unit.FlashEntries.Select(e => e.KeyID).OrderBy(k => k));
+            Assert.Equal("Entrance 1", FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, 0)));
+        }
+
+        [Fact]
+        public void DefaultsAreListedReadAndChanged()
+        {
+            CommsObjectState unit = this.link[1];
+            var table = new GetFlashDefaultsTableCommsTask();
+            var setDefault = new SetFlashDefaultsCommsTask(new[] { FlashEntryCreation.CreateShortFlashEntry(Height, 275) });
+            var getDefault = new GetFlashDefaultsCommsTask(new ushort[] { Height });
+
+            QueueOutcome listed = this.link.Execute(unit, table);
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, setDefault).Result);
+            QueueOutcome read = this.link.Execute(unit, getDefault);
+
+            Assert.Equal(this.link.Unit(1).Defaults.Keys, listed.Payload<FlashTableCommsTaskResultPayload>(table).Entries.Select(e => e.KeyID));
+            Assert.Equal(275, FlashEntryHelpers.getShort(read.Payload<FlashTableCommsTaskResultPayload>(getDefault).Entries.Single()));
+        }
+
+        [Fact]
+        public void ASilentUnitFailsTheReadWithATimeOut()
+        {
+            var get = new GetFlashCommsTask(new ushort[] { SiteName }) { TimeOut = UnitLink.ShortTimeOut };
+
+            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[1], get);
+
+            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
+            Assert.Equal(new[] { "Get flash task timed out" }, outcome.ErrorTexts);
+        }
+    }
+}

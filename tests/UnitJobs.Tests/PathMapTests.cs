@@ -1,0 +1,70 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using CommsModel;
+using CommsModel.Tests;
+using DeviceStandIn;
+using Pritara.ApiExtensions;
+using Xunit;
+
+namespace UnitJobs.Tests
+{
+    /// <summary>World info and path maps: the GetWorldInfo task and 003's PathMapModel.</summary>
+    public class PathMapTests : IClassFixture<UnitLink>
+    {
+        private readonly UnitLink link;
+
+        public PathMapTests(UnitLink link)
+        {
+            this.link = link;
+        }
+
+        [Fact]
+        public void WorldInfoTellsTheMasterAndItsNodes()
+        {
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(this.link[1], new GetWorldInfoCommsTask()).Result);
+
+            Assert.True(this.link[1].WorldInfo.Master);
+            Assert.Equal(new uint[] { 2 }, this.link[1].WorldInfo.Slaves);
+            Assert.Equal(this.link.Unit(1).MaxCoverage, this.link[1].WorldInfo.MaxCoverage);
+        }
+
+        [Fact]
+        public void PollingDeliversTheCombinedMapWithItsOutlinesAndAResetClearsTheMaps()
+        {
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(new[] { this.link[1], this.link[2] }, new GetBuildVersionCommsTask()).Result);
+            PathMapModel model = this.link.Run(() => new PathMapModel(this.link[1].CoreVbf, new[] { this.link[1].CoreVbf, this.link[2].CoreVbf }));
+
+            Tuple<byte[], Tuple<short, short>, List<List<Point>>> map = this.link.Wait<Tuple<byte[], Tuple<short, short>, List<List<Point>>>>(done =>
+            {
+                model.GotPathmapDataSetHandler += (origin, bitmap, size, outlines) => { model.PollingEnabled = false; done(Tuple.Create(bitmap, size, outlines)); };
+                model.PollingEnabled = true;
+                model.PollingInterval = TimeSpan.FromMilliseconds(50);
+            });
+
+            Assert.Equal(map.Item2.Item1 * map.Item2.Item2 * 4, map.Item1.Length);
+            Assert.Contains(map.Item1, b => b != 0);
+            Assert.NotEmpty(map.Item3);
+
+            Assert.True(this.link.Wait<bool>(done => model.ResetPathMaps(done)));
+            Assert.All(this.link.Network.Units, unit => Assert.All(unit.PathMap, cell => Assert.Equal(0, cell)));
+        }
+
+        [Fact]
+        public void AResetTheMasterDoesNotAnswerFails()
+        {
+            PathMapModel model = this.link.Run(() => new PathMapModel(this.link[2].CoreVbf, new[] { this.link[2].CoreVbf }));
+            StandInUnit unit = this.link.Unit(2);
+            unit.Silent = true;
+            try
+            {
+                Assert.False(this.link.Wait<bool>(done => model.ResetPathMaps(done), 20000));
+            }
+            finally
+            {
+                unit.Silent = false;
+            }
+        }
+    }
+}
