@@ -234,7 +234,7 @@ namespace DorlaTia.BlackfinCore
 
 			internal void CancelAndCleanup()
 			{
-				m_WaitHandler.Unregister(m_AutoResetEvent);
+				m_WaitHandler.Unregister(null);
 				m_AutoResetEvent.Close();
 			}
 

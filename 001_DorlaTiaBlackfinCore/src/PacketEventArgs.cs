@@ -151,7 +151,7 @@ namespace DorlaTia.BlackfinCore
             {
                 if (m_WaitHandler /* not null */ != null)
                 {
-                    m_WaitHandler.Unregister(m_AutoResetEvent);
+                    m_WaitHandler.Unregister(null);
                     m_WaitHandler = null; // Can now only be referenced locally.
                 }
 
