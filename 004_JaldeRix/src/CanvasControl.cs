@@ -13,7 +13,7 @@ namespace JaldeRix
     public class CanvasControl : Canvas
     {
         public static readonly DependencyProperty OriginIsCenteredProperty =
-            DependencyProperty.Register("OriginIsCentered", typeof(bool), typeof(CanvasControl), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.AffectsArrange));
+            DependencyProperty.Register("OriginIsCentered", typeof(bool), typeof(CanvasControl), new FrameworkPropertyMetadata(true, FrameworkPropertyMetadataOptions.AffectsArrange));
 
         public static readonly DependencyProperty DraggableProperty =
             DependencyProperty.RegisterAttached("Draggable", typeof(bool), typeof(CanvasControl), new PropertyMetadata(false));
