@@ -1,15 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using System.Windows.Threading;
 using DorlaTia.BlackfinCore;
+using TestSupport;
 using Xunit;
 
 namespace CommsModel.Tests
 {
     /// <summary>
-    /// Queues of comms tasks run by CommsManager.ExecuteCommsTaskQueue on a thread with a running
-    /// Dispatcher, as the program runs them. The tasks report their result themselves, so no unit
+    /// Queues of comms tasks run by CommsManager.ExecuteCommsTaskQueue on the user interface thread,
+    /// as the program runs them. The tasks report their result themselves, so no unit
     /// is needed.
     /// </summary>
     public class CommsTaskQueueTests
@@ -29,7 +29,7 @@ namespace CommsModel.Tests
             Assert.Null(outcome.Errors);
             Assert.Equal(2, first.Runs);
             Assert.Equal(2, second.Runs);
-            Assert.Equal(outcome.DispatcherThread, outcome.HandlerThread);
+            Assert.Same(UiThread.Thread, outcome.HandlerThread);
         }
 
         [Fact]
@@ -56,7 +56,6 @@ namespace CommsModel.Tests
         {
             internal CommsTaskResult Result;
             internal Dictionary<CommsObjectState, List<string>> Errors;
-            internal Thread DispatcherThread;
             internal Thread HandlerThread;
         }
 
@@ -86,74 +85,21 @@ namespace CommsModel.Tests
         }
 
         /// <summary>
-        /// Posts to the Dispatcher, as WPF's DispatcherSynchronizationContext does on the program's UI
-        /// thread; Mono's WindowsBase has a Dispatcher but does not implement that context.
-        /// </summary>
-        private sealed class DispatcherContext : SynchronizationContext
-        {
-            private readonly Dispatcher dispatcher;
-
-            internal DispatcherContext(Dispatcher dispatcher)
-            {
-                this.dispatcher = dispatcher;
-            }
-
-            public override void Post(SendOrPostCallback callback, object state)
-            {
-                this.dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
-            }
-        }
-
-        /// <summary>
-        /// Runs the queue on the given number of units from a Dispatcher thread and waits for its handler.
+        /// Runs the queue on the given number of units from the user interface thread and waits for its handler.
         /// </summary>
         private static Outcome Run(ICommsTaskQueue queue, int unitCount)
         {
-            var outcome = new Outcome();
-            Exception failure = null;
-            var thread = new Thread(() =>
+            return UiThread.Wait<Outcome>(done =>
             {
-                Dispatcher dispatcher = Dispatcher.CurrentDispatcher;
-                SynchronizationContext.SetSynchronizationContext(new DispatcherContext(dispatcher));
-                dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
+                var manager = new CommsManager(new BlackfinCommsConnectionPoint(new BlackfinConnectionPoint()));
+                var units = new List<CommsObjectState>();
+                for (byte id = 1; id <= unitCount; id++)
                 {
-                    try
-                    {
-                        var manager = new CommsManager(new BlackfinCommsConnectionPoint(new BlackfinConnectionPoint()));
-                        var units = new List<CommsObjectState>();
-                        for (byte id = 1; id <= unitCount; id++)
-                        {
-                            units.Add(new CommsObjectState(new VirtualBlackfin(id, 0, 0)));
-                        }
-
-                        outcome.DispatcherThread = Thread.CurrentThread;
-                        manager.ExecuteCommsTaskQueue(queue, units, (result, errors) =>
-                        {
-                            outcome.Result = result;
-                            outcome.Errors = errors;
-                            outcome.HandlerThread = Thread.CurrentThread;
-                            dispatcher.InvokeShutdown();
-                        });
-                    }
-                    catch (Exception e)
-                    {
-                        failure = e;
-                        dispatcher.InvokeShutdown();
-                    }
-                }));
-                Dispatcher.Run();
-            });
-            thread.Start();
-
-            Assert.True(thread.Join(10000), "the queue did not finish");
-            if (failure != null)
-            {
-                throw new InvalidOperationException("the queue could not start", failure);
-            }
-
-            Assert.True(outcome.HandlerThread != null, "the queue's handler was not called");
-
-            return outcome;
+                    units.Add(new CommsObjectState(new VirtualBlackfin(id, 0, 0)));
+                }
+                manager.ExecuteCommsTaskQueue(queue, units, (result, errors) =>
+                    done(new Outcome { Result = result, Errors = errors, HandlerThread = Thread.CurrentThread }));
+            }, 10000);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace CommsModel.Tests
     {
         public ValidatedNetwork()
         {
-            this.Comms = new StandInComms(network =>
+            this.Comms = new UnitLink(network =>
             {
                 network.Units[0].MakeGazelleIPMaster();
                 network.Units[0].Settings[0x801] = new byte[] { 0 };
@@ -30,7 +30,7 @@ namespace CommsModel.Tests
             this.Model = model;
         }
 
-        internal StandInComms Comms { get; private set; }
+        internal UnitLink Comms { get; private set; }
 
         internal NetworkLayerModel Model { get; private set; }
 

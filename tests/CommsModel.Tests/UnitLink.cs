@@ -5,10 +5,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.CompilerServices;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Windows.Threading;
 using DeviceStandIn;
 using DorlaTia.BlackfinCore;
+using TestSupport;
 using Xunit;
 
 // Under Mono every pending request's time-out wait (ThreadPool.RegisterWaitForSingleObject) holds
@@ -20,85 +19,16 @@ using Xunit;
 namespace CommsModel.Tests
 {
     /// <summary>
-    /// The program's user interface thread: one thread running a Dispatcher for the whole test run.
-    /// It is started before any test, and CommsObjectState's static constructor runs on it, so the
-    /// dispatcher every CommsObjectState posts its stream handlers to is this running one, as in
+    /// Runs CommsObjectState's static constructor on the user interface thread before any test, so
+    /// the dispatcher every CommsObjectState posts its stream handlers to is that running one, as in
     /// the program.
     /// </summary>
-    internal static class ProgramUiThread
+    internal static class ProgramStart
     {
-        internal static readonly Dispatcher Dispatcher = Start();
-
         [ModuleInitializer]
-        internal static void StartFirst()
+        internal static void OnUiThread()
         {
-            GC.KeepAlive(Dispatcher);
-        }
-
-        private static Dispatcher Start()
-        {
-            Dispatcher created = null;
-            var ready = new ManualResetEvent(false);
-            var thread = new Thread(() =>
-            {
-                created = Dispatcher.CurrentDispatcher;
-                SynchronizationContext.SetSynchronizationContext(new DispatcherContext(created));
-                RuntimeHelpers.RunClassConstructor(typeof(CommsObjectState).TypeHandle);
-                ready.Set();
-                // Dispatcher.Run pushes one frame kept for the whole process under Mono, so only
-                // one thread at a time could run it; a frame of its own does the same work.
-                Dispatcher.PushFrame(new DispatcherFrame());
-            });
-            thread.IsBackground = true;
-            thread.Name = "program UI";
-            thread.Start();
-            ready.WaitOne();
-            return created;
-        }
-
-        /// <summary>
-        /// Starts a job on the thread and waits for it to call back with its result.
-        /// </summary>
-        internal static T Wait<T>(Action<Action<T>> start, int timeout)
-        {
-            var result = new TaskCompletionSource<T>();
-            Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() =>
-            {
-                try
-                {
-                    start(value => result.TrySetResult(value));
-                }
-                catch (Exception e)
-                {
-                    result.TrySetException(e);
-                }
-            }));
-            Assert.True(result.Task.Wait(timeout), "the job did not call back");
-            return result.Task.Result;
-        }
-
-        /// <summary>
-        /// Posts to the Dispatcher, as WPF's DispatcherSynchronizationContext does on the program's UI
-        /// thread; Mono's WindowsBase has a Dispatcher but does not implement that context.
-        /// </summary>
-        private sealed class DispatcherContext : SynchronizationContext
-        {
-            private readonly Dispatcher dispatcher;
-
-            internal DispatcherContext(Dispatcher dispatcher)
-            {
-                this.dispatcher = dispatcher;
-            }
-
-            public override void Post(SendOrPostCallback callback, object state)
-            {
-                this.dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => callback(state)));
-            }
-
-            public override SynchronizationContext CreateCopy()
-            {
-                return this;
-            }
+            UiThread.Run(() => RuntimeHelpers.RunClassConstructor(typeof(CommsObjectState).TypeHandle));
         }
     }
 
@@ -123,10 +53,11 @@ namespace CommsModel.Tests
     }
 
     /// <summary>
-    /// Two stand-in units (addresses 1 and 2, unit 1 the master) on one link, connected as the
-    /// program's Connection does: a socket to 127.0.0.1 handed to BlackfinConnectionPoint.ConnectAsync
-    /// on the user interface thread, then a CommsManager around a BlackfinCommsConnectionPoint.
-    /// One for all the unit job tests (the "units" collection): a connection takes 4 s of discovery.
+    /// Stand-in units on one link (the first is the master), connected as the program's Connection
+    /// does: a socket to 127.0.0.1 handed to BlackfinConnectionPoint.ConnectAsync on the user
+    /// interface thread, then a CommsManager around a BlackfinCommsConnectionPoint. The fixture,
+    /// units 1 and 2, is one for all the unit job tests (the "units" collection): a connection
+    /// takes 4 s of discovery.
     /// </summary>
     public sealed class UnitLink : IDisposable
     {
@@ -136,10 +67,27 @@ namespace CommsModel.Tests
         private readonly BlackfinConnectionPoint point = new BlackfinConnectionPoint();
 
         public UnitLink()
+            : this(1, 2)
+        {
+        }
+
+        internal UnitLink(params byte[] addresses)
+            : this(null, addresses)
+        {
+        }
+
+        /// <summary>Units at the given addresses, changed by setUp (when given) before the program connects.</summary>
+        internal UnitLink(Action<StandInNetwork> setUp, params byte[] addresses)
         {
             this.Network = new StandInNetwork();
-            this.Network.AddUnit(1);
-            this.Network.AddUnit(2);
+            foreach (byte address in addresses)
+            {
+                this.Network.AddUnit(address);
+            }
+            if (setUp != null)
+            {
+                setUp(this.Network);
+            }
             this.Network.Start(0);
 
             var socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
@@ -216,13 +164,18 @@ namespace CommsModel.Tests
         /// <summary>Runs a function on the user interface thread and returns its result.</summary>
         internal T Run<T>(Func<T> function)
         {
-            return this.Wait<T>(done => done(function()), 10000);
+            return UiThread.Run(function);
+        }
+
+        internal void Run(Action action)
+        {
+            UiThread.Run(action);
         }
 
         /// <summary>Starts a job on the user interface thread and waits for it to call back.</summary>
         internal T Wait<T>(Action<Action<T>> start, int timeout = 30000)
         {
-            return ProgramUiThread.Wait(start, timeout);
+            return UiThread.Wait(start, timeout);
         }
 
         /// <summary>Waits for a condition on the stand-in that a unit meets a little later.</summary>
@@ -245,7 +198,7 @@ namespace CommsModel.Tests
             this.Run(() =>
             {
                 this.Comms.Shutdown();
-                return this.point.Disconnect();
+                this.point.Disconnect();
             });
             this.Network.Stop();
         }
@@ -254,15 +207,6 @@ namespace CommsModel.Tests
     /// <summary>The test classes that share one UnitLink.</summary>
     [CollectionDefinition("units")]
     public sealed class UnitsCollection : ICollectionFixture<UnitLink>
-    {
-    }
-}
-
-namespace System.Runtime.CompilerServices
-{
-    /// <summary>Marks a method the runtime calls when the test assembly is loaded.</summary>
-    [AttributeUsage(AttributeTargets.Method, Inherited = false)]
-    internal sealed class ModuleInitializerAttribute : Attribute
     {
     }
 }

@@ -19,7 +19,7 @@ namespace CommsModel.Tests
         public void ANetworkIsValidatedIntoAPeopleCounterLayerAndAMisplacedUnitIsMovedBySetUnitPositions()
         {
             // Unit 3 hangs too low for its lens, so the layer stops at VALIDATE_POSITION.
-            using (var comms = new StandInComms(n => n.Units[2].Settings[0x1800] = StandInUnit.FlashShort(100), 1, 2, 3))
+            using (var comms = new UnitLink(n => n.Units[2].Settings[0x1800] = StandInUnit.FlashShort(100), 1, 2, 3))
             {
                 NetworkLayerModel model;
                 List<string> steps = Wizard.ValidateNetwork(comms, out model);
@@ -52,7 +52,7 @@ namespace CommsModel.Tests
         [Fact]
         public void AnIdClashFailsCheckIdsAndSetIDsMovesOneUnitToAFreeId()
         {
-            using (var comms = new StandInComms(n => n.Units[2].RandomId = 777, 1, 2, 2))
+            using (var comms = new UnitLink(n => n.Units[2].RandomId = 777, 1, 2, 2))
             {
                 NetworkLayerModel model;
                 List<string> steps = Wizard.ValidateNetwork(comms, out model, NetworkLayerModel.ValidationState.SET_IDS);
@@ -67,7 +67,7 @@ namespace CommsModel.Tests
         [Fact]
         public void ChangeRelayMasterMovesTheCountingSettingsToTheNewMaster()
         {
-            using (var comms = new StandInComms(1, 2, 3))
+            using (var comms = new UnitLink(1, 2, 3))
             {
                 NetworkLayerModel model;
                 List<string> steps = Wizard.ValidateNetwork(comms, out model, NetworkLayerModel.ValidationState.CHECK_RELAY_PRESENT);
@@ -95,10 +95,10 @@ namespace CommsModel.Tests
     {
         public ThreeUnits()
         {
-            this.Comms = new StandInComms(1, 2, 3);
+            this.Comms = new UnitLink(1, 2, 3);
         }
 
-        internal StandInComms Comms { get; private set; }
+        internal UnitLink Comms { get; private set; }
 
         public void Dispose()
         {
@@ -112,7 +112,7 @@ namespace CommsModel.Tests
     /// </summary>
     public class ValidationFailureTests : IClassFixture<ThreeUnits>
     {
-        private readonly StandInComms comms;
+        private readonly UnitLink comms;
 
         public ValidationFailureTests(ThreeUnits units)
         {

@@ -18,7 +18,7 @@ namespace CommsModel.Tests
         /// step continues, a CHECK_IDS failure continues (to SET_IDS); it stops once stopAt has
         /// passed or at any other failure.
         /// </summary>
-        internal static List<string> ValidateNetwork(StandInComms comms, out NetworkLayerModel model,
+        internal static List<string> ValidateNetwork(UnitLink comms, out NetworkLayerModel model,
             NetworkLayerModel.ValidationState stopAt = NetworkLayerModel.ValidationState.CREATE_GROUPINGS)
         {
             var steps = new List<string>();
@@ -65,7 +65,7 @@ namespace CommsModel.Tests
         /// SET_DIAGNOSTICS_STREAMING; a VALIDATE_POSITION failure is answered with SetUnitPositions
         /// (when positions are given), as the configuration wizard does; another failure stops.
         /// </summary>
-        internal static List<string> ValidateLayer(StandInComms comms, PeopleCounterAlgorithmLayer layer,
+        internal static List<string> ValidateLayer(UnitLink comms, PeopleCounterAlgorithmLayer layer,
             Dictionary<CommsObjectState, Tuple<short, short, short>> positions = null)
         {
             var steps = new List<string>();
@@ -104,7 +104,7 @@ namespace CommsModel.Tests
         }
 
         /// <summary>A validated network of the units and its people counter layer.</summary>
-        internal static PeopleCounterAlgorithmLayer ValidatedLayer(StandInComms comms, out NetworkLayerModel model)
+        internal static PeopleCounterAlgorithmLayer ValidatedLayer(UnitLink comms, out NetworkLayerModel model)
         {
             List<string> steps = ValidateNetwork(comms, out model);
             if (!steps.Contains("PASS CREATE_GROUPINGS") || !(model.AllAlgorithms[0] is PeopleCounterAlgorithmLayer))
@@ -124,7 +124,7 @@ namespace CommsModel.Tests
         /// The unit's settings table as the program reads it after an external change: a fresh
         /// CommsObjectState on the unit's VirtualBlackfin filled by GetAllFlashCommsTask.
         /// </summary>
-        internal static IList<BlackfinFlashEntry> ReadSettingsTable(StandInComms comms, CommsObjectState unit)
+        internal static IList<BlackfinFlashEntry> ReadSettingsTable(UnitLink comms, CommsObjectState unit)
         {
             var fresh = new CommsObjectState(unit.CoreVbf);
             var queue = new PerCommsObjectCommsTaskQueue<NonSequentialCommsTaskQueueRunner, NonSequentialCommsTaskQueueRunnerFactory>();
@@ -139,7 +139,7 @@ namespace CommsModel.Tests
         }
 
         /// <summary>Starts a write on the user interface thread and waits for its handler.</summary>
-        internal static CommsTaskResult Write(StandInComms comms, Action<Action<CommsTaskResult>> write)
+        internal static CommsTaskResult Write(UnitLink comms, Action<Action<CommsTaskResult>> write)
         {
             return comms.Wait<CommsTaskResult>(done => write(done));
         }

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
 using DeviceStandIn;
+using TestSupport;
 using Xunit;
 
 namespace JaldeRix.Tests
@@ -16,7 +17,6 @@ namespace JaldeRix.Tests
     public sealed class ConnectionManagerTests : IDisposable
     {
         private readonly StandInNetwork network = new StandInNetwork();
-        private readonly UiThread ui = new UiThread();
 
         public ConnectionManagerTests()
         {
@@ -27,21 +27,20 @@ namespace JaldeRix.Tests
 
         public void Dispose()
         {
-            this.ui.Dispose();
             this.network.Stop();
         }
 
         [Fact]
         public void ConnectsByIpFindsTheUnitsAndDisconnects()
         {
-            object connection = Connections.ConnectAndWait(this.ui, () => Connections.Connect(IPAddress.Loopback, this.network.Port));
+            object connection = Connections.ConnectAndWait(() => Connections.Connect(IPAddress.Loopback, this.network.Port));
 
             Assert.Equal("127.0.0.1:" + this.network.Port, Connections.Get<string>(connection, "RemoteAddress"));
             Assert.Contains(connection, Connections.All);
-            Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(this.ui, connection));
+            Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(connection));
 
             var disconnected = new TaskCompletionSource<bool>();
-            this.ui.Run(() =>
+            UiThread.Run(() =>
             {
                 Connections.On(connection, "DisconnectionComplete", args => disconnected.TrySetResult(true));
                 Connections.Disconnect(connection);
@@ -61,7 +60,7 @@ namespace JaldeRix.Tests
         {
             var failed = new TaskCompletionSource<string>();
             object connection = null;
-            this.ui.Run(() =>
+            UiThread.Run(() =>
             {
                 connection = Connections.Connect(new SerialPort(Path.Combine(Path.GetTempPath(), "no-such-port-" + Guid.NewGuid().ToString("N")), 115200));
                 Connections.On(connection, "ConnectionFailure", args => failed.TrySetResult((string)args[0]));
@@ -82,7 +81,7 @@ namespace JaldeRix.Tests
 
             var failed = new TaskCompletionSource<string>();
             object connection = null;
-            this.ui.Run(() =>
+            UiThread.Run(() =>
             {
                 connection = Connections.Connect(IPAddress.Loopback, closedPort);
                 Connections.On(connection, "ConnectionFailure", args => failed.TrySetResult((string)args[0]));
@@ -97,10 +96,10 @@ namespace JaldeRix.Tests
         [Fact]
         public void ALostLinkRaisesAFatalConnectionErrorAndDropsTheConnection()
         {
-            object connection = Connections.ConnectAndWait(this.ui, () => Connections.Connect(IPAddress.Loopback, this.network.Port));
+            object connection = Connections.ConnectAndWait(() => Connections.Connect(IPAddress.Loopback, this.network.Port));
             var error = new TaskCompletionSource<bool>();
             var disconnected = new TaskCompletionSource<bool>();
-            this.ui.Run(() =>
+            UiThread.Run(() =>
             {
                 Connections.On(connection, "ConnectionError", args => error.TrySetResult((bool)args[1]));
                 Connections.On(connection, "DisconnectionComplete", args => disconnected.TrySetResult(true));

@@ -3,8 +3,11 @@ using System.Collections;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
 using CommsModel;
+using TestSupport;
 using Xunit;
 
 namespace JaldeRix.Tests
@@ -19,6 +22,19 @@ namespace JaldeRix.Tests
     {
         private static readonly Assembly JaldeRix = typeof(RecentConnectionCache).Assembly;
         private static readonly Type ManagerType = JaldeRix.GetType("JaldeRix.ConnectionManager", true);
+
+        /// <summary>
+        /// Runs CommsObjectState's static constructor on the user interface thread before any test,
+        /// so the units' handlers are posted there too, as in the program. Units answer through
+        /// socket callbacks on the pool while tests wait; Mono adds pool threads slowly, so start
+        /// with enough.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void StartUiThread()
+        {
+            ThreadPool.SetMinThreads(64, 64);
+            UiThread.Run(() => RuntimeHelpers.RunClassConstructor(typeof(CommsObjectState).TypeHandle));
+        }
 
         private static object Manager
         {
@@ -72,11 +88,11 @@ namespace JaldeRix.Tests
         }
 
         /// <summary>Starts the connect on the user interface thread and waits for ConnectionComplete.</summary>
-        internal static object ConnectAndWait(UiThread ui, Func<object> connect)
+        internal static object ConnectAndWait(Func<object> connect)
         {
             var complete = new TaskCompletionSource<bool>();
             object connection = null;
-            ui.Run(() =>
+            UiThread.Run(() =>
             {
                 connection = connect();
                 On(connection, "ConnectionComplete", args => complete.TrySetResult(true));
@@ -89,10 +105,10 @@ namespace JaldeRix.Tests
             return connection;
         }
 
-        internal static byte[] UnitAddresses(UiThread ui, object connection)
+        internal static byte[] UnitAddresses(object connection)
         {
             byte[] addresses = null;
-            ui.Run(() => addresses = CommsManager(connection).CommsObjects.Select(unit => unit.CoreVbf.Address).OrderBy(a => a).ToArray());
+            UiThread.Run(() => addresses = CommsManager(connection).CommsObjects.Select(unit => unit.CoreVbf.Address).OrderBy(a => a).ToArray());
             return addresses;
         }
 

@@ -3,6 +3,7 @@ using System.Linq;
 using DeviceStandIn;
 using EstateManagerStandIn;
 using JaldeRix.EstateManager;
+using TestSupport;
 using Xunit;
 
 namespace JaldeRix.Tests
@@ -16,7 +17,6 @@ namespace JaldeRix.Tests
     {
         private static readonly string ApiKey = new string('a', 36);
         private readonly StandInNetwork network = new StandInNetwork();
-        private readonly UiThread ui = new UiThread();
         private readonly EstateManagerServer server;
 
         public EstateManagerTests()
@@ -49,12 +49,12 @@ namespace JaldeRix.Tests
             EMGroup shop = helper.GetAddressBook().Children.Single();
             EMDevice device = helper.GetDevicesInGroup(shop.Id).Single(d => d.IsConnected);
             EMToolConnection tool = helper.StartToolServer(device.FriendlySerial);
-            object connection = Connections.ConnectAndWait(this.ui, () => Connections.Connect(tool.IPAddress, tool.Port));
+            object connection = Connections.ConnectAndWait(() => Connections.Connect(tool.IPAddress, tool.Port));
 
             Assert.Equal("Shop", shop.Name);
             Assert.Equal(new[] { "3051003" }, this.server.StartedToolServers);
-            Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(this.ui, connection));
-            this.ui.Run(() => Connections.Disconnect(connection));
+            Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(connection));
+            UiThread.Run(() => Connections.Disconnect(connection));
         }
 
         [Fact]

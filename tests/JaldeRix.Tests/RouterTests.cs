@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Threading.Tasks;
 using DeviceStandIn;
 using RouterStandIn;
+using TestSupport;
 using Xunit;
 
 namespace JaldeRix.Tests
@@ -19,7 +20,6 @@ namespace JaldeRix.Tests
     {
         private static readonly Type ManagerType = typeof(ConnectionRouterCountingNetwork).Assembly.GetType("JaldeRix.ConnectionRouterManager", true);
         private readonly StandInNetwork device = new StandInNetwork();
-        private readonly UiThread ui = new UiThread();
         private readonly Router router;
         private readonly object manager;
 
@@ -70,8 +70,8 @@ namespace JaldeRix.Tests
             Assert.NotNull(connection);
             Assert.Equal(new[] { "3051003" }, this.router.StartRequests);
             Assert.Equal("127.0.0.1:" + this.device.Port, Connections.Get<string>(connection, "RemoteAddress"));
-            Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(this.ui, connection));
-            this.ui.Run(() => Connections.Disconnect(connection));
+            Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(connection));
+            UiThread.Run(() => Connections.Disconnect(connection));
         }
 
         [Fact]
@@ -93,7 +93,7 @@ namespace JaldeRix.Tests
             ParameterInfo[] parameters = info.GetParameters();
             var handler = (Delegate)arguments[arguments.Length - 1];
             arguments[arguments.Length - 1] = Delegate.CreateDelegate(parameters[parameters.Length - 1].ParameterType, handler.Target, handler.Method);
-            this.ui.Run(() => info.Invoke(this.manager, arguments));
+            UiThread.Run(() => info.Invoke(this.manager, arguments));
         }
     }
 }

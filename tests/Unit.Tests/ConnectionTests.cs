@@ -9,6 +9,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using DeviceStandIn;
 using DorlaTia.BlackfinCore;
+using TestSupport;
 using Xunit;
 
 namespace Unit.Tests
@@ -21,7 +22,6 @@ namespace Unit.Tests
     public sealed class ConnectionTests : IDisposable
     {
         private readonly StandInNetwork network = new StandInNetwork();
-        private readonly UiThread ui = new UiThread();
         private readonly BlackfinConnectionPoint point = new BlackfinConnectionPoint();
 
         public ConnectionTests()
@@ -34,7 +34,6 @@ namespace Unit.Tests
         public void Dispose()
         {
             this.point.ShutdownDevice();
-            this.ui.Dispose();
             this.network.Stop();
         }
 
@@ -46,7 +45,7 @@ namespace Unit.Tests
             Thread callbackThread;
             Assert.True(this.Connect(args => this.point.ConnectAsync(socket, args), out callbackThread));
 
-            Assert.Same(this.ui.Thread, callbackThread);
+            Assert.Same(UiThread.Thread, callbackThread);
             Assert.Equal(new byte[] { 3, 7 }, this.point.VirtualBlackfins.Select(unit => unit.Address));
             Assert.Equal(this.network.Unit(7).RandomId, this.point.VirtualBlackfins[1].RandomID);
             Assert.Equal(126, this.point.Address);
@@ -134,7 +133,7 @@ namespace Unit.Tests
                 result.TrySetResult(pass);
             };
 
-            this.ui.Run(() => connectAsync(args));
+            UiThread.Run(() => connectAsync(args));
 
             Assert.True(result.Task.Wait(25000), "ConnectHandlerEvent was not raised");
             callbackThread = thread;
@@ -147,7 +146,7 @@ namespace Unit.Tests
             var args = new DebugCommands.DebugPacketEventArgs();
             args.ReplyHandlerEvent += (result, replyArgs) => reply.TrySetResult(result);
 
-            this.ui.Run(() => unit.DebugCommands.WriteGetBuildVersionAsync(5000, args));
+            UiThread.Run(() => unit.DebugCommands.WriteGetBuildVersionAsync(5000, args));
 
             Assert.True(reply.Task.Wait(10000), "the build version request did not finish");
             Assert.Equal(PacketEventArgs.Result.SUCCEEDED, reply.Task.Result);
