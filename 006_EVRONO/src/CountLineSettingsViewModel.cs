@@ -49,7 +49,6 @@ namespace EVRONO
 
         private bool showDialog;
         private string name = string.Empty;
-        private int nameValidationState;
         private string nameErrorString = string.Empty;
         private CountModeEnum selectedCountMode;
         private bool antiDither;
@@ -134,25 +133,7 @@ namespace EVRONO
                 this.SetErrorState("Name", info);
                 ((DelegateCommand)this.SaveButton).RaiseCanExecuteChanged();
                 this.NotifyPropertyChanged("Name");
-                this.NameValidationState = ErrorStateFlagToValidationState(info.ErrorType);
                 this.NameErrorString = info.Information;
-            }
-        }
-
-        /// <summary>
-        /// Gets the name's validation state (0 correct, 1 warning, 2 error).
-        /// </summary>
-        public int NameValidationState
-        {
-            get
-            {
-                return this.nameValidationState;
-            }
-
-            private set
-            {
-                this.nameValidationState = value;
-                this.NotifyPropertyChanged("NameValidationState");
             }
         }
 

@@ -98,10 +98,7 @@ namespace EVRONO
                     this.userCountsOffset = new List<long>();
                 }
 
-                if (handler != null)
-                {
-                    handler(pass);
-                }
+                handler(pass);
             };
 
             args.ReplyHandlerEvent += replyHandler;

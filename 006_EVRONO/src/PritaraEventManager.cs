@@ -47,11 +47,6 @@ namespace VelriBex
         /// <param name="handler">Called with each payload of type T that is fired.</param>
         public void HandleEvent<T>(Action<T> handler) where T : IPritaraEvent
         {
-            if (handler == null)
-            {
-                throw new ArgumentNullException("handler");
-            }
-
             lock (this.handlersLock)
             {
                 List<Delegate> list;

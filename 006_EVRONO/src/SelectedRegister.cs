@@ -23,7 +23,6 @@ namespace EVRONO
 
         private AvailableRegister register;
         private string pulseWidth = DefaultPulseWidth;
-        private int pulseWidthValidationState;
         private string pulseWidthErrorString = string.Empty;
 
         /// <summary>
@@ -90,23 +89,6 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// Gets the pulse width's validation state (0 correct, 2 error).
-        /// </summary>
-        public int PulseWidthValidationState
-        {
-            get
-            {
-                return this.pulseWidthValidationState;
-            }
-
-            private set
-            {
-                this.pulseWidthValidationState = value;
-                this.NotifyPropertyChanged("PulseWidthValidationState");
-            }
-        }
-
-        /// <summary>
         /// Gets the text that explains the pulse width's validation state.
         /// </summary>
         public string PulseWidthErrorString
@@ -146,7 +128,6 @@ namespace EVRONO
             }
 
             this.SetErrorState("PulseWidth", info);
-            this.PulseWidthValidationState = ErrorStateFlagToValidationState(info.ErrorType);
             this.PulseWidthErrorString = info.Information;
             this.parent.ValidationUpdated();
         }

@@ -97,10 +97,7 @@ namespace EVRONO
         /// </summary>
         protected override void ValidationUpdated()
         {
-            if (this.onValidationChanged != null)
-            {
-                this.onValidationChanged();
-            }
+            this.onValidationChanged();
         }
     }
 }

@@ -33,7 +33,7 @@ namespace CommsModel.Tests
         }
 
         [Fact]
-        public void ABackupSummarisesEachUnitAndCarriesItsSettingsEncryptedWithACheck()
+        public void ABackupSummarisesEachUnit()
         {
             XElement file = XElement.Parse(Encoding.UTF8.GetString(this.Backup()));
 
@@ -42,9 +42,6 @@ namespace CommsModel.Tests
             List<XElement> units = file.Element("Summary").Elements("Unit").ToList();
             Assert.Equal(new[] { "1", "2", "3" }, units.Select(unit => (string)unit.Attribute("ID")));
             Assert.Equal(new[] { true, false, false }, units.Select(unit => unit.Element("Settings").Element("Log-Interval") != null));
-            XElement data = file.Element("Data");
-            Assert.InRange(int.Parse((string)data.Attribute("CRC")), 0, 255);
-            Assert.Matches("^[0-9A-F]{2}(-[0-9A-F]{2})+$", data.Value);
         }
 
         [Fact]

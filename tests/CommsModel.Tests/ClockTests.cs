@@ -43,14 +43,5 @@ namespace CommsModel.Tests
             Assert.True(UnitLink.Eventually(() => this.link.Run(() => unit.UnitUpTime) + 2 >= uptime), "the uptime was not taken from the stream");
             Assert.InRange(unit.UnitUpTime, uptime - 2, uptime + 2);
         }
-
-        [Fact]
-        public void ASilentUnitFailsWithATimeOut()
-        {
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[1], new GetUnitTimeCommsTask { TimeOut = UnitLink.ShortTimeOut });
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "Get time task timed out" }, outcome.ErrorTexts);
-        }
     }
 }

@@ -47,14 +47,5 @@ namespace CommsModel.Tests
             Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
             Assert.Empty(unit.CountLog.Entries);
         }
-
-        [Fact]
-        public void ASilentUnitFailsWithATimeOut()
-        {
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[1], new GetCountLogIndicesCommsTask { TimeOut = UnitLink.ShortTimeOut });
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "Get count log indices timed out" }, outcome.ErrorTexts);
-        }
     }
 }

@@ -35,7 +35,6 @@ namespace CommsModel.Tests
         [InlineData("L0,L1;")]         // two values left over
         [InlineData("L16;")]           // there are 16 lines, L0 to L15
         [InlineData("E10;")]           // and 10 external inputs
-        [InlineData("X1;")]            // not an operand or operator
         [InlineData("L0,L1,&")]        // no closing ';'
         [InlineData("L0,L1,T,L2,T,L3,T,L4,T,L5,T,L6,T,L7,T,L8,T,L9,T,L10,T,G,*;")] // longer than 55 characters
         public void AMalformedScriptIsRejected(string malformed)

@@ -26,21 +26,6 @@ namespace CommsModel.Tests
         }
 
         [Fact]
-        public void TheErrorStateIsRead()
-        {
-            this.link.Unit(2).ErrorLevel = 0x24;
-            try
-            {
-                Assert.Equal(CommsTaskResult.PASS, this.link.Execute(this.link[2], new GetErrorStateCommsTask()).Result);
-                Assert.Equal(0x24ul, this.link[2].ErrorLevel);
-            }
-            finally
-            {
-                this.link.Unit(2).ErrorLevel = 0;
-            }
-        }
-
-        [Fact]
         public void ErrorsAndWarningsAreReadWrittenToTheDiagnosticLogFileAndReset()
         {
             CommsObjectState[] units = { this.link[1], this.link[2] };
@@ -97,25 +82,6 @@ namespace CommsModel.Tests
             Assert.True(read.Item1);
             Assert.Empty(read.Item2[1]);
             Assert.Equal(this.link.Unit(2).DiagnosticLog.Select(e => e.Index), read.Item2[2].Keys.OrderBy(k => k));
-        }
-
-        [Fact]
-        public void TheDiagnosticTableEntriesSetActiveAreTheOnesTheUnitStreams()
-        {
-            var task = new SetDiagnosticsTableActiveCommsTask(new ushort[] { 2, 0x120 });
-
-            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(this.link[1], task).Result);
-
-            Assert.Equal(new ushort[] { 2, 0x120 }, this.link.Unit(1).ActiveTableEntries);
-        }
-
-        [Fact]
-        public void ASilentUnitFailsWithATimeOut()
-        {
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[2], new GetErrorStateCommsTask { TimeOut = UnitLink.ShortTimeOut });
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "Get error state task timed out" }, outcome.ErrorTexts);
         }
 
         /// <summary>

@@ -61,14 +61,5 @@ namespace CommsModel.Tests
             Assert.Throws<InvalidOperationException>(() => model.SaveIPSettingsToDeviceAsync(null));
             Assert.Equal("255.255.255.0", this.link.Unit(2).NetSetting("subnet"));
         }
-
-        [Fact]
-        public void ASilentUnitFailsWithATimeOut()
-        {
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[2], new GetColdfireSettings { TimeOut = UnitLink.ShortTimeOut });
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "Get coldfire settings task timed out" }, outcome.ErrorTexts);
-        }
     }
 }

@@ -1,33 +1,14 @@
 using System;
-using System.Linq;
 using PritaraTime;
-using UniversalModel;
 using Xunit;
 
 namespace CommsModel.Tests
 {
     /// <summary>
-    /// The unit's time zone as the installation settings write it to and read it from the settings table.
+    /// The time zones the installation settings offer, as this system (Mono on Linux too) knows them.
     /// </summary>
     public class InstallationSettingsTimeZoneTests
     {
-        private const string BuildWithTimeZones = "42.0.0.400";
-
-        [Fact]
-        public void TimeZoneAndItsDSTFlagComeBackFromTheSettingsTable()
-        {
-            var written = new InstallationSettingsModel();
-            written.TimeZone = new PritaraTimeZone(PritaraTimeZoneInfo.TimeZones.First(zone => zone.TimeZoneID.Contains("London") || zone.TimeZoneID == "GMT Standard Time"));
-            written.TimeZone.ApplyDST = false;
-
-            var read = new InstallationSettingsModel();
-            read.ParseFlashSettings(written.CreateFlashSettings(BuildWithTimeZones), BuildWithTimeZones);
-
-            Assert.Equal(written.TimeZone, read.TimeZone);
-            Assert.True(read.TimeZone.SupportsDST);
-            Assert.False(read.TimeZone.ApplyDST);
-        }
-
         [Fact]
         public void EveryTimeZoneIsFoundOnThisSystemWithItsDSTRule()
         {

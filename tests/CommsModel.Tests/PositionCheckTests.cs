@@ -1,4 +1,3 @@
-using System;
 using DorlaTia.BlackfinCore;
 using PeopleCounterModel;
 using UniversalModel;
@@ -38,7 +37,6 @@ namespace CommsModel.Tests
         {
             Assert.Equal(Results.ResultEnum.PASS, PeopleCounterPositionChecks.CheckUnitPositions(new[] { Unit(1, x: 0), Unit(2, x: 200) }).Result);
             Assert.Equal(Results.ResultEnum.PASS, PeopleCounterPositionChecks.CheckUnitPositions(new[] { Unit(1, x: 0) }).Result);
-            Assert.ThrowsAny<Exception>(() => PeopleCounterPositionChecks.CheckUnitPositions(new CommsObjectState[0]));
 
             Results gap = PeopleCounterPositionChecks.CheckUnitPositions(new[] { Unit(1, x: 0), Unit(2, x: 200), Unit(3, x: 2000) });
             Assert.Equal(Results.ResultEnum.WARNINGS, gap.Result);

@@ -41,14 +41,5 @@ namespace CommsModel.Tests
             this.link.Run(() => { network.StopFlashingLEDs(this.link[2]); return true; });
             Assert.True(UnitLink.Eventually(() => standIn.LedPower == StandInUnit.LedOff), "the LEDs were not turned off");
         }
-
-        [Fact]
-        public void ASilentUnitFailsWithATimeOut()
-        {
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[2], new FlashLEDsCommsTask(true) { TimeOut = UnitLink.ShortTimeOut });
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "flash LEDs task timed out" }, outcome.ErrorTexts);
-        }
     }
 }

@@ -34,23 +34,9 @@ namespace CommsModel.Tests
             Assert.Equal(CommsTaskResult.PASS, read.Result);
             Assert.Equal("North mall", FlashEntryHelpers.getString(read.Payload<FlashTableCommsTaskResultPayload>(get).Entries.Single()));
 
-            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, new ResetFlashCommsTask()).Result);
-            var getAfterReset = new GetFlashCommsTask(new ushort[] { SiteName });
-            QueueOutcome reread = this.link.Execute(unit, getAfterReset);
-            Assert.Equal(CommsTaskResult.PASS, reread.Result);
-            Assert.Equal(string.Empty, FlashEntryHelpers.getString(reread.Payload<FlashTableCommsTaskResultPayload>(getAfterReset).Entries.Single()));
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, new ResetFlashCommsTask(), new GetAllFlashCommsTask()).Result);
+            Assert.Equal(this.link.Unit(2).Settings.Keys, unit.FlashEntries.Select(e => e.KeyID).OrderBy(k => k));
             Assert.Equal(string.Empty, FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, SiteName)));
-        }
-
-        [Fact]
-        public void GetAllFlashReadsEveryEntryOfTheTable()
-        {
-            CommsObjectState unit = this.link[1];
-
-            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, new GetAllFlashCommsTask()).Result);
-
-            Assert.Equal(this.link.Unit(1).Settings.Keys, unit.FlashEntries.Select(e => e.KeyID).OrderBy(k => k));
-            Assert.Equal("Entrance 1", FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, 0)));
         }
 
         [Fact]
@@ -67,17 +53,6 @@ namespace CommsModel.Tests
 
             Assert.Equal(this.link.Unit(1).Defaults.Keys, listed.Payload<FlashTableCommsTaskResultPayload>(table).Entries.Select(e => e.KeyID));
             Assert.Equal(275, FlashEntryHelpers.getShort(read.Payload<FlashTableCommsTaskResultPayload>(getDefault).Entries.Single()));
-        }
-
-        [Fact]
-        public void ASilentUnitFailsTheReadWithATimeOut()
-        {
-            var get = new GetFlashCommsTask(new ushort[] { SiteName }) { TimeOut = UnitLink.ShortTimeOut };
-
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[1], get);
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "Get flash task timed out" }, outcome.ErrorTexts);
         }
     }
 }

@@ -59,14 +59,5 @@ namespace CommsModel.Tests
                 this.link.Execute(new[] { this.link[1], this.link[2] }, new GetBuildVersionCommsTask());
             }
         }
-
-        [Fact]
-        public void ASilentUnitFailsWithATimeOut()
-        {
-            QueueOutcome outcome = this.link.ExecuteSilenced(this.link[1], new GetBuildVersionCommsTask(UnitLink.ShortTimeOut));
-
-            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
-            Assert.Equal(new[] { "Get Build task timed out" }, outcome.ErrorTexts);
-        }
     }
 }

@@ -38,6 +38,7 @@ namespace JaldeRix.Tests
             Assert.Equal("127.0.0.1:" + this.network.Port, Connections.Get<string>(connection, "RemoteAddress"));
             Assert.Contains(connection, Connections.All);
             Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(connection));
+            Assert.Equal(126, Connections.CommsManager(connection).GetAddress());
 
             var disconnected = new TaskCompletionSource<bool>();
             UiThread.Run(() =>

@@ -16,8 +16,9 @@ namespace Unit.Tests
 {
     /// <summary>
     /// Connecting to the device stand-in (two units, addresses 3 and 7) as the program's
-    /// Connection.Connect does: a connected socket or an open serial port handed to
-    /// BlackfinConnectionPoint.ConnectAsync from the user interface thread.
+    /// Connection.Connect does: an open serial port or a connected socket handed to
+    /// BlackfinConnectionPoint.ConnectAsync from the user interface thread. The TCP connect
+    /// itself is JaldeRix.Tests' ConnectionManagerTests.
     /// </summary>
     public sealed class ConnectionTests : IDisposable
     {
@@ -35,26 +36,6 @@ namespace Unit.Tests
         {
             this.point.ShutdownDevice();
             this.network.Stop();
-        }
-
-        [Fact]
-        public void ConnectsOverTcpFindsTheUnitsAndReadsABuildVersion()
-        {
-            Socket socket = this.ConnectedSocket();
-
-            Thread callbackThread;
-            Assert.True(this.Connect(args => this.point.ConnectAsync(socket, args), out callbackThread));
-
-            Assert.Same(UiThread.Thread, callbackThread);
-            Assert.Equal(new byte[] { 3, 7 }, this.point.VirtualBlackfins.Select(unit => unit.Address));
-            Assert.Equal(this.network.Unit(7).RandomId, this.point.VirtualBlackfins[1].RandomID);
-            Assert.Equal(126, this.point.Address);
-
-            DebugCommands.DebugPacketEventArgsPackage version = this.ReadBuildVersion(this.point.VirtualBlackfins[1]);
-            Assert.Equal("42.4.1.600", version.MainImage.ToString());
-            Assert.Equal("CAN Node", version.Board);
-
-            Assert.Same(socket, this.point.Disconnect());
         }
 
         [Fact]
@@ -77,8 +58,7 @@ namespace Unit.Tests
                     port.Open();
                     using (new SerialDataEvents(port))
                     {
-                        Thread callbackThread;
-                        Assert.True(this.Connect(args => this.point.ConnectAsync(port, args), out callbackThread));
+                        Assert.True(this.Connect(args => this.point.ConnectAsync(port, args)));
 
                         Assert.Equal(new byte[] { 3, 7 }, this.point.VirtualBlackfins.Select(unit => unit.Address));
                         Assert.Equal(BlackfinConnectionPoint.ConnectionType.SERIAL, this.point.GetConnectionType());
@@ -106,8 +86,7 @@ namespace Unit.Tests
             Socket socket = this.ConnectedSocket();
             Stopwatch watch = Stopwatch.StartNew();
 
-            Thread callbackThread;
-            Assert.False(this.Connect(args => this.point.ConnectAsync(socket, args), out callbackThread));
+            Assert.False(this.Connect(args => this.point.ConnectAsync(socket, args)));
 
             Assert.True(watch.Elapsed < TimeSpan.FromSeconds(21));
             Assert.Empty(this.point.VirtualBlackfins);
@@ -121,8 +100,8 @@ namespace Unit.Tests
             return socket;
         }
 
-        /// <summary>Starts the connection on the user interface thread and waits for ConnectHandlerEvent.</summary>
-        private bool Connect(Action<BlackfinConnectionPoint.ConnectEventArgs> connectAsync, out Thread callbackThread)
+        /// <summary>Starts the connection on the user interface thread and waits for ConnectHandlerEvent there.</summary>
+        private bool Connect(Action<BlackfinConnectionPoint.ConnectEventArgs> connectAsync)
         {
             var result = new TaskCompletionSource<bool>();
             Thread thread = null;
@@ -136,7 +115,7 @@ namespace Unit.Tests
             UiThread.Run(() => connectAsync(args));
 
             Assert.True(result.Task.Wait(25000), "ConnectHandlerEvent was not raised");
-            callbackThread = thread;
+            Assert.Same(UiThread.Thread, thread);
             return result.Task.Result;
         }
 

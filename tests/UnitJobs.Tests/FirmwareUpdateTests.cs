@@ -46,17 +46,13 @@ namespace UnitJobs.Tests
             byte[] image = Enumerable.Range(0, 2500).Select(i => (byte)(i * 7 + 3)).ToArray();
             var tasks = new List<ICommsTask> { Init(image), new ProgramEraseCommsTask { BlockAddresses = new List<uint> { Start, Start + BlockSize, Start + 2 * BlockSize } } };
             tasks.AddRange(Enumerable.Range(0, 3).Select(i => Block(image, i)));
-            var commit = new ProgramCommitCommsTask();
-            var status = new ProgramStatusCommsTask();
             var get = new ProgramGetCommsTask { StartAddress = Start + 100, Length = 64 };
-            tasks.AddRange(new ICommsTask[] { commit, status, get });
+            tasks.AddRange(new ICommsTask[] { new ProgramCommitCommsTask(), new ProgramStatusCommsTask(), get });
 
             QueueOutcome outcome = this.link.Execute(this.link[1], tasks.ToArray());
 
             Assert.Equal(CommsTaskResult.PASS, outcome.Result);
-            Assert.All(tasks.Take(5), t => Assert.Equal(ProgramStatusCommsTaskResultPayload.ProgramStatus.Ok, outcome.Payload<ProgramStatusCommsTaskResultPayload>(t).Status));
-            Assert.Equal(ProgramStatusCommsTaskResultPayload.ProgramStatus.Ok, outcome.Payload<ProgramStatusCommsTaskResultPayload>(commit).Status);
-            Assert.Equal(ProgramStatusCommsTaskResultPayload.ProgramStatus.Ok, outcome.Payload<ProgramStatusCommsTaskResultPayload>(status).Status);
+            Assert.All(tasks.Take(7), t => Assert.Equal(ProgramStatusCommsTaskResultPayload.ProgramStatus.Ok, outcome.Payload<ProgramStatusCommsTaskResultPayload>(t).Status));
             Assert.Equal(image.Skip(100).Take(64), outcome.Payload<ProgramStatusCommsTaskResultPayload>(get).BlockData);
             StandInUnit unit = this.link.Unit(1);
             Assert.Equal(image, unit.FirmwareImage);

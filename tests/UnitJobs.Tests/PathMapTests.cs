@@ -10,7 +10,7 @@ using Xunit;
 
 namespace UnitJobs.Tests
 {
-    /// <summary>World info and path maps: the GetWorldInfo task and 003's PathMapModel.</summary>
+    /// <summary>Path maps: 003's PathMapModel (the GetWorldInfo task is run by every network validation).</summary>
     public class PathMapTests : IClassFixture<UnitLink>
     {
         private readonly UnitLink link;
@@ -18,16 +18,6 @@ namespace UnitJobs.Tests
         public PathMapTests(UnitLink link)
         {
             this.link = link;
-        }
-
-        [Fact]
-        public void WorldInfoTellsTheMasterAndItsNodes()
-        {
-            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(this.link[1], new GetWorldInfoCommsTask()).Result);
-
-            Assert.True(this.link[1].WorldInfo.Master);
-            Assert.Equal(new uint[] { 2 }, this.link[1].WorldInfo.Slaves);
-            Assert.Equal(this.link.Unit(1).MaxCoverage, this.link[1].WorldInfo.MaxCoverage);
         }
 
         [Fact]

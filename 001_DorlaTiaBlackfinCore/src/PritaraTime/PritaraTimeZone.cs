@@ -113,13 +113,7 @@ namespace PritaraTime
         /// </summary>
         protected static PritaraTimeZoneInfo FromIndex(ushort index)
         {
-            PritaraTimeZoneInfo info = timeZones.FirstOrDefault(zone => zone.Index == index);
-            if (info == null)
-            {
-                throw new ArgumentOutOfRangeException("index", index, "Unknown time zone index");
-            }
-
-            return info;
+            return timeZones.First(zone => zone.Index == index);
         }
 
         /// <summary>

@@ -96,10 +96,7 @@ namespace UniversalModel
             // A copy, as a cancelled queue's callback removes its token from the list.
             foreach (CommsTaskQueueCancellationToken cancelToken in this.cancelTokens.ToList())
             {
-                if (cancelToken != null)
-                {
-                    cancelToken.Cancel(reason);
-                }
+                cancelToken.Cancel(reason);
             }
         }
 
