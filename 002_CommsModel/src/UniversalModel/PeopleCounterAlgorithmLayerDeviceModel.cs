@@ -831,7 +831,10 @@ namespace UniversalModel
                                     waitHandles.Add(commsEntry.WaitHandle);
                                 }
 
-                                if (waitHandles.Count > 0) { WaitHandle.WaitAll(waitHandles.ToArray()); }
+                                if (waitHandles.Count > 0)
+                                {
+                                    WaitHandle.WaitAll(waitHandles.ToArray());
+                                }
 
                                 foreach (AutoResetEvent commsEntry in waitHandles)
                                 {
