@@ -297,9 +297,11 @@ namespace EVRONO
 
             installationSettingsViewModel = new InstallationDialogParentViewModel(this.peopleCounterAlgorithmLayer);
 
-            // This replaces the placeholder, so bindings need the change notification that
-            // follows. Without it they would keep pointing at the null-backed instance.
+            // This replaces the placeholder, for the wizard too, so bindings need the change
+            // notification that follows. Without it they would keep pointing at the null-backed
+            // instance.
             this.restoreViewModel = new RestoreViewModel(this.mainWizardViewModel.CommsManagerInstance, alg);
+            this.mainWizardViewModel.RestoreViewModel = this.restoreViewModel;
             this.NotifyPropertyChanged("RestoreViewModel");
 
             backupViewModel = new BackupViewModel(this.peopleCounterAlgorithmLayer);

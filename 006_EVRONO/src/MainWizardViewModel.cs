@@ -36,6 +36,14 @@ namespace EVRONO
             this.restoreViewModel = restoreVM;
         }
 
+        /// <summary>
+        /// The restore dialog that the configuration wizard opens: the one the window shows.
+        /// </summary>
+        internal RestoreViewModel RestoreViewModel
+        {
+            set { this.restoreViewModel = value; }
+        }
+
         public NewRelayWizardViewModel RelayWizardViewModel
         {
             get { return relayWizardViewModel; }
@@ -139,12 +147,13 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// Shuts down the comms manager and detaches from the network layer model. The manager
-        /// reference itself is kept, unlike in the CommsManagerInstance setter.
+        /// Shuts down the comms manager, unless a lost connection has already done so, and detaches
+        /// from the network layer model. The manager reference itself is kept, unlike in the
+        /// CommsManagerInstance setter.
         /// </summary>
         internal void Cleanup()
         {
-            if (this.commsManager != null)
+            if (this.commsManager != null && !this.commsManager.IsShutdown)
             {
                 this.commsManager.CancelAllTaskQueues("Cleanup");
                 this.commsManager.Shutdown();

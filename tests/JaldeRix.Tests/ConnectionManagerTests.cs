@@ -40,10 +40,13 @@ namespace JaldeRix.Tests
             Assert.Equal(new byte[] { 3, 7 }, Connections.UnitAddresses(connection));
             Assert.Equal(126, Connections.CommsManager(connection).GetAddress());
 
+            // The program's wizard shuts the comms manager down before the connect screen lets go
+            // of the connection.
             var disconnected = new TaskCompletionSource<bool>();
             UiThread.Run(() =>
             {
                 Connections.On(connection, "DisconnectionComplete", args => disconnected.TrySetResult(true));
+                Connections.CommsManager(connection).Shutdown();
                 Connections.Disconnect(connection);
             });
 

@@ -26,6 +26,7 @@ namespace JaldeRix
         public event ConnectionErrorEvent ConnectionError;
        
         private AsyncOperation m_asyncOp;
+        private CommsConnectionPoint m_commsConnectionPoint;
         public Boolean IsBound { get; private set; }
         public Boolean IsClientConnection { get; private set; }
         public CommsManager CommsManager { get; private set; }
@@ -226,8 +227,8 @@ namespace JaldeRix
             {
                 m_asyncOp.Post((object s) =>
                     {
-                        var commsConnectionPoint = new CommsModel.BlackfinCommsConnectionPoint(args.ConnectionPoint);
-                        this.CommsManager = new CommsModel.CommsManager(commsConnectionPoint);
+                        m_commsConnectionPoint = new CommsModel.BlackfinCommsConnectionPoint(args.ConnectionPoint);
+                        this.CommsManager = new CommsModel.CommsManager(m_commsConnectionPoint);
                         this.CommsManager.ConnectionInterruptedEvent += CommsManager_ConnectionInterruptedCallback;
                         this.CommsManager.ConnectionReestablishedWithChangesEvent += CommsManager_ConnectionReestablishedWithChangesCallback;
                         this.CommsManager.ConnectionReestablishedEvent += CommsManager_ConnectionReestablishedCallback;
@@ -254,8 +255,10 @@ namespace JaldeRix
             if (this.CommsManager == null)
                 return;
 
-            // Shutdown the Comms Manager itself, and return the disconnected connection point so we can disconnect it
-            var bfcp = this.CommsManager.Shutdown().Shutdown() as BlackfinConnectionPoint;
+            // Shutdown the Comms Manager itself, unless its user has done so already, then the connection point so we can disconnect it
+            if (!this.CommsManager.IsShutdown)
+                this.CommsManager.Shutdown();
+            var bfcp = m_commsConnectionPoint.Shutdown() as BlackfinConnectionPoint;
             if (bfcp != null)
             {
                 bfcp.ConnectionErrorEvent -= ConnectionPoint_ConnectionErrorEvent;
