@@ -70,10 +70,11 @@ namespace CommsModel
             {
                 if (waitHandles.ContainsKey(handle))
                 {
-                    waitHandles[handle].RegWaitHandle.Unregister(handle);
+                    // Unregistered with no handle to signal, as this one is closed below; a task
+                    // that reports late can find Set throwing.
+                    waitHandles[handle].RegWaitHandle.Unregister(null);
 
                     waitHandles.Remove(handle);
-                    // Closing the handle is why a task that reports late can find Set throwing.
                     handle.Close();
                 }
                 else
