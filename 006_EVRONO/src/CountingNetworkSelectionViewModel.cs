@@ -3,6 +3,7 @@ namespace EVRONO {
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
     using System.Globalization;
+    using System.Linq;
     using System.Windows.Input;
     using JaldeRix.Commands;
     using UniversalModel;
@@ -30,8 +31,9 @@ namespace EVRONO {
     }
 
     /// <summary>
-    /// Lets the user choose which of several counting networks found on the connection to set up;
-    /// the owner supplies the handler that Next passes the chosen network to.
+    /// Lets the user choose which of the people counting networks found on the connection to set
+    /// up, the only kind the program sets up; the owner supplies the handler that Next passes the
+    /// chosen network to.
     /// </summary>
     public class CountingNetworkSelectionViewModel : ViewModelBase {
         private bool showCountingNetworkSelectionView;
@@ -39,7 +41,7 @@ namespace EVRONO {
 
         internal CountingNetworkSelectionViewModel(ReadOnlyCollection<AlgorithmLayerBase> algorithmLayers) {
             this.Networks = new List<CountingNetworkViewModel>();
-            foreach (AlgorithmLayerBase layer in algorithmLayers) {
+            foreach (AlgorithmLayerBase layer in algorithmLayers.OfType<PeopleCounterAlgorithmLayer>()) {
                 this.Networks.Add(new CountingNetworkViewModel(layer));
             }
 

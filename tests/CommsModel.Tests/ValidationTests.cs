@@ -32,10 +32,13 @@ namespace CommsModel.Tests
 
                 CommsObjectState low = layer.GroupModel.Nodes[1];
                 var positions = new Dictionary<CommsObjectState, Tuple<short, short, short>> { { low, Tuple.Create((short)500, (short)0, (short)300) } };
-                steps = Wizard.ValidateLayer(comms, layer, positions);
+                // The first write of the positions meets unit 3 silent; Retry writes them again.
+                steps = Wizard.ValidateLayer(comms, layer, positions, step => comms.Unit(3).Silent = step == "FAIL VALIDATE_POSITION FAILED");
 
                 Assert.Contains("FAIL VALIDATE_POSITION FAILED", steps);
-                Assert.Equal("PASS CONFIGURE_POSITION", steps[steps.IndexOf("FAIL VALIDATE_POSITION FAILED") + 1]);
+                int failed = steps.IndexOf("FAIL VALIDATE_POSITION FAILED") + 1;
+                Assert.StartsWith("FAIL CONFIGURE_POSITION", steps[failed]);
+                Assert.Equal("PASS CONFIGURE_POSITION", steps[failed + 1]);
                 Assert.Equal("PASS SET_DIAGNOSTICS_STREAMING", steps.Last());
                 Assert.Equal(StandInUnit.FlashShort(300), comms.Network.Unit(3).StoredSettings[0x1800]);
                 Assert.Equal(StandInUnit.FlashShort(500), comms.Network.Unit(3).StoredSettings[0x1801]);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using CommsModel;
 using DorlaTia.BlackfinCore;
 using UniversalModel;
@@ -63,10 +64,12 @@ namespace CommsModel.Tests
         /// <summary>
         /// A people counter layer's validation: a passed step continues up to
         /// SET_DIAGNOSTICS_STREAMING; a VALIDATE_POSITION failure is answered with SetUnitPositions
-        /// (when positions are given), as the configuration wizard does; another failure stops.
+        /// (when positions are given), as the configuration wizard does, and a first failure to
+        /// write them with Retry (ContinueValidateAlgorithmLayer); another failure stops. Each
+        /// step is shown to seen (when given) before it is answered.
         /// </summary>
         internal static List<string> ValidateLayer(UnitLink comms, PeopleCounterAlgorithmLayer layer,
-            Dictionary<CommsObjectState, Tuple<short, short, short>> positions = null)
+            Dictionary<CommsObjectState, Tuple<short, short, short>> positions = null, Action<string> seen = null)
         {
             var steps = new List<string>();
             comms.Wait<bool>(done =>
@@ -74,6 +77,7 @@ namespace CommsModel.Tests
                 layer.ValidationStepPassed = state => Guard(steps, done, () =>
                 {
                     steps.Add("PASS " + state);
+                    seen?.Invoke(steps.Last());
                     if (state == PeopleCounterAlgorithmLayer.ValidationState.SET_DIAGNOSTICS_STREAMING)
                     {
                         done(true);
@@ -86,9 +90,14 @@ namespace CommsModel.Tests
                 layer.ValidationStepFailed = (state, result, errors) => Guard(steps, done, () =>
                 {
                     steps.Add("FAIL " + state + " " + result);
+                    seen?.Invoke(steps.Last());
                     if (state == PeopleCounterAlgorithmLayer.ValidationState.VALIDATE_POSITION && positions != null)
                     {
                         layer.SetUnitPositions(positions);
+                    }
+                    else if (state == PeopleCounterAlgorithmLayer.ValidationState.CONFIGURE_POSITION && steps.Count(s => s.StartsWith("FAIL CONFIGURE_POSITION")) == 1)
+                    {
+                        layer.ContinueValidateAlgorithmLayer();
                     }
                     else
                     {

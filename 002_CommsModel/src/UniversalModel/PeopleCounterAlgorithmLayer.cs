@@ -22,6 +22,10 @@ namespace UniversalModel
         /// callbacks as well as from the caller's thread.
         /// </summary>
         private readonly Object currentValidationStateLock = new Object();
+        /// <summary>
+        /// The positions SetUnitPositions last wrote, written again when a failed write is retried.
+        /// </summary>
+        private Dictionary<CommsObjectState, List<BlackfinFlashEntry>> unitPositions;
 
         internal PeopleCounterAlgorithmLayer(VirtualBlackfinGroupModel groupModel, CommsManager commsManager)
             : base(groupModel, commsManager)
@@ -210,6 +214,7 @@ namespace UniversalModel
                     else
                     {
                         this.CurrentValidationState = ValidationState.CONFIGURE_POSITION;
+                        this.unitPositions = null;
                         List<String> errorStrings = new List<String>();
                         errorStrings.AddRange(results.ErrorStrings);
                         errorStrings.AddRange(results.WarningStrings);
@@ -277,9 +282,15 @@ namespace UniversalModel
                 case ValidationState.END:
                     this.CallValidationStepPassed(ValidationState.END);
                     break;
-                // CONFIGURE_POSITION does nothing here. It only advances when SetUnitPositions'
-                // write completes and moves to SAVE_VIDEO_IDS.
+                // CONFIGURE_POSITION waits for SetUnitPositions, whose write moves to SAVE_VIDEO_IDS;
+                // after a failed write, continuing writes the same positions again.
                 case ValidationState.CONFIGURE_POSITION:
+                    if (this.unitPositions != null)
+                    {
+                        this.CurrentValidationState = ValidationState.WAITING_ON_COMMS;
+                        this.SaveUnitPositions(this.unitPositions);
+                    }
+                    break;
                 default:
                     break;
             }
@@ -297,6 +308,7 @@ namespace UniversalModel
             // success moves straight to SAVE_VIDEO_IDS without validating positions again.
             Dictionary<CommsObjectState, List<BlackfinFlashEntry>> values = null;
             values = PeopleCounterAlgorithmLayerDeviceModel.CreateUnitPositionsFlashEntries(positions);
+            this.unitPositions = values;
             // Send these values to the units
             this.SaveUnitPositions(values);
         }
