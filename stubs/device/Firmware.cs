@@ -7,7 +7,7 @@ namespace DeviceStandIn
 {
     public sealed partial class StandInUnit
     {
-        public const ushort ProgramBusy = 0, ProgramOk = 1, ProgramError = 8;
+        public const ushort ProgramOk = 1, ProgramError = 8;
 
         private Staging staging;
 

@@ -13,13 +13,11 @@ namespace DeviceStandIn
         public const byte PING = 0x00;
         public const byte DISCOVERY_REQUEST = 0x01;
         public const byte REPORT_EXISTENCE = 0x02;
-        public const byte PONG = 0x03;
         public const byte LIST_DEVICES = 0x04;
         public const byte DEBUG = 0x05;
         public const byte RESET_UNIT = 0x06;
         public const byte STREAM_REQUEST = 0x07;
         public const byte DATETIME = 0x0A;
-        public const byte HEARTBEAT = 0x0B;
         public const byte FILESYSTEM = 0x0C;
         public const byte DIAGNOSTICS = 0x10;
         public const byte PROGRAM = 0x1A;
@@ -41,7 +39,6 @@ namespace DeviceStandIn
         public byte To { get { return (byte)(Header & 0x7F); } }
         public byte From { get { return (byte)((Header >> 7) & 0x7F); } }
         public byte Local { get { return (byte)((Header >> 14) & 1); } }
-        public byte MultiStatus { get { return (byte)((Header >> 15) & 3); } }
         public byte Command { get { return (byte)((Header >> 17) & 0x3F); } }
         public byte[] Payload;
     }
@@ -236,7 +233,6 @@ namespace DeviceStandIn
         public PayloadWriter U32BE(uint v) { bytes.Add((byte)(v >> 24)); return U24BE(v); }
         public PayloadWriter Bytes(IEnumerable<byte> data) { bytes.AddRange(data); return this; }
         public PayloadWriter Text(string s) { bytes.AddRange(Encoding.UTF8.GetBytes(s)); return this; }
-        public int Length { get { return bytes.Count; } }
         public byte[] ToArray() { return bytes.ToArray(); }
     }
 

@@ -103,26 +103,28 @@ uint32_t MsiEnumProductsExW(const uint16_t *productCode, const uint16_t *userSid
 	uint16_t *installedProductCode, uint32_t *installedContext, uint16_t *sid, uint32_t *sidLength)
 {
 	struct product list[MAX_PRODUCTS];
-	int n = read_products(list), i;
+	int n = read_products(list), i, c;
 	(void)userSid;
 	if (sid && !sidLength)
 		return ERROR_INVALID_PARAMETER;
-	for (i = 0; i < n; i++)
-	{
-		if ((productCode && !same_code(productCode, list[i].code)) || !(list[i].context & context) || index-- > 0)
-			continue;
-		if (installedProductCode)
-			put_code(installedProductCode, list[i].code);
-		if (installedContext)
-			*installedContext = list[i].context;
-		if (sid && *sidLength < 1)
-			return *sidLength = 0, ERROR_MORE_DATA;
-		if (sid)
-			sid[0] = 0;
-		if (sidLength)
-			*sidLength = 0;
-		return ERROR_SUCCESS;
-	}
+	/* Managed per-user, then unmanaged per-user, then per-machine: the order MsiConfigureProductW picks a copy in. */
+	for (c = 1; c <= 4; c <<= 1)
+		for (i = 0; i < n; i++)
+		{
+			if ((productCode && !same_code(productCode, list[i].code)) || !(list[i].context & context & c) || index-- > 0)
+				continue;
+			if (installedProductCode)
+				put_code(installedProductCode, list[i].code);
+			if (installedContext)
+				*installedContext = list[i].context;
+			if (sid && *sidLength < 1)
+				return *sidLength = 0, ERROR_MORE_DATA;
+			if (sid)
+				sid[0] = 0;
+			if (sidLength)
+				*sidLength = 0;
+			return ERROR_SUCCESS;
+		}
 	return ERROR_NO_MORE_ITEMS;
 }
 

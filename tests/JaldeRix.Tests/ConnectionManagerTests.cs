@@ -56,8 +56,8 @@ namespace JaldeRix.Tests
         }
 
         /// <summary>
-        /// The serial path can't reach the stand-in here: Mono's SerialPort.Open sets the modem
-        /// lines with an ioctl that a pty refuses. What runs is its failure branch.
+        /// The serial path's failure branch. Its way to the stand-in, over a pty with
+        /// pty-serial-lines.so preloaded, is Unit.Tests' ConnectsOverSerialThroughAPtyPair.
         /// </summary>
         [Fact]
         public void ASerialPortThatWillNotOpenRaisesConnectionFailure()

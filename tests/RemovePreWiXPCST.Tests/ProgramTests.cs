@@ -22,6 +22,8 @@ namespace RemovePreWiXPCST.Tests
 				Upgrade + " {0A000000-0000-4000-8000-000000000002} usermanaged",
 				Upgrade + " {0A000000-0000-4000-8000-000000000003} machine",
 				"{5E1A3C2B-0000-4000-8000-000000000002} {0A000000-0000-4000-8000-000000000004} userunmanaged",
+				Upgrade + " {0A000000-0000-4000-8000-000000000005} machine",
+				Upgrade + " {0A000000-0000-4000-8000-000000000005} userunmanaged",
 			});
 
 			Assert.Equal(0, Run(list, Upgrade));
@@ -30,6 +32,7 @@ namespace RemovePreWiXPCST.Tests
 			{
 				Upgrade + " {0A000000-0000-4000-8000-000000000003} machine",
 				"{5E1A3C2B-0000-4000-8000-000000000002} {0A000000-0000-4000-8000-000000000004} userunmanaged",
+				Upgrade + " {0A000000-0000-4000-8000-000000000005} machine",
 			}, File.ReadAllLines(list));
 		}
 
