@@ -272,8 +272,7 @@ namespace EVRONO
 				{
 					if(handler!=null)
 					{
-						// The handler is told true whatever the device result was.
-						handler(true);
+						handler(pass == CommsTaskResult.PASS);
 					}
 					// An empty model is published so that views clear before the next poll.
 					PritaraEventManager.GetInstance().FireEvent<WarningsChangedEvent>(new WarningsChangedEvent() { Warnings = new WarningsModel() });
@@ -299,9 +298,10 @@ namespace EVRONO
 			{
 				this.RequestErrorsAndWarnings((result, model) =>
 				{
-					// The model is published even when the request failed, so a failed poll clears
-					// the displayed warnings.
-					PritaraEventManager.GetInstance().FireEvent<WarningsChangedEvent>(new WarningsChangedEvent() { Warnings = model } );
+					if(result)
+					{
+						PritaraEventManager.GetInstance().FireEvent<WarningsChangedEvent>(new WarningsChangedEvent() { Warnings = model } );
+					}
 				});
 			}
 		}
