@@ -482,7 +482,6 @@ namespace JaldeRix
                     fovDotTypical.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
                     fovDotTypical.VerticalAlignment = System.Windows.VerticalAlignment.Center;
 
-                    // The min outline is built but never added to the grid, so it is never drawn.
                     Rectangle fovDotMin = new Rectangle();
                     fovDotMin.IsHitTestVisible = false;
 
@@ -514,6 +513,7 @@ namespace JaldeRix
 
                     fovDotGrid.Children.Add(fovDotMax);
                     fovDotGrid.Children.Add(fovDotTypical);
+                    fovDotGrid.Children.Add(fovDotMin);
                     fovDotGrid.Children.Add(fovDotCenter);
 
                     if (fov.IsMaster)

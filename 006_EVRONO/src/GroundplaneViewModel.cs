@@ -170,9 +170,7 @@ namespace EVRONO
 	     	// NotifyPropertyChanged(null) at the end.
 	     	set { algorithmLayerModel = value;
 				
-				// AllTargets is not cleared here, so setting a layer again adds a second targets
-				// entry unless ClearDisplay ran first.
-				FieldOfViews.Clear();
+				this.ClearDisplay();
                 this.Countlines = new System.Collections.ObjectModel.ObservableCollection<CountlineViewModel>();
 
                 if (algorithmLayerModel != null)
