@@ -177,10 +177,12 @@ namespace EVRONO
                 {
                     this.GroundPlaneCountsViewModel.AlgorithmLayer = algorithmLayerModel;
                     // The video window is only created when the group has video units; otherwise
-                    // the previous instance stays in place.
+                    // the previous instance stays in place. Its model then watches for recordings
+                    // until the device model's shutdown cleans it up.
                     if (algorithmLayerModel.GroupModel.VideoUnits.Count > 0)
                     {
                         videoWindowViewModel = new VideoWindowViewModel(algorithmLayerModel.DeviceModel.VideoModel);
+                        algorithmLayerModel.DeviceModel.VideoModel.StartBackgroundMonitor();
                     }
 
                     foreach (CommsModel.CommsObjectState fovModel in algorithmLayerModel.GroupModel.MasterAndCountingNodes)
