@@ -214,6 +214,13 @@ namespace CommsModel.Tests
             read.ParseFlashSettings(Wizard.ReadSettingsTable(this.network.Comms, this.network.Master), this.Build);
             Assert.Equal(new object[] { true, true, true, (ushort)42 },
                 new object[] { read.IsCoupleCountingEnabled, read.IsDeferredInitialisationEnabled, read.IsExtendedGroupingModeEnabled, read.DiscriminationSensitivity });
+            Assert.NotEmpty(this.network.Layer.GroupModel.Nodes);
+            foreach (CommsObjectState node in this.network.Layer.GroupModel.Nodes)
+            {
+                var nodeRead = new AdvancedTuningSettingsModel();
+                nodeRead.ParseFlashSettings(Wizard.ReadSettingsTable(this.network.Comms, node), node.BuildVersion);
+                Assert.Equal(new[] { true, true }, new[] { nodeRead.IsDeferredInitialisationEnabled, nodeRead.IsExtendedGroupingModeEnabled });
+            }
         }
 
         [Fact]

@@ -1527,11 +1527,9 @@ namespace UniversalModel
             foreach (CommsObjectState cos in this.groupModel.Nodes)
             {
                 List<BlackfinFlashEntry> flashEntries = new List<BlackfinFlashEntry>();
-                // flashEntries is always empty here, so no node is ever written and only the
-                // master gets the tuning entries.
+                flashEntries.AddRange(this.AdvancedTuningSettingsModel.CreateFlashEntries(this.groupModel.Master.BuildVersion, this.groupModel.Master.ProductID, true));
                 if (flashEntries.Count > 0)
                 {
-                    flashEntries.AddRange(this.AdvancedTuningSettingsModel.CreateFlashEntries(this.groupModel.Master.BuildVersion, this.groupModel.Master.ProductID, true));
                     advancedSettings.Add(cos, flashEntries);
                 }
             }
