@@ -8,6 +8,6 @@ namespace EVRONO
         Correct,
         Warning,
         Error,
-        None
+        None = Correct
     }
 }
