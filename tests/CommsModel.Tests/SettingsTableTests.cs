@@ -1,6 +1,9 @@
+using System;
 using System.Linq;
+using System.Windows.Threading;
 using DeviceStandIn;
 using PeopleCounterModel;
+using TestSupport;
 using Xunit;
 
 namespace CommsModel.Tests
@@ -37,6 +40,33 @@ namespace CommsModel.Tests
             Assert.Equal(CommsTaskResult.PASS, this.link.Execute(unit, new ResetFlashCommsTask(), new GetAllFlashCommsTask()).Result);
             Assert.Equal(this.link.Unit(2).Settings.Keys, unit.FlashEntries.Select(e => e.KeyID).OrderBy(k => k));
             Assert.Equal(string.Empty, FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, SiteName)));
+        }
+
+        [Fact]
+        public void ACancelDuringTheEntriesReadEndsTheReadAtOnce()
+        {
+            StandInUnit standIn = this.link.Unit(2);
+            string entriesRequest = "cmd 0x1B [" + BitConverter.ToString(BitConverter.GetBytes(standIn.RandomId)) + "-01";
+            CommsTaskQueueCancellationToken token = null;
+            this.link.Network.Log = line =>
+            {
+                if (line.StartsWith("<- to 2 ") && line.Contains(entriesRequest))
+                {
+                    standIn.Silent = true;
+                    UiThread.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => token.Cancel("disconnected")));
+                }
+            };
+            var queue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory>();
+            queue.AddTask(new GetAllFlashCommsTask());
+            try
+            {
+                Assert.Equal(CommsTaskResult.CANCELED, this.link.Wait<CommsTaskResult>(done => token = this.link.Comms.ExecuteCommsTaskQueue(queue, new[] { this.link[2] }, (result, errors) => done(result)), 3000));
+            }
+            finally
+            {
+                this.link.Network.Log = null;
+                standIn.Silent = false;
+            }
         }
 
         [Fact]

@@ -85,13 +85,12 @@ namespace CommsModel
           entriesArgs.ReplyHandlerEvent += entriesHandler;
 
           CommsTaskQueueCancellationToken.CanceledDelegate entriesCancelHandler = null;
-          // This handler is built but never attached to the token in the code shown, so a cancel
-          // during the entries read is seen only through the token check in the entries reply.
           entriesCancelHandler = reason =>
           {
             cancelToken.CanceledEvent -= entriesCancelHandler;
             entriesArgs.Cancel();
           };
+          cancelToken.CanceledEvent += entriesCancelHandler;
           // The indices returned by the first request select which entries are fetched; each
           // request gets singleTimeout, not the doubled TimeOut.
           commsObject.CoreVbf.FlashTableCommands.WriteGetFlashTableEntriesAsync(indiciesResultArgs.FlashTable.FlashEntries, singleTimeout, entriesArgs);
