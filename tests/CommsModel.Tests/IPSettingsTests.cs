@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using DeviceStandIn;
 using UniversalModel;
 using Xunit;
 
@@ -60,6 +61,31 @@ namespace CommsModel.Tests
             model.SubnetMask = IPAddress.Parse("255.0.255.0");
             Assert.Throws<InvalidOperationException>(() => model.SaveIPSettingsToDeviceAsync(null));
             Assert.Equal("255.255.255.0", this.link.Unit(2).NetSetting("subnet"));
+        }
+
+        [Fact]
+        public void AGazelleReadThatEndsWithoutPassingLeavesTheModelUnfilled()
+        {
+            StandInUnit board = this.link.Unit(2);
+            board.MakeGazelleIPMaster();
+            try
+            {
+                Assert.Equal(CommsTaskResult.PASS, this.link.Execute(this.link[2], new GetBuildVersionCommsTask()).Result);
+                var opened = new IPSettingsModel(this.link[2], this.link.Comms);
+                Assert.Equal(CommsTaskResult.PASS, this.link.Wait<CommsTaskResult>(done => opened.GetIPSettingsFromDeviceAsync(done)));
+                var reopened = new IPSettingsModel(this.link[2], this.link.Comms);
+                Assert.Equal(CommsTaskResult.CANCELED, this.link.Wait<CommsTaskResult>(done =>
+                {
+                    reopened.GetIPSettingsFromDeviceAsync(done);
+                    this.link.Comms.CancelAllTaskQueues("Dialog closed");
+                }));
+                Assert.Null(reopened.IPAddress);
+            }
+            finally
+            {
+                board.DspBoardType = 4;
+                this.link.Execute(this.link[2], new GetBuildVersionCommsTask());
+            }
         }
     }
 }

@@ -222,10 +222,10 @@ namespace UniversalModel
                         new List<CommsModel.CommsObjectState>() { this.master },
                         (result, errors) =>
                         {
-                            // Unlike the Cheetah path, this parses whatever flash entries are on
-                            // the object state even when the task failed, so the model may be
-                            // reset to defaults or filled from stale entries.
-                            this.ParseGazelleIPFlashEntries(this.master.FlashEntries);
+                            if (result == CommsModel.CommsTaskResult.PASS)
+                            {
+                                this.ParseGazelleIPFlashEntries(this.master.FlashEntries);
+                            }
 
                             if (completedCallback != null)
                             {
