@@ -83,6 +83,17 @@ namespace JaldeRix
         // Connection method for a TCP address
         internal void Connect(System.Net.IPAddress ipAddress, int port, EndPoint boundEndPoint = null)
         {
+            Connect(() => new IPEndPoint(ipAddress, port), ipAddress.ToString(), port, boundEndPoint);
+        }
+
+        internal void Connect(string host, int port, EndPoint boundEndPoint = null)
+        {
+            Connect(() => new DnsEndPoint(host, port, AddressFamily.InterNetwork), host, port, boundEndPoint);
+        }
+
+        // Connects a socket to the endpoint that remoteEndPoint makes; a failure to make it is a failed connection too
+        private void Connect(Func<EndPoint> remoteEndPoint, string host, int port, EndPoint boundEndPoint)
+        {
             lock(this)
             {
                 if (this.IsBound)
@@ -96,50 +107,9 @@ namespace JaldeRix
             EndPoint remote_EP;
             try
             {
-                remote_EP = new IPEndPoint(ipAddress,port);
+                remote_EP = remoteEndPoint();
                 System.Net.Sockets.Socket clientSocket = new System.Net.Sockets.Socket(remote_EP.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
-                RemoteAddress = ((IPEndPoint)remote_EP).Address.ToString() + ":" + ((IPEndPoint)remote_EP).Port;
-                if(boundEndPoint != null)
-                {
-                    clientSocket.Bind(boundEndPoint);
-                    this.LocalEndPoint = boundEndPoint;
-                }
-                    
-                var socketArgs = new System.Net.Sockets.SocketAsyncEventArgs();
-                socketArgs.UserToken = clientSocket;
-                socketArgs.RemoteEndPoint = remote_EP;
-                socketArgs.Completed += SocketConnectedCallback;
-                if(!clientSocket.ConnectAsync(socketArgs))
-                {
-                    SocketConnectedCallback(this,socketArgs);
-                }
-            }
-            catch (Exception ex)
-            {
-                System.Console.WriteLine("Connect failed: " + ex.Message);
-                ConnectionFailed("Connect(IP) failed: " + ex.Message);
-                return;
-            } 
-        }
-
-        internal void Connect(string host, int port, EndPoint boundEndPoint = null)
-        {
-            lock(this)
-            {
-                if (IsBound)
-                {
-                    throw new InvalidOperationException("This connection is already bound to a socket or serial port!");
-                }
-                this.IsBound = true;
-                this.IsClientConnection = false;
-            }
-
-            EndPoint remote_EP;
-            try
-            {
-                remote_EP = new DnsEndPoint(host,port,AddressFamily.InterNetwork);
-                System.Net.Sockets.Socket clientSocket = new System.Net.Sockets.Socket(remote_EP.AddressFamily, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
-                this.RemoteAddress = host + ":" + ((DnsEndPoint)remote_EP).Port;
+                this.RemoteAddress = host + ":" + port;
                 if(boundEndPoint != null)
                 {
                     clientSocket.Bind(boundEndPoint);
