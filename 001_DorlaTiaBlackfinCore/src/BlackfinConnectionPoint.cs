@@ -176,6 +176,7 @@ namespace DorlaTia.BlackfinCore
 			private RegisteredWaitHandle m_WaitHandler;
 			private AsyncOperation m_AsyncOp;
 			private AutoResetEvent m_AutoResetEvent;
+			private readonly ManualResetEvent m_completedEvent = new ManualResetEvent(false);
 			private int m_timeout;
 			internal bool m_bSyncAPIOperation = false;
 
@@ -216,11 +217,12 @@ namespace DorlaTia.BlackfinCore
 
 			internal bool BlockWait()
 			{
-				return m_AutoResetEvent.WaitOne(m_timeout);
+				return m_completedEvent.WaitOne(m_timeout);
 			}
 
 			internal void ConnectionComplete()
 			{
+				m_completedEvent.Set();
 				try
 				{
 					// The event may already be closed by CancelAndCleanup after a timeout, hence
