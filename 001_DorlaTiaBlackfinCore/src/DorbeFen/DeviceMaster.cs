@@ -483,9 +483,9 @@ namespace DorbeFen
                     //Listen for next packet of data
                     InitSocketReceive();
                 }
-                else if (null != ConnectionErrorEvent)
+                else if (null != ConnectionErrorEvent && !m_deviceShutdown)
                 {
-                    // Unlike the error branch below, this is reported even during shutdown.
+                    // Like the error branch below, this is not reported during shutdown.
                     ConnectionErrorEvent(this, "Connection forced close", null, ConnectionErrorType.FATAL);
                 }
             }
