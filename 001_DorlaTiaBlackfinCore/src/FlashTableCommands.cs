@@ -34,35 +34,34 @@ namespace DorlaTia.BlackfinCore
 
         private void ProcessPacketQueue()
         {
-            // While any FlashTable packet is still outstanding, nothing is sent; the reply path
-            // calls back here to continue.
-            uint pendingCnt = m_packetTransmitter.GetPendingPacketsCount((byte)PacketCommandID.FlashTable);
-
-            if (pendingCnt > 0)
-            {
-                return;
-            }
-
             PacketQueueEntry PktQ = null;
             lock (m_packetQueueLock)
             {
+                // While any FlashTable packet is still outstanding, nothing is sent; the reply path
+                // calls back here to continue.
+                uint pendingCnt = m_packetTransmitter.GetPendingPacketsCount((byte)PacketCommandID.FlashTable);
+
+                if (pendingCnt > 0)
+                {
+                    return;
+                }
+
                 if (m_packetQueue.Count == 0)
                 {
                     return;
                 }
-                // Peek and Dequeue happen under the same lock, so two callers cannot take the same
-                // entry. Sending happens outside the lock so the transmitter is never called while
-                // it is held.
+                // The pending check, Peek, Dequeue and send all happen under the same lock, so two
+                // callers cannot both send a packet at the same time.
                 PktQ = m_packetQueue.Peek();
                 if (PktQ != null)
                 {
                     m_packetQueue.Dequeue();
                 }
-            }
 
-            if (PktQ != null)
-            {
-                m_packetTransmitter.SendPacket(PktQ.pkt, PktQ.command, PktQ.subcommand, PktQ.timeout, PktQ.args);
+                if (PktQ != null)
+                {
+                    m_packetTransmitter.SendPacket(PktQ.pkt, PktQ.command, PktQ.subcommand, PktQ.timeout, PktQ.args);
+                }
             }
         }
 
@@ -299,9 +298,11 @@ namespace DorlaTia.BlackfinCore
                 case (byte)PacketCommandID.Subcommand05:
                     ReadWriteDefaultTable(packet, args);
                     break;
+                case (byte)PacketCommandID.Subcommand08:
+                    ReadSetEntry(packet, randomID, args);
+                    break;
                 // Subcommands 06 and 07 are the default-value forms of 00 and 01 and share their
-                // reply layouts. Subcommand08, the delayed set, has no case here, so its reply
-                // produces no callback.
+                // reply layouts. Subcommand08, the delayed set, is read as a set reply.
                 case (byte)PacketCommandID.Subcommand06:
                     ReadGetTable(packet, args);
                     break;
