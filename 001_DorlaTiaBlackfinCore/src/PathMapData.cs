@@ -121,7 +121,7 @@ namespace DorlaTia.BlackfinCore
             set
             {
                 m_initNMap = value;
-                NotifyPropertyChanged("PathMap");
+                NotifyPropertyChanged("InitNMap");
             }
         }
 
