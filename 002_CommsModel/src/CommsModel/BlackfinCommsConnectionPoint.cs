@@ -190,9 +190,9 @@ namespace CommsModel
             // Find the matching CommsObjectState
             lock (commsObjectListLock)
             {
-                // Single throws if no entry, or more than one, holds this VirtualBlackfin, for
-                // example when the event arrives after the unit was removed from the list.
-                changedState = m_commsObjects.Single(cso =>
+                // SingleOrDefault gives null if no entry holds this VirtualBlackfin, for example
+                // when the event arrives after the unit was removed from the list.
+                changedState = m_commsObjects.SingleOrDefault(cso =>
                 {
                     if (ReferenceEquals(cso.CoreVbf, vbf))
                     {
@@ -200,6 +200,11 @@ namespace CommsModel
                     }
                     return false;
                 });
+            }
+
+            if (changedState == null)
+            {
+                return;
             }
 
             // Trigger the external CommsManager external settings change event and send along the vbf as the thing to be checked against
