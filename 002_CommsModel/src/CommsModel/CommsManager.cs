@@ -181,10 +181,10 @@ namespace CommsModel
         {
             // While a previous change is still being handled, new changes are dropped rather than
             // queued until the subscriber calls the completion action.
-            if (!inExternalSettings)
+            if (!inExternalSettings && ExternalSettingsChangeEvent != null)
             {
-                // If there is no subscriber the flag stays set, so every later settings change is
-                // dropped too.
+                // The flag is set only when a subscriber is present to clear it through the
+                // completion action.
                 inExternalSettings = true;
                 // Lock the GUI thread and handle the read-modify-write event. See comments below regarding issues with multiple comms
                 // tasks running at the same time...
