@@ -107,9 +107,8 @@ namespace CommsModel
 			{
 				List<AutoResetEvent> waitHandles = new List<AutoResetEvent>();
 				foreach (var comms in multiCommsList) { waitHandles.Add(comms.WaitHandle); }
-				// WaitAll accepts at most 64 handles, so more than 64 devices in values would make
-				// it throw.
-				if (waitHandles.Count > 0) { WaitHandle.WaitAll(waitHandles.ToArray()); }
+				// Each handle is waited on in turn, since WaitAll accepts at most 64 handles.
+				foreach (var waitHandle in waitHandles) { waitHandle.WaitOne(); }
 				foreach (var waitHandle in waitHandles) { waitHandle.Close(); }
 
 				List<string> errors = new List<string>();
