@@ -38,6 +38,7 @@ namespace CommsModel
             // ExecuteNextCommsObject pre-increments the index to 0.
             m_commsObjects = new List<CommsObjectState>();
             m_idx = -1;
+            payloads = new Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>>();
 
             m_commsObjects.AddRange(commsObjects);
             m_handler = handler;
