@@ -52,6 +52,21 @@ namespace CommsModel.Tests
             Assert.Equal(0, after.Runs);
         }
 
+        [Fact]
+        public void AUnitWhoseTasksDoNotEndWithinTheQueueTimeOutFailsThePerTaskQueue()
+        {
+            var answering = new ReportingTask(CommsTaskResult.PASS, null) { TimeOut = 200 };
+            var silent = new ReportingTask(null, null) { TimeOut = 200 };
+            var queue = new PerTaskCommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory>();
+            queue.AddTask(answering);
+            queue.AddTask(silent);
+
+            Outcome outcome = Run(queue, 1);
+
+            Assert.Equal(CommsTaskResult.FAIL, outcome.Result);
+            Assert.Equal(new[] { "Timed out waiting for the comms tasks to complete" }, Assert.Single(outcome.Errors).Value);
+        }
+
         private sealed class Outcome
         {
             internal CommsTaskResult Result;
@@ -60,14 +75,15 @@ namespace CommsModel.Tests
         }
 
         /// <summary>
-        /// A task that ends at once with a given result, as a task does when its unit replies.
+        /// A task that ends at once with a given result, as a task does when its unit replies, or
+        /// with no result never ends, as with a unit that does not reply.
         /// </summary>
         private sealed class ReportingTask : ICommsTask
         {
-            private readonly CommsTaskResult result;
+            private readonly CommsTaskResult? result;
             private readonly string error;
 
-            internal ReportingTask(CommsTaskResult result, string error)
+            internal ReportingTask(CommsTaskResult? result, string error)
             {
                 this.result = result;
                 this.error = error;
@@ -80,7 +96,11 @@ namespace CommsModel.Tests
             public void ExecuteTask(CommsObjectState commsObject, Action<CommsTaskResult, ICommsTaskResultPayload> handler, CommsTaskQueueCancellationToken cancelToken)
             {
                 this.Runs++;
-                handler(this.result, new StandardCommsTaskResultPayload() { Error = this.error != null, InfoString = this.error ?? string.Empty });
+                if (this.result == null)
+                {
+                    return;
+                }
+                handler(this.result.Value, new StandardCommsTaskResultPayload() { Error = this.error != null, InfoString = this.error ?? string.Empty });
             }
         }
 

@@ -60,6 +60,7 @@ namespace CommsModel
 
       // Locally track the state of each Comms Task we process
       List<QueueState> queueState = new List<QueueState>();
+      HashSet<QueueState> completedStates = new HashSet<QueueState>();
       QueueRunnerFactory queueRunnerFactory = new QueueRunnerFactory();
       MultiCommsWaiter waiter = new MultiCommsWaiter();
       foreach(CommsObjectState commsObject in commsObjectList)
@@ -109,6 +110,7 @@ namespace CommsModel
 
           // we are done executing, no longer need to be canceled.
           newQueueState.RemoveCancellationHandler();
+          lock (completedStates) { completedStates.Add(newQueueState); }
 
           try
           {
@@ -124,13 +126,20 @@ namespace CommsModel
       }
 
       // Runs once every handle is set or has timed out; a timed-out object contributes its state
-      // as it stood at that moment, with no error added.
+      // as it stood at that moment, marked as an error.
       waiter.SetHandler(() =>
       {
         Dictionary<CommsObjectState, List<string>> overallErrors = new Dictionary<CommsObjectState, List<string>>();
         Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>> payloads = new Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>>();
         foreach (QueueState state in queueState)
         {
+          bool finished;
+          lock (completedStates) { finished = completedStates.Contains(state); }
+          if (!finished)
+          {
+            state.Error = true;
+            state.ErrorStrings.Add("Timed out waiting for the comms tasks to complete");
+          }
           payloads.Add(state.CommsObject, state.Payloads);
           if (state.Error || state.Canceled)
           {
