@@ -35,8 +35,8 @@ namespace PeopleCounterModel
         {
             foreach (CANIOChannelModel canIOChannel in Channels)
             {
-                // Returns true when a channel with this ID exists and is not in the DISABLE state.
-                if ((canIOChannel.ChannelID == channelID) && (canIOChannel.State != CANIOChannelModel.ChannelState.DISABLE))
+                // Returns true when a channel with this ID exists and is in the DISABLE state.
+                if ((canIOChannel.ChannelID == channelID) && (canIOChannel.State == CANIOChannelModel.ChannelState.DISABLE))
                     return true;
             }
             return false;
