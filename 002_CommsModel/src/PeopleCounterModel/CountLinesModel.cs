@@ -217,8 +217,8 @@ namespace PeopleCounterModel
                 {
                     BlackfinFlashEntry entry = FlashEntryHelpers.FindFlashEntry(entries, keyID);
 
-                    // A line key with no data is skipped, so the list may hold fewer than 16 lines
-                    // and later indexes shift.
+                    // A line key with no data is kept as a disabled line, so the list holds all 16
+                    // lines in slot order.
                     if ((entry != null) && (entry.Data != null))
                     {
                         using (MemoryStream ms = new MemoryStream(entry.Data))
@@ -303,6 +303,14 @@ namespace PeopleCounterModel
                             countline.Name = FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(entries, enabledNameFlashID));
                             CountLines.Add(countline);
 			            }
+                    }
+                    else
+                    {
+                        IndividualCountLineModel countline = new IndividualCountLineModel(keyID, buildVersion);
+                        countline.RelayOutputEnabled = false;
+                        countline.Enabled = false;
+                        countline.Name = FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(entries, enabledNameFlashID));
+                        CountLines.Add(countline);
                     }
 
                     ++keyID;
