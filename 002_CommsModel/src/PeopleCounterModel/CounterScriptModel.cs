@@ -26,8 +26,8 @@ namespace PeopleCounterModel
                 throw new ArgumentNullException("model", MethodInfo.GetCurrentMethod().Name  +
                     " model can not be null");
             }
-            // Only valid models are copied, because the text round trip needs a script that
-            // ParseCounterScript accepts.
+            // Only valid models are copied, because the text round trip needs stack strings that
+            // ParseStackString accepts.
             if (!model.CheckScriptModel())
             {
                 throw new InvalidOperationException(MethodInfo.GetCurrentMethod().Name  +
@@ -35,7 +35,12 @@ namespace PeopleCounterModel
             }
 
             CounterScriptModel retval = new CounterScriptModel();
-            retval.ParseCounterScript(model.CreateCounterScriptString());
+            foreach (CounterScriptStack stack in model.m_ScriptStacks)
+            {
+                CounterScriptStack copy = new CounterScriptStack();
+                copy.ParseStackString(stack.CreateStackString());
+                retval.m_ScriptStacks.Add(copy);
+            }
 
             return retval;
         }
