@@ -33,6 +33,7 @@ namespace CommsModel.Tests
         [Theory]
         [InlineData("L0,&;")]          // a binary operator needs two values
         [InlineData("L0,L1;")]         // two values left over
+        [InlineData("L0,!,L1;")]       // and after a unary operator
         [InlineData("L16;")]           // there are 16 lines, L0 to L15
         [InlineData("E10;")]           // and 10 external inputs
         [InlineData("L0,L1,&")]        // no closing ';'

@@ -423,7 +423,7 @@ namespace PeopleCounterModel
         {
             if (restOfStack.Count == 0)
             {
-                return true;
+                return lastElement2 == StackCheckElementsType.NOT_SET || lastElement2 == StackCheckElementsType.OPERATOR_UNARY;
             }
             else
             {
