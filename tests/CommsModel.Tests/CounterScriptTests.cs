@@ -51,18 +51,18 @@ namespace CommsModel.Tests
         public void RegistersAreTypedByTheirScriptAndABadScriptIsCorrupt()
         {
             var entries = new List<BlackfinFlashEntry>();
-            string[] registers = { "In|L0;", "Door|E2;", "Through|L0,L1,T,G,*;", "Either|L0,L1,|,G,*,S;", "Net|C0;C1,-;", "Tamper|A;", "Odd|L0,L1,&;", "Bad|L0,&;" };
+            string[] registers = { "In|L0;", "Door|E2;", "Through|L0,L1,T,G,*;", "Either|L0,L1,|,G,*,S;", "Net|C0;C1,-;", "Tamper|A;", "Odd|L0,L1,&;", "Bad|L0,&;", "Mixed|L0,L1,&;C2;" };
             for (ushort slot = 0; slot < 32; slot++)
             {
                 entries.Add(FlashEntryCreation.CreateStringFlashEntry((ushort)(7696 + slot), slot < registers.Length ? registers[slot] : string.Empty));
             }
-            entries.Add(FlashEntryCreation.CreateByteArrayFlashEntry(7680, new byte[] { 1, 3, 1, 1, 1, 1, 1, 1, 0, 0 }));
+            entries.Add(FlashEntryCreation.CreateByteArrayFlashEntry(7680, new byte[] { 1, 3, 1, 1, 1, 1, 1, 1, 1, 0 }));
 
             var counters = new CountersModel();
             counters.ParseFlashEntries(entries, Build);
 
-            Assert.Equal("BASIC_LINE BASIC_EXTERNAL SEQUENTIAL ALTERNATIVE SUMMATION TAMPER CUSTOM CORRUPT DISABLED",
-                string.Join(" ", counters.Counters.Take(9).Select(counter => counter.CounterType)));
+            Assert.Equal("BASIC_LINE BASIC_EXTERNAL SEQUENTIAL ALTERNATIVE SUMMATION TAMPER CUSTOM CORRUPT CUSTOM DISABLED",
+                string.Join(" ", counters.Counters.Take(10).Select(counter => counter.CounterType)));
             Assert.True(counters.Counters[1].RelayOutputEnabled);
             Assert.Equal(2, BasicExternalCounterParser.ExtractBasicExternalCounterInformation(counters.Counters[1]).ExternalNumber);
             Assert.Equal(new[] { counters.Counters[4] }, counters.GetDependantCounters(counters.Counters[0], CountersModel.DepedancySearchType.C_TYPE_ONLY));

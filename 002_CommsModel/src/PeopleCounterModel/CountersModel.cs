@@ -106,7 +106,7 @@ namespace PeopleCounterModel
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
 			{
-				RuleTemplate = "(?:C[0-9]+(?:,-)*;){1,6}",
+				RuleTemplate = "^(?:C[0-9]+(?:,-)*;){1,6}$",
 				RuleType = AvailableCounterTypes.SUMMATION
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
