@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using DorlaTia.BlackfinCore;
 using System.Text.RegularExpressions;
 
@@ -303,10 +304,9 @@ namespace PeopleCounterModel
 
             for (int i = 0; i < values.Length; i++)
             {
-                // float.Parse uses the current culture, so in a culture whose decimal separator is
-                // a comma, a value like "1.5" that passed the pattern may parse differently or
-                // throw.
-                returnValue[i] = float.Parse(values[i]);
+                // float.Parse uses the invariant culture, so a value like "1.5" that passed the
+                // pattern reads the same whatever the current culture's decimal separator is.
+                returnValue[i] = float.Parse(values[i], CultureInfo.InvariantCulture);
             }
 
             return CreateFloatArrayFlashEntry(key, returnValue);
