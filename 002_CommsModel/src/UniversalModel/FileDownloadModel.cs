@@ -228,7 +228,13 @@ namespace UniversalModel
 
                     // On normal completion the resume offset is the end of the last request
                     // issued.
-                    this.finalAddressOffset = filePointer;
+                    lock (this.addressesBeingRequestedLock)
+                    {
+                        if (this.downloadSuccess)
+                        {
+                            this.finalAddressOffset = filePointer;
+                        }
+                    }
                 }
 
                 // This method blocks the calling thread while polling.
@@ -256,7 +262,13 @@ namespace UniversalModel
         /// </param>
         internal void CancelAllCommsTasks(string reason)
         {
-            foreach (var cancel in this.cancelTokens)
+            CommsTaskQueueCancellationToken[] tokens;
+            lock (this.cancelTokens)
+            {
+                tokens = this.cancelTokens.ToArray();
+            }
+
+            foreach (var cancel in tokens)
             {
                 cancel.Cancel(reason);
             }
@@ -353,10 +365,10 @@ namespace UniversalModel
                 {
                     lowestAddress = requestedAddressOffset;
                 }
-            }
 
-            this.finalAddressOffset = lowestAddress;
-            this.downloadSuccess = false;
+                this.finalAddressOffset = lowestAddress;
+                this.downloadSuccess = false;
+            }
             // Forces the count to zero so GetFile stops waiting; responses still in flight may
             // decrement it further below zero.
             System.Threading.Interlocked.Exchange(ref this.numActiveRequests, 0); 
@@ -393,12 +405,17 @@ namespace UniversalModel
             try
             {
                 CommsTaskQueueCancellationToken cancelToken = null;
+                var completed = false;
 
                 cancelToken = this.commsManager.ExecuteCommsTaskQueue(commsQueue,
                     new List<CommsObjectState>() { this.masterUnit },
                     (result, resultData) =>
                         {
-                            this.cancelTokens.Remove(cancelToken);
+                            lock (this.cancelTokens)
+                            {
+                                completed = true;
+                                this.cancelTokens.Remove(cancelToken);
+                            }
 
                             FileDataSection fileDataSection = null;
 
@@ -423,7 +440,13 @@ namespace UniversalModel
                             }
                         });
                 
-                this.cancelTokens.Add(cancelToken);
+                lock (this.cancelTokens)
+                {
+                    if (!completed)
+                    {
+                        this.cancelTokens.Add(cancelToken);
+                    }
+                }
 
                 return cancelToken;
             }
