@@ -1109,7 +1109,10 @@ namespace UniversalModel
 
                 // Blocks until every per-unit queue has signalled, whether it passed, failed or
                 // was cancelled. The handles are disposed only after this returns.
-                WaitHandle.WaitAll(waitList.ToArray()); //Wait for all threads to finish
+                foreach (var handle in waitList)
+                {
+                    handle.WaitOne(); //Wait for all threads to finish
+                }
 
                 foreach (var entry in waitList)
                 {
@@ -1572,7 +1575,7 @@ namespace UniversalModel
                 }
             }
 
-            byte compareBoardType = modifiedObjects[0].BoardByte;
+            byte compareBoardType = modifiedObjects.Count > 0 ? modifiedObjects[0].BoardByte : (byte)0;
 
             // Find a board that is not a gazelle ok.
             if (commsObjects.Count(obj => obj.UnitGen == CommsObjectState.UnitGeneration.Gazelle) == 0)
