@@ -528,6 +528,7 @@ namespace UniversalModel
             {
                 // A queue that cannot start is reported as CANCELED, not FAILED, and no token is
                 // kept.
+                this.CurrentValidationState = currentState;
                 this.CallValidationStepFailed(currentState, ValidationResult.CANCELED, new List<String>() { ex.Message });
             }
             return cancelToken;
@@ -597,6 +598,7 @@ namespace UniversalModel
             }
             catch (InvalidOperationException ex)
             {
+                this.CurrentValidationState = currentState;
                 this.CallValidationStepFailed(currentState, ValidationResult.CANCELED, new List<String>() { ex.Message });
             }
             return cancelTokens;
