@@ -961,6 +961,7 @@ namespace UniversalModel
                 else
                 {
                     // Neither input nor output enabled, skip this channel
+                    channelindex++;
                     continue;
                 }
 
