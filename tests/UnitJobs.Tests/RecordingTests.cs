@@ -123,7 +123,7 @@ namespace UnitJobs.Tests
         public void AMark2DownloadIsTheUnitsFilesWithTheirMetaData()
         {
             StandInUnit unit = this.link.Unit(1);
-            var standInSession = new StandInVideoSession { Id = 9, StartTime = unit.UnitTime - 900, Frames = 60 };
+            var standInSession = new StandInVideoSession { Id = 9, StartTime = unit.UnitTime - 9000, Frames = 6000 };
             lock (unit.Sync)
             {
                 unit.VideoSessions.Add(standInSession);
@@ -138,6 +138,24 @@ namespace UnitJobs.Tests
                 string data = Path.Combine(folder, "v.vdf"), index = Path.Combine(folder, "v.vdt"), meta = Path.Combine(folder, "v.xml");
                 var download = this.link.Run(() => new VideoDownloadModelMark2(this.link[1], this.link.Comms, session, new VideoMetaData(), data, index, meta, "serial"));
 
+                // The user stops the download while the data file, the second one, is transferred,
+                // then starts it again, and it goes on where it stopped.
+                CommsTaskResult stopped = this.link.Wait<CommsTaskResult>(done =>
+                {
+                    download.CompletionHandler = done;
+                    download.ProgressHandler = percent =>
+                    {
+                        if (percent >= 20 && download.State == VideoDownloadModelBase.DownloadState.Downloading)
+                        {
+                            download.StopDownload();
+                        }
+                    };
+                    download.StartDownload();
+                });
+                Assert.Equal(CommsTaskResult.PASS, stopped);
+                Assert.False(download.MetaData.IsFileDownloaded());
+
+                download.ProgressHandler = null;
                 CommsTaskResult result = this.link.Wait<CommsTaskResult>(done => { download.CompletionHandler = done; download.StartDownload(); });
 
                 Assert.Equal(CommsTaskResult.PASS, result);
