@@ -450,6 +450,9 @@ namespace UniversalModel
             // Cancel any existing comms
             this.CancelAllCommsTasks("Clean up");
 
+            // Stop live streaming
+            this.LiveVideoStreamOff();
+
             // Cancel any existing downloads and run their individual cleanups
             foreach (VideoDownloadModelBase d in this.videoDownloads)
             {
@@ -1393,9 +1396,9 @@ namespace UniversalModel
         /// <param name="reason">Reason for cancelling</param>
         internal void CancelAllCommsTasks(string reason)
         {
-            // Not a snapshot; a completion removing its token on another thread during this loop
-            // would break enumeration.
-            foreach (CommsTaskQueueCancellationToken q in this.cancelTokens)
+            // Iterates a snapshot so a completion removing its token during this loop does not
+            // break enumeration.
+            foreach (CommsTaskQueueCancellationToken q in this.cancelTokens.ToList())
             {
                 q.Cancel(reason);
             }
