@@ -45,6 +45,20 @@ namespace CommsModel.Tests
                 Assert.All(comms.Network.Units, unit => Assert.Contains((ushort)0x120, unit.ActiveTableEntries));
             }
         }
+
+        [Fact]
+        public void AValidationCameraWithALowerCanIdThanTheMasterIsGroupedWithIt()
+        {
+            using (var comms = new UnitLink(n => n.Units[1].Build = 47, 5, 2))
+            {
+                NetworkLayerModel model;
+                List<string> steps = Wizard.ValidateNetwork(comms, out model);
+
+                Assert.Equal("PASS CREATE_GROUPINGS", steps.Last());
+                var layer = Assert.IsType<PeopleCounterAlgorithmLayer>(Assert.Single(model.AllAlgorithms));
+                Assert.Same(comms[2], layer.GroupModel.Master.ValCam);
+            }
+        }
     }
 
     /// <summary>

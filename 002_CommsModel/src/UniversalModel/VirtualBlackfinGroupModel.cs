@@ -168,6 +168,7 @@ namespace UniversalModel
             m_masterAndCountingNodes.Clear();
             m_sdiGateways.Clear();
 
+            CommsObjectState valCam = null;
             // Branch order decides the role: master first, then video, then tool, then CAN I/O,
             // then SDI gateway, and anything left over counts as a node.
             foreach (CommsObjectState vbf in m_allVirtualBlackfins)
@@ -192,9 +193,9 @@ namespace UniversalModel
                     m_videoUnits.Add(vbf);
                     if(vbf.Board == "ValCam" ) 
                     {
-                        // Needs the master to come before the ValCam in CanID order; otherwise
-                        // Master is still null here and this throws.
-                        Master.ValCam = vbf;
+                        // Linked to the master once all units are grouped, so CanID order
+                        // does not matter.
+                        valCam = vbf;
                     }
                 }
                 else if (vbf.DeviceType == 2u)
@@ -215,6 +216,11 @@ namespace UniversalModel
                     m_nodes.Add(vbf);
                     m_masterAndCountingNodes.Add(vbf);
                 }
+            }
+
+            if (valCam != null && Master != null)
+            {
+                Master.ValCam = valCam;
             }
 
             // Runs only after all groups are built, so each unit's capability check sees the final
