@@ -147,17 +147,20 @@ namespace Pritara.ApiExtensions {
 		private void SetupPolling() {
 			// Capture the dispatcher for this thread, if there is one.
 			Dispatcher disp = Dispatcher.FromThread(Thread.CurrentThread);
-			// If the calling thread has no dispatcher, the lookup is repeated on a thread pool
-			// thread, and this thread blocks until that lookup has finished.
+			// If the calling thread has no dispatcher, a background thread running its own
+			// dispatcher is started, and this thread blocks until that dispatcher exists.
 			if (null == disp) {
-				// No dispatcher for this thread; try to obtain one from a thread pool thread.
+				// No dispatcher for this thread; start a background thread that runs one.
 				AutoResetEvent wait = new AutoResetEvent(false);
-				ThreadPool.QueueUserWorkItem(state => {
-					disp = Dispatcher.FromThread(Thread.CurrentThread);
+				Thread dispatcherThread = new Thread(() => {
+					disp = Dispatcher.CurrentDispatcher;
 					wait.Set();
+					Dispatcher.Run();
 				});
+				dispatcherThread.IsBackground = true;
+				dispatcherThread.Start();
 
-				// Wait for the work item to complete.
+				// Wait for the dispatcher to be created.
 				wait.WaitOne();
 			}
 			
@@ -235,6 +238,9 @@ namespace Pritara.ApiExtensions {
 
 			// Ignore replies that arrive after polling has been stopped.
 			if ((null == args) || !pollTimer.IsEnabled) {
+				lock (this) {
+					requestInProgress = false;
+				}
 				return;
 			}
 			// The handler is removed from these args only after the check above, so a reply that

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Windows;
 using CommsModel;
 using CommsModel.Tests;
@@ -39,6 +40,33 @@ namespace UnitJobs.Tests
 
             Assert.True(this.link.Wait<bool>(done => model.ResetPathMaps(done)));
             Assert.All(this.link.Network.Units, unit => Assert.All(unit.PathMap, cell => Assert.Equal(0, cell)));
+        }
+
+        [Fact]
+        public void PollingTurnedOffWhileAMapIsOnItsWayDeliversMapsWhenTurnedOnAgain()
+        {
+            Assert.Equal(CommsTaskResult.PASS, this.link.Execute(new[] { this.link[1], this.link[2] }, new GetBuildVersionCommsTask()).Result);
+            PathMapModel model = this.link.Run(() => new PathMapModel(this.link[1].CoreVbf, new[] { this.link[1].CoreVbf, this.link[2].CoreVbf }));
+            this.link.Network.ReplyDelayMs = 500;
+            try
+            {
+                this.link.Run(() => { model.PollingEnabled = true; model.PollingInterval = TimeSpan.FromMilliseconds(50); });
+                Thread.Sleep(250);
+                this.link.Run(() => model.PollingEnabled = false);
+                Thread.Sleep(2000);
+            }
+            finally
+            {
+                this.link.Network.ReplyDelayMs = 5;
+            }
+
+            byte[] bitmap = this.link.Wait<byte[]>(done =>
+            {
+                model.GotPathmapDataSetHandler += (origin, map, size, outlines) => { model.PollingEnabled = false; done(map); };
+                model.PollingEnabled = true;
+            }, 10000);
+
+            Assert.Contains(bitmap, b => b != 0);
         }
 
         [Fact]
