@@ -22,8 +22,9 @@ namespace JaldeRix
             DefaultStyleKeyProperty.OverrideMetadata(typeof(CanvasResizeControl), new FrameworkPropertyMetadata(typeof(CanvasResizeControl)));
         }
         /// <summary>
-        /// This is the list passed in as AreaPoints. ReturnPointsToApp overwrites its entries in
-        /// place, so the caller's list sees new corners without a property change.
+        /// This is the list passed in as AreaPoints, or a copy of it when that is not a List.
+        /// ReturnPointsToApp overwrites its entries in place, so a caller's List sees new corners
+        /// without a property change.
         /// </summary>
         private List<Point> RawPoints;
         public static readonly DependencyProperty LockAspectRatioProperty = DependencyProperty.Register("LockAspectRatio", typeof(bool), typeof(CanvasResizeControl), new UIPropertyMetadata(false));
@@ -36,7 +37,8 @@ namespace JaldeRix
 
         public static void AreaPointsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as CanvasResizeControl).UpdateAreaPoints((List<Point>)e.NewValue);
+            var list = e.NewValue as IList<Point>;
+            (d as CanvasResizeControl).UpdateAreaPoints(list == null ? null : (list as List<Point> ?? new List<Point>(list)));
         }
 
         public bool ResizeOnMouseOver
