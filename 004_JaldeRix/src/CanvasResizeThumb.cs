@@ -137,8 +137,11 @@ namespace JaldeRix
             }
             // Ratio is height over width. The larger signed delta wins and the vertical one is
             // scaled from it. Example: 100 wide, 50 tall (0.5), deltas 10 and 4 become 10 and 5.
-            // Afterwards both deltas are set if either was, so both dimensions change.
-            this.CheckAspectRatio(ref dragDeltaHorizontal, ref dragDeltaVertical, control.ActualHeight / control.ActualWidth);
+            // When the ratio is locked, both deltas are set afterwards if either was, so both dimensions change.
+            if (control.LockAspectRatio == true)
+            {
+                this.CheckAspectRatio(ref dragDeltaHorizontal, ref dragDeltaVertical, control.ActualHeight / control.ActualWidth);
+            }
 
             // A step that would push the bottom or right edge past the canvas is dropped whole,
             // not clamped. Example: Top 10, height 100, delta -5 reaches 115, so it is rejected on
