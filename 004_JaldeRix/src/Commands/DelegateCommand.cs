@@ -11,6 +11,7 @@ namespace JaldeRix.Commands
         /// Starts as false, so the first call that evaluates to true raises CanExecuteChanged.
         /// </summary>
         bool canExecuteCache;
+        bool raisingCanExecuteChanged;
 
         public event EventHandler CanExecuteChanged;
 
@@ -24,20 +25,28 @@ namespace JaldeRix.Commands
 
         /// <summary>
         /// Evaluating the predicate also raises CanExecuteChanged when the result differs from the
-        /// cache. Handlers that call CanExecute again see an unchanged value, so this does not
-        /// recurse.
+        /// cache. Calls made while that event is being raised do not raise it again, so this does
+        /// not recurse.
         /// </summary>
         public bool CanExecute(object parameter)
         {
             var tempCanExecute = canExecute(parameter);
 
-            if (this.canExecuteCache != tempCanExecute)
+            if (!this.raisingCanExecuteChanged && this.canExecuteCache != tempCanExecute)
             {
                 this.canExecuteCache = tempCanExecute;
-                RaiseCanExecuteChanged();
+                this.raisingCanExecuteChanged = true;
+                try
+                {
+                    RaiseCanExecuteChanged();
+                }
+                finally
+                {
+                    this.raisingCanExecuteChanged = false;
+                }
             }
 
-            return this.canExecuteCache;
+            return tempCanExecute;
         }
 
         public void Execute(object parameter)
