@@ -443,12 +443,23 @@ namespace JaldeRix
                     Connection.ConnectionError += new Connection.ConnectionErrorEvent(Connection_ConnectionErrorCallback);
                     Connection.ConnectionFailure += new Connection.ConnectionFailureEvent(Connection_ConnectionFailureCallback);
                 }
+                else
+                {
+                    IsBusy = false;
+                    CanConnect = true;
+                    SetConnectionStatus(string.Empty, false);
+
+                    // Updated any listeners
+                    if (ConnectionFailureDelegeteEvent != null)
+                        ConnectionFailureDelegeteEvent("Connection is null");
+                }
             }
             catch (Exception e)
             {
                 // If the exception has an empty message, the status is cleared without an error
                 // flag, and listeners get the text "Connection is null".
                 IsBusy = false;
+                CanConnect = true;
                 SetConnectionStatus(e.Message, !string.IsNullOrEmpty(e.Message));
 
                 // Updated any listeners
@@ -669,14 +680,17 @@ namespace JaldeRix
 
         private void Connection_DisconnectionCompleteCallback(Connection c)
         {
-            // Unlike the other callbacks, this one is not queued on the dispatcher. Disconnect
-            // runs on whichever thread raised the event.
-            if (c != Connection)
+            // Like the other callbacks, this one is queued on the captured dispatcher before
+            // Disconnect runs.
+            LocalDispatcher.BeginInvoke(new Action(() =>
             {
-                return;
-            }
+                if (c != Connection)
+                {
+                    return;
+                }
 
-            Disconnect(false);
+                Disconnect(false);
+            }));
         }
 
         private void Connection_ConnectionFailureCallback(Connection c, string text)
