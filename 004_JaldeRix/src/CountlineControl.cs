@@ -213,8 +213,8 @@ namespace JaldeRix
         /// </summary>
         private static void CountlinePointsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            // The points are rebuilt on every new list value; the list must not be null, since
-            // CreatePointsList reads its Count.
+            // The points are rebuilt on every new list value; a null list is drawn as an empty
+            // line.
             if (d as CountlineControl != null)
             {
                 ((CountlineControl)d).CreatePointsList((IList<Point>)e.NewValue);
@@ -235,7 +235,7 @@ namespace JaldeRix
             // The handler is detached before RawPoints is replaced so the old list stops redrawing
             // this control, then attached to the new list.
             RemoveCollectionChangedHandler();
-            RawPoints = inputPoints;
+            RawPoints = inputPoints ?? new List<Point>();
             AddCollectionChangedHandler();
 
             // A MaxPoints of zero means no limit; otherwise the limit is reached once the count
@@ -559,9 +559,9 @@ namespace JaldeRix
                 {
                     if (CountlineChangedEvent != null)
                     {
-                        // The event is given the CountlinePoints property value, which is not
-                        // RawPoints after an edit of a Freezable list.
-                        CountlineChangedEvent(CountlinePoints);
+                        // The event is given RawPoints, which holds the edited clone after an
+                        // edit of a Freezable list.
+                        CountlineChangedEvent(RawPoints);
                     }
                 }
             }
@@ -747,7 +747,7 @@ namespace JaldeRix
                     LineChanged = false;
                     if (CountlineChangedEvent != null)
                     {
-                        CountlineChangedEvent(CountlinePoints);
+                        CountlineChangedEvent(RawPoints);
                     }
                 }
             }
