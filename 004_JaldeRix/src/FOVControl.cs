@@ -371,7 +371,26 @@ namespace JaldeRix
 
         private static void FOVSChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as FOVControl).CreateFOVs(e.NewValue as IList<IFOV>);
+            FOVControl control = d as FOVControl;
+
+            // The old list and its items stop calling back into this control.
+            if (e.OldValue is INotifyCollectionChanged)
+            {
+                (e.OldValue as INotifyCollectionChanged).CollectionChanged -= control.FOVControl_CollectionChanged;
+            }
+
+            if (e.OldValue is IList<IFOV>)
+            {
+                foreach (object fov in (e.OldValue as IList<IFOV>))
+                {
+                    if (fov is INotifyPropertyChanged)
+                    {
+                        (fov as INotifyPropertyChanged).PropertyChanged -= control.FOVControl_PropertyChanged;
+                    }
+                }
+            }
+
+            control.CreateFOVs(e.NewValue as IList<IFOV>);
         }
 
         private void FOVControl_PropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -381,14 +400,14 @@ namespace JaldeRix
 
         private void CreateFOVs(IList<IFOV> fovs)
         {
-            // Handlers are removed while FOVS still refers to the list they were added to, so the
-            // old list and its items stop calling back into this control.
+            // Handlers on the current list are removed before being added again, so none is
+            // added twice.
             RemoveCollectionChangedHandler();
             RemovePropertyChangedHandler();
 
             // Writing FOVS from inside its own change callback gives back the value it already
             // holds, so the callback does not run again.
-            FOVS = fovs;
+            SetCurrentValue(FOVSProperty, fovs);
 
             AddCollectionChangedHandler();
             AddPropertyChangedHandler();
