@@ -11,6 +11,7 @@ namespace JaldeRix
     public class GroundplaneControl : CanvasControl
     {
         private Transform OriginalTransform = null; // Used for Zooming out.
+        private Transform ZoomTransform = null; // The transform Zoom() last assigned to RenderTransform.
         private bool OriginIsCentered { get => (bool)GetValue(OriginIsCenteredProperty); set => SetValue(OriginIsCenteredProperty, value); }
         private Point StartDragPoint { get; set; }
         private bool DragStarted { get; set; } // Was 'MouseDown' pressed before 'MouseMove'?
@@ -190,16 +191,19 @@ namespace JaldeRix
         }
 
         /// <summary>
-        /// The snapshot is retaken on every Loaded. Whatever RenderTransform holds at that moment
-        /// becomes the baseline that Zoom() scales.
+        /// The snapshot is retaken on Loaded unless RenderTransform is still the one Zoom() set.
+        /// Otherwise whatever RenderTransform holds at that moment becomes the baseline that Zoom() scales.
         /// </summary>
         private void GroundplaneControl_Loaded(object sender, RoutedEventArgs e)
         {
-            TransformGroup tg = new TransformGroup();
-            MatrixTransform mt = new MatrixTransform();
-            tg.Children.Add(RenderTransform);
-            mt.Matrix = tg.Value;
-            OriginalTransform = mt;
+            if (ZoomTransform == null || RenderTransform != ZoomTransform)
+            {
+                TransformGroup tg = new TransformGroup();
+                MatrixTransform mt = new MatrixTransform();
+                tg.Children.Add(RenderTransform);
+                mt.Matrix = tg.Value;
+                OriginalTransform = mt;
+            }
             DrawGrid();
         }
 
@@ -260,6 +264,7 @@ namespace JaldeRix
                 tg.Children.Add(mt);
                 tg.Children.Add(ofs);
                 RenderTransform = tg;
+                ZoomTransform = tg;
             }
         }
 
