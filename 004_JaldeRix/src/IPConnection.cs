@@ -205,8 +205,9 @@ namespace JaldeRix
         }
 
         /// <summary>
-        /// Only text that parses as an IP address is connected. A host name that passed Validate
-        /// reaches the else branch and throws the connection-failed message.
+        /// Text that parses as an IP address is connected directly, and a host name that passed
+        /// Validate is connected by name. Other text reaches the else branch and throws the
+        /// connection-failed message.
         /// </summary>
         internal override Connection Connect()
         {
@@ -214,6 +215,10 @@ namespace JaldeRix
             if (System.Net.IPAddress.TryParse(this.Address, out address))
             {
                 return ConnectionManager.Instance.Connect(address, Convert.ToInt32(this.Port), null);
+            }
+            else if (ConnectionStringValidation.IsValidHostName(this.Address))
+            {
+                return ConnectionManager.Instance.Connect(this.Address, Convert.ToInt32(this.Port), null);
             }
             else
             {
