@@ -42,9 +42,12 @@ namespace JaldeRix
             base.OnApplyTemplate();
 
             // Stays null until the template is applied; Draw quietly does nothing while it is
-            // null, so items assigned before Loaded are drawn only when the list is set or changed
-            // again.
+            // null, so items assigned before Loaded are drawn here once the grid exists.
             MenuGrid = (Grid)Template.FindName(_MenuGrid, this);
+            if (MenuBarMenuItems != null)
+            {
+                Draw();
+            }
         }
 
         public IList<MenuBarMenuItem> MenuBarMenuItems
@@ -64,11 +67,15 @@ namespace JaldeRix
         /// </summary>
         private static void MenuBarMenuItemsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            if (e.OldValue is INotifyCollectionChanged)
+            {
+                (e.OldValue as INotifyCollectionChanged).CollectionChanged -= new NotifyCollectionChangedEventHandler((d as MenuControl).MenuControl_CollectionChanged);
+            }
             (d as MenuControl).CreateMenu((IList<MenuBarMenuItem>)e.NewValue);
         }
 
         /// <summary>
-        /// The old list's handler is removed before the property is reassigned, so a replaced
+        /// The old list's handler is removed in the property-changed callback, so a replaced
         /// collection no longer triggers redraws.
         /// </summary>
         private void CreateMenu(IList<MenuBarMenuItem> menuItems)
