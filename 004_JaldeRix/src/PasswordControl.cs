@@ -104,6 +104,9 @@ namespace JaldeRix
       txtPassword = (PasswordBox)Template.FindName("txtPassword", this);
       txtPasswordConfirm = (PasswordBox)Template.FindName("txtPasswordConfirm", this);
 
+      this.ChangeToPassword(IPPassword);
+      this.ChangeToConfirmPassword(IPPasswordConfirm);
+
       txtPassword.PasswordChanged += TxtPassword_PasswordChanged;
       txtPasswordConfirm.PasswordChanged += TxtPasswordConfirm_PasswordChanged;
 
