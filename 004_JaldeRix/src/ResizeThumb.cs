@@ -357,9 +357,9 @@ namespace JaldeRix
                     if (delta < 0)
                     {
                         // Growth that reaches the parent edge is cut to the gap: gap 20 and delta
-                        // -30 give -20. This only applies while the grown height stays under
-                        // MaxHeight.
-                        if (System.Math.Abs(delta) >= Math.Abs(distanceToEdge) && Element.ActualHeight + System.Math.Abs(delta) < Element.MaxHeight)
+                        // -30 give -20. This only applies while the gap is no more than the room
+                        // left below MaxHeight.
+                        if (System.Math.Abs(delta) >= Math.Abs(distanceToEdge) && Math.Abs(distanceToEdge) <= Element.MaxHeight - Element.ActualHeight)
                         {
                             horizontalEdgeDelta = -Math.Abs(distanceToEdge);
                             distanceResize = true;
@@ -369,7 +369,8 @@ namespace JaldeRix
                         {
                             // Growth past MaxHeight is cut to the room left: MaxHeight 300 and
                             // height 280 give -20. A grown height exactly equal to MaxHeight
-                            // matches neither branch and leaves the delta as is.
+                            // does not match this branch and, within the gap, leaves the delta
+                            // as is.
                             maxSizeDelta = -(Element.MaxHeight - Element.ActualHeight);
                             distanceResize = true;
                             edgeCase = true;
@@ -402,7 +403,7 @@ namespace JaldeRix
                     // Width follows the same rules as height.
                     if (delta < 0)
                     {
-                        if (System.Math.Abs(delta) >= System.Math.Abs(distanceToEdge) && Element.ActualWidth + System.Math.Abs(delta) < Element.MaxWidth)
+                        if (System.Math.Abs(delta) >= System.Math.Abs(distanceToEdge) && System.Math.Abs(distanceToEdge) <= Element.MaxWidth - Element.ActualWidth)
                         {
                             horizontalEdgeDelta = -Math.Abs(distanceToEdge);
                             distanceResize = true;
