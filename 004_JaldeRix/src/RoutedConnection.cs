@@ -479,6 +479,7 @@ namespace JaldeRix
             updateDevicesTimer.Interval = new TimeSpan(0,0,10);
             updateDevicesTimer.Tick += (s, e) => LoadDevicesForSelectedGroup(selectedGroup, true);
             updateDevicesTimer.Start();
+            var loadTimer = updateDevicesTimer;
 
             // On a poll refresh the list is kept and merged in place, so the user's selection and
             // scroll position survive; only a first load clears it and shows the spinner.
@@ -498,6 +499,8 @@ namespace JaldeRix
             // edits RoutedDevices and the list selection.
             Task.Factory.StartNew(() => selectedGroup.Id == 0 ? helper.GetOrphanedDevices() : helper.GetDevicesInGroup(selectedGroup.Id), CancellationToken.None, TaskCreationOptions.LongRunning, TaskScheduler.Default).ContinueWith(t =>
                 {
+                    // A result from a load that has since been replaced or stopped is dropped.
+                    if (loadTimer != updateDevicesTimer) return;
                     if (t.Status == TaskStatus.RanToCompletion)
                     {
                         foreach (EMDevice device in t.Result)
@@ -621,7 +624,7 @@ namespace JaldeRix
                     {
                         // The children list is copied into a new EMGroup so the tree holds its own
                         // list, not the helper's.
-                        RoutedDeviceGroups.Add(new EMGroup{ Children = new List<EMGroup>(child.Children), Id = child.Id, Name = child.Name});
+                        RoutedDeviceGroups.Add(new EMGroup{ Children = new List<EMGroup>(child.Children ?? new List<EMGroup>()), Id = child.Id, Name = child.Name});
                     }
                     
                     RoutedDeviceGroups.Add(new EMGroup {Id = 0, Name = "Orphaned Devices"});
