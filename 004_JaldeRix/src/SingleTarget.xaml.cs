@@ -143,6 +143,11 @@ namespace JaldeRix
 
         private static void TargetChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
+            var oldTarget = e.OldValue as INotifyPropertyChanged;
+            if (oldTarget != null)
+            {
+                oldTarget.PropertyChanged -= new PropertyChangedEventHandler((d as SingleTarget).Target_PropertyChanged);
+            }
             (d as SingleTarget).CreateTarget((SimpleTarget)e.NewValue);
         }
 
@@ -159,8 +164,8 @@ namespace JaldeRix
 
         private void CreateTarget(SimpleTarget target)
         {
-            // Unhooking happens while Target still holds the old object, before Target is set to
-            // the new one.
+            // The previous object is unhooked in TargetChanged; this unhook keeps the new one from
+            // being hooked twice.
             RemovePropertyChangedHandler();
             // Forces the template to load so the part fields exist before the first draw.
             ApplyTemplate();
