@@ -9,10 +9,13 @@ namespace JaldeRix
     /// </summary>
     public partial class WarmUpProgressBar : UserControl
     {
+        public static readonly DependencyProperty ProgressBarColourProperty =
+            DependencyProperty.Register("ProgressBarColour", typeof(Brush), typeof(WarmUpProgressBar), new PropertyMetadata(null));
+
         public Brush ProgressBarColour
         {
-            get;
-            set;
+            get { return (Brush)GetValue(ProgressBarColourProperty); }
+            set { SetValue(ProgressBarColourProperty, value); }
         }
 
         /// <summary>
