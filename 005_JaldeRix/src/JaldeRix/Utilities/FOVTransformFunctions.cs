@@ -119,7 +119,7 @@ namespace JaldeRix.Utilities
 
             if (lensAngle == LensAngle.Degrees60)
             {
-                myFOV = ((float)(focalLength * Math.Tan((double)(focalLength / 11.0))) / (0.095F * focalLength)); //  Calculate FOV enabling strict FM calulations by protecting against the potential for / 0
+                myFOV = ((float)(focalLength * Math.Tan((double)(focalLength / 11.0))) / (0.09090909F * focalLength)); //  Calculate FOV enabling strict FM calulations by protecting against the potential for / 0
                 // A mounting height of 0.95 m makes FOV_optical zero, and heights near 1.75 m or
                 // 0.15 m make its denominator zero, giving infinities or NaN.
                 float mountingHeightPost24 = mountingHeight - 0.95F;
