@@ -120,9 +120,8 @@ namespace EVRONO
                 value += " (Disabled)";
             }
 
-            // The hash code suffix makes the text unique for each instance, so two registers with
-            // the same name are still told apart.
-            return value + " #" + this.GetHashCode();
+            // The text shows the category prefix, the name and the disabled marker only.
+            return value;
         }
 
         /// <summary>
