@@ -125,8 +125,10 @@ namespace EVRONO
                 PritaraEventManager.GetInstance().FireEvent<GlobalCollectingCounterSettingsDialogEvent>(new GlobalCollectingCounterSettingsDialogEvent { Show = true });
                 fullFilePath = this.saveFileDialog.FileName;
                 // FileMode.Create overwrites an existing file with the same name.
-                FileStream backupStream = new FileStream(fullFilePath, FileMode.Create);
-                this.backupModal.BackupFile(this.peopleCounterAlgorithmLayer.GroupModel, backupStream);
+                using (FileStream backupStream = new FileStream(fullFilePath, FileMode.Create))
+                {
+                    this.backupModal.BackupFile(this.peopleCounterAlgorithmLayer.GroupModel, backupStream);
+                }
                 // The chosen file is remembered so the next backup opens in the same folder.
                 this.backupLocation = fullFilePath;
                 this.Save();
