@@ -78,7 +78,8 @@ namespace EVRONO
             selectedBorder = (Border)this.Template.FindName("SelectedBorder", this);
             
             // Allow the parent tabControl to update the visuals for this tab
-            (this.Parent as CustomTabControl).UpdateTabVisuals();
+            CustomTabControl parentTabControl = this.Parent as CustomTabControl;
+            if (parentTabControl != null) parentTabControl.UpdateTabVisuals();
 
             // A change in enabled state alters which tabs are first and last, so the parent
             // control must work out the corners again.
