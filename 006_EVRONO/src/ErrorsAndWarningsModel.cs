@@ -294,7 +294,7 @@ namespace EVRONO
 		//Delegates
 		private void ErrorWarningTimer_Tick(object sender, EventArgs e)
 		{
-			if(this.Model!=null)
+			if(this.Model!=null && this.Model.DeviceModel!=null)
 			{
 				this.RequestErrorsAndWarnings((result, model) =>
 				{
