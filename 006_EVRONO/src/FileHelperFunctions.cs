@@ -39,22 +39,33 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// True when a single Allow rule covers all requested rights; Deny rules are not
-        /// considered, so this can report access that is in fact denied.
+        /// True when a single Allow rule for the current user or one of its groups covers all
+        /// requested rights and no such Deny rule denies any of them.
         /// </summary>
         private static bool HasSecurityRights(FileSystemSecurity security, FileSystemRights rights)
         {
-            foreach (FileSystemAccessRule filerule in security.GetAccessRules(true, true, typeof(SecurityIdentifier)))
+            bool allowed = false;
+            using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
             {
-                if (filerule.AccessControlType == AccessControlType.Allow)
+                foreach (FileSystemAccessRule filerule in security.GetAccessRules(true, true, typeof(SecurityIdentifier)))
                 {
-                    // All requested bits must be present in the same rule; rights split across
-                    // several rules do not count.
-                    if ((filerule.FileSystemRights & rights) == rights)
-                        return true;
+                    SecurityIdentifier sid = filerule.IdentityReference as SecurityIdentifier;
+                    if (sid == null || (!sid.Equals(identity.User) && (identity.Groups == null || !identity.Groups.Contains(sid))))
+                        continue;
+                    if (filerule.AccessControlType == AccessControlType.Allow)
+                    {
+                        // All requested bits must be present in the same rule; rights split across
+                        // several rules do not count.
+                        if ((filerule.FileSystemRights & rights) == rights)
+                            allowed = true;
+                    }
+                    else if ((filerule.FileSystemRights & rights) != 0)
+                    {
+                        return false;
+                    }
                 }
             }
-            return false;
+            return allowed;
         }
 
         #endregion
