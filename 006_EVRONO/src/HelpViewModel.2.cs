@@ -73,7 +73,7 @@ namespace EVRONO
             : this()
         {
             this.SelectedTopic = helpTopicToShow;
-            ShowIndividualTopic = true;
+            this.TopicSelectedClicked(helpTopicToShow);
         }
         #endregion Constructors
 
