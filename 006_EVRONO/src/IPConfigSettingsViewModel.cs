@@ -619,7 +619,7 @@ namespace EVRONO
             var ret = this.GetErrorInfoForValidationResult(UniversalModel.IPSettingsModel.ValidateAddress(this.DHCP, theipaddress, this.SubnetMask));
             // The error set comes from the model check, but whether it is applied depends only on
             // the regex; a regex-valid address clears the error even if the model check failed.
-            if (!ValidateTheIPAddressOnly(theipaddress))
+            if (theipaddress == null || !ValidateTheIPAddressOnly(theipaddress))
             {
                 this.SetErrorState("IPAddress", ret);
                 this.IPAddressValidationState = ViewModelDataErrorInfoBase.ErrorStateFlagToValidationState(ret.ErrorType);
