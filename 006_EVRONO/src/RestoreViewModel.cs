@@ -634,8 +634,10 @@ namespace EVRONO
                     PritaraEventManager.GetInstance().FireEvent(new RestartNetworkValidationEvent());
                 }
 
-                // restoredMaster and hasRestoredUnit are not reset here, so a later close repeats
-                // the follow-up.
+                // restoredMaster and hasRestoredUnit are cleared here, so a later close does not
+                // repeat the follow-up.
+                hasRestoredUnit = false;
+                restoredMaster = false;
                 restoringFromWizard = false;
             }
         }
