@@ -412,6 +412,7 @@ namespace EVRONO
                     // Remembered so that the retry command repeats the save with the same choice
                     // about resetting system counts.
                     this.retryResetSystemCounts = resetSystemCounts;
+                    this.retrySavePassed = savePassed;
 
                     PritaraEventManager.GetInstance().FireEvent(errEvt);
                 }
@@ -818,6 +819,7 @@ namespace EVRONO
         }
 
         private bool retryResetSystemCounts = false;
+        private Action retrySavePassed = null;
 
         /// <summary>
         /// ExecuteRetryCountlineSave
@@ -825,7 +827,7 @@ namespace EVRONO
         /// <param name="obj">obj</param>
         private void ExecuteRetryCountlineSave(object obj)
         {
-            this.SaveBackCountlines(this.retryResetSystemCounts);
+            this.SaveBackCountlines(this.retryResetSystemCounts, this.retrySavePassed);
         }
 
         /// <summary>
