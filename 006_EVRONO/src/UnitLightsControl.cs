@@ -63,8 +63,8 @@ namespace EVRONO
             Visibility vis = (Visibility)args.NewValue;
             UnitLightsControl control = obj as UnitLightsControl;
             // Before OnApplyTemplate runs the template part is unknown, so any change made then
-            // moves the control to no state; a value set early takes effect only on its next
-            // change.
+            // moves the control to no state; a value set early takes effect when the template is
+            // applied.
             if (control.animationParent != null)
             {
                 switch (vis)
@@ -94,7 +94,8 @@ namespace EVRONO
         public static object LightsOnCoerce(DependencyObject obj, object valueIn)
         {
             // This is not wired into the property metadata registered above, so WPF never calls
-            // it; any value returns unchanged whatever the state switch did.
+            // it; OnApplyTemplate calls it to apply the current value. Any value returns unchanged
+            // whatever the state switch did.
             Visibility vis = (Visibility)valueIn;
             UnitLightsControl control = obj as UnitLightsControl;
 
@@ -136,6 +137,7 @@ namespace EVRONO
             // makes this cast throw, and a missing part leaves the field null so state changes are
             // skipped.
             this.animationParent = (StackPanel)Template.FindName("WorkingAnimation", this);
+            LightsOnCoerce(this, this.LightsOn);
         }
     }
 }
