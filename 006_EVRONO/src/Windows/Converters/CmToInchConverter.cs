@@ -109,7 +109,13 @@ namespace EVRONO.Windows.Converters
                 {
                     if (uom == UnitOfMeasurement.METRE)
                     {
-                        return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+                        int valueInCm;
+                        if (int.TryParse(Convert.ToString(value, CultureInfo.InvariantCulture), NumberStyles.Integer, CultureInfo.InvariantCulture, out valueInCm))
+                        {
+                            return valueInCm;
+                        }
+
+                        return value;
                     }
                     else
                     {
@@ -125,6 +131,11 @@ namespace EVRONO.Windows.Converters
                         // Ceiling on the way back makes an inch value not shrink after a round
                         // trip: 39 inches gives 99.06, which becomes 100 cm, and 100 cm shows
                         // again as 39.
+                        if (Math.Ceiling(valueInDbl * 2.54) > int.MaxValue)
+                        {
+                            return value;
+                        }
+
                         int resultCm = Convert.ToInt32(Math.Ceiling(valueInDbl * 2.54), CultureInfo.InvariantCulture);
 
                         //// restore the sign if the value was negative
