@@ -821,8 +821,8 @@ namespace UniversalModel
                             }
 
                             // Waits on a pool thread for every per-unit queue to signal, so the
-                            // comms callback thread is not blocked. WaitHandle.WaitAll accepts at
-                            // most 64 handles, so more than 64 units would fail here.
+                            // comms callback thread is not blocked. Each handle is waited on in
+                            // turn, since WaitHandle.WaitAll accepts at most 64 handles.
                             ThreadPool.QueueUserWorkItem((target) =>
                             {
                                 List<AutoResetEvent> waitHandles = new List<AutoResetEvent>();
@@ -831,9 +831,9 @@ namespace UniversalModel
                                     waitHandles.Add(commsEntry.WaitHandle);
                                 }
 
-                                if (waitHandles.Count > 0)
+                                foreach (AutoResetEvent waitHandle in waitHandles)
                                 {
-                                    WaitHandle.WaitAll(waitHandles.ToArray());
+                                    waitHandle.WaitOne();
                                 }
 
                                 foreach (AutoResetEvent commsEntry in waitHandles)
