@@ -25,8 +25,9 @@ namespace JaldeRix
 
         
         /// <summary>
-        /// Same list object that was assigned to AreaPoints. ReturnPointsToApp replaces its entries
-        /// in place, so the holder of that list sees the new corners.
+        /// Same list object that was assigned to AreaPoints, or a copy of it when that is not a
+        /// List. ReturnPointsToApp replaces its entries in place, so the holder of a List sees the
+        /// new corners.
         /// </summary>
         List<Point> RawPoints = null;
         public IList<Point> AreaPoints
@@ -36,12 +37,12 @@ namespace JaldeRix
         }
 
         /// <summary>
-        /// The new value must be a List&lt;Point&gt; or null; any other IList implementation fails
-        /// the cast.
+        /// Any other IList implementation than a List&lt;Point&gt; is copied into a new List.
         /// </summary>
         private static void AreaPointsChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            (d as ResizeControl).UpdateAreaPoints((List<Point>)e.NewValue);
+            var list = e.NewValue as IList<Point>;
+            (d as ResizeControl).UpdateAreaPoints(list == null ? null : (list as List<Point> ?? new List<Point>(list)));
         }
 
         public static readonly DependencyProperty AreaPointsProperty =
