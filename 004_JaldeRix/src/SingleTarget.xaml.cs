@@ -169,7 +169,7 @@ namespace JaldeRix
             RemovePropertyChangedHandler();
             // Forces the template to load so the part fields exist before the first draw.
             ApplyTemplate();
-            Target = target;
+            SetCurrentValue(TargetProperty, target);
             AddPropertyChangedHandler();
             NewDraw();
         }
