@@ -72,45 +72,45 @@ namespace DorlaTia.BlackfinCore
 		/// </summary>
 		internal static string GetBoardString(byte dspVariant, byte boardByte)
 		{
-			if (dspVariant == 5)
+			if (dspVariant == IPBoardType)
 			{
-				if (boardByte == 1)
+				if (boardByte == (byte)GazelleBoardBytes.VideoIP)
 				{
 					return BoardStrings.GAZELLE_COMBINED;
 				}
-				if (boardByte == 5)
+				if (boardByte == (byte)GazelleBoardBytes.IPOnlyMaster)
 				{
 					return BoardStrings.GAZELLE_IP_MASTER;
 				}
-				if (boardByte == 3)
+				if (boardByte == (byte)GazelleBoardBytes.Node)
 				{
 					return BoardStrings.GAZELLE_NODE;
 				}
-				if (boardByte == 4)
+				if (boardByte == (byte)GazelleBoardBytes.Relay)
 				{
 					return BoardStrings.GAZELLE_RELAY;
 				}
-				if (boardByte == 6)
+				if (boardByte == (byte)GazelleBoardBytes.CANMaster)
 				{
 					return BoardStrings.GAZELLE_CANMASTER;
 				}
 			}
 			else
 			{
-				if (boardByte == 3)
+				if (boardByte == (byte)BoardBytes.CANNode)
 				{
 					return BoardStrings.CAN_NODE;
 				}
-				if (boardByte == 5)
+				if (boardByte == (byte)BoardBytes.IP)
 				{
 					return BoardStrings.IP;
 				}
-				if (boardByte == 4)
+				if (boardByte == (byte)BoardBytes.Relay)
 				{
 					return BoardStrings.RELAY;
 				}
 				// Board bytes 7, 6 and 2 all show as CAN Master.
-				if (boardByte == 7 || boardByte == 6 || boardByte == 2)
+				if (boardByte == (byte)BoardBytes.CANMaster || boardByte == (byte)BoardBytes.OldCANMaster || boardByte == (byte)BoardBytes.StandaloneCANMaster)
 				{
 					return BoardStrings.CAN_MASTER;
 				}

@@ -405,10 +405,10 @@ namespace DorlaTia.BlackfinCore
 
 		public void ShutdownDevice()
 		{
-			foreach (VirtualBlackfin count in m_VirtualBlackfins)
+			foreach (VirtualBlackfin vbf in m_VirtualBlackfins)
 			{
-				count.WriteDataEvent -= Counter_WriteDataEvent;
-				count.CleanupVirtualBlackfin();
+				vbf.WriteDataEvent -= Counter_WriteDataEvent;
+				vbf.CleanupVirtualBlackfin();
 			}
 
 			//Kill background worker
@@ -704,14 +704,14 @@ namespace DorlaTia.BlackfinCore
 			{
 				PacketHeader adjustedHeader = packet.GetHeaderIncoming();
 
-				VirtualBlackfin pktvrtblfin = GetVirtualBlackfin(adjustedHeader.From);
+				VirtualBlackfin senderVbf = GetVirtualBlackfin(adjustedHeader.From);
 				packet.EncryptDecryptPacket(false);
 
 				// A non-zero MultiStatus marks a fragment. ReconstructPacket returns null until
 				// the packet is whole. A fragment from an unknown sender is processed as it is.
-				if (adjustedHeader.MultiStatus != 0 && pktvrtblfin != null)
+				if (adjustedHeader.MultiStatus != 0 && senderVbf != null)
 				{
-					Packet newPacket = pktvrtblfin.ReconstructPacket(packet, adjustedHeader);
+					Packet newPacket = senderVbf.ReconstructPacket(packet, adjustedHeader);
 					packet.CleanupPacket();
 					if (newPacket != null)
 						ProcessPackets(newPacket);
@@ -794,10 +794,10 @@ namespace DorlaTia.BlackfinCore
 					To = to,
 					From = this.Address,
 					Command = (byte)Commands.DEBUG,
-					Priority = 1
+					Priority = (byte)PacketPriorities.NORMAL
 				}
 			);
-			packet.WriteByte(0x02);
+			packet.WriteByte(LowLevelDefinitions.DEBUG_SUBCOMMAND_GET_VERSION);
 
 			string[] versions = Build.Split('.');
 			ushort major = ushort.Parse(versions[0]);
@@ -818,7 +818,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			//message request for version command
 			//[2] version request
-			if (packet.ReadByte() == 0x02 && packet.GetPacketSize() == 6)
+			if (packet.ReadByte() == LowLevelDefinitions.DEBUG_SUBCOMMAND_GET_VERSION && packet.GetPacketSize() == 6)
 			{
 				WriteBuildVersion("2.0.0.0", header.From);
 				return true;
@@ -848,7 +848,7 @@ namespace DorlaTia.BlackfinCore
 							To = packet.GetHeaderIncoming().From,
 							From = this.Address,
 							Local = (byte)(packet.GetHeaderIncoming().From == 0 ? 1 : 0),
-							Priority = 1,
+							Priority = (byte)PacketPriorities.NORMAL,
 						}
 					);
 					newPacket.WriteShort(m_RandomID);
@@ -904,7 +904,7 @@ namespace DorlaTia.BlackfinCore
 					From = 0,
 					Command = (byte)Commands.PING,
 					Local = 1,
-					Priority = 1,
+					Priority = (byte)PacketPriorities.NORMAL,
 				}
 			);
 
@@ -994,17 +994,17 @@ namespace DorlaTia.BlackfinCore
 					RediscoverUnits();
 					break;
 
-				case 0x03: //COMMS_REPORT_TOPOLOGY
+				case Blackfin.BLACKFIN_SUBC_TOPOLOGY: //COMMS_REPORT_TOPOLOGY
 					packet.ReadShort(); //=0xFFFF
 					byte sender = packet.ReadByte();
 					// Rewinds past the bytes just read so the unit's topology handler sees the
 					// payload from the start.
 					packet.ResetReadPtr();
 					PacketHeader localHeader = packet.GetHeaderIncoming();
-					VirtualBlackfin pktvrtblfin = GetVirtualBlackfin(sender);
-					if (pktvrtblfin != null)
+					VirtualBlackfin senderVbf = GetVirtualBlackfin(sender);
+					if (senderVbf != null)
 					{
-						pktvrtblfin.ProcessTopologyPacketFromID(localHeader, packet);
+						senderVbf.ProcessTopologyPacketFromID(localHeader, packet);
 					}
 					break;
 
@@ -1133,7 +1133,7 @@ namespace DorlaTia.BlackfinCore
 						To = recipient,
 						From = Address,
 						Command = (byte)Commands.REPORT_EXISTENCE,
-						Priority = 1,
+						Priority = (byte)PacketPriorities.NORMAL,
 					}
 				);
 				packet.WriteByte(4); //Report existance - COMMS_REPORT_DEVICE_EXISTS2
@@ -1154,8 +1154,8 @@ namespace DorlaTia.BlackfinCore
 					From = m_AddressID,
 					To = 0,
 					Local = 1,
-					MultiStatus = 0,
-					Priority = 1,
+					MultiStatus = (byte)MultiPacketStatus.SINGLE,
+					Priority = (byte)PacketPriorities.NORMAL,
 				}
 			);
 			packet.WriteShort(m_RandomID);
@@ -1175,10 +1175,10 @@ namespace DorlaTia.BlackfinCore
 					To = original_sender,
 					From = this.Address,
 					Command = (byte)Commands.REPORT_EXISTENCE,
-					Priority = 1,
+					Priority = (byte)PacketPriorities.NORMAL,
 				}
 			);
-			packet.WriteByte(3); //Report existance - COMMS_REPORT_TOPOLOGY
+			packet.WriteByte(Blackfin.BLACKFIN_SUBC_TOPOLOGY); //Report existance - COMMS_REPORT_TOPOLOGY
 			packet.WriteShort(m_RandomID);
 			packet.WriteByte(sender);
 			packet.WriteByte(sender_interface);
@@ -1197,7 +1197,7 @@ namespace DorlaTia.BlackfinCore
 					To = 0,
 					From = this.Address,
 					Command = (byte)Commands.DISCOVERY_REQUEST,
-					Priority = 1,
+					Priority = (byte)PacketPriorities.NORMAL,
 
 				}
 			);
@@ -1215,7 +1215,7 @@ namespace DorlaTia.BlackfinCore
 					To = 0,
 					From = Address,
 					Command = (byte)Commands.PING,
-					Priority = 1,
+					Priority = (byte)PacketPriorities.NORMAL,
 				}
 			);
 
@@ -1225,7 +1225,7 @@ namespace DorlaTia.BlackfinCore
 
 		internal void BroadcastPong(byte subCommand)
 		{
-			Packet packet = new Packet(new PacketHeader() { To = 0, From = Address, Command = (byte)Commands.PONG, Priority = 1 });
+			Packet packet = new Packet(new PacketHeader() { To = 0, From = Address, Command = (byte)Commands.PONG, Priority = (byte)PacketPriorities.NORMAL });
 			packet.WriteByte(subCommand);
 			packet.WriteFooter();
 			SendPacket(packet);

@@ -329,7 +329,7 @@ namespace DorlaTia.BlackfinCore
                         HardwareAvailable = StreamIO.ReadUInt16(s);
                         //Blackfin doesn't report the build for the safe image
                         SafeImage = new VirtualBlackfin.FirmwareVersion();
-                        SafeImage.Build = 41; //4.1.0.41 was the last version that didn't send the build number
+                        SafeImage.Build = BlackfinDevice.SAFE_IMAGE_APPLICATION_ID; //4.1.0.41 was the last version that didn't send the build number
                         SafeImage.Major = StreamIO.ReadByte(s);
                         SafeImage.Minor = StreamIO.ReadByte(s);
                         SafeImage.Revision = StreamIO.ReadUInt16(s);
@@ -354,7 +354,7 @@ namespace DorlaTia.BlackfinCore
                         HardwareAvailable = StreamIO.ReadUInt16(s);
                         //Blackfin doesn't report the build for the safe image
                         SafeImage = new VirtualBlackfin.FirmwareVersion();
-                        SafeImage.Build = 41; //4.1.0.41 was the last version that didn't send the build number
+                        SafeImage.Build = BlackfinDevice.SAFE_IMAGE_APPLICATION_ID; //4.1.0.41 was the last version that didn't send the build number
                         SafeImage.Major = StreamIO.ReadByte(s);
                         SafeImage.Minor = StreamIO.ReadByte(s);
                         SafeImage.Revision = StreamIO.ReadUInt16(s);
@@ -444,13 +444,13 @@ namespace DorlaTia.BlackfinCore
                 {
                     UnitInformation = new UnitInfo(s, true);
                     Parameters = new List<short>();
-                    List<short> shrt = null;
-                    var en = UnitInformation.FlashTable.FindFlashEntry((ushort)0x300A);
-                    if (en != null)
+                    List<short> calibrationValues = null;
+                    var calibrationEntry = UnitInformation.FlashTable.FindFlashEntry((ushort)Flash_Video.FKE_VIDEO_CALIBRATION);
+                    if (calibrationEntry != null)
                     {
-                        shrt = en.DataAsShortList();
-                        Parameters.Add(shrt[0]);
-                        Parameters.Add(shrt[1]);
+                        calibrationValues = calibrationEntry.DataAsShortList();
+                        Parameters.Add(calibrationValues[0]);
+                        Parameters.Add(calibrationValues[1]);
                     }
                 }
             }

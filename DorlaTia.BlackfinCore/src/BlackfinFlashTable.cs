@@ -345,7 +345,7 @@ namespace DorlaTia.BlackfinCore
             int bytesleft = data.Length;
             // The reader and stream are never disposed. A MemoryStream holds no unmanaged
             // resources, so nothing leaks beyond normal garbage collection.
-            BinaryReader br1 = new BinaryReader(new MemoryStream(data));
+            BinaryReader reader = new BinaryReader(new MemoryStream(data));
             try
             {
                 // The threshold of 5 means a trailing fragment of 4 bytes or fewer is ignored
@@ -357,8 +357,8 @@ namespace DorlaTia.BlackfinCore
                     // Keys and sizes are read as little-endian 16-bit values, because BinaryReader
                     // always reads little-endian. The cast to ushort keeps values at or above
                     // 32768 positive. For example, the bytes 0x00 0x40 give key 16384.
-                    ushort key = (ushort)br1.ReadInt16();
-                    ushort key_size = (ushort)br1.ReadInt16();
+                    ushort key = (ushort)reader.ReadInt16();
+                    ushort key_size = (ushort)reader.ReadInt16();
                     // The buffer is sized from the size field in the dump, not from what remains
                     // in the stream. If the size field claims more bytes than are left, Read
                     // returns fewer bytes and the tail of keydata stays zero. The entry is still
@@ -367,7 +367,7 @@ namespace DorlaTia.BlackfinCore
                     // The return value of Read is not checked. The stream position advances only
                     // by the bytes actually read, while bytesleft below is reduced by the full
                     // key_size.
-                    br1.Read(keydata, 0, key_size);
+                    reader.Read(keydata, 0, key_size);
                     
                     // Records are appended in dump order with no duplicate check. A dump holding
                     // the same key twice yields two entries, and FindFlashEntry will only ever

@@ -74,7 +74,7 @@ namespace DorlaTia.BlackfinCore
                     m_Started = true;
                     m_Finished = false;
                     recon.m_header = header;
-                    recon.m_header.MultiStatus = 0;
+                    recon.m_header.MultiStatus = (byte)MultiPacketStatus.SINGLE;
                     AddPacket(recon, packet);
                     break;
 
@@ -159,7 +159,7 @@ namespace DorlaTia.BlackfinCore
         {
             Packet output = new Packet();
 
-            output.WriteHeader(recon.m_header, 0x15, false);
+            output.WriteHeader(recon.m_header, Packet.DEFAULT_RESPONSE_VALUE, false);
 
             for (int i = 0; i < recon.m_DataSize; i++)
             {

@@ -71,7 +71,7 @@ namespace DorlaTia.BlackfinCore
             // If a set packet is already pending at the transmitter don't process the queue,
             //  its reply will take care of it.
             if ((uint)0 < m_packetTransmitter.GetPendingPacketsCount(
-                    (byte)(BlackfinCommand.COLDFIRE_COMMAND), (byte)(5)))
+                    (byte)(BlackfinCommand.COLDFIRE_COMMAND), (byte)ColdfireSubCommands.SET_NET_CONFIG))
             {
                 // Subcommand 5 is treated as a barrier. While one is pending, nothing else goes
                 // out, so a get can never overtake an unfinished set.
@@ -87,7 +87,7 @@ namespace DorlaTia.BlackfinCore
             PacketQueueEntry PQE = m_packetQueue.Peek();
             // Process all the commands until we come across set set packet.
             // If the set packet was first in line, then only process it.
-            while (PQE != null && !(packetSent && PQE.subcommand == 5))
+            while (PQE != null && !(packetSent && PQE.subcommand == (byte)ColdfireSubCommands.SET_NET_CONFIG))
             {
                 // Dequeue only happens right before the send, so an entry that is blocked by the
                 // loop condition stays at the head.
@@ -99,7 +99,7 @@ namespace DorlaTia.BlackfinCore
                 // queue must wait for its reply.
                 packetSent = true;
                 // If the set packet was added to the queue stop processes other commands.
-                if (PQE.subcommand == 5)
+                if (PQE.subcommand == (byte)ColdfireSubCommands.SET_NET_CONFIG)
                 {
                     // A set request is sent alone. Entries behind it wait until its reply comes
                     // back and the queue is processed again.
@@ -233,9 +233,9 @@ namespace DorlaTia.BlackfinCore
         private Packet CreateStandardColdfirePacket()
         {
             Packet pkt = new Packet();
-            // The argument 1 is passed the same way by all three command classes when they build a
+            // The priority is passed the same way by all three command classes when they build a
             // header.
-            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)BlackfinCommand.COLDFIRE_COMMAND, 1);
+            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)BlackfinCommand.COLDFIRE_COMMAND, (byte)PacketPriorities.NORMAL);
             pkt.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
             return pkt;
         }
@@ -376,18 +376,18 @@ namespace DorlaTia.BlackfinCore
             /// <summary>
             /// Constructor takes parameters and stores them into this entry instance.
             /// </summary>
-            /// <param name="p">Packet to be sent</param>
-            /// <param name="c">The command identifier</param>
-            /// <param name="sc">The subcommand identifier</param>
-            /// <param name="t">Timeout indication.</param>
-            /// <param name="a">Packet event</param>
-            public PacketQueueEntry(Packet p, byte c, byte sc, int t, ColdfirePacketEventArgs a)
+            /// <param name="packet">Packet to be sent</param>
+            /// <param name="command">The command identifier</param>
+            /// <param name="subcommand">The subcommand identifier</param>
+            /// <param name="timeout">Timeout indication.</param>
+            /// <param name="args">Packet event</param>
+            public PacketQueueEntry(Packet packet, byte command, byte subcommand, int timeout, ColdfirePacketEventArgs args)
             {
-                pkt = p;
-                command = c;
-                subcommand = sc;
-                timeout = t;
-                args = a;
+                pkt = packet;
+                this.command = command;
+                this.subcommand = subcommand;
+                this.timeout = timeout;
+                this.args = args;
             }
         }
     }

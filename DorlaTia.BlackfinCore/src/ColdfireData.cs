@@ -305,30 +305,30 @@ namespace DorlaTia.BlackfinCore
             {
                 // Both halves are stored as decimal text of a 32-bit value. The address is built
                 // from all four bytes of the first half and the top two bytes of the second.
-                string mac1st4hex = this.GetSetting("Mac1st4");
-                string mac2nd4hex = this.GetSetting("Mac2nd4");
+                string mac1st4Text = this.GetSetting("Mac1st4");
+                string mac2nd4Text = this.GetSetting("Mac2nd4");
 
-                if (mac1st4hex != null && mac2nd4hex != null)
+                if (mac1st4Text != null && mac2nd4Text != null)
                 {
                     UTF8Encoding encoding = new UTF8Encoding();
                     byte[] mac1st4 = null;
                     byte[] mac2nd4 = null;
 
-                    List<byte> b = new List<byte>();
+                    List<byte> macBytes = new List<byte>();
 
                     // BitConverter gives bytes in the machine's order, which is little-endian on
                     // x86, so the indexes are read from 3 down to 0. Example: 16909060
                     // (0x01020304) and 84279296 (0x05060000) give "01-02-03-04-05-06".
-                    mac1st4 = BitConverter.GetBytes((uint)Convert.ToInt64(mac1st4hex));
-                    mac2nd4 = BitConverter.GetBytes((uint)Convert.ToInt64(mac2nd4hex));
-                    b.Add(mac1st4[3]);
-                    b.Add(mac1st4[2]);
-                    b.Add(mac1st4[1]);
-                    b.Add(mac1st4[0]);
-                    b.Add(mac2nd4[3]);
-                    b.Add(mac2nd4[2]);
+                    mac1st4 = BitConverter.GetBytes((uint)Convert.ToInt64(mac1st4Text));
+                    mac2nd4 = BitConverter.GetBytes((uint)Convert.ToInt64(mac2nd4Text));
+                    macBytes.Add(mac1st4[3]);
+                    macBytes.Add(mac1st4[2]);
+                    macBytes.Add(mac1st4[1]);
+                    macBytes.Add(mac1st4[0]);
+                    macBytes.Add(mac2nd4[3]);
+                    macBytes.Add(mac2nd4[2]);
 
-                    return BitConverter.ToString(b.ToArray());
+                    return BitConverter.ToString(macBytes.ToArray());
 
                 }
                 // Null unless both halves are present.
@@ -429,11 +429,11 @@ namespace DorlaTia.BlackfinCore
         /// </summary>
         private void SetSetting(string key, string value)
         {
-            int? setting = this.FindSetting(key);
-            if (setting != null)
+            int? settingIndex = this.FindSetting(key);
+            if (settingIndex != null)
             {
                 // The setting already exists, modify it.
-                this.settings[(int)setting] = new KeyValuePair<string, string>(key, value);
+                this.settings[(int)settingIndex] = new KeyValuePair<string, string>(key, value);
             }
             else
             {
@@ -460,12 +460,12 @@ namespace DorlaTia.BlackfinCore
 
         private string GetSetting(string key)
         {
-            int? setting = this.FindSetting(key);
-            if (setting != null)
+            int? settingIndex = this.FindSetting(key);
+            if (settingIndex != null)
             {
                 // Returns null when the key is missing. Typed getters depend on this to return
                 // null instead of a default value.
-                return this.settings[(int)setting].Value;
+                return this.settings[(int)settingIndex].Value;
             }
             return null;
         }

@@ -22,12 +22,12 @@ namespace DorlaTia.BlackfinCore
         /// This byte goes on the wire as the subcommand of the request. The reply is routed by
         /// CountLogSubCommands.LOG2_ADDRESS_QUERY.
         /// </summary>
-        private const byte LOG2_ADDRESS_QUERY_REQUEST = 16;
+        private const byte LOG2_ADDRESS_QUERY_REQUEST = (byte)CountsSubCommand.LOG2_ADDRESS_QUERY;
         /// <summary>
         /// The wire byte for a request by time range. It is paired with the
         /// LOG2_ADDRESS_QUERY_BY_TIME_RANGE routing value in the same way.
         /// </summary>
-        private const byte LOG2_ADDRESS_QUERY_BY_TIME_RANGE_REQUEST = 18;
+        private const byte LOG2_ADDRESS_QUERY_BY_TIME_RANGE_REQUEST = (byte)CountsSubCommand.LOG2_TIME_RANGE_QUERY;
 
         private readonly IPacketTransmitter packetTransmitter;
 
@@ -470,7 +470,7 @@ namespace DorlaTia.BlackfinCore
         private Packet CreateStandardCountLogPacket()
         {
             Packet pkt = new Packet();
-            PacketHeader header = packetTransmitter.CreateStandardHeader((byte)BlackfinCommand.COUNT_LOG_COMMAND, 1);
+            PacketHeader header = packetTransmitter.CreateStandardHeader((byte)BlackfinCommand.COUNT_LOG_COMMAND, (byte)PacketPriorities.NORMAL);
             pkt.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
             return pkt;
         }

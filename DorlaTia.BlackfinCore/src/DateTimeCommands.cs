@@ -115,7 +115,7 @@ namespace DorlaTia.BlackfinCore
         private Packet CreateStandardDateTimePacket()
         {
             Packet pkt = new Packet();
-            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)BlackfinCommand.DATE_TIME_COMMAND, 1);
+            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)BlackfinCommand.DATE_TIME_COMMAND, (byte)PacketPriorities.NORMAL);
             pkt.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
             return pkt;
         }

@@ -65,7 +65,7 @@ namespace DorlaTia.BlackfinCore
             }
         }
 #endregion
-        internal const uint DEVICE_TYPE_VALIDATION_CAMERA = 47;
+        internal const uint DEVICE_TYPE_VALIDATION_CAMERA = VirtualBlackfin.DEVICE_TYPE_VALCAM;
 
         readonly IPacketTransmitter m_packetTransmitter;
         internal DebugCommands(IPacketTransmitter packetTransmitter)
@@ -83,7 +83,7 @@ namespace DorlaTia.BlackfinCore
             DebugPacketEventArgs DebugInfo = args as DebugPacketEventArgs;
             DebugPacketEventArgsPackage debugPacketMessage = new DebugPacketEventArgsPackage();
 
-            string temp = "";
+            string debugText = "";
             try
             {
                 char data = 'f';
@@ -92,7 +92,7 @@ namespace DorlaTia.BlackfinCore
                     data = (char)packet.ReadByte();
                     if (data != '\0')
                     {
-                        temp = temp + data.ToString();
+                        debugText = debugText + data.ToString();
                     }
                 }
             }
@@ -101,7 +101,7 @@ namespace DorlaTia.BlackfinCore
                 //  got it all?
             }
 
-            debugPacketMessage.DebugText = temp;
+            debugPacketMessage.DebugText = debugText;
             if (null != DebugInfo)
             {
                 DebugInfo.DebugInfo = debugPacketMessage;
@@ -311,7 +311,7 @@ namespace DorlaTia.BlackfinCore
         Packet CreateStandardDebugPacket()
         {
             Packet packet = new Packet();
-            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)LowLevelDefinitions.DEBUG_COMMAND, 1);
+            PacketHeader header = m_packetTransmitter.CreateStandardHeader(LowLevelDefinitions.DEBUG_COMMAND, (byte)PacketPriorities.NORMAL);
 
             packet.WriteHeader(header, (byte)VirtualBlackfin.SPECIAL_IDS.DEBUG, true);
             return packet;
@@ -325,7 +325,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subCommand);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
         }
 
         internal void WriteGetBuildVersionAsync(Int32 timeout, PacketEventArgs args)
@@ -336,7 +336,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subCommand);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
         }
 
         internal void WriteGetGazelleBuildVersionAsync(Int32 timeout, PacketEventArgs args)
@@ -347,7 +347,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subCommand);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
         }
 
         internal void WriteTurnOffLEDsAsync(Int32 timeout, PacketEventArgs args)
@@ -361,7 +361,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteLong(80); // 0x0050 power LED = off
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
         }
 
         internal void WriteFlashLEDsAsync(Int32 timeout, PacketEventArgs args)
@@ -375,7 +375,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteLong(84049921); // 0x05028001 power LED = flash at max
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DEBUG_COMMAND, subCommand, timeout, args);
         }
     }
 #endregion

@@ -107,8 +107,7 @@ namespace DorlaTia.BlackfinCore
             DiagnosticsLogPacketEventArgs DiagInfo = args as DiagnosticsLogPacketEventArgs;
 
             //  Read the response from the unit
-            uint temp = packet.ReadLong();
-            DiagInfo.ErrorLevel = temp;
+            DiagInfo.ErrorLevel = packet.ReadLong();
         }
 
         void ReadGetByIndex(Packet packet, PacketEventArgs args)
@@ -423,7 +422,7 @@ namespace DorlaTia.BlackfinCore
         Packet CreateStandardDiagnosticsPacket()
         {
             Packet packet = new Packet();
-            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, 1); //unknown reserved value for Diagnostics
+            PacketHeader header = m_packetTransmitter.CreateStandardHeader(LowLevelDefinitions.DIAGNOSTICS_COMMAND, (byte)PacketPriorities.NORMAL);
 
             packet.WriteHeader(header, (byte)VirtualBlackfin.SPECIAL_IDS.DEBUG, true);
             return packet;
@@ -439,7 +438,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteLong(lastEntry);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout ,args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout ,args);
         }
 
         internal void WriteGetDiagnosticsLogMessageCountsAsync(Int32 timeout, DiagnosticsLogPacketEventArgs args)
@@ -450,7 +449,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subcommand);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
         }
 
         internal void WriteGetDiagnosticsLogMessageStringsAsync(List<UInt32> ids, Int32 timeout, DiagnosticsLogPacketEventArgs args)
@@ -467,7 +466,7 @@ namespace DorlaTia.BlackfinCore
 
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
         }
 
         internal void WriteGetErrorLevelAsync(Int32 timeout, DiagnosticsLogPacketEventArgs args)
@@ -478,7 +477,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subcommand);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
         }
 
         internal void WriteGetDiagnosticsLogInfoAsync(Int32 timeout, DiagnosticsLogPacketEventArgs args)
@@ -489,7 +488,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subcommand);
             packet.WriteFooter();
 
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
         }
 
         internal void WriteGetDiagnosticsLogClearAsync(Int32 timeout, DiagnosticsLogPacketEventArgs args)
@@ -500,7 +499,7 @@ namespace DorlaTia.BlackfinCore
             packet.WriteByte(subcommand);
             packet.WriteFooter();
     
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
         }
 
         public void WriteDiagnosticsTableSetActiveEntriesAsync(List<ushort> entryIds, Int32 timeout, DiagnosticsLogPacketEventArgs args)
@@ -524,7 +523,7 @@ namespace DorlaTia.BlackfinCore
             //add our checksum
             packet.WriteFooter();
     
-            m_packetTransmitter.SendPacket(packet, (byte)LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
+            m_packetTransmitter.SendPacket(packet, LowLevelDefinitions.DIAGNOSTICS_COMMAND, subcommand, timeout, args);
         }
 #endregion
     }

@@ -264,10 +264,9 @@ namespace DorlaTia.BlackfinCore
 
             byte cmd = (byte)PacketCommandID.Filesystem; // Filesystem
 
-            PacketHeader header = packetTransmitter.CreateStandardHeader(cmd, (byte)PacketCommandID.Subcommand01);
+            PacketHeader header = packetTransmitter.CreateStandardHeader(cmd, (byte)PacketPriorities.NORMAL);
 
-            byte dataByte = 0x15; // 00010101b = INIT = 1, incl BC & RAD = 1
-            packet.WriteHeader(header, dataByte, true);
+            packet.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
 
             return packet;
         }

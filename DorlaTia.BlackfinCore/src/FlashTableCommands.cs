@@ -318,10 +318,9 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = new Packet();
 
-            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)PacketCommandID.FlashTable, (byte)PacketCommandID.Subcommand01);
+            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)PacketCommandID.FlashTable, (byte)PacketPriorities.NORMAL);
 
-            byte dataByte = 0x15; // 00010101b = INIT = 1, incl BC & RAD = 1
-            packet.WriteHeader(header, dataByte, true);
+            packet.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
 
             return packet;
         }
@@ -503,7 +502,7 @@ namespace DorlaTia.BlackfinCore
                     }
                     // Key 0x0001 holds the device address. The new value is recorded as pending,
                     // so the reply can be matched after the address changes.
-                    if (flashEntry.KeyID == 0x0001)
+                    if (flashEntry.KeyID == (ushort)Flash_General.GENERAL_COMMS_ID)
                     {
                         m_packetTransmitter.PendingAddress = (byte)flashEntry.DataAsShort();
                     }
@@ -602,13 +601,13 @@ namespace DorlaTia.BlackfinCore
             public int timeout;
             public FlashTablePacketEventArgs args;
 
-            public PacketQueueEntry(Packet p, byte c, byte sc, int t, FlashTablePacketEventArgs a)
+            public PacketQueueEntry(Packet packet, byte command, byte subcommand, int timeout, FlashTablePacketEventArgs args)
             {
-                pkt = p;
-                command = c;
-                subcommand = sc;
-                timeout = t;
-                args = a;
+                pkt = packet;
+                this.command = command;
+                this.subcommand = subcommand;
+                this.timeout = timeout;
+                this.args = args;
             }
         }
 

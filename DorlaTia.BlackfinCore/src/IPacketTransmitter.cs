@@ -10,7 +10,7 @@ namespace DorlaTia.BlackfinCore
         /// <summary>
         /// With the defaults, the header uses command 0 and priority 1.
         /// </summary>
-        PacketHeader CreateStandardHeader(byte command = 0, byte priority = 1);
+        PacketHeader CreateStandardHeader(byte command = 0, byte priority = (byte)PacketPriorities.NORMAL);
         
         ushort RandomID
         {

@@ -68,10 +68,9 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = new Packet();
 
-            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)PacketCommandID.ListDevices, (byte)PacketCommandID.Subcommand01);
+            PacketHeader header = m_packetTransmitter.CreateStandardHeader((byte)PacketCommandID.ListDevices, (byte)PacketPriorities.NORMAL);
 
-            byte dataByte = 0x15; // 00010101b = INIT = 1, incl BC & RAD = 1
-            packet.WriteHeader(header, dataByte, true);
+            packet.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
 
             return packet;
         }

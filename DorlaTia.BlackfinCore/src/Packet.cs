@@ -41,25 +41,25 @@ namespace DorlaTia.BlackfinCore
 
                 ResetReadPtr();
                 byte[] packtocopy = GetPacket();
-                temppkt.WriteRawByte(0xAA);
-                temppkt.WriteRawByte(0xBB);
+                temppkt.WriteRawByte(ESC);
+                temppkt.WriteRawByte(SOF);
                 foreach (byte b in packtocopy)
                 {
                     temppkt.WriteRawByte(b);
-                    if (b == 0xAA) { temppkt.WriteRawByte(0xAA); }; //need to insert another to indicate a 0xAA is not a frame marker in the data
+                    if (b == ESC) { temppkt.WriteRawByte(ESC); }; //need to insert another to indicate a 0xAA is not a frame marker in the data
                 }
-                temppkt.WriteRawByte(0xAA);
-                temppkt.WriteRawByte(0xCC);
+                temppkt.WriteRawByte(ESC);
+                temppkt.WriteRawByte(EOF);
                 return temppkt;
             }
             return this;
         }
-        public void WriteHeader(PacketHeader header, byte prodId = 0x15, bool writeSOF = true)
+        public void WriteHeader(PacketHeader header, byte prodId = DEFAULT_RESPONSE_VALUE, bool writeSOF = true)
         {
             if (writeSOF)
             {
-                WriteRawByte(0xAA);
-                WriteRawByte(0xBB);
+                WriteRawByte(ESC);
+                WriteRawByte(SOF);
             }
             WriteLong(header.GetHeader());
             m_headerWritten = true;
@@ -70,8 +70,8 @@ namespace DorlaTia.BlackfinCore
             GenerateCRC();
             StuffEscapeBytes();
 
-            WriteRawByte(0xAA);
-            WriteRawByte(0xCC);
+            WriteRawByte(ESC);
+            WriteRawByte(EOF);
         }
 
         public PacketHeader GetHeaderIncoming()
@@ -83,9 +83,9 @@ namespace DorlaTia.BlackfinCore
         public PacketHeader GetAdjustedHeader()
         {
             ResetReadPtr();
-            var tempByte = ReadByte();
-            var tempByte2 = ReadByte();
-            if ((tempByte == 0xAA) && (tempByte2 == 0xBB))
+            var firstByte = ReadByte();
+            var secondByte = ReadByte();
+            if ((firstByte == ESC) && (secondByte == SOF))
             { m_Header = ReadLong(); }
             else {
                 ResetReadPtr();
@@ -166,7 +166,7 @@ namespace DorlaTia.BlackfinCore
                 UInt32 seed = h, next;
                 for (int i = 0; i < 2; ++i)
                 {
-                    next = (UInt32)(1664525 * seed + 1013904223);
+                    next = 1664525 * seed + 1013904223;
                     tempData[i] = next;
                     seed = next;
                 }

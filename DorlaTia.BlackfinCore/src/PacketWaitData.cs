@@ -8,10 +8,10 @@ namespace DorlaTia.BlackfinCore
         public readonly byte command;
         public readonly byte subcommand;
 
-        public PacketWaitData(byte c, byte s)
+        public PacketWaitData(byte command, byte subcommand)
         {
-            command = c;
-            subcommand = s;
+            this.command = command;
+            this.subcommand = subcommand;
         }
 
         public override bool Equals(object obj) 

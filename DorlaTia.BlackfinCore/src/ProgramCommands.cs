@@ -99,15 +99,15 @@ namespace DorlaTia.BlackfinCore
 			else if (subCommand == (byte)ProgramSubCommands.PROGRAM_GET)
 			{
 				programPacketEventArgs.StartAddress = packet.ReadLong();
-				long num = packet.GetBytesRemaining();
+				long dataLength = packet.GetBytesRemaining();
 				// An odd trailing byte is left unread, so BlockData always has even length. For
 				// example, 7 bytes left gives 6 bytes of data.
-				if (num % 2L != 0L)
+				if (dataLength % 2L != 0L)
 				{
-					num -= 1L;
+					dataLength -= 1L;
 				}
-				programPacketEventArgs.BlockData = new byte[num];
-				for (uint i = 0U; i < num; i += 1U)
+				programPacketEventArgs.BlockData = new byte[dataLength];
+				for (uint i = 0U; i < dataLength; i += 1U)
 				{
 					programPacketEventArgs.BlockData[(int)i] = packet.ReadByte();
 				}
@@ -131,7 +131,7 @@ namespace DorlaTia.BlackfinCore
 
 		internal Packet CreateProgramPacket(ProgramSubCommands subCommand)
 		{
-			Packet packet = new Packet(packetTransmitter.CreateStandardHeader((byte)Commands.PROGRAM, 1));
+			Packet packet = new Packet(packetTransmitter.CreateStandardHeader((byte)Commands.PROGRAM, (byte)PacketPriorities.NORMAL));
 			packet.WriteByte((byte)subCommand);
 			return packet;
 		}
@@ -143,7 +143,7 @@ namespace DorlaTia.BlackfinCore
 			// Build is cut to one byte on the wire. The layout is Build, Major, Minor, Revision,
 			// start, size, block size, timestamp and checksum, followed by a fixed comment field.
 			packet.WriteByte((byte)version.Build);
-			packet.WriteByte((byte)version.Major);
+			packet.WriteByte(version.Major);
 			packet.WriteShort(version.Minor);
 			packet.WriteShort(version.Revision);
 			packet.WriteLong(startAddress);
@@ -201,9 +201,9 @@ namespace DorlaTia.BlackfinCore
 			// The length is sent as 16 bits. The loop counter is also ushort, so data should stay
 			// under 65536 bytes.
 			packet.WriteShort((ushort)data.Length);
-			for (ushort num = 0; num < data.Length; num += 1)
+			for (ushort i = 0; i < data.Length; i += 1)
 			{
-				packet.WriteByte(data[(int)num]);
+				packet.WriteByte(data[i]);
 			}
 			packet.WriteFooter();
 			packetTransmitter.SendPacket(packet, (byte)Commands.PROGRAM, (byte)programSubCommand, timeout, args);

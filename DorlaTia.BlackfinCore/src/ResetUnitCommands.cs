@@ -71,9 +71,9 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = CreateResetUnitPacket();
 
-            // The byte written here is a literal, while SendPacket is given
+            // The byte written here is the request, while SendPacket is given
             // ResetUnit.SUBC_RESET_UNIT for reply matching.
-            const byte SUBC = 0;
+            const byte SUBC = (byte)ResetUnitSubCommands.PKT_RESET_UNIT_REQUEST;
             packet.WriteByte(SUBC);
             // The delay is in seconds and goes right after the subcommand byte.
             packet.WriteByte(delay);
@@ -101,9 +101,9 @@ namespace DorlaTia.BlackfinCore
         {
             Packet packet = CreateResetUnitPacket();
 
-            // The byte written here is a literal, while SendPacket is given
+            // The byte written here is the request, while SendPacket is given
             // ResetUnit.SUBC_RESET_IPBOARD for reply matching.
-            const byte SUBC = 6;
+            const byte SUBC = (byte)ResetUnitSubCommands.PKT_RESET_UNIT_IPBOARD;
             packet.WriteByte(SUBC);
             packet.WriteByte(delay);
 

@@ -98,7 +98,7 @@ namespace DorlaTia.BlackfinCore
         {
             // this command not goes into transport layer
             PacketHeader header = m_packetTransmitter.CreateStandardHeader(
-                1, Blackfin.BLACKFIN_CMDALL_SET);
+                (byte)Commands.DISCOVERY_REQUEST, Blackfin.BLACKFIN_CMDALL_SET);
 
             var packet = new Packet();
             packet.WriteHeader(
@@ -115,7 +115,7 @@ namespace DorlaTia.BlackfinCore
 
             m_packetTransmitter.SendPacket(
                 packet, 
-                2, 
+                FlowControl.FLOW_RE, 
                 Blackfin.BLACKFIN_SUBC_TOPOLOGY,
                 timeout, 
                 args);

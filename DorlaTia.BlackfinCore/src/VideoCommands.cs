@@ -13,15 +13,15 @@ namespace DorlaTia.BlackfinCore
     /// </summary>
     internal sealed class VideoCommands
     {
-        private const byte VideoCommand = 51;
+        private const byte VideoCommand = (byte)Commands.VIDEO;
 
-        private const byte GetSessionsSubCommand = 0;
-        private const byte SessionsSubCommand = 1;
-        private const byte DeleteSessionSubCommand = 2;
-        private const byte DeleteSessionAckSubCommand = 3;
-        private const byte StatusSubCommand = 4;
-        private const byte FormatSubCommand = 5;
-        private const byte StreamFramesSubCommand = 16;
+        private const byte GetSessionsSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_DIR;
+        private const byte SessionsSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_DIR;
+        private const byte DeleteSessionSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_DELETE_SESSION;
+        private const byte DeleteSessionAckSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_SESSION_DELETED;
+        private const byte StatusSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_STATUS;
+        private const byte FormatSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_DIR_FORMAT;
+        private const byte StreamFramesSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_FRAMES;
         /// <summary>
         /// Same value as GetSessionsSubCommand; only used as the expected reply code when frames
         /// are requested, since the frames themselves arrive under sub-commands 17 to 31.
@@ -33,9 +33,9 @@ namespace DorlaTia.BlackfinCore
         /// </summary>
         private const byte FirstSessionFrameSubCommand = 17;
         private const byte LastSessionFrameSubCommand = 31;
-        private const byte GetSchedulesSubCommand = 32;
-        private const byte SchedulesSubCommand = 33;
-        private const byte CapacitySubCommand = 48;
+        private const byte GetSchedulesSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_SCHEDULE;
+        private const byte SchedulesSubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_SCHEDULE;
+        private const byte CapacitySubCommand = (byte)VideoSubCommands.BF_PKT_VIDEO_CAPACITY;
 
         private readonly IPacketTransmitter m_packetTransmitter;
 
@@ -62,7 +62,7 @@ namespace DorlaTia.BlackfinCore
             Packet packet = new Packet();
             PacketHeader header = m_packetTransmitter.CreateStandardHeader(VideoCommand, (byte)PacketPriorities.NORMAL);
 
-            packet.WriteHeader(header, (byte)0x15, true);
+            packet.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
             packet.WriteByte(subCommand);
             return packet;
         }
@@ -300,13 +300,13 @@ namespace DorlaTia.BlackfinCore
             VideoStatusPacketEventArgs videoStatusPacketEventArgs = args as VideoStatusPacketEventArgs;
 
             bool active = (packet.ReadByte() == 1);
-            uint elapsedSeconds = packet.ReadByte();
+            uint sessionsCount = packet.ReadByte();
             // The fill byte is only present while recording is active; it is scaled from 0..255 to
             // a percentage, so 255 gives 100 and 128 gives about 50.2.
             float SDCardPercentageFull = active ? ((packet.ReadByte() / (float)255) * 100) : 0;
 
             // Setting Status completes the request; there is no separate Completed call.
-            videoStatusPacketEventArgs.Status = new VideoStatus(active, elapsedSeconds, SDCardPercentageFull);
+            videoStatusPacketEventArgs.Status = new VideoStatus(active, sessionsCount, SDCardPercentageFull);
         }
 
         private void ReadSchedules(Packet packet, PacketEventArgs args)
@@ -734,13 +734,13 @@ namespace DorlaTia.BlackfinCore
                 MemoryStream stream = new MemoryStream(firstBytes);
 
                 byte session = StreamIO.ReadByte(stream);
-                uint index2 = StreamIO.ReadUInt24(stream);
+                uint frameIndex = StreamIO.ReadUInt24(stream);
 
                 stream.Close();
 
                 // With SessionID 0, any frame from session 0 matches; otherwise the index must
                 // still be outstanding.
-                return (session == SessionID) && (SessionID == 0 || m_outstandingFrames.Contains(index2));
+                return (session == SessionID) && (SessionID == 0 || m_outstandingFrames.Contains(frameIndex));
             }
         }
         #endregion

@@ -330,14 +330,14 @@ namespace DorlaTia.BlackfinCore
 		{
 			m_AddressID = 0;
 			m_PCID = 0;
-			DeviceType = 0;
+			DeviceType = DEVICE_TYPE_UNKNOWN;
 			m_StreamClockIndex = 0;
 
 			m_StreamList.Clear();
-			m_StreamList.Add(new StreamData(false, "Result Data (Simple 2 Count Lines)", 0x30, 0, 1, 2, 1, 1200));
-			m_StreamList.Add(new StreamData(false, "Targets", 0x28, 1, 1, 2, 1, 1200));
-			m_StreamList.Add(new StreamData(false, "Diagnostic Table", 0x10, 0x23, 8, 3, 1, 1200));
-			m_StreamList.Add(new StreamData(false, "Video Stream", 0x33, 16, 16, 2, 1, 1200));
+			m_StreamList.Add(new StreamData(false, "Result Data (Simple 2 Count Lines)", (byte)Commands.PEOPLE_COUNTER, 0, 1, 2, 1, 1200));
+			m_StreamList.Add(new StreamData(false, "Targets", (byte)Commands.RETRACKER_TGT, (byte)RetrackerTgtSubCommands.POSLIST, 1, 2, 1, 1200));
+			m_StreamList.Add(new StreamData(false, "Diagnostic Table", (byte)Commands.DIAGNOSTICS, LowLevelDefinitions.DIAGNOSTICS_TABLE_STREAM_COMMAND, 8, 3, 1, 1200));
+			m_StreamList.Add(new StreamData(false, "Video Stream", (byte)Commands.VIDEO, (byte)VideoSubCommands.BF_PKT_VIDEO_REQUEST_FRAMES, 16, 2, 1, 1200));
 			m_bEnabled = true;
 		}
 
@@ -466,15 +466,15 @@ namespace DorlaTia.BlackfinCore
 		/// The priority argument is not used in the header; the priority is always written as 1.
 		/// From is the parent ID and To is this unit's CAN ID.
 		/// </summary>
-		public PacketHeader CreateStandardHeader(byte command = 0, byte priority = 1)
+		public PacketHeader CreateStandardHeader(byte command = 0, byte priority = (byte)PacketPriorities.NORMAL)
 		{
 			PacketHeader outgoing_packet_header = new PacketHeader();
 			outgoing_packet_header.Command = command;
 			outgoing_packet_header.From = m_PCID;
 			outgoing_packet_header.To = m_AddressID;
 			outgoing_packet_header.Local = 0;
-			outgoing_packet_header.MultiStatus = 0;
-			outgoing_packet_header.Priority = 1;
+			outgoing_packet_header.MultiStatus = (byte)MultiPacketStatus.SINGLE;
+			outgoing_packet_header.Priority = (byte)PacketPriorities.NORMAL;
 			return outgoing_packet_header;
 		}
 
@@ -606,7 +606,7 @@ namespace DorlaTia.BlackfinCore
 		{
 			// Only flow-control RE packets carrying resend (topology) data are accepted. Anything
 			// else is a caller error and throws.
-			if (id.Command != (byte)FlowControl.FLOW_RE)
+			if (id.Command != FlowControl.FLOW_RE)
 			{
 				throw new InvalidOperationException("Cannot handle non-RE packets in this function");
 			}
@@ -627,7 +627,7 @@ namespace DorlaTia.BlackfinCore
 		/// </summary>
 		public void WriteDeviceDescovery(bool local, byte original_sender = 0)
 		{
-			PacketHeader super_header = CreateStandardHeader(1, 1);
+			PacketHeader super_header = CreateStandardHeader((byte)Commands.DISCOVERY_REQUEST, (byte)PacketPriorities.NORMAL);
 
 			if (local == true)
 			{
@@ -665,8 +665,8 @@ namespace DorlaTia.BlackfinCore
 			header.To = 0;
 			header.From = m_PCID;
 			header.Command = (Byte)Commands.LIST_DEVICES;
-			header.MultiStatus = 0;
-			header.Priority = 1;
+			header.MultiStatus = (byte)MultiPacketStatus.SINGLE;
+			header.Priority = (byte)PacketPriorities.NORMAL;
 			header.Randomiser = 0;
 			header.Local = 0;
 
@@ -845,7 +845,7 @@ namespace DorlaTia.BlackfinCore
 				for (int i = 0; i < m_pendingPackets.Count; ++i)
 				{
 					PacketEventArgs possible_topology_packet_record = m_pendingPackets[i];
-					if (possible_topology_packet_record.Command == (byte)FlowControl.FLOW_RE &&
+					if (possible_topology_packet_record.Command == FlowControl.FLOW_RE &&
 						possible_topology_packet_record.SubCommand == (byte)FlowControl.RECommand.REResendData &&
 						possible_topology_packet_record.m_nPendingResponses == -1)
 					{
@@ -878,11 +878,11 @@ namespace DorlaTia.BlackfinCore
 			/// </summary>
 			public bool IsSafeImage
 			{
-				get { return this.Build == 0x29; }
+				get { return this.Build == BlackfinDevice.SAFE_IMAGE_APPLICATION_ID; }
 			}
 			public bool IsMainImage
 			{
-				get { return this.Build != 0x29; }
+				get { return this.Build != BlackfinDevice.SAFE_IMAGE_APPLICATION_ID; }
 			}
 			/// <summary>
 			/// Phase II is decided by Revision alone, at 454 or above.

@@ -188,12 +188,12 @@ namespace DorlaTia.BlackfinCore
 
             // Type 1 fills the path map and type 2 fills the init map; any other type returns a
             // map with neither filled in.
-            if (type == 1)
+            if (type == (byte)RTCCMapType.PATH)
             {
                 pathMap.PathMap = map;
                 pathMap.PathFmax = high;
             }
-            else if (type == 2)
+            else if (type == (byte)RTCCMapType.INITN)
             {
                 pathMap.InitNMap = map;
                 pathMap.InitNFmax = high;
@@ -262,7 +262,7 @@ namespace DorlaTia.BlackfinCore
             Packet packet = new Packet();
             PacketHeader header = packetTransmitter.CreateStandardHeader(Command.WORLDINFO, priority);
 
-            packet.WriteHeader(header, (byte)0x15, true);
+            packet.WriteHeader(header, Packet.DEFAULT_RESPONSE_VALUE, true);
             return packet;
         }
 

@@ -335,20 +335,20 @@ namespace Pritara.ApiExtensions
                 sumvalue += pixValue;
             }
 
-            int sum2 = 0;
+            int cumulativeSum = 0;
 
             for (int i = 0; i < histgram.Length; i++)
             {
-                sum2 += histgram[i]*i;
+                cumulativeSum += histgram[i]*i;
 
                 // Finds the first level where the cumulative weighted sum passes the reject rate
                 // of the total; an all-zero map makes this 0/0, the test fails, and the result is
                 // 0.
-                if (( sum2/(double) sumvalue) > ( m_nThreRejectRate/100.0))
+                if (( cumulativeSum/(double) sumvalue) > ( m_nThreRejectRate/100.0))
                 {
                     // Picks between this level and the one below, depending on which is closer to
                     // the target share of the total.
-                    if (( sum2 + sum2 - i*histgram[i]) > 2*(int) (( m_nThreRejectRate/100.0)*sumvalue))
+                    if (( cumulativeSum + cumulativeSum - i*histgram[i]) > 2*(int) (( m_nThreRejectRate/100.0)*sumvalue))
                     {
                         // When i is 0 this wraps to 255.
                         threValue = (byte) (i - 1);
@@ -521,7 +521,7 @@ namespace Pritara.ApiExtensions
             // Labels start at 60 and go up by 10 for each new region, and a byte holds them, so
             // past 24 new regions the next label reaches 300, which wraps to 44 and then runs into
             // 254 and 255 further on.
-            int Uvalue = 50;
+            int lastLabel = 50;
             int increment = 10; // increment of the label
             for (int j = 0; j < ySize; j++)
             {
@@ -562,7 +562,7 @@ namespace Pritara.ApiExtensions
                             if (subRegions.Count == 0)
                             {
                                 // A pixel with no labelled neighbour starts a new label.
-                                pData[j*xSize + i] = (byte) (Uvalue += increment);
+                                pData[j*xSize + i] = (byte) (lastLabel += increment);
                             }
                             else if (subRegions.Count > 1)
                             {
@@ -607,7 +607,7 @@ namespace Pritara.ApiExtensions
 
                             if (subRegions.Count == 0)
                             {
-                                pData[j*xSize + i] = (byte) (Uvalue += increment);
+                                pData[j*xSize + i] = (byte) (lastLabel += increment);
                             }
                             else if (subRegions.Count > 1)
                             {
@@ -739,7 +739,7 @@ namespace Pritara.ApiExtensions
         /// <param name="option">If Connect8 or Connect4 should be used</param>
         internal static List<List<Point>> BorderTracing(byte[] pData, byte[] pOut, int xSize, int ySize, int option)
         {
-            var point = new List<Point>();
+            var contour = new List<Point>();
             var points = new List<List<Point>>();
 
             var checkedLabel = new List<int>(); // Value that has already be checked
@@ -767,8 +767,8 @@ namespace Pritara.ApiExtensions
                         {
                             next = new Point(i, j);
                             start = next;
-                            point.Clear();
-                            point.Add(start);
+                            contour.Clear();
+                            contour.Add(start);
                             boundaryLabel = label;
 
                             direction = (option == Connect4) ? 3 : 7;
@@ -811,8 +811,8 @@ namespace Pritara.ApiExtensions
 
                                     next = new Point(i, j);
                                     start = next;
-                                    point.Clear();
-                                    point.Add(start);
+                                    contour.Clear();
+                                    contour.Add(start);
                                     boundaryLabel = label;
                                     break;
                                 }
@@ -865,19 +865,19 @@ namespace Pritara.ApiExtensions
                                         switch (index)
                                         {
                                             case 0:
-                                                point.Add(new Point(xplus, idy));
+                                                contour.Add(new Point(xplus, idy));
                                                 break;
                                             case 1:
-                                                point.Add(new Point(idx, yminus));
+                                                contour.Add(new Point(idx, yminus));
                                                 break;
                                             case 2:
-                                                point.Add(new Point(xminus, idy));
+                                                contour.Add(new Point(xminus, idy));
                                                 break;
                                             case 3:
-                                                point.Add(new Point(idx, yplus));
+                                                contour.Add(new Point(idx, yplus));
                                                 break;
                                         }
-                                        next = point[point.Count - 1];
+                                        next = contour[contour.Count - 1];
                                         direction = index;
                                         break;
                                     }
@@ -915,31 +915,31 @@ namespace Pritara.ApiExtensions
                                         switch (index)
                                         {
                                             case 0:
-                                                point.Add(new Point(xplus, idy));
+                                                contour.Add(new Point(xplus, idy));
                                                 break;
                                             case 1:
-                                                point.Add(new Point(xplus, yminus));
+                                                contour.Add(new Point(xplus, yminus));
                                                 break;
                                             case 2:
-                                                point.Add(new Point(idx, yminus));
+                                                contour.Add(new Point(idx, yminus));
                                                 break;
                                             case 3:
-                                                point.Add(new Point(xminus, yminus));
+                                                contour.Add(new Point(xminus, yminus));
                                                 break;
                                             case 4:
-                                                point.Add(new Point(xminus, idy));
+                                                contour.Add(new Point(xminus, idy));
                                                 break;
                                             case 5:
-                                                point.Add(new Point(xminus, yplus));
+                                                contour.Add(new Point(xminus, yplus));
                                                 break;
                                             case 6:
-                                                point.Add(new Point(idx, yplus));
+                                                contour.Add(new Point(idx, yplus));
                                                 break;
                                             case 7:
-                                                point.Add(new Point(xplus, yplus));
+                                                contour.Add(new Point(xplus, yplus));
                                                 break;
                                         }
-                                        next = point[point.Count - 1];
+                                        next = contour[contour.Count - 1];
                                         direction = index;
                                         break;
                                     }
@@ -947,23 +947,23 @@ namespace Pritara.ApiExtensions
                                 }
                                 if (!found) edge = true;
                             }
-                        } while (!edge && (point.Count < 3 || next != point[0] && start != point[1]));
+                        } while (!edge && (contour.Count < 3 || next != contour[0] && start != contour[1]));
 
                         // Drops the last point, which repeats the start.
-                        point.RemoveAt(point.Count - 1);
+                        contour.RemoveAt(contour.Count - 1);
 
                         var trace = new List<Point>();
-                        trace.AddRange(point);
+                        trace.AddRange(contour);
 
                         // A copy is stored because the working list is cleared for the next
                         // contour.
                         points.Add(trace);
 
                         // boundary marker
-                        for (int k = 0; k < point.Count; k++)
+                        for (int k = 0; k < contour.Count; k++)
                         {
-                            int x = (int) point[k].X;
-                            int y = (int) point[k].Y;
+                            int x = (int) contour[k].X;
+                            int y = (int) contour[k].Y;
                             pOut[y*xSize + x] = 255;
                         }
 

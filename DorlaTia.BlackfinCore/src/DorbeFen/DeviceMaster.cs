@@ -181,7 +181,7 @@ namespace DorbeFen
                     case PacketState.LOOKING_FOR_HEADER:
                         {
                             // We have seen an ESC last byte so check to see if the incoming one is the SOF
-                            if (m_gotEsc && (byte)StandardPacket.SOF == data)
+                            if (m_gotEsc && StandardPacket.SOF == data)
                             {
                                 m_gotEsc = false;
                                 // Switch state and cleanup
@@ -197,7 +197,7 @@ namespace DorbeFen
                                     m_packet.ResetPacket();
                                 }
                             }
-                            else if ((byte)StandardPacket.ESC == data)
+                            else if (StandardPacket.ESC == data)
                             {
                                 // ESC ESC in header search leaves the flag true, so a following
                                 // SOF still starts a frame.
@@ -220,13 +220,13 @@ namespace DorbeFen
                                     // ESC ESC decodes to a single ESC data byte. For example, AA
                                     // AA becomes AA, which matches the doubling done by
                                     // StuffEscapeBytes.
-                                    case (byte)StandardPacket.ESC:
+                                    case StandardPacket.ESC:
                                         m_gotEsc = false;
                                         //The last byte was an esc byte too so this one is a legit escape byte
                                         m_packet.WriteRawByte(data);
                                         break;
 
-                                    case (byte)StandardPacket.EOF:
+                                    case StandardPacket.EOF:
                                         m_gotEsc = false;
                                         m_packetState = PacketState.LOOKING_FOR_HEADER;
                                         // A fresh packet receives a copy of the bytes, so the
@@ -242,7 +242,7 @@ namespace DorbeFen
 
                                     // An ESC SOF pair inside a frame throws away the partial frame
                                     // and restarts assembly, so a lost EOF costs only one packet.
-                                    case (byte)StandardPacket.SOF:
+                                    case StandardPacket.SOF:
                                         m_gotEsc = false;
                                         // Switch state and cleanup
                                         m_packetState = PacketState.DATA_SECTION;
@@ -266,7 +266,7 @@ namespace DorbeFen
                                         break;
                                 }
                             }
-                            else if ((byte)StandardPacket.ESC == data) //Only look for the possibility of an escape if the last byte wasnt part of the escape pair
+                            else if (StandardPacket.ESC == data) //Only look for the possibility of an escape if the last byte wasnt part of the escape pair
                             {
                                 m_gotEsc = true;
                             }
