@@ -175,17 +175,17 @@ namespace CommsModel
         // this since, in order to trigger the proper external settings change event, we need to find the right commsObjectState
         // to pass as part of the event. Only the core VBF can be discerned from the VBF objects, so we need to extract the
         // right commsObjectState so that the event watchers can directly identify which are changed.
-        private void CoreVbf_FlashTableChanged(object value, BlackfinEventArgs<bool> bLocalChange)
+        private void CoreVbf_FlashTableChanged(object sender, BlackfinEventArgs<bool> localChangeArgs)
         {
             // If this was a local change, ignore it as we don't want local changes to trigger the external changes event!
-            if (bLocalChange.m_Data)
+            if (localChangeArgs.m_Data)
             {
                 // Local changes return here, so they never reach the external-settings path.
                 return;
             }
 
             // If the sender is not a VirtualBlackfin, vbf is null and no entry matches.
-            var vbf = value as VirtualBlackfin;
+            var vbf = sender as VirtualBlackfin;
             CommsObjectState changedState = null;
             // Find the matching CommsObjectState
             lock (commsObjectListLock)

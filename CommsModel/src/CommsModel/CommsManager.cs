@@ -119,9 +119,9 @@ namespace CommsModel
                 m_connectionPoint.ConnectionReestablishedWithChangesEvent -= this.ConnectionReestablishedWithChangesEventHandler;
                 m_connectionPoint.ExternalSettingsChangeEvent -= this.ExternalSettingsChangeEventHandler;
 
-                var i = m_connectionPoint;
+                var detachedConnectionPoint = m_connectionPoint;
                 m_connectionPoint = null;
-                return i;
+                return detachedConnectionPoint;
             }
         }
 

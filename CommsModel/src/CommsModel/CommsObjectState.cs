@@ -162,7 +162,7 @@ namespace CommsModel
       {
         // Only a DSP variant of 5 counts as Gazelle; every other value, including the default 0,
         // is treated as Gen4.
-        if (dspVariant == 5)
+        if (dspVariant == (byte)BlackfinBoardTypes.DSPBoardTypes.GAZELLE)
         {
           return UnitGeneration.Gazelle;
         }
@@ -198,17 +198,17 @@ namespace CommsModel
     /// <summary>
     /// Gets the X location of the ROI in flash.
     /// </summary>
-    internal short X { get { return FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(FlashEntries, 0x1801)); } }
+    internal short X { get { return FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_ReTracker.RETRACKER_X)); } }
 
     /// <summary>
     /// Gets the Y location of the ROI in flash.
     /// </summary>
-    internal short Y { get { return FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(FlashEntries, 0x1802)); } }
+    internal short Y { get { return FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_ReTracker.RETRACKER_Y)); } }
 
     /// <summary>
     /// Gets the Height parameter of the ROI in flash.
     /// </summary>
-    internal short Height { get { return FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(FlashEntries, 0x1800)); } }
+    internal short Height { get { return FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_ReTracker.RETRACKER_HEIGHT)); } }
 
     /// <summary>
     /// Gets the lens type of the unit when this object was created.
@@ -217,7 +217,7 @@ namespace CommsModel
     {
       get
       {
-        return (LensType)FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(FlashEntries, 0x1803));
+        return (LensType)FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_ReTracker.RETRACKER_LENS));
       }
     }
 
@@ -228,7 +228,7 @@ namespace CommsModel
     {
       get
       {
-        return FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(FlashEntries, 13));
+        return FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_General.GENERAL_PRODUCT_ID));
       }
     }
 
@@ -240,7 +240,7 @@ namespace CommsModel
     {
       get
       {
-        return FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(FlashEntries, 6));
+        return FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_General.GENERAL_SERIALNUM));
       }
     }
 
@@ -266,10 +266,10 @@ namespace CommsModel
       {
         // Returns null when key 6150 is absent, so callers can tell a missing entry apart from a
         // stored zero.
-        BlackfinFlashEntry flashFlow = FlashEntryHelpers.FindFlashEntry(FlashEntries, 6150);
-        if (flashFlow != null)
+        BlackfinFlashEntry detectFlagEntry = FlashEntryHelpers.FindFlashEntry(FlashEntries, (ushort)Flash_ReTracker.RETRACKER_DETECTFLAG);
+        if (detectFlagEntry != null)
         {
-          return FlashEntryHelpers.getByte(flashFlow);
+          return FlashEntryHelpers.getByte(detectFlagEntry);
         }
         return null;
       }

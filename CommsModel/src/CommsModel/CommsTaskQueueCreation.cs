@@ -13,7 +13,7 @@ namespace CommsModel
 			var commsIDDefinedTaskQueue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner,SequentialCommsTaskQueueRunnerFactory>();
 			// The ID is stored as a short flash entry at key 1; this entry only sets the value,
 			// and the WriteFlashCommsTask that follows commits it.
-			var idFlashEntry = PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry(1, id);
+			var idFlashEntry = PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry((ushort)Flash_General.GENERAL_COMMS_ID, id);
 			commsIDDefinedTaskQueue.AddTask(new SetFlashCommsTask(new List<BlackfinFlashEntry> {idFlashEntry}));
 			commsIDDefinedTaskQueue.AddTask(new WriteFlashCommsTask());
 			return commsIDDefinedTaskQueue;
@@ -24,10 +24,10 @@ namespace CommsModel
 		{
 			// Set ID and height and write to flash comms queue and execute it
 			var commsIDDefinedTaskQueue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner,SequentialCommsTaskQueueRunnerFactory>();
-			var idFlashEntry = PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry(1, id);
+			var idFlashEntry = PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry((ushort)Flash_General.GENERAL_COMMS_ID, id);
             // The default height is written as a short entry of 176 at key 6144, together with the
             // ID, in the same set-and-write pair.
-            var deviceHeightEntry = PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry(6144, 176);
+            var deviceHeightEntry = PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry((ushort)Flash_ReTracker.RETRACKER_HEIGHT, 176);
 			var flashEntries = new List<BlackfinFlashEntry> { idFlashEntry, deviceHeightEntry };
 
 
@@ -41,12 +41,12 @@ namespace CommsModel
 		internal static CommsTaskQueue<SequentialCommsTaskQueueRunner,SequentialCommsTaskQueueRunnerFactory> CreateSetFlashEntriesTaskQueue(IEnumerable<BlackfinFlashEntry> entries)
 		{
 			// Set Flash Entries to Comms Objects and write to flash comms queue and execute it
-			var commsIDDefinedTaskQueue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner,SequentialCommsTaskQueueRunnerFactory>();
+			var setFlashEntriesTaskQueue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner,SequentialCommsTaskQueueRunnerFactory>();
 			// Set must run before write; reversing the order would commit the settings the device
 			// held before this call.
-			commsIDDefinedTaskQueue.AddTask(new SetFlashCommsTask(entries));
-			commsIDDefinedTaskQueue.AddTask(new WriteFlashCommsTask());
-			return commsIDDefinedTaskQueue;
+			setFlashEntriesTaskQueue.AddTask(new SetFlashCommsTask(entries));
+			setFlashEntriesTaskQueue.AddTask(new WriteFlashCommsTask());
+			return setFlashEntriesTaskQueue;
 		}
 
 	}

@@ -113,18 +113,18 @@ namespace CommsModel
 
 				List<string> errors = new List<string>();
 				List<string> canceled = new List<string>();
-				foreach (var commsResult in multiCommsList)
+				foreach (var waitEntry in multiCommsList)
 				{
-					if (commsResult.CommsResult == CommsTaskResult.FAIL)
+					if (waitEntry.CommsResult == CommsTaskResult.FAIL)
 					{
-						foreach (var error in commsResult.Errors)
+						foreach (var error in waitEntry.Errors)
 						{
 							errors.AddRange(error.Value);
 						}
 					}
-					else if (commsResult.CommsResult == CommsTaskResult.CANCELED)
+					else if (waitEntry.CommsResult == CommsTaskResult.CANCELED)
 					{
-						foreach (var cancel in commsResult.Errors)
+						foreach (var cancel in waitEntry.Errors)
 						{
 							canceled.AddRange(cancel.Value);
 						}

@@ -68,11 +68,11 @@ namespace CommsModel
 
           // Only one follow-up runs: the board string test comes first, so a board matching it
           // never takes the DSPVariant 5 path.
-          if (commsObject.Board == "IP (Unverified)")
+          if (commsObject.Board == BlackfinBoardTypes.BoardStrings.GAZELLE_IP_UNVERIFIED)
           {
             GetGazelleBuildVersion(commsObject, handler, cancelToken);
           }
-          else if (commsObject.DSPVariant == 5)
+          else if (commsObject.DSPVariant == (byte)BlackfinBoardTypes.DSPBoardTypes.GAZELLE)
           {
             GetGazelleDetectFlag(commsObject, handler, cancelToken);
           }
@@ -165,14 +165,14 @@ namespace CommsModel
 
         if (result == PacketEventArgs.Result.SUCCEEDED)
         {
-          BlackfinFlashEntry flashEntry = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(resultArgs.FlashTable.FlashEntries, 0x1806);
+          BlackfinFlashEntry flashEntry = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(resultArgs.FlashTable.FlashEntries, (ushort)Flash_ReTracker.RETRACKER_DETECTFLAG);
           // A missing entry or any byte other than 2 leaves the board fields unchanged, and the
           // task still passes.
           if (flashEntry != null)
           {
             if (PeopleCounterModel.FlashEntryHelpers.getByte(flashEntry) == 2)
             {
-              commsObject.BoardByte = 3;
+              commsObject.BoardByte = (byte)BlackfinBoardTypes.GazelleBoardBytes.Node;
               commsObject.Board = BlackfinBoardTypes.GetBoardString(commsObject.DSPVariant, commsObject.BoardByte);
             }            
           }
@@ -197,7 +197,7 @@ namespace CommsModel
       cancelToken.CanceledEvent += cancelHandler;
 
       args.ReplyHandlerEvent += replyHandler;
-      commsObject.CoreVbf.FlashTableCommands.WriteGetFlashTableEntryAsync(0x1806, singleTimeout, args);
+      commsObject.CoreVbf.FlashTableCommands.WriteGetFlashTableEntryAsync((ushort)Flash_ReTracker.RETRACKER_DETECTFLAG, singleTimeout, args);
     }
 
     #endregion ICommsTask Members

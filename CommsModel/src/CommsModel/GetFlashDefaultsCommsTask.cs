@@ -49,9 +49,9 @@ namespace CommsModel
                // On success the handler gets a FlashTableCommsTaskResultPayload holding the
                // returned entries; other outcomes get the standard payload.
                FlashTableCommsTaskResultPayload result = new FlashTableCommsTaskResultPayload();
-               foreach ( BlackfinFlashEntry t in replyResultArgs.FlashTable.FlashEntries )
+               foreach ( BlackfinFlashEntry entry in replyResultArgs.FlashTable.FlashEntries )
                {
-                  result.Entries.Add( t );
+                  result.Entries.Add( entry );
                }
 
                handler( CommsTaskResult.PASS, result );

@@ -38,9 +38,9 @@ namespace CommsModel
                // The returned entries are copied into a new payload, so callers always get a list,
                // which may be empty.
                FlashTableCommsTaskResultPayload result = new FlashTableCommsTaskResultPayload();
-               foreach ( BlackfinFlashEntry t in replyResultArgs.FlashTable.FlashEntries )
+               foreach ( BlackfinFlashEntry entry in replyResultArgs.FlashTable.FlashEntries )
                {
-                  result.Entries.Add( t );
+                  result.Entries.Add( entry );
                }
 
                handler( CommsTaskResult.PASS, result );

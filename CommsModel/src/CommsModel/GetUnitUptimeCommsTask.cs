@@ -28,8 +28,8 @@ namespace CommsModel
                 // Package up single shot stream
                 StreamData streamData = new StreamData( true, 
                                                         "Diagnostic Table",
-                                                        (byte) 16,
-                                                        (byte) 35,
+                                                        (byte)Commands.DIAGNOSTICS,
+                                                        (byte)DiagnosticTableSubCommands.TABLE_STREAM,
                                                         (byte) 8,
                                                         (byte) 3,
                                                         (byte) 1,

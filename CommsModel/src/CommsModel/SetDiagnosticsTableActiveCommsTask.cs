@@ -68,11 +68,11 @@ namespace CommsModel
             cancelToken.CanceledEvent += cancelHandler;
             args.ReplyHandlerEvent += replyHandler;
 
-            List<ushort> entriesToReset = new List<ushort>();
+            List<ushort> activeEntries = new List<ushort>();
             // Copies the entries into a list at run time; an empty sequence sends an empty list.
-            entriesToReset.AddRange(diagnosticsEntries);
+            activeEntries.AddRange(diagnosticsEntries);
             // Just set the entries, don't bother getting what has been filled in
-            commsObject.CoreVbf.DiagnosticCommands.WriteDiagnosticsTableSetActiveEntriesAsync(entriesToReset , TimeOut, args);            
+            commsObject.CoreVbf.DiagnosticCommands.WriteDiagnosticsTableSetActiveEntriesAsync(activeEntries , TimeOut, args);            
         }
     }
 }

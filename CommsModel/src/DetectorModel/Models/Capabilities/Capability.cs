@@ -38,7 +38,7 @@ namespace DetectorModel.Models.Capabilities
         {
             internal override bool IsSupportedBy(CommsObjectState unit)
             {
-                return unit.DeviceType == 2;
+                return unit.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL;
             }
         }
 
@@ -50,10 +50,10 @@ namespace DetectorModel.Models.Capabilities
         {
             internal override bool IsSupportedBy(CommsObjectState unit)
             {
-                BlackfinFlashEntry existsEntry = FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, 0x801);
-                BlackfinFlashEntry standbyEntry = FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, 0x803);
-                return existsEntry != null && standbyEntry != null
-                    && FlashEntryHelpers.getByte(existsEntry) == 0 && FlashEntryHelpers.getByte(standbyEntry) == 0x02;
+                BlackfinFlashEntry uart1SpeedEntry = FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, (ushort)Flash_Uart.UART1_SPEED);
+                BlackfinFlashEntry uart1ExtensionEntry = FlashEntryHelpers.FindFlashEntry(unit.FlashEntries, (ushort)Flash_Uart.UART1_EXTENSION);
+                return uart1SpeedEntry != null && uart1ExtensionEntry != null
+                    && FlashEntryHelpers.getByte(uart1SpeedEntry) == 0 && FlashEntryHelpers.getByte(uart1ExtensionEntry) == 0x02;
             }
         }
     }
