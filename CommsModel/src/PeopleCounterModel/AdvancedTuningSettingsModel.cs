@@ -43,7 +43,7 @@ namespace PeopleCounterModel
 			set
 			{
 				// Valid range is 1..99; the Disabled value 0 cannot be set through this property.
-				if (value < 1 || value > 99)
+				if (value < DiscriminationSensitivityMin || value > DiscriminationSensitivityMax)
 				{
 					throw new ArgumentOutOfRangeException();
 				}
@@ -84,7 +84,7 @@ namespace PeopleCounterModel
 			IsDeferredInitialisationEnabled = false;
 			IsExtendedGroupingModeEnabled = false;
 			// Goes through the setter, so the reset sensitivity is 1, the lowest allowed value.
-			DiscriminationSensitivity = 1;
+			DiscriminationSensitivity = DiscriminationSensitivityMin;
 			GlobalCountMode = CountMode.IMMEDIATE;
 		}
 
@@ -92,16 +92,16 @@ namespace PeopleCounterModel
 		{
 			// On builds newer than the CAN IO minimum the count mode is not read from entry 7177
 			// and is left NOT_SET.
-			bool flag = BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion);
-			bool flag2 = false;
+			bool isNewerThanCanIoBuild = BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion);
+			bool isIrc4Product = false;
 			// Resetting first means any entry missing from the list keeps its default value.
 			Reset();
-			BlackfinFlashEntry blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, 13);
+			BlackfinFlashEntry blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_General.GENERAL_PRODUCT_ID);
 			if (blackfinFlashEntry != null && blackfinFlashEntry.DataAsString().StartsWith("IRC4", StringComparison.OrdinalIgnoreCase))
 			{
-				flag2 = true; 
+				isIrc4Product = true; 
 			}
-			blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, 6151);
+			blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_ReTracker.RETRACKER_COUPLEDETECT);
 			if (blackfinFlashEntry != null)
 			{
 				IsCoupleCountingEnabled = (FlashEntryHelpers.getByte(blackfinFlashEntry) == 1);
@@ -111,23 +111,23 @@ namespace PeopleCounterModel
 			{
 				IsDeferredInitialisationEnabled = (FlashEntryHelpers.getByte(blackfinFlashEntry) == 1);
 			}
-			blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, 6153);
+			blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_ReTracker.RETRACKER_DISCPRESET);
 			if (blackfinFlashEntry != null)
 			{
 				// Assigned to the field so that stored values such as 0 or above 99 are not
 				// rejected by the setter; values above 99 are clamped to 99 just below, and 0 is
 				// kept as it is.
 				discriminationSensitivity = (ushort)blackfinFlashEntry.DataAsShort();
-				if (DiscriminationSensitivity > 99)
+				if (DiscriminationSensitivity > DiscriminationSensitivityMax)
 				{
-					DiscriminationSensitivity = 99; 
+					DiscriminationSensitivity = DiscriminationSensitivityMax; 
 				}
 			}
-			// flag2 says whether the product ID (entry 13) is an IRC4 one, which lowers the build
+			// isIrc4Product says whether the product ID (entry 13) is an IRC4 one, which lowers the build
 			// the mode needs.
-			if (IsExtendedGroupingModeSupported(buildVersion, flag2 ? "IRC4" : string.Empty))
+			if (IsExtendedGroupingModeSupported(buildVersion, isIrc4Product ? "IRC4" : string.Empty))
 			{
-				if (flag2)
+				if (isIrc4Product)
 				{
 					// IRC4 devices always report extended grouping as enabled, whatever entry 11
 					// holds.
@@ -142,27 +142,27 @@ namespace PeopleCounterModel
 					}
 				}
 			}
-			if (!flag)
+			if (!isNewerThanCanIoBuild)
 			{
-				blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, 7177);
+				blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Countlines.FKE_OPMODE);
 				if (blackfinFlashEntry != null)
 				{
 					// Stored codes: 256 anti-dither, 257 immediate, 512 deferred counting U-turns,
 					// 513 deferred. Any other value keeps IMMEDIATE from Reset.
-					short num = blackfinFlashEntry.DataAsShort();
-					if (num == 256)
+					short storedCountMode = blackfinFlashEntry.DataAsShort();
+					if (storedCountMode == GlobalCountModeImmediateAntiDither)
 					{
 						GlobalCountMode = CountMode.IMMEDIATE_ANTI_DITHER;
 					}
-					if (num == 257)
+					if (storedCountMode == GlobalCountModeImmediate)
 					{
 						GlobalCountMode = CountMode.IMMEDIATE;
 					}
-					if (num == 512)
+					if (storedCountMode == GlobalCountModeDeferredCountUTurns)
 					{
 						GlobalCountMode = CountMode.DEFERRED_COUNT_U_TURNS;
 					}
-					if (num == 513)
+					if (storedCountMode == GlobalCountModeDeferred)
 					{
 						GlobalCountMode = CountMode.DEFERRED;
 						return;
@@ -185,49 +185,49 @@ namespace PeopleCounterModel
 			{
 				throw new ArgumentNullException("productId");
 			}
-			List<BlackfinFlashEntry> list = new List<BlackfinFlashEntry>();
+			List<BlackfinFlashEntry> entries = new List<BlackfinFlashEntry>();
 			// Validation cameras get no tuning entries at all.
 			if (BuildVersionValidator.IsValidationCamera(buildVersion))
 			{
-				return list;
+				return entries;
 			}
-			bool flag = BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion);
-			bool flag2 = productId.StartsWith("IRC4");
+			bool isNewerThanCanIoBuild = BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion);
+			bool isIrc4Product = productId.StartsWith("IRC4");
 			// Deferred initialisation is always written; couple counting and sensitivity are
 			// skipped for node settings.
-			list.Add(FlashEntryCreation.CreateByteFlashEntry(5122, (byte)(IsDeferredInitialisationEnabled ? 1 : 0)));
+			entries.Add(FlashEntryCreation.CreateByteFlashEntry(5122, (byte)(IsDeferredInitialisationEnabled ? 1 : 0)));
 			if (!nodeSettings)
 			{
-				list.Add(FlashEntryCreation.CreateByteFlashEntry(6151, (byte)(IsCoupleCountingEnabled ? 1 : 0)));
-				list.Add(FlashEntryCreation.CreateUShortFlashEntry(6153, DiscriminationSensitivity));
+				entries.Add(FlashEntryCreation.CreateByteFlashEntry((ushort)Flash_ReTracker.RETRACKER_COUPLEDETECT, (byte)(IsCoupleCountingEnabled ? 1 : 0)));
+				entries.Add(FlashEntryCreation.CreateUShortFlashEntry((ushort)Flash_ReTracker.RETRACKER_DISCPRESET, DiscriminationSensitivity));
 			}
-			short num = 0;
+			short extendedGroupingValue = 0;
 			if (IsExtendedGroupingModeSupported(buildVersion, productId))
 			{
 				// Entry 11 is written every time: 1 for IRC4, 2 when extended grouping is on,
 				// otherwise 0, and 0 when the build does not support it.
-				num = (short)(flag2 ? 1 : ((short)(IsExtendedGroupingModeEnabled ? 2 : 0)));
+				extendedGroupingValue = (short)(isIrc4Product ? 1 : ((IsExtendedGroupingModeEnabled ? 2 : 0)));
 			}
-			list.Add(FlashEntryCreation.CreateShortFlashEntry(11, num));
-			if (!flag && !nodeSettings)
+			entries.Add(FlashEntryCreation.CreateShortFlashEntry(11, extendedGroupingValue));
+			if (!isNewerThanCanIoBuild && !nodeSettings)
 			{
 				// Defaults to 257 (immediate), so NOT_SET is stored as immediate.
-				short value = 257;
+				short value = GlobalCountModeImmediate;
 				if (GlobalCountMode == CountMode.IMMEDIATE_ANTI_DITHER)
 				{
-					value = 256;
+					value = GlobalCountModeImmediateAntiDither;
 				}
 				if (GlobalCountMode == CountMode.DEFERRED)
 				{
-					value = 513;
+					value = GlobalCountModeDeferred;
 				}
 				if (GlobalCountMode == CountMode.DEFERRED_COUNT_U_TURNS)
 				{
-					value = 512;
+					value = GlobalCountModeDeferredCountUTurns;
 				}
-				list.Add(FlashEntryCreation.CreateShortFlashEntry(7177, value));
+				entries.Add(FlashEntryCreation.CreateShortFlashEntry((ushort)Flash_Countlines.FKE_OPMODE, value));
 			}
-			return list;
+			return entries;
 		}
 	}
 }

@@ -181,7 +181,7 @@ namespace PeopleCounterModel
             }
 
             //can only have one stack!  Check that one stack is a external stack and nothing else
-            List<CounterScriptOperand> operandLine = basicExternalCounter.CounterScript.GetAllStacks()[0].
+            List<CounterScriptOperand> externalOperands = basicExternalCounter.CounterScript.GetAllStacks()[0].
                                                         GetOperandsByType(CounterScriptOperand.OP.E);
 
             BasicExternalCounterParserInfo retval = new BasicExternalCounterParserInfo();
@@ -189,7 +189,7 @@ namespace PeopleCounterModel
             retval.CounterName = basicExternalCounter.CounterName;
 
             //first do external number
-            retval.ExternalNumber = operandLine[0].OperandIndex;
+            retval.ExternalNumber = externalOperands[0].OperandIndex;
 
             return retval;
         }

@@ -79,18 +79,18 @@ namespace PeopleCounterModel
 
 
                 //Populate the CAN ID.
-                this.CANIOID = FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(entries, 14336));
+                this.CANIOID = FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_ID));
 
                 //Get the list of channel configurations.
-                List<Byte> bytes = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, 14337));
+                List<Byte> bytes = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_CONFIG));
 
                 //Get the set of pulse width gate settings.
-                BlackfinFlashEntry ushorts = FlashEntryHelpers.FindFlashEntry(entries, 14338);
+                BlackfinFlashEntry pulseWidthGateEntry = FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_PWGATE);
                 List<ushort> uShortElements = null;
                 Dictionary<UInt16, Tuple<UInt16, UInt16>> channelToMinMaxPW = null;
-                if (ushorts != null && ushorts.Data != null)
+                if (pulseWidthGateEntry != null && pulseWidthGateEntry.Data != null)
                 {
-                    uShortElements = FlashEntryHelpers.getUShortList(ushorts);
+                    uShortElements = FlashEntryHelpers.getUShortList(pulseWidthGateEntry);
                     channelToMinMaxPW = new Dictionary<ushort, Tuple<ushort, ushort>>();
                     // The gate entry is a flat list of triples (zero-based channel index, min,
                     // max). For example [0, 10, 500, 2, 20, 300] gates channels 1 and 3. A list
@@ -159,7 +159,7 @@ namespace PeopleCounterModel
             if (BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion))
             {
                 //Cam IO CAN ID.
-                BlackfinFlashEntry canIOIDSetting = FlashEntryCreation.CreateByteFlashEntry((ushort)14336, this.CANIOID);
+                BlackfinFlashEntry canIOIDSetting = FlashEntryCreation.CreateByteFlashEntry((ushort)Flash_CANIO.FKE_CANIO_ID, this.CANIOID);
 
                 //Channel Configuration
                 BlackfinFlashEntry channelConfigSetting = null;
@@ -208,19 +208,19 @@ namespace PeopleCounterModel
 
                 if(uGates.Count > 0)
                 {
-                    pulseWidthGates = FlashEntryCreation.CreateUShortArrayFlashEntry((ushort)14338, uGates.ToArray());
+                    pulseWidthGates = FlashEntryCreation.CreateUShortArrayFlashEntry((ushort)Flash_CANIO.FKE_CANIO_PWGATE, uGates.ToArray());
                 }else
                 {
                     // With no gates, an entry with key size 0 and a one-byte buffer is still
                     // written, so key 14338 is always present for the required-keys check on the
                     // next read.
                     pulseWidthGates = new BlackfinFlashEntry();
-                    pulseWidthGates.KeyID = (ushort)14338;
+                    pulseWidthGates.KeyID = (ushort)Flash_CANIO.FKE_CANIO_PWGATE;
                     pulseWidthGates.KeySize = 0;
                     pulseWidthGates.Data = new byte[1];
                 }
 
-                channelConfigSetting = FlashEntryCreation.CreateByteArrayFlashEntry((ushort)14337, bytes);
+                channelConfigSetting = FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_CANIO.FKE_CANIO_CONFIG, bytes);
 
                 // All three required keys are emitted together. Writing only some of them would
                 // make ParseFlashSettings throw on read-back.
@@ -271,9 +271,9 @@ namespace PeopleCounterModel
             // The order of the IDs does not matter to the match check in ParseFlashSettings, but
             // the count does.
             REQUIRED_FLASH_SETTING_IDS = new List<ushort>();
-            REQUIRED_FLASH_SETTING_IDS.Add((UInt16)14337);
-            REQUIRED_FLASH_SETTING_IDS.Add((UInt16)14336);
-            REQUIRED_FLASH_SETTING_IDS.Add((UInt16)14338);
+            REQUIRED_FLASH_SETTING_IDS.Add((UInt16)Flash_CANIO.FKE_CANIO_CONFIG);
+            REQUIRED_FLASH_SETTING_IDS.Add((UInt16)Flash_CANIO.FKE_CANIO_ID);
+            REQUIRED_FLASH_SETTING_IDS.Add((UInt16)Flash_CANIO.FKE_CANIO_PWGATE);
         }
     }
 

@@ -34,18 +34,18 @@ namespace PeopleCounterModel
         {
             RequiredOldFlashSettingIDs = new List<UInt16>();
             // Older layout: 8 line keys, 7168 to 7175.
-            for (UInt16 keyID = 7168; keyID <= 7175; ++keyID)
+            for (UInt16 keyID = (ushort)Flash_Countlines.FKE_LINEDEF0; keyID <= (ushort)Flash_Countlines.FKE_LINEDEF7; ++keyID)
             {
                 RequiredOldFlashSettingIDs.Add(keyID);
             }
 
             RequiredNewFlashSettingIDs = new List<UInt16>();
             // Newer layout: 16 name keys, 7424 to 7439, followed by 16 line keys, 7184 to 7199.
-            for (UInt16 keyID = 7424; keyID <= 7439; ++keyID)
+            for (UInt16 keyID = (ushort)Flash_Countlines.FKE_COUNTER_LINESTR00; keyID <= (ushort)Flash_Countlines.FKE_COUNTER_LINESTR15; ++keyID)
             {
                 RequiredNewFlashSettingIDs.Add(keyID);
             }
-            for (UInt16 keyID = 7184; keyID <= 7199; ++keyID)
+            for (UInt16 keyID = (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF00; keyID <= (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF15; ++keyID)
             {
                 RequiredNewFlashSettingIDs.Add(keyID);
             }
@@ -211,9 +211,9 @@ namespace PeopleCounterModel
 
                 // Name keys run alongside line keys: line 7184 takes its name from 7424, 7185 from
                 // 7425, and so on.
-                UInt16 enabledNameFlashID = 7424;
-		        UInt16 keyID = 7184;
-		        while (keyID <= 7199)
+                UInt16 nameKeyID = (ushort)Flash_Countlines.FKE_COUNTER_LINESTR00;
+		        UInt16 keyID = (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF00;
+		        while (keyID <= (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF15)
                 {
                     BlackfinFlashEntry entry = FlashEntryHelpers.FindFlashEntry(entries, keyID);
 
@@ -287,7 +287,7 @@ namespace PeopleCounterModel
                                 // Points are read only for enabled lines. After the 2 header
                                 // bytes, each point takes 4 bytes, so a KeySize of 10 gives 2
                                 // points.
-                                for (Int32 counts = 0; counts < (entry.KeySize - 2); counts += 4)
+                                for (Int32 pointByteOffset = 0; pointByteOffset < (entry.KeySize - 2); pointByteOffset += 4)
                                 {
                                     Point newPoint = new Point();
                                     newPoint.X = (double)binaryReader.ReadInt16();
@@ -300,7 +300,7 @@ namespace PeopleCounterModel
 
                             // The name entry is looked up by ID only; the required-key check is
                             // what ensures it is there.
-                            countline.Name = FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(entries, enabledNameFlashID));
+                            countline.Name = FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(entries, nameKeyID));
                             CountLines.Add(countline);
 			            }
                     }
@@ -309,12 +309,12 @@ namespace PeopleCounterModel
                         IndividualCountLineModel countline = new IndividualCountLineModel(keyID, buildVersion);
                         countline.RelayOutputEnabled = false;
                         countline.Enabled = false;
-                        countline.Name = FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(entries, enabledNameFlashID));
+                        countline.Name = FlashEntryHelpers.getString(FlashEntryHelpers.FindFlashEntry(entries, nameKeyID));
                         CountLines.Add(countline);
                     }
 
                     ++keyID;
-                    ++enabledNameFlashID;
+                    ++nameKeyID;
                 }
             }
             else
@@ -330,8 +330,8 @@ namespace PeopleCounterModel
 
 
                 const String OLD_DEFAULT_COUNTLINE_NAME_START = "Line";
-		        UInt16 keyID = 7168;
-		        while( keyID <= 7175)
+		        UInt16 keyID = (ushort)Flash_Countlines.FKE_LINEDEF0;
+		        while( keyID <= (ushort)Flash_Countlines.FKE_LINEDEF7)
 		        {
                     BlackfinFlashEntry entry = FlashEntryHelpers.FindFlashEntry(entries, keyID);
 
@@ -345,7 +345,7 @@ namespace PeopleCounterModel
 
                             // 0 means disabled, any other value enabled, and 3 also means the
                             // relay output is on.
-                            Byte enabled = (byte)binaryReader.ReadByte();
+                            Byte enabled = binaryReader.ReadByte();
                             if (enabled > 0)
                             {
                                 countline.Enabled = true;
@@ -367,8 +367,8 @@ namespace PeopleCounterModel
 
                             // On older firmware the point count is stored in the data itself and
                             // not derived from KeySize.
-                            Byte count = Convert.ToByte(binaryReader.ReadByte());
-                            for (Byte counts = 0; counts < count; counts++)
+                            Byte pointCount = binaryReader.ReadByte();
+                            for (Byte pointIndex = 0; pointIndex < pointCount; pointIndex++)
                             {
                                 Point newPoint = new Point();
                                 newPoint.X = (double)binaryReader.ReadInt16();
@@ -380,7 +380,7 @@ namespace PeopleCounterModel
 
                             // Older firmware has no stored names, so names are made from the slot,
                             // e.g. key 7170 becomes "Line 3".
-                            UInt16 index = (UInt16)(keyID - 7168 + 1);
+                            UInt16 index = (UInt16)(keyID - (ushort)Flash_Countlines.FKE_LINEDEF0 + 1);
 				            countline.Name = OLD_DEFAULT_COUNTLINE_NAME_START + " " + index.ToString();
 
 			                CountLines.Add(countline);
@@ -399,11 +399,11 @@ namespace PeopleCounterModel
 
             if (UniversalModel.BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, UniversalModel.BuildVersionValidator.CANIOSupportMinBuildVersion) == true)
             {
-                for (UInt16 keyID = 7184; keyID <= 7199; ++keyID)
+                for (UInt16 keyID = (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF00; keyID <= (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF15; ++keyID)
                 {
                     // Indexing assumes 16 lines in slot order; fewer lines make this throw.
                     // Entries in the list are never null, so the null check does not skip slots.
-                    IndividualCountLineModel countline = CountLines[keyID - 7184];
+                    IndividualCountLineModel countline = CountLines[keyID - (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF00];
                     if (countline != null)
                     {
                         BlackfinFlashEntry flashEntryKey = new BlackfinFlashEntry();
@@ -490,7 +490,7 @@ namespace PeopleCounterModel
                         // Each line entry is paired with its name entry, e.g. line 7186 with name
                         // 7426.
                         BlackfinFlashEntry countlineNameEntry = FlashEntryCreation.CreateStringFlashEntry
-                                                        ((UInt16)(7424 + (UInt16)(keyID - 7184)), countline.Name);
+                                                        ((UInt16)((ushort)Flash_Countlines.FKE_COUNTER_LINESTR00 + (UInt16)(keyID - (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF00)), countline.Name);
 
 
                         flashEntries.Add(flashEntryKey);
@@ -500,10 +500,10 @@ namespace PeopleCounterModel
             }
             else
             { 
-		        for (UInt16 keyID = 7168; keyID <= 7175; ++keyID)
+		        for (UInt16 keyID = (ushort)Flash_Countlines.FKE_LINEDEF0; keyID <= (ushort)Flash_Countlines.FKE_LINEDEF7; ++keyID)
 		        {
 			        // Needs 8 lines in slot order or this throws.
-			        IndividualCountLineModel countline = CountLines[keyID - 7168];
+			        IndividualCountLineModel countline = CountLines[keyID - (ushort)Flash_Countlines.FKE_LINEDEF0];
 			        if (countline != null)
 			        {
                         BlackfinFlashEntry flashEntryKey = new BlackfinFlashEntry();
@@ -533,8 +533,8 @@ namespace PeopleCounterModel
 
                             // The count is stored as one byte, so more than 255 points would wrap,
                             // though the 66-byte buffer overflows well before that.
-                            Byte count = (Byte)countline.CountlinePoints.Count;
-                            writer.Write((Byte)count);
+                            Byte pointCount = (Byte)countline.CountlinePoints.Count;
+                            writer.Write(pointCount);
                             foreach (Point point in countline.CountlinePoints)
                             {  
                                 Int16 convert16X = (Int16)point.X;

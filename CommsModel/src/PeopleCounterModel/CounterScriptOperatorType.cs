@@ -132,17 +132,17 @@ namespace PeopleCounterModel
             {
                 return false;
             }
-            var t = obj as CounterScriptOperatorType;
+            var other = obj as CounterScriptOperatorType;
 
-            if(t == null)
+            if(other == null)
             {
                 return false;
             }
             // The symbol is compared as well as the enum values, so two types with the same OP but
             // different symbols are not equal.
-            return t.Operator == Operator &&
-                t.OperatorType == OperatorType &&
-                String.Equals(t.OperatorSymbol, OperatorSymbol);
+            return other.Operator == Operator &&
+                other.OperatorType == OperatorType &&
+                String.Equals(other.OperatorSymbol, OperatorSymbol);
         }
 
         /// <summary>

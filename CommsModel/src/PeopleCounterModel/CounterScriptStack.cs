@@ -561,19 +561,19 @@ namespace PeopleCounterModel
                 return false;
             }
 
-            CounterScriptStack cl = obj as CounterScriptStack;
-            if (cl == null)
+            CounterScriptStack otherStack = obj as CounterScriptStack;
+            if (otherStack == null)
             {
                 return false;
             }
 
-            if (m_scriptStack.Count != cl.m_scriptStack.Count)
+            if (m_scriptStack.Count != otherStack.m_scriptStack.Count)
             {
                 return false;
             }
 
             object[] myStack = m_scriptStack.ToArray();
-            object[] yourStack = cl.m_scriptStack.ToArray();
+            object[] yourStack = otherStack.m_scriptStack.ToArray();
 
             for (int i = 0; i < m_scriptStack.Count; i++)
             {

@@ -64,11 +64,11 @@ namespace PeopleCounterModel
 
 		static CountersModel()
 		{
-			for (ushort num = 7696; num < 7728; num = (ushort)(num + 1))
+			for (ushort counterFlashId = (ushort)Flash_Countlines.FKE_COUNTER_RULE00; counterFlashId <= (ushort)Flash_Countlines.FKE_COUNTER_RULE31; counterFlashId = (ushort)(counterFlashId + 1))
 			{
-				RequiredFlashSettingIDs.Add(num);
+				RequiredFlashSettingIDs.Add(counterFlashId);
 			}
-			RequiredFlashSettingIDs.Add(7680);
+			RequiredFlashSettingIDs.Add((ushort)Flash_Countlines.FKE_COUNTER_STATUS);
 		}
 
 		internal static ReadOnlyCollection<ushort> GetRequiredFlashSettingIDs(string buildVersion)
@@ -86,22 +86,22 @@ namespace PeopleCounterModel
 			// The order matters: the first template that matches sets the counter type.
 			m_ruleMappings.Add(new CounterModelRuleMapping
 			{
-				RuleTemplate = "^L[0-9]+;$",
+				RuleTemplate = BASIC_LINE_COUNTER_RULE_TEMPLATE,
 				RuleType = AvailableCounterTypes.BASIC_LINE
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
 			{
-				RuleTemplate = "^E[0-9]+;$",
+				RuleTemplate = BASIC_EXTERNAL_COUNTER_RULE_TEMPLATE,
 				RuleType = AvailableCounterTypes.BASIC_EXTERNAL
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
 			{
-				RuleTemplate = "^L[0-9]+,L[0-9]+,T,(?:L[0-9]+,T,){0,6}G,\\x2A;$",
+				RuleTemplate = SEQ_COUNTER_RULE_TEMPLATE,
 				RuleType = AvailableCounterTypes.SEQUENTIAL
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
 			{
-				RuleTemplate = "^L[0-9]+,L[0-9]+,\\x7C,(?:L[0-9]+,\\x7C,){0,6}G,\\x2A,S;$",
+				RuleTemplate = ALT_COUNTER_RULE_TEMPLATE,
 				RuleType = AvailableCounterTypes.ALTERNATIVE
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
@@ -111,7 +111,7 @@ namespace PeopleCounterModel
 			});
 			m_ruleMappings.Add(new CounterModelRuleMapping
 			{
-				RuleTemplate = "^A;$",
+				RuleTemplate = TAMPER_COUNTER_RULE_TEMPLATE,
 				RuleType = AvailableCounterTypes.TAMPER
 			});
 		}
@@ -135,28 +135,28 @@ namespace PeopleCounterModel
 
 		internal int GetNumberOfFreeCounters()
 		{
-			int num = 0;
+			int freeCount = 0;
 			foreach (IndividualCounterModel counter in Counters)
 			{
 				if (counter.CounterType == AvailableCounterTypes.DISABLED)
 				{
-					num++;
+					freeCount++;
 				}
 			}
-			return num;
+			return freeCount;
 		}
 
 		internal int GetNumberOfCountersInUse()
 		{
-			int num = 0;
+			int inUseCount = 0;
 			foreach (IndividualCounterModel counter in Counters)
 			{
 				if (counter.CounterType != AvailableCounterTypes.DISABLED)
 				{
-					num++;
+					inUseCount++;
 				}
 			}
-			return num;
+			return inUseCount;
 		}
 
 		internal IndividualCounterModel GetFreeDisabledCounter()
@@ -173,12 +173,12 @@ namespace PeopleCounterModel
 
 		internal int GetTotalPersistantOperators()
 		{
-			int num = 0;
+			int totalOperators = 0;
 			foreach (IndividualCounterModel counter in Counters)
 			{
-				num += counter.CounterScript.TotalPersistantStateOperatorCount();
+				totalOperators += counter.CounterScript.TotalPersistantStateOperatorCount();
 			}
-			return num;
+			return totalOperators;
 		}
 
 		/// <summary>
@@ -187,15 +187,15 @@ namespace PeopleCounterModel
 		/// </summary>
 		internal bool IsOnlyCounterEnabled(IndividualCounterModel counterModel)
 		{
-			byte b = 0;
+			byte otherEnabledCount = 0;
 			foreach (IndividualCounterModel counter in Counters)
 			{
 				if (counter.CounterIndex != counterModel.CounterIndex && counter.CounterType != AvailableCounterTypes.DISABLED)
 				{
-					b++;
+					otherEnabledCount++;
 				}
 			}
-			if (b != 0)
+			if (otherEnabledCount != 0)
 			{
 				return false;
 			}
@@ -238,15 +238,15 @@ namespace PeopleCounterModel
 			}
 			else
 			{
-				bool flag = false;
+				bool hasSummationDependant = false;
 				foreach (IndividualCounterModel item in dependantCounters)
 				{
 					if (item.CounterType == AvailableCounterTypes.SUMMATION)
 					{
-						flag = true;
+						hasSummationDependant = true;
 					}
 				}
-				if (!flag)
+				if (!hasSummationDependant)
 				{
 					dependantCounters.Clear();
 					if (counterModel != null)
@@ -265,42 +265,42 @@ namespace PeopleCounterModel
 		/// </summary>
 		internal void CompactCounterList()
 		{
-			bool flag = false;
-			while (!flag)
+			bool doneCompacting = false;
+			while (!doneCompacting)
 			{
-				int num = -1;
-				int num2 = -1;
+				int firstDisabledIndex = -1;
+				int firstEnabledAfterDisabledIndex = -1;
 				for (int i = 0; i < Counters.Count; i++)
 				{
 					if (Counters[i].CounterType == AvailableCounterTypes.DISABLED)
 					{
-						num = i;
+						firstDisabledIndex = i;
 						break;
 					}
 				}
-				if (-1 == num)
+				if (-1 == firstDisabledIndex)
 				{
-					flag = true;
+					doneCompacting = true;
 					continue;
 				}
-				for (int j = num; j < Counters.Count; j++)
+				for (int j = firstDisabledIndex; j < Counters.Count; j++)
 				{
 					if (Counters[j].CounterType != AvailableCounterTypes.DISABLED)
 					{
-						num2 = j;
+						firstEnabledAfterDisabledIndex = j;
 						break;
 					}
 				}
-				if (-1 == num2)
+				if (-1 == firstEnabledAfterDisabledIndex)
 				{
-					flag = true;
+					doneCompacting = true;
 					continue;
 				}
 				// The swap moves the data of the enabled counter into the slot above. The slot it
 				// came from now holds the disabled data, and setting its type keeps that slot
 				// disabled.
-				MoveCounterUpOneInList(Counters[num2]);
-				Counters[num2].CounterType = AvailableCounterTypes.DISABLED;
+				MoveCounterUpOneInList(Counters[firstEnabledAfterDisabledIndex]);
+				Counters[firstEnabledAfterDisabledIndex].CounterType = AvailableCounterTypes.DISABLED;
 			}
 		}
 
@@ -340,15 +340,15 @@ namespace PeopleCounterModel
 			}
 			// A counter whose script names its own index is added to its own dependants so that
 			// its self-reference is renumbered too.
-			List<IndividualCounterModel> dependantCounters = GetDependantCounters(counter1, DepedancySearchType.C_TYPE_ONLY);
-			List<IndividualCounterModel> dependantCounters2 = GetDependantCounters(counter2, DepedancySearchType.C_TYPE_ONLY);
+			List<IndividualCounterModel> counter1Dependants = GetDependantCounters(counter1, DepedancySearchType.C_TYPE_ONLY);
+			List<IndividualCounterModel> counter2Dependants = GetDependantCounters(counter2, DepedancySearchType.C_TYPE_ONLY);
 			if (counter1.CounterType != AvailableCounterTypes.DISABLED && counter1.CounterScript.ContainsOperand(new CounterScriptOperand
 			{
 				OperandType = CounterScriptOperand.OP.C,
 				OperandIndex = counter1.CounterIndex
 			}))
 			{
-				dependantCounters.Add(counter1);
+				counter1Dependants.Add(counter1);
 			}
 			if (counter2.CounterType != AvailableCounterTypes.DISABLED && counter2.CounterScript.ContainsOperand(new CounterScriptOperand
 			{
@@ -356,15 +356,15 @@ namespace PeopleCounterModel
 				OperandIndex = counter2.CounterIndex
 			}))
 			{
-				dependantCounters2.Add(counter2);
+				counter2Dependants.Add(counter2);
 			}
 			// The indexes are swapped through the spare values 65535 and 65534. A direct swap
 			// would merge the two sets of references, since after the first step they would share
 			// one index.
-			SwapCounterInDependancies(dependantCounters, counter1.CounterIndex, ushort.MaxValue);
-			SwapCounterInDependancies(dependantCounters2, counter2.CounterIndex, 65534);
-			SwapCounterInDependancies(dependantCounters, ushort.MaxValue, counter2.CounterIndex);
-			SwapCounterInDependancies(dependantCounters2, 65534, counter1.CounterIndex);
+			SwapCounterInDependancies(counter1Dependants, counter1.CounterIndex, ushort.MaxValue);
+			SwapCounterInDependancies(counter2Dependants, counter2.CounterIndex, 65534);
+			SwapCounterInDependancies(counter1Dependants, ushort.MaxValue, counter2.CounterIndex);
+			SwapCounterInDependancies(counter2Dependants, 65534, counter1.CounterIndex);
 			// Data moves between the counters while each keeps its flash ID, so slot order stays
 			// tied to 7696 and up.
 			IndividualCounterModel.SwapEntriesDataNotFlashID(counter1, counter2);
@@ -381,21 +381,21 @@ namespace PeopleCounterModel
 			{
 				return;
 			}
-			int num = -1;
+			int counterPosition = -1;
 			for (int i = 0; i < Counters.Count; i++)
 			{
 				if (Counters[i].Equals(counter))
 				{
-					num = i;
+					counterPosition = i;
 					break;
 				}
 			}
-			if (num == -1)
+			if (counterPosition == -1)
 			{
 				throw new InvalidOperationException(MethodBase.GetCurrentMethod().Name + " register not in main Registers list");
 			}
-			IndividualCounterModel counter2 = Counters[num - 1];
-			SwapCounterIndexesInRules(counter, counter2);
+			IndividualCounterModel previousCounter = Counters[counterPosition - 1];
+			SwapCounterIndexesInRules(counter, previousCounter);
 		}
 
 		internal void MoveCounterDownOneInList(IndividualCounterModel counter)
@@ -408,21 +408,21 @@ namespace PeopleCounterModel
 			{
 				return;
 			}
-			int num = -1;
+			int counterPosition = -1;
 			for (int i = 0; i < Counters.Count; i++)
 			{
 				if (Counters[i].Equals(counter))
 				{
-					num = i;
+					counterPosition = i;
 					break;
 				}
 			}
-			if (num == -1)
+			if (counterPosition == -1)
 			{
 				throw new InvalidOperationException(MethodBase.GetCurrentMethod().Name + " register not in main Registers list");
 			}
-			IndividualCounterModel counter2 = Counters[num + 1];
-			SwapCounterIndexesInRules(counter, counter2);
+			IndividualCounterModel nextCounter = Counters[counterPosition + 1];
+			SwapCounterIndexesInRules(counter, nextCounter);
 		}
 
 		/// <summary>
@@ -434,28 +434,27 @@ namespace PeopleCounterModel
 			{
 				throw new ArgumentNullException("countlineModel", MethodBase.GetCurrentMethod().Name + " countlineModel can not be null");
 			}
-			List<IndividualCounterModel> list = new List<IndividualCounterModel>();
-			List<CounterScriptOperand> list2 = new List<CounterScriptOperand>();
-			list2.Add(CounterScriptOperand.CreateOperandFromString("L" + countlineModel.Index));
-			List<CounterScriptOperand> list3 = list2;
+			List<IndividualCounterModel> dependants = new List<IndividualCounterModel>();
+			List<CounterScriptOperand> searchOperands = new List<CounterScriptOperand>();
+			searchOperands.Add(CounterScriptOperand.CreateOperandFromString("L" + countlineModel.Index));
 			foreach (IndividualCounterModel counter in Counters)
 			{
 				if (counter.CounterType != AvailableCounterTypes.BASIC_LINE && counter.CounterType != AvailableCounterTypes.DISABLED)
 				{
 					List<CounterScriptStack> allStacks = counter.CounterScript.GetAllStacks();
-					foreach (CounterScriptStack item in allStacks)
+					foreach (CounterScriptStack stack in allStacks)
 					{
-						foreach (CounterScriptOperand item2 in list3)
+						foreach (CounterScriptOperand operand in searchOperands)
 						{
-							if (item.ContainsOperand(item2) && !list.Contains(counter))
+							if (stack.ContainsOperand(operand) && !dependants.Contains(counter))
 							{
-								list.Add(counter);
+								dependants.Add(counter);
 							}
 						}
 					}
 				}
 			}
-			return list;
+			return dependants;
 		}
 
 		internal List<IndividualCounterModel> GetDependantCounters(IndividualCounterModel counterModel, DepedancySearchType searchType)
@@ -464,23 +463,23 @@ namespace PeopleCounterModel
 			{
 				throw new ArgumentNullException("counterModel", MethodBase.GetCurrentMethod().Name + " counterModel can not be null");
 			}
-			List<IndividualCounterModel> list = new List<IndividualCounterModel>();
+			List<IndividualCounterModel> dependants = new List<IndividualCounterModel>();
 			if (counterModel.CounterType != AvailableCounterTypes.DISABLED)
 			{
 				List<CounterScriptStack> allStacks = counterModel.CounterScript.GetAllStacks();
-				List<CounterScriptOperand> list2 = new List<CounterScriptOperand>();
+				List<CounterScriptOperand> searchOperands = new List<CounterScriptOperand>();
 				if (searchType == DepedancySearchType.ALL)
 				{
 					// With ALL, the line or external operands of a basic counter also count as
 					// dependencies, along with its C operand.
 					if (counterModel.CounterType == AvailableCounterTypes.BASIC_LINE || counterModel.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
 					{
-						foreach (CounterScriptStack item in allStacks)
+						foreach (CounterScriptStack stack in allStacks)
 						{
-							list2.AddRange(item.GetAllOperands());
+							searchOperands.AddRange(stack.GetAllOperands());
 						}
 					}
-					list2.Add(new CounterScriptOperand
+					searchOperands.Add(new CounterScriptOperand
 					{
 						OperandType = CounterScriptOperand.OP.C,
 						OperandIndex = counterModel.CounterIndex
@@ -488,7 +487,7 @@ namespace PeopleCounterModel
 				}
 				else if (searchType == DepedancySearchType.C_TYPE_ONLY)
 				{
-					list2.Add(new CounterScriptOperand
+					searchOperands.Add(new CounterScriptOperand
 					{
 						OperandType = CounterScriptOperand.OP.C,
 						OperandIndex = counterModel.CounterIndex
@@ -498,21 +497,21 @@ namespace PeopleCounterModel
 				{
 					if (!counter.Equals(counterModel) && counter.CounterType != AvailableCounterTypes.DISABLED)
 					{
-						List<CounterScriptStack> allStacks2 = counter.CounterScript.GetAllStacks();
-						foreach (CounterScriptStack item2 in allStacks2)
+						List<CounterScriptStack> counterStacks = counter.CounterScript.GetAllStacks();
+						foreach (CounterScriptStack counterStack in counterStacks)
 						{
-							foreach (CounterScriptOperand item3 in list2)
+							foreach (CounterScriptOperand operand in searchOperands)
 							{
-								if (item2.ContainsOperand(item3) && !list.Contains(counter))
+								if (counterStack.ContainsOperand(operand) && !dependants.Contains(counter))
 								{
-									list.Add(counter);
+									dependants.Add(counter);
 								}
 							}
 						}
 					}
 				}
 			}
-			return list;
+			return dependants;
 		}
 
 		internal void ParseFlashEntries(IList<BlackfinFlashEntry> entries, string buildVersion)
@@ -532,9 +531,9 @@ namespace PeopleCounterModel
 			{
 				throw new InvalidOperationException(MethodBase.GetCurrentMethod().Name + " error matching required flash settings");
 			}
-			for (ushort num = 7696; num <= 7727; num = (ushort)(num + 1))
+			for (ushort counterFlashId = (ushort)Flash_Countlines.FKE_COUNTER_RULE00; counterFlashId <= (ushort)Flash_Countlines.FKE_COUNTER_RULE31; counterFlashId = (ushort)(counterFlashId + 1))
 			{
-				BlackfinFlashEntry blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, num);
+				BlackfinFlashEntry blackfinFlashEntry = FlashEntryHelpers.FindFlashEntry(entries, counterFlashId);
 				if (blackfinFlashEntry != null)
 				{
 					IndividualCounterModel individualCounterModel = ParseNewIndividualEntry(blackfinFlashEntry);
@@ -546,20 +545,20 @@ namespace PeopleCounterModel
 			}
 			// Byte n belongs to the nth parsed counter. Bit 1 enables it and bit 2 turns on its
 			// relay output. The indexing assumes there are no more bytes than counters.
-			List<byte> byteList = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, 7680));
-			for (ushort num2 = 0; num2 < byteList.Count; num2 = (ushort)(num2 + 1))
+			List<byte> byteList = FlashEntryHelpers.getByteList(FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Countlines.FKE_COUNTER_STATUS));
+			for (ushort counterSlot = 0; counterSlot < byteList.Count; counterSlot = (ushort)(counterSlot + 1))
 			{
-				if ((byteList[num2] & 2) == 2)
+				if ((byteList[counterSlot] & 2) == 2)
 				{
-					m_counters[num2].RelayOutputEnabled = true;
+					m_counters[counterSlot].RelayOutputEnabled = true;
 				}
 				else
 				{
-					m_counters[num2].RelayOutputEnabled = false;
+					m_counters[counterSlot].RelayOutputEnabled = false;
 				}
-				if ((byteList[num2] & 1) != 1)
+				if ((byteList[counterSlot] & 1) != 1)
 				{
-					m_counters[num2].CounterType = AvailableCounterTypes.DISABLED;
+					m_counters[counterSlot].CounterType = AvailableCounterTypes.DISABLED;
 				}
 			}
 			// The whole system allows at most 64 persistent-state operators.
@@ -579,9 +578,9 @@ namespace PeopleCounterModel
 			{
 				throw new NullReferenceException("CounterModel.ParseNewIndividualEntry entry.Data can not be null");
 			}
-			string text = FlashEntryHelpers.getString(entry);
+			string storedText = FlashEntryHelpers.getString(entry);
 			// A blank slot is read as a disabled counter and keeps its flash ID.
-			if (string.IsNullOrEmpty(text) || string.IsNullOrWhiteSpace(text))
+			if (string.IsNullOrEmpty(storedText) || string.IsNullOrWhiteSpace(storedText))
 			{
 				return new IndividualCounterModel(entry.KeyID)
 				{
@@ -590,30 +589,30 @@ namespace PeopleCounterModel
 				};
 			}
 			// Stored format is name|script, split at the first '|'.
-			int num = text.IndexOf('|');
-			if (-1 == num)
+			int separatorIndex = storedText.IndexOf('|');
+			if (-1 == separatorIndex)
 			{
 				throw new Exception("Can not find register name section");
 			}
-			string counterName = text.Substring(0, num);
-			string text2 = text.Substring(num + 1);
+			string counterName = storedText.Substring(0, separatorIndex);
+			string scriptText = storedText.Substring(separatorIndex + 1);
 			IndividualCounterModel individualCounterModel = new IndividualCounterModel(entry.KeyID);
 			try
 			{
 				individualCounterModel.CounterName = counterName;
 				individualCounterModel.CounterScript.ResetScriptModel();
-				individualCounterModel.CounterScript.ParseCounterScript(text2);
-				bool flag = false;
+				individualCounterModel.CounterScript.ParseCounterScript(scriptText);
+				bool matched = false;
 				foreach (CounterModelRuleMapping ruleMapping in m_ruleMappings)
 				{
 					if (Regex.IsMatch(individualCounterModel.CounterScript.CreateCounterScriptString(), ruleMapping.RuleTemplate))
 					{
 						individualCounterModel.CounterType = ruleMapping.RuleType;
-						flag = true;
+						matched = true;
 						break;
 					}
 				}
-				if (!flag)
+				if (!matched)
 				{
 					individualCounterModel.CounterType = AvailableCounterTypes.CUSTOM;
 				}
@@ -628,13 +627,13 @@ namespace PeopleCounterModel
 
 		internal List<BlackfinFlashEntry> CreateFlashEntries(string buildVersion)
 		{
-			List<BlackfinFlashEntry> list = new List<BlackfinFlashEntry>();
+			List<BlackfinFlashEntry> entries = new List<BlackfinFlashEntry>();
 			if (BuildVersionValidator.BuildRevisionGreaterThan(buildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion))
 			{
 				// One flag byte per slot, 32 in all. A disabled counter leaves its byte at 0 and
 				// is stored as an empty string.
-				byte[] array = new byte[32];
-				int num = 0;
+				byte[] counterStatus = new byte[32];
+				int slot = 0;
 				foreach (IndividualCounterModel counter in Counters)
 				{
 					string data = string.Empty;
@@ -646,25 +645,23 @@ namespace PeopleCounterModel
 						{
 							data = counter.CounterName + "|" + counter.CounterScript.CreateCounterScriptString();
 						}
-						array[num] = 1;
+						counterStatus[slot] = 1;
 						if (counter.RelayOutputEnabled)
 						{
-							byte[] array2 = array;
-							int num2 = num;
-							array2[num2] |= 2;
+							counterStatus[slot] |= 2;
 						}
 					}
 					if (counter.CounterType != AvailableCounterTypes.CORRUPT)
 					{
-						BlackfinFlashEntry item = FlashEntryCreation.CreateStringFlashEntry(counter.CounterFlashID, data);
-						list.Add(item);
+						BlackfinFlashEntry entry = FlashEntryCreation.CreateStringFlashEntry(counter.CounterFlashID, data);
+						entries.Add(entry);
 					}
-					num++;
+					slot++;
 				}
-				BlackfinFlashEntry item2 = FlashEntryCreation.CreateByteArrayFlashEntry(7680, array);
-				list.Add(item2);
+				BlackfinFlashEntry statusEntry = FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_Countlines.FKE_COUNTER_STATUS, counterStatus);
+				entries.Add(statusEntry);
 			}
-			return list;
+			return entries;
 		}
 	}
 }

@@ -23,9 +23,9 @@ namespace PeopleCounterModel
 
             // Only identifiers 11292 and 11293 map to input numbers. Any other value is shown as
             // INVALID rather than throwing.
-            if (this.Identifier == 11292)
+            if (this.Identifier == (ushort)FlashSettingsID.INPUTFET0)
                 b.Append("1");
-            else if (this.Identifier == 11293)
+            else if (this.Identifier == (ushort)FlashSettingsID.INPUTFET1)
                 b.Append("2");
             else
                 b.Append("INVALID");

@@ -1,7 +1,7 @@
 namespace PeopleCounterModel
 {
     /// <summary>
-    /// Settings table keys of the relays, CAN I/O and FET inputs (001's Flash_Relay and Flash_CANIO).
+    /// Settings table keys of the relays, CAN I/O and FET inputs (DorlaTia.BlackfinCore's Flash_Relay and Flash_CANIO).
     /// </summary>
     internal enum FlashSettingsID : ushort
     {

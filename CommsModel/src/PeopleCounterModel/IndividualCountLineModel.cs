@@ -131,10 +131,10 @@ namespace PeopleCounterModel
                 {
                     // The subtraction is unchecked, so a Number below the base wraps to a large
                     // UInt16 instead of failing.
-                    return (UInt16)(this.Number - 7184);
+                    return (UInt16)(this.Number - (ushort)Flash_Countlines.FKE_COUNTER_LINEDEF00);
                 }
 
-                return (UInt16)(this.Number - 7168);
+                return (UInt16)(this.Number - (ushort)Flash_Countlines.FKE_LINEDEF0);
             } 
         }
 

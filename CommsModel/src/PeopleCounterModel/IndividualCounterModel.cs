@@ -4,6 +4,7 @@ using System.Windows;
 
 
 using System.Reflection;
+using DorlaTia.BlackfinCore;
 
 
 
@@ -120,7 +121,7 @@ namespace PeopleCounterModel
             {
                 // The counter index is its offset from the first counter key, e.g. ID 7698 gives
                 // 2; IDs below 7696 wrap.
-                return (UInt16)(CounterFlashID - 7696);
+                return (UInt16)(CounterFlashID - (ushort)Flash_Countlines.FKE_COUNTER_RULE00);
             } 
         }
 

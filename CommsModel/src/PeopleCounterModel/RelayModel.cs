@@ -183,13 +183,13 @@ namespace PeopleCounterModel
                 // per-line lists, so those lists must have an element for every line.
                 for (ushort i = 0; i < orderedLines.Count(); i++)
                 {
-                    IndividualCountLineModel duplicateLine = orderedLines.ElementAt(i);
-                    if (duplicateLine.Enabled)
+                    IndividualCountLineModel line = orderedLines.ElementAt(i);
+                    if (line.Enabled)
                     {
                         RelayCounterModel c = new RelayCounterModel(null);
-                        c.Enabled = duplicateLine.RelayOutputEnabled;
+                        c.Enabled = line.RelayOutputEnabled;
                         c.Index = i;
-                        c.Name = duplicateLine.Name;
+                        c.Name = line.Name;
                         // A zero relay selector puts the counter on relay 1 with the width from
                         // LINE_PULSE_WIDTHS (0 means the default 30); a nonzero selector puts it
                         // on relay 0 and the selector value itself becomes the pulse width.
@@ -458,11 +458,11 @@ namespace PeopleCounterModel
                         // 16 bytes hold eight 16-bit words, one per line; more lines than that
                         // would overflow the stream.
                         counterSetting.Data = new byte[16];
-                        UInt16 c = 0;
+                        UInt16 enabledLineIndex = 0;
                         using (MemoryStream ms = new MemoryStream(counterSetting.Data))
                         {
                             BinaryWriter bw = new BinaryWriter(ms);
-                            // Each disabled line writes 0 and does not advance c, so c indexes
+                            // Each disabled line writes 0 and does not advance enabledLineIndex, so enabledLineIndex indexes
                             // only enabled lines, matching how RelayCounters was built from
                             // enabled lines in Index order.
                             foreach (IndividualCountLineModel original in lines)
@@ -473,7 +473,7 @@ namespace PeopleCounterModel
                                 }
                                 else
                                 {
-                                    var counter = sortedCounters.ElementAt(c);
+                                    var counter = sortedCounters.ElementAt(enabledLineIndex);
 
                                     if (rsm.RelayIndex == counter.OnRelay)
                                     {
@@ -484,7 +484,7 @@ namespace PeopleCounterModel
                                     }
                                     else
                                         bw.Write((UInt16)0);
-                                    c++;
+                                    enabledLineIndex++;
                                 }
                             }
                             counterSetting.KeySize = (ushort)ms.Position;
