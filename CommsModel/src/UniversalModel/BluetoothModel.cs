@@ -49,13 +49,13 @@ namespace UniversalModel
             RequiredFlashSettingIDs = new List<ushort>();
 
             // bluetooth mode
-            RequiredFlashSettingIDs.Add(0x4800);
+            RequiredFlashSettingIDs.Add((ushort)Bluetooth_Settings.FKE_BLUETOOTH_SCRIPTMODE);
 
             // bluetooth beacon
-            RequiredFlashSettingIDs.Add(0x4802);
+            RequiredFlashSettingIDs.Add((ushort)Bluetooth_Settings.FKE_BLUETOOTH_BEACONCONFIG);
 
             // bluetooth sppTimeout
-            RequiredFlashSettingIDs.Add(0x4801);
+            RequiredFlashSettingIDs.Add((ushort)Bluetooth_Settings.FKE_BLUETOOTH_SPPTIMEOUT);
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace UniversalModel
 
             // Low octet is the classic mode, high octet the low energy mode; 0x0201 gives classic
             // 1 and low energy 2.
-            var flash = FlashEntryHelpers.getUShort(FlashEntryHelpers.FindFlashEntry(flashEntries, 0x4800));
+            var flash = FlashEntryHelpers.getUShort(FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Bluetooth_Settings.FKE_BLUETOOTH_SCRIPTMODE));
 
             // mode has 2 octets
             byte classicOctet = (byte)(flash & ClassicMask);
@@ -113,11 +113,11 @@ namespace UniversalModel
 
             // Stored as a long entry but narrowed to uint; values above uint range lose their high
             // bits.
-            var flashSPP = FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(flashEntries, 0x4801));
-            this.settings.SPPTimeout = (uint)flashSPP;
+            var flashSPP = FlashEntryHelpers.getULong(FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Bluetooth_Settings.FKE_BLUETOOTH_SPPTIMEOUT));
+            this.settings.SPPTimeout = flashSPP;
 
             // Needs at least 13 words; fewer throws when indexing below.
-            var flashBeacon = FlashEntryHelpers.getUShortList(FlashEntryHelpers.FindFlashEntry(flashEntries, 0x4802));
+            var flashBeacon = FlashEntryHelpers.getUShortList(FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Bluetooth_Settings.FKE_BLUETOOTH_BEACONCONFIG));
             var flashBeaconArray = flashBeacon.ToArray();            
 
             List<Byte> bytes = new List<Byte>();
@@ -159,7 +159,7 @@ namespace UniversalModel
             guidReverseArray[15] = bytes[15];
 
             // Octets 8 to 15 are kept in order because Guid treats them as a plain byte sequence.
-            this.settings.UUID = new Guid(guidReverseArray.ToArray());
+            this.settings.UUID = new Guid(guidReverseArray);
 
             // the firmware does not use little-endian for these datums
             this.settings.Major = flashBeaconArray[8];
@@ -181,11 +181,11 @@ namespace UniversalModel
             // Inverse of the parse: classic mode in the low octet, low energy in the high octet.
             ushort flashData = (ushort)this.settings.ClassicMode;
             flashData |= (ushort)((ushort)this.settings.LowEnergyMode << 8);
-            flashMode = FlashEntryCreation.CreateUShortFlashEntry(0x4800, flashData);
+            flashMode = FlashEntryCreation.CreateUShortFlashEntry((ushort)Bluetooth_Settings.FKE_BLUETOOTH_SCRIPTMODE, flashData);
 
             // SPP timeout is cast to int, so values above int.MaxValue are written as negative
             // numbers.
-            BlackfinFlashEntry flashSPP = FlashEntryCreation.CreateLongFlashEntry(0x4801, (int)this.settings.SPPTimeout);
+            BlackfinFlashEntry flashSPP = FlashEntryCreation.CreateLongFlashEntry((ushort)Bluetooth_Settings.FKE_BLUETOOTH_SPPTIMEOUT, (int)this.settings.SPPTimeout);
             BlackfinFlashEntry flashBeacon = null;
 
             List<ushort> tmpData = new List<ushort>();
@@ -233,7 +233,7 @@ namespace UniversalModel
             tmpData.Add(this.settings.AdInterval);
             tmpData.Add(this.settings.AdTimeout);
 
-            flashBeacon = FlashEntryCreation.CreateUShortArrayFlashEntry(0x4802, tmpData.ToArray());            
+            flashBeacon = FlashEntryCreation.CreateUShortArrayFlashEntry((ushort)Bluetooth_Settings.FKE_BLUETOOTH_BEACONCONFIG, tmpData.ToArray());            
 
             // Mode, SPP timeout, then beacon; the same three keys ParseFlashEntries requires.
             entries.Add(flashMode);

@@ -61,7 +61,7 @@ namespace UniversalModel
             this.LowEnergyMode = BluetoothLowEnergyEnum.None;
             this.SPPTimeout = 0;
             // Produces an all-zero UUID.
-            this.UUID = new Guid(Guid.Empty.ToByteArray() as Byte[]);
+            this.UUID = new Guid(Guid.Empty.ToByteArray());
             this.Major = 0;
             this.Minor = 0;
             this.TxPower = BluetoothTxPowerEnum.Zero;

@@ -301,7 +301,7 @@ namespace UniversalModel
             this.Reset();
 
             //MAC Data
-            var macData = PeopleCounterModel.FlashEntryHelpers.getByteList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15360));
+            var macData = PeopleCounterModel.FlashEntryHelpers.getByteList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_MACADDRESS));
             // BitConverter gives dash-separated hex pairs, for example "00-1A-2B-3C-4D-5E".
             this.MACAddress = BitConverter.ToString(macData.ToArray());
 
@@ -309,45 +309,45 @@ namespace UniversalModel
             this.Version = string.Empty;
 
             //Password
-            var password = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 17536));
+            var password = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_BF518General.FKE_BF518_GENERAL_ADMINPASSWORD));
             this.Password = password;
 
             //DHCP
-            var dhcp = PeopleCounterModel.FlashEntryHelpers.getByte(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15367)) == 1 ? true : false;
+            var dhcp = PeopleCounterModel.FlashEntryHelpers.getByte(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DHCP_ENABLED)) == 1 ? true : false;
             this.DHCPEnabled = dhcp;
 
             //IP Address
-            string addressSetting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15361));
+            string addressSetting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_IPADDRESS));
             // If the stored text does not parse, the default from Reset is kept instead of
             // becoming null.
             this.IPAddress = this.ParseIPAddress(addressSetting, this.IPAddress);
 
             //Subnet Mask
-            string subnetMaskSetting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15362));
+            string subnetMaskSetting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_SUBNET));
             this.SubnetMask = ParseIPAddress(subnetMaskSetting, this.SubnetMask);
 
             //Gateway
-            string gatewaySetting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15363));
+            string gatewaySetting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_GATEWAY));
             this.Gateway = this.ParseIPAddress(gatewaySetting, this.Gateway);
 
             //DNS 1
-            string dns1Setting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15364));
+            string dns1Setting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DNS1));
             this.DNS1 = this.ParseIPAddress(dns1Setting, this.DNS1);
 
             //DNS 2
-            string dns2Setting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15365));
+            string dns2Setting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DNS2));
             this.DNS2 = this.ParseIPAddress(dns2Setting, this.DNS2);
 
             //DNS 3
-            string dns3Setting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15366));
+            string dns3Setting = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DNS3));
             this.DNS3 = this.ParseIPAddress(dns3Setting, this.DNS3);
 
             //Now parse the client settings. This is one value which has been duplicated into three distinct flash entries
             //We need to make this into three distinct blocks
-            var combinedArray = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 16384)).Split(new char[] {','});
-            var combinedPortsArray = PeopleCounterModel.FlashEntryHelpers.getUShortList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 16385));
+            var combinedArray = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_ClientConnection.FKE_CLIENTCON_ADDRESS)).Split(new char[] {','});
+            var combinedPortsArray = PeopleCounterModel.FlashEntryHelpers.getUShortList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_ClientConnection.FKE_CLIENTCON_PORT));
             var combinedTimeouts = PeopleCounterModel.FlashEntryHelpers.getUShortList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 16386));
-            Byte enableMask = PeopleCounterModel.FlashEntryHelpers.getByte(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 16389));
+            Byte enableMask = PeopleCounterModel.FlashEntryHelpers.getByte(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)DorlaTia.BlackfinCore.Flash_ClientConnection.FKE_CLIENTCON_ENABLE));
 
             for (int i = 0; i < 3; ++i)
             {
@@ -517,37 +517,37 @@ namespace UniversalModel
             var entries = new List<DorlaTia.BlackfinCore.BlackfinFlashEntry>();
 
             //Password
-            var passwordEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(17536, this.Password);
+            var passwordEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_BF518General.FKE_BF518_GENERAL_ADMINPASSWORD, this.Password);
             entries.Add(passwordEntry);
 
             //DHCP
-            var dhcpEntry = PeopleCounterModel.FlashEntryCreation.CreateByteFlashEntry(15367, this.DHCPEnabled ? (byte)1 : (byte)0);
+            var dhcpEntry = PeopleCounterModel.FlashEntryCreation.CreateByteFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DHCP_ENABLED, this.DHCPEnabled ? (byte)1 : (byte)0);
             entries.Add(dhcpEntry);
 
             //when passing NULL value for any value on this screen whilst dhcp is enabled, the NULL value is saved to the device, of course
             //this will cause the device to stop responding. So when passed a NULL, save empty strings instead.
             //IP Address
-            var ipaddressEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15361, this.IPAddress != null ? this.IPAddress.ToString() : string.Empty);
+            var ipaddressEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_IPADDRESS, this.IPAddress != null ? this.IPAddress.ToString() : string.Empty);
             entries.Add(ipaddressEntry);
 
             //Subnet
-            var subnetEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15362, this.SubnetMask != null ? this.SubnetMask.ToString() : string.Empty);
+            var subnetEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_SUBNET, this.SubnetMask != null ? this.SubnetMask.ToString() : string.Empty);
             entries.Add(subnetEntry);
 
             //Gateway
-            var gatewayEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15363, this.Gateway != null ? this.Gateway.ToString() : string.Empty);
+            var gatewayEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_GATEWAY, this.Gateway != null ? this.Gateway.ToString() : string.Empty);
             entries.Add(gatewayEntry);
 
             //DNS1
-            var dns1Entry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15364, this.DNS1 != null ? this.DNS1.ToString() : string.Empty);
+            var dns1Entry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DNS1, this.DNS1 != null ? this.DNS1.ToString() : string.Empty);
             entries.Add(dns1Entry);
 
             //DNS2
-            var dns2Entry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15365, this.DNS2 != null ? this.DNS2.ToString() : string.Empty);
+            var dns2Entry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DNS2, this.DNS2 != null ? this.DNS2.ToString() : string.Empty);
             entries.Add(dns2Entry);
 
             //DNS3
-            var dns3Entry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15366, this.DNS3 != null ? this.DNS3.ToString() : string.Empty);
+            var dns3Entry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_IP.FKE_IP_DNS3, this.DNS3 != null ? this.DNS3.ToString() : string.Empty);
             entries.Add(dns3Entry);
 
             // Only the first three clients fit the fixed arrays; a fourth entry would overflow
@@ -608,16 +608,16 @@ namespace UniversalModel
             // Unfilled slots are null and join as empty text, so a single client produces
             // "host,,". Reading it back gives two empty hostnames.
             var combinedString = ipAddressOrHostAddressArray[0] + "," + ipAddressOrHostAddressArray[1] + "," + ipAddressOrHostAddressArray[2];
-            var combinedStringEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(16384, combinedString);
+            var combinedStringEntry = PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_ClientConnection.FKE_CLIENTCON_ADDRESS, combinedString);
             entries.Add(combinedStringEntry);
 
-            var portEntry = PeopleCounterModel.FlashEntryCreation.CreateUShortArrayFlashEntry(16385, portArray);
+            var portEntry = PeopleCounterModel.FlashEntryCreation.CreateUShortArrayFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_ClientConnection.FKE_CLIENTCON_PORT, portArray);
             entries.Add(portEntry);
 
             var timeoutEntry = PeopleCounterModel.FlashEntryCreation.CreateUShortArrayFlashEntry(16386, timeoutArray);
             entries.Add(timeoutEntry);
 
-            var enableEntry = PeopleCounterModel.FlashEntryCreation.CreateByteFlashEntry(16389, enableMask);
+            var enableEntry = PeopleCounterModel.FlashEntryCreation.CreateByteFlashEntry((ushort)DorlaTia.BlackfinCore.Flash_ClientConnection.FKE_CLIENTCON_ENABLE, enableMask);
             entries.Add(enableEntry);
 
             return entries;

@@ -47,22 +47,22 @@ namespace UniversalModel
       // Used when SupportsTimezones is true. Each ID is a key that ParseFlashSettings reads, so
       // adding one here also needs a matching read and write.
       RequiredFlashSettingIDsPost378 = new List<UInt16>();
-      RequiredFlashSettingIDsPost378.Add(0);
-      RequiredFlashSettingIDsPost378.Add(2);
-      RequiredFlashSettingIDsPost378.Add(3);
-      RequiredFlashSettingIDsPost378.Add(4);
-      RequiredFlashSettingIDsPost378.Add(15);
-      RequiredFlashSettingIDsPost378.Add(5);
-      RequiredFlashSettingIDsPost378.Add(14);
-      RequiredFlashSettingIDsPost378.Add(7176);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_NAME);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_DEVICE_ID);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_SITE_NAME);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_SITE_ID);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_USER_STRING);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_General.GENERAL_TIMEZONE);
+      RequiredFlashSettingIDsPost378.Add((ushort)Flash_Countlines.FKE_LOGPERIOD);
 
       RequiredFlashSettingIDsPre378 = new List<UInt16>();
-      RequiredFlashSettingIDsPre378.Add(0);
-      RequiredFlashSettingIDsPre378.Add(2);
-      RequiredFlashSettingIDsPre378.Add(3);
-      RequiredFlashSettingIDsPre378.Add(4);
-      RequiredFlashSettingIDsPre378.Add(5);
-      RequiredFlashSettingIDsPre378.Add(7176);
+      RequiredFlashSettingIDsPre378.Add((ushort)Flash_General.GENERAL_NAME);
+      RequiredFlashSettingIDsPre378.Add((ushort)Flash_General.GENERAL_DEVICE_ID);
+      RequiredFlashSettingIDsPre378.Add((ushort)Flash_General.GENERAL_SITE_NAME);
+      RequiredFlashSettingIDsPre378.Add((ushort)Flash_General.GENERAL_SITE_ID);
+      RequiredFlashSettingIDsPre378.Add((ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION);
+      RequiredFlashSettingIDsPre378.Add((ushort)Flash_Countlines.FKE_LOGPERIOD);
     }
 
     /// <summary>
@@ -262,14 +262,14 @@ namespace UniversalModel
         }
 
         // Each value is found by key, so the order of flashEntries does not matter.
-        DeviceName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 0));
-        DeviceID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 2));
-        SiteName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 3));
-        SiteID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 4));
-        UserString = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 15));
-        Locale = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 5));
-        LogInterval = PeopleCounterModel.FlashEntryHelpers.getLong(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 7176));
-        TimeZone = PritaraTimeZone.FromFlashTable(PeopleCounterModel.FlashEntryHelpers.getUShort(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 14)));
+        DeviceName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_NAME));
+        DeviceID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_DEVICE_ID));
+        SiteName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_SITE_NAME));
+        SiteID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_SITE_ID));
+        UserString = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_USER_STRING));
+        Locale = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION));
+        LogInterval = PeopleCounterModel.FlashEntryHelpers.getLong(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_Countlines.FKE_LOGPERIOD));
+        TimeZone = PritaraTimeZone.FromFlashTable(PeopleCounterModel.FlashEntryHelpers.getUShort(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_TIMEZONE)));
       }
       else
       {
@@ -284,15 +284,15 @@ namespace UniversalModel
           throw new InvalidOperationException(MethodBase.GetCurrentMethod().Name + " error matching required flash settings");
         }
 
-        DeviceName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 0));
-        DeviceID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 2));
-        SiteName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 3));
-        SiteID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 4));
+        DeviceName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_NAME));
+        DeviceID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_DEVICE_ID));
+        SiteName = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_SITE_NAME));
+        SiteID = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_SITE_ID));
         // Builds without time zone support carry no user string or time zone, so both become null
         // and callers must check before use.
         UserString = null;
-        Locale = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 5));
-        LogInterval = PeopleCounterModel.FlashEntryHelpers.getLong(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 7176));
+        Locale = PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION));
+        LogInterval = PeopleCounterModel.FlashEntryHelpers.getLong(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_Countlines.FKE_LOGPERIOD));
         TimeZone = null;
       }
     }
@@ -310,26 +310,26 @@ namespace UniversalModel
 
       if (SupportsTimezones(buildVersion))
       {
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(0, DeviceName));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(2, DeviceID));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(3, SiteName));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(4, SiteID));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(15, UserString));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(5, Locale));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_NAME, DeviceName));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_DEVICE_ID, DeviceID));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_SITE_NAME, SiteName));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_SITE_ID, SiteID));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_USER_STRING, UserString));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION, Locale));
         // TimeZone must be non-null here. A parse for a build without time zone support leaves it
         // null.
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateUShortFlashEntry(14, TimeZone.ToFlashTable()));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateLongFlashEntry(7176, LogInterval));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateUShortFlashEntry((ushort)Flash_General.GENERAL_TIMEZONE, TimeZone.ToFlashTable()));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateLongFlashEntry((ushort)Flash_Countlines.FKE_LOGPERIOD, LogInterval));
       }
       else
       {
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(0, DeviceName));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(2, DeviceID));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(3, SiteName));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(4, SiteID));
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry(5, Locale));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_NAME, DeviceName));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_DEVICE_ID, DeviceID));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_SITE_NAME, SiteName));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_SITE_ID, SiteID));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateStringFlashEntry((ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION, Locale));
         // Keys 15 and 14 are left out, matching RequiredFlashSettingIDsPre378.
-        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateLongFlashEntry(7176, LogInterval));
+        flashSettings.Add(PeopleCounterModel.FlashEntryCreation.CreateLongFlashEntry((ushort)Flash_Countlines.FKE_LOGPERIOD, LogInterval));
       }
 
       return flashSettings;
@@ -339,25 +339,25 @@ namespace UniversalModel
     /// Checks the string value for correct
     /// values
     /// </summary>
-    /// <param name="val">The string value</param>
+    /// <param name="value">The string value</param>
     /// <param name="maxLength">The maximum length in bytes</param>
-    private static Tuple<Boolean, String> ValidateGeneralString(String val, Int32 maxLength)
+    private static Tuple<Boolean, String> ValidateGeneralString(String value, Int32 maxLength)
     {
       // Null and empty are rejected before the length check, so every accepted value is at least
       // one byte.
-      if (val == null)
+      if (value == null)
       {
         return new Tuple<Boolean, String>(false, "Value can not be null");
       }
 
-      if (val == String.Empty)
+      if (value == String.Empty)
       {
         return new Tuple<Boolean, String>(false, "Value can not be empty");
       }
 
       // The limit counts UTF-8 bytes, not characters. Thirty "é" characters make 60 bytes and fail
       // a 59 byte limit, while exactly 59 bytes passes.
-      if (Encoding.UTF8.GetByteCount(val) > maxLength)
+      if (Encoding.UTF8.GetByteCount(value) > maxLength)
       {
         return new Tuple<Boolean, String>(false, "Value can not be greater than " + 
                                           maxLength.ToString(CultureInfo.InvariantCulture) + 

@@ -34,7 +34,7 @@ namespace UniversalModel
             // These flash IDs are the ones compared after an external settings change to decide
             // whether revalidation is needed.
             externalChangeFlashIDsCheckList = new List<ushort>();
-            externalChangeFlashIDsCheckList.Add((ushort)1);
+            externalChangeFlashIDsCheckList.Add((ushort)Flash_General.GENERAL_COMMS_ID);
             externalChangeFlashIDsCheckList.Add((ushort)6150);
             externalChangeFlashIDsCheckList.Add((ushort)6147);
 
@@ -878,7 +878,7 @@ namespace UniversalModel
             // a tool, the reset keeps the current state rather than restarting.
             foreach(var obj in newCommsObjects)
             {
-                if(obj.DeviceType != 2)
+                if(obj.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     toolChange = false;
                     break;
@@ -887,7 +887,7 @@ namespace UniversalModel
 
             foreach (var obj in removedCommsObjects)
             {
-                if (obj.DeviceType != 2)
+                if (obj.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     toolChange = false;
                     break;
@@ -1193,7 +1193,7 @@ namespace UniversalModel
                     freeIDs.Remove(cs.CanID);
 
                 //If this is not a tool
-                if (cs.DeviceType != 2)
+                if (cs.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     // Non-tool units holding an ID from 121 to 126, or above 127, are never added
                     // to the mapping, so SetIDs(Dictionary) sends them nothing.
@@ -1324,7 +1324,7 @@ namespace UniversalModel
             else if (numberOfMasters > 1)
             {
                 // Detect type isn't correct
-                List<BlackfinFlashEntry> oldMasterFlash = new List<BlackfinFlashEntry>();
+                List<BlackfinFlashEntry> newMasterFlash = new List<BlackfinFlashEntry>();
                 returnValues = new Dictionary<CommsObjectState, List<BlackfinFlashEntry>>();
 
                 // When several units claim to be master, the chosen one is reset to defaults only
@@ -1337,13 +1337,13 @@ namespace UniversalModel
                     reqFlashList.AddRange(CountersModel.GetRequiredFlashSettingIDs(newMaster.BuildVersion));
                     reqFlashList.AddRange(CountLinesModel.GetRequiredFlashSettings(newMaster.BuildVersion));
                     reqFlashList.AddRange(RelayModel.GetRequiredFlashSettingIDs(newMaster.BuildVersion));
-                    oldMasterFlash.AddRange(FlashEntryCreation.CreateDefaultEntries(reqFlashList));
+                    newMasterFlash.AddRange(FlashEntryCreation.CreateDefaultEntries(reqFlashList));
                 }
 
-                // This list belongs to the new master despite its name. Every other unit below
+                // This list belongs to the new master. Every other unit below
                 // gets the value 2 under 6150.
-                oldMasterFlash.Add(FlashEntryCreation.CreateByteFlashEntry(6150, 1));
-                returnValues.Add(newMaster, oldMasterFlash);
+                newMasterFlash.Add(FlashEntryCreation.CreateByteFlashEntry(6150, 1));
+                returnValues.Add(newMaster, newMasterFlash);
 
                 foreach (CommsObjectState cos in commsObjectFlashList)
                 {
@@ -1364,7 +1364,7 @@ namespace UniversalModel
             else
             {
                 //This means no Master/Slave units results in all cameras are set in the default mode which is master train entry
-                List<BlackfinFlashEntry> oldMasterFlash = new List<BlackfinFlashEntry>();
+                List<BlackfinFlashEntry> newMasterFlash = new List<BlackfinFlashEntry>();
                 returnValues = new Dictionary<CommsObjectState, List<BlackfinFlashEntry>>();
 
                 var reqFlashList = new List<ushort>();
@@ -1374,9 +1374,9 @@ namespace UniversalModel
                 reqFlashList.AddRange(CountLinesModel.GetRequiredFlashSettings(newMaster.BuildVersion));
                 reqFlashList.AddRange(RelayModel.GetRequiredFlashSettingIDs(newMaster.BuildVersion));
 
-                oldMasterFlash.AddRange(FlashEntryCreation.CreateDefaultEntries(reqFlashList));
-                oldMasterFlash.Add(FlashEntryCreation.CreateByteFlashEntry(6150, 1));
-                returnValues.Add(newMaster, oldMasterFlash);
+                newMasterFlash.AddRange(FlashEntryCreation.CreateDefaultEntries(reqFlashList));
+                newMasterFlash.Add(FlashEntryCreation.CreateByteFlashEntry(6150, 1));
+                returnValues.Add(newMaster, newMasterFlash);
 
                 foreach (CommsObjectState cos in commsObjectFlashList)
                 {
@@ -1433,18 +1433,18 @@ namespace UniversalModel
                 int numInDB1 = 0;
 
                 // If there are old 'GP' build versions these don't have detect flags and interfere.
-                var modifiedObjects = new List<CommsObjectState>();
+                var nonCanIOUnits = new List<CommsObjectState>();
                 foreach (CommsObjectState comms in commsObjects)
                 {
                     // Units whose main image build is 49 are left out of the detect flag tally.
-                    if (comms.MainImage.Build != 49)
+                    if (comms.MainImage.Build != BuildVersionValidator.MajorCANIOBuildVersion)
                     {
-                        modifiedObjects.Add(comms);
+                        nonCanIOUnits.Add(comms);
                     }
                 }
 
                 //Check the integrity of the detect flags b4 we get to far ahead of ourselves
-                foreach (CommsObjectState cos in modifiedObjects)
+                foreach (CommsObjectState cos in nonCanIOUnits)
                 {
                     // DetectFlag is nullable. A missing flag fails the step before the byte cast
                     // below, which would otherwise throw.
@@ -1564,27 +1564,27 @@ namespace UniversalModel
         private ValidationResult CheckBuildVersions(IEnumerable<CommsObjectState> commsObjects)
         {
             // Find the first one that is not gazelle ok.
-            var modifiedObjects = new List<CommsObjectState>();
+            var nonCanIOUnits = new List<CommsObjectState>();
             foreach (CommsObjectState test in commsObjects)
             {
                 // The board comparison ignores units whose main image build equals the major CAN
                 // IO build. It takes its reference from the first unit left after that filter.
                 if (test.MainImage.Build != BuildVersionValidator.MajorCANIOBuildVersion)
                 {
-                    modifiedObjects.Add(test);
+                    nonCanIOUnits.Add(test);
                 }
             }
 
-            byte compareBoardType = modifiedObjects.Count > 0 ? modifiedObjects[0].BoardByte : (byte)0;
+            byte compareBoardType = nonCanIOUnits.Count > 0 ? nonCanIOUnits[0].BoardByte : (byte)0;
 
             // Find a board that is not a gazelle ok.
             if (commsObjects.Count(obj => obj.UnitGen == CommsObjectState.UnitGeneration.Gazelle) == 0)
             {
-                for (int i = 1; i < modifiedObjects.Count; ++i)
+                for (int i = 1; i < nonCanIOUnits.Count; ++i)
                 {
-                    if (modifiedObjects[i].BoardByte != compareBoardType)
+                    if (nonCanIOUnits[i].BoardByte != compareBoardType)
                     {
-                        if (compareBoardType == 4 || modifiedObjects[i].BoardByte == 4)
+                        if (compareBoardType == 4 || nonCanIOUnits[i].BoardByte == 4)
                         {
                             // Only allow gazelle with gazelle ok
                             return ValidationResult.FAILED_CHECK_MIXED_NETWORK;
@@ -1734,26 +1734,26 @@ namespace UniversalModel
         /// </summary>
         private ValidationResult CreateGroupings()
         {
-            List<VirtualBlackfinGroupModel> returnedAlgorithms = null;
+            List<VirtualBlackfinGroupModel> extractedGroups = null;
             try
             {
                 // ExtractGroupings signals failure either by throwing InvalidOperationException or
                 // by returning null. Both map to FAILED_NETWORK_GROUPINGS before any existing
                 // group is cleared.
-                returnedAlgorithms = groupingAlgorithm.ExtractGroupings();
+                extractedGroups = groupingAlgorithm.ExtractGroupings();
             }
             catch (InvalidOperationException )
             {
                 return ValidationResult.FAILED_NETWORK_GROUPINGS;
             }
 
-            if(returnedAlgorithms == null)
+            if(extractedGroups == null)
             {
                 return ValidationResult.FAILED_NETWORK_GROUPINGS;
             }
 
             allVirtualBlackfinGroups.Clear();
-            allVirtualBlackfinGroups.AddRange(returnedAlgorithms);
+            allVirtualBlackfinGroups.AddRange(extractedGroups);
    
             // Iterate through the overriden algorithm layers in the implementatin factory and
             // first check which class objects are suitable for the groupings model. 
@@ -1767,14 +1767,14 @@ namespace UniversalModel
                     //If we find one...
                     if (factory.IsCompatibleWithGroupModel(group))
                     {
-                        AlgorithmLayerBase tempObj = factory.CreateAlgorithmLayerObject(group, commsManager);
+                        AlgorithmLayerBase algorithmLayer = factory.CreateAlgorithmLayerObject(group, commsManager);
                         // Layers share this model's AsyncOperation so their notifications are
                         // posted to the same context.
-                        tempObj.AsyncOp = this.asyncOp;
+                        algorithmLayer.AsyncOp = this.asyncOp;
 
                         lock(allAlgorithmsLock)
                         { 
-                            allAlgorithms.Add(tempObj);
+                            allAlgorithms.Add(algorithmLayer);
                         }
                         objWasAdded = true;
                     }

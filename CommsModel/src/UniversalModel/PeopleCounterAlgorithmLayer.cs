@@ -232,7 +232,7 @@ namespace UniversalModel
                         //Check to see if any of the units have different video sources. All units that need saving will be saved at once.
                         foreach (var video in this.groupModel.VideoUnits)
                         {
-                            if (video.UnitGen == 0) //Not Wifi - save sources
+                            if (video.UnitGen == CommsObjectState.UnitGeneration.Gen4) //Not Wifi - save sources
                             {
                                 if (FlashEntryHelpers.getByte(FlashEntryHelpers.FindFlashEntry(video.FlashEntries, 12296)) != this.groupModel.Master.CanID)
                                 {
@@ -377,25 +377,25 @@ namespace UniversalModel
                 // This stays true only if every added and removed object has DeviceType 0x02.
                 // Empty lists also leave it true. In that case the reset keeps the current state,
                 // and any other change restarts from START.
-                Boolean tool = true;
+                Boolean onlyToolsChanged = true;
                 foreach (var newObject in newCommsObjects)
                 {
-                    if (newObject.DeviceType != 0x02)
+                    if (newObject.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                     {
-                        tool = false;
+                        onlyToolsChanged = false;
                         break;
                     }
                 }
                 foreach (var removedObject in removedCommsObjects)
                 {
-                    if (removedObject.DeviceType != 0x02)
+                    if (removedObject.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                     {
-                        tool = false;
+                        onlyToolsChanged = false;
                         break;
                     }
                 }
 
-                this.ResetValidation(tool);
+                this.ResetValidation(onlyToolsChanged);
             }
         }
 
@@ -607,7 +607,7 @@ namespace UniversalModel
         private void SetCounterStatus(VirtualBlackfinGroupModel group, CountersModel counterModel)
         {
             //Only set the CounterStatus if we had a new master (i.e. created a new MacID) and the unit code is Sherlock
-            if(group.Master.WasOriginallyDefault && group.Master.UnitGen == 0 && group.Master.BoardByte == 0x05)
+            if(group.Master.WasOriginallyDefault && group.Master.UnitGen == CommsObjectState.UnitGeneration.Gen4 && group.Master.BoardByte == 0x05)
             {
                 BlackfinFlashEntry counterStatus = CreateCounterStatusData(group.Master, counterModel);
                 // Null means the master's build or board does not take counter status. That counts
@@ -637,12 +637,12 @@ namespace UniversalModel
         {
             //This check may not be necessary if the Master has old counter codes. It would be ignored.
             if (BuildVersionValidator.BuildRevisionGreaterThan(master.BuildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion)
-                  && master.UnitGen == 0 && master.BoardByte == 0x05)
+                  && master.UnitGen == CommsObjectState.UnitGeneration.Gen4 && master.BoardByte == 0x05)
             {
                 // One byte per counter index: 0 when disabled, 1 otherwise, and unused slots stay
                 // 0. For example, three counters with the second disabled gives 1,0,1 followed by
                 // 29 zeros. The counter list must not exceed 32 entries.
-                Byte[] counterStatus = new Byte[32];
+                Byte[] counterStatus = new Byte[PeopleCounterAlgorithmLayerDeviceModel.MaxCountersCanIO];
                 for (Int32 i = 0; i < counterModel.Counters.Count; i++)
                 {
                     if(counterModel.Counters[i].CounterType == AvailableCounterTypes.DISABLED)
@@ -654,7 +654,7 @@ namespace UniversalModel
                         counterStatus[i] = 1;
                     }
                 }
-                return FlashEntryCreation.CreateByteArrayFlashEntry(7680, counterStatus);
+                return FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_Countlines.FKE_COUNTER_STATUS, counterStatus);
             }
             return null;
         }

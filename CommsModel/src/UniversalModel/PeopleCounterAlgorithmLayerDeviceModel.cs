@@ -334,7 +334,7 @@ namespace UniversalModel
             // dependency check.
             if (BuildVersionValidator.BuildRevisionGreaterThan(groupModel.Master.BuildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion))
             {
-                IndividualCounterModel newModel = null;
+                IndividualCounterModel linkedBasicCounter = null;
                 // Find corresponding basic line counter
                 foreach (IndividualCounterModel c in this.Counters.Counters)
                 {
@@ -342,13 +342,13 @@ namespace UniversalModel
                     {
                         if (BasicCounterParser.ExtractBasicCounterInformation(c).LineNumber == countlineModel.Index)
                         {
-                            newModel = c;
+                            linkedBasicCounter = c;
                             break;
                         }
                     }
                 }
 
-                if (newModel == null)
+                if (linkedBasicCounter == null)
                 {
                     // No basic line counter associated
                     result.Dependants = this.Counters.GetDependantCounters(countlineModel);
@@ -367,11 +367,11 @@ namespace UniversalModel
                     // Removal is blocked if any counter depends on the linked basic counter.
                     // Otherwise that counter is disabled, and the list is compacted before the
                     // line goes.
-                    result.Dependants = this.Counters.GetDependantCounters(newModel, CountersModel.DepedancySearchType.ALL);
+                    result.Dependants = this.Counters.GetDependantCounters(linkedBasicCounter, CountersModel.DepedancySearchType.ALL);
                     if (result.Dependants.Count == 0)
                     {
                         // Remove unsupported dependencys
-                        newModel.CounterType = AvailableCounterTypes.DISABLED;
+                        linkedBasicCounter.CounterType = AvailableCounterTypes.DISABLED;
 
                         // Move spare register to give free register to counter
                         this.Counters.CompactCounterList();
@@ -688,19 +688,19 @@ namespace UniversalModel
                             cancelTokens.Remove(cancelToken);
                         }
 
-                        List<CommsObjectState> failedComms = new List<CommsObjectState>();
-                        failedComms.AddRange(commsObjects);
+                        List<CommsObjectState> respondingUnits = new List<CommsObjectState>();
+                        respondingUnits.AddRange(commsObjects);
                         if (result != CommsTaskResult.PASS)
                         {
                             // remove successfull comms objects (only remove units that responded sucessfully)
                             foreach (KeyValuePair<CommsObjectState, List<string>> resultsEntry in resultData)
                             {
-                                failedComms.Remove(resultsEntry.Key);
+                                respondingUnits.Remove(resultsEntry.Key);
                             }
                         }
 
                         // If we got any working comms, start getting logs
-                        if (failedComms.Count != 0)
+                        if (respondingUnits.Count != 0)
                         {
                             List<MultiWaitCommsEntry> multiCommsList = new List<MultiWaitCommsEntry>();
                             AsyncOperation asyncOp = null;
@@ -731,7 +731,7 @@ namespace UniversalModel
                                 }
                             }
 
-                            foreach (CommsObjectState cos in failedComms)
+                            foreach (CommsObjectState cos in respondingUnits)
                             {
                                 // Create comms task queues
                                 CommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory> getLogEntries = new PerTaskCommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory>();
@@ -836,9 +836,9 @@ namespace UniversalModel
                                     waitHandle.WaitOne();
                                 }
 
-                                foreach (AutoResetEvent commsEntry in waitHandles)
+                                foreach (AutoResetEvent handle in waitHandles)
                                 {
-                                    commsEntry.Close();
+                                    handle.Close();
                                 }
 
                                 List<String> failStates = new List<string>();
@@ -1577,17 +1577,17 @@ namespace UniversalModel
             }
         }
 
-        private void CallHandler(Action<CommsTaskResult, List<string>> handler, CommsTaskResult val1, List<String> val2)
+        private void CallHandler(Action<CommsTaskResult, List<string>> handler, CommsTaskResult result, List<String> errors)
         {
             // With AsyncOp set the handler is posted to its context. Without it the handler runs
             // on the comms callback thread.
             if (AsyncOp != null)
             {
-                AsyncOp.Post((object obj) => { handler(val1, val2); }, null);
+                AsyncOp.Post((object obj) => { handler(result, errors); }, null);
             }
             else
             {
-                handler(val1, val2);
+                handler(result, errors);
             }
         }
 

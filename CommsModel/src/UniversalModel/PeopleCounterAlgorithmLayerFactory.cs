@@ -1,4 +1,5 @@
 using CommsModel;
+using DorlaTia.BlackfinCore;
 
 namespace UniversalModel
 {
@@ -26,7 +27,7 @@ namespace UniversalModel
          foreach (CommsObjectState vbf in group.AllVirtualBlackfins)
          {
             // Devices of type 2 skip the build checks entirely.
-            if (vbf.DeviceType != 2) // if it's not an SDI kit, it must have the correct peopleCounter build version
+            if (vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL) // if it's not an SDI kit, it must have the correct peopleCounter build version
             {
                // A device passes if its main image is the SDI gateway build or its build version
                // verifies as a people-counter unit; it fails only when both checks fail.

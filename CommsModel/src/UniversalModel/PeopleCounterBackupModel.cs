@@ -119,7 +119,7 @@ namespace UniversalModel
                             // Only do countlines for non r11
                             if (!BuildVersionValidator.BuildRevisionGreaterThan(obj.BuildVersion, BuildVersionValidator.CANIOSupportMinBuildVersion))
                             {
-                                if (entry.KeyID == 7177)
+                                if (entry.KeyID == (ushort)Flash_Countlines.FKE_OPMODE)
                                 {
                                     string key = FlashSettingToDisplayName(entry).Replace(" ", "-").Replace("(", string.Empty).Replace(")", string.Empty);
                                     string value = string.Empty;
@@ -145,16 +145,16 @@ namespace UniversalModel
                         }
                         // Skip node list on backups, as config file restore cannot use it
                     else if (entry.KeyID != 6149 &&
-                        entry.KeyID != 14337 && 
-                        entry.KeyID != 14336 &&
-                        entry.KeyID != 14338)
+                        entry.KeyID != (ushort)Flash_CANIO.FKE_CANIO_CONFIG && 
+                        entry.KeyID != (ushort)Flash_CANIO.FKE_CANIO_ID &&
+                        entry.KeyID != (ushort)Flash_CANIO.FKE_CANIO_PWGATE)
                         {
                             string key = FlashSettingToDisplayName(entry).Replace(" ", "-").Replace("(", string.Empty).Replace(")", string.Empty);
                             string value = string.Empty;
                             if (!string.IsNullOrEmpty(key))
                             {
                                 // Special handling of timezone
-                                if (entry.KeyID == 14)
+                                if (entry.KeyID == (ushort)Flash_General.GENERAL_TIMEZONE)
                                 {
 
                                     value = CreateTimezoneSummary(entry);
@@ -179,7 +179,7 @@ namespace UniversalModel
                     // Add extra settings needed by the PC from the unit
                     if (obj.WorldInfo.Master)
                     {
-                        writer.WriteElementString("Log-Interval", PeopleCounterModel.FlashEntryHelpers.getULong(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(obj.FlashEntries, 7176)).ToString());
+                        writer.WriteElementString("Log-Interval", PeopleCounterModel.FlashEntryHelpers.getULong(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(obj.FlashEntries, (ushort)Flash_Countlines.FKE_LOGPERIOD)).ToString());
                     }
 
                     // Graft on CANIO settings for CANIO supported units
@@ -718,35 +718,35 @@ namespace UniversalModel
         {
             switch (entry.KeyID)
             {
-                case 7168:
+                case (ushort)Flash_Countlines.FKE_LINEDEF0:
                     CreateCountlineSummaryHelper(0, writer, entry);
                     break;
 
-                case 7169:
+                case (ushort)Flash_Countlines.FKE_LINEDEF1:
                     CreateCountlineSummaryHelper(1, writer, entry);
                     break;
 
-                case 7170:
+                case (ushort)Flash_Countlines.FKE_LINEDEF2:
                     CreateCountlineSummaryHelper(2, writer, entry);
                     break;
 
-                case 7171:
+                case (ushort)Flash_Countlines.FKE_LINEDEF3:
                     CreateCountlineSummaryHelper(3, writer, entry);
                     break;
 
-                case 7172:
+                case (ushort)Flash_Countlines.FKE_LINEDEF4:
                     CreateCountlineSummaryHelper(4, writer, entry);
                     break;
 
-                case 7173:
+                case (ushort)Flash_Countlines.FKE_LINEDEF5:
                     CreateCountlineSummaryHelper(5, writer, entry);
                     break;
 
-                case 7174:
+                case (ushort)Flash_Countlines.FKE_LINEDEF6:
                     CreateCountlineSummaryHelper(6, writer, entry);
                     break;
 
-                case 7175:
+                case (ushort)Flash_Countlines.FKE_LINEDEF7:
                     CreateCountlineSummaryHelper(7, writer, entry);
                     break;
             }
@@ -758,18 +758,18 @@ namespace UniversalModel
         /// <param name="writer"></param>
         private void CreateCountlineSummaryCANIO(System.Xml.XmlWriter writer, IList<BlackfinFlashEntry> entries)
         {
-            ushort start = 7424;
-            ushort k = 7183; // This constonat isn't defined in the peoplecountermodel.keyconstants, so it is defined here since it is used as an index offset
+            ushort lineStringKey = 7424;
+            ushort lineNumberBase = 7183; // This constonat isn't defined in the peoplecountermodel.keyconstants, so it is defined here since it is used as an index offset
 
             // Go through each line string entry and assign it to a backup counterpart
             // In newg r11 firmware, only one virtual line can exist per a master-node unit,
             // but since our backup file format hasn't been refactored, we still need to "backup"
             // what up unil r11 was able to store.
-            for (ushort i = 7184; i <= 7199; i++, start++)
+            for (ushort i = 7184; i <= 7199; i++, lineStringKey++)
             {
                 BlackfinFlashEntry lineStatus = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, i);
 
-                ushort index = (ushort)(i - k);
+                ushort index = (ushort)(i - lineNumberBase);
 
                 if (lineStatus != null && lineStatus.Data != null)
                 {
@@ -836,7 +836,7 @@ namespace UniversalModel
                             }
                             writer.WriteElementString("Points", values.ToString().Trim());
                         }
-                        writer.WriteElementString("LineString", PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, start)));
+                        writer.WriteElementString("LineString", PeopleCounterModel.FlashEntryHelpers.getString(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, lineStringKey)));
                         writer.WriteEndElement();
                     }
                 }
@@ -845,8 +845,8 @@ namespace UniversalModel
 
         private void CreateCounterSummaryCANIO(System.Xml.XmlWriter writer, IList<BlackfinFlashEntry> entries, string buildVersion)
         {
-            ushort start = 7695;
-            ushort k, j;
+            ushort registerNumberBase = 7695;
+            ushort registerNumber, statusIndex;
 
             List<byte> counterStatus = new List<byte>();
 
@@ -855,7 +855,7 @@ namespace UniversalModel
             allCounters.ParseFlashEntries(entries, buildVersion);
 
             // Handle counter status
-            BlackfinFlashEntry counterStatusEntry = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, 7680);
+            BlackfinFlashEntry counterStatusEntry = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_Countlines.FKE_COUNTER_STATUS);
 
             if (counterStatusEntry != null)
             {
@@ -865,17 +865,17 @@ namespace UniversalModel
             // Handle counter rules
             for (ushort i = 7696; i <= 7727; i++)
             {
-                k = (ushort)(i - start);
-                j = (ushort)(i - 7696);
+                registerNumber = (ushort)(i - registerNumberBase);
+                statusIndex = (ushort)(i - 7696);
                 
                 // Handle counter status per counter rule
-                if (counterStatus.Count > j)  // Only necessary status is necessary, can't always exist
+                if (counterStatus.Count > statusIndex)  // Only necessary status is necessary, can't always exist
                 {
-                    byte status = counterStatus[j];
+                    byte status = counterStatus[statusIndex];
 
                     if (status <= 0) continue; //skip if status is disabled
 
-                    writer.WriteStartElement("Register" + k.ToString());
+                    writer.WriteStartElement("Register" + registerNumber.ToString());
                     writer.WriteAttributeString("Enabled", "True");
 
                     if (status == 3)
@@ -889,7 +889,7 @@ namespace UniversalModel
                 }
                 else
                 {
-                    writer.WriteStartElement("Register" + k.ToString());
+                    writer.WriteStartElement("Register" + registerNumber.ToString());
                     writer.WriteAttributeString("Enabled", "False");
                     writer.WriteAttributeString("RelayOutputEnabled", "False");
                 }
@@ -900,18 +900,18 @@ namespace UniversalModel
                 if (counterRuleEntry != null && counterRuleEntry.Data != null)
                 {
                     // Adorable inner loop here to generate the friendly string for the counter rules
-                    PeopleCounterModel.IndividualCounterModel set = null;
+                    PeopleCounterModel.IndividualCounterModel matchingCounter = null;
 
-                    foreach (PeopleCounterModel.IndividualCounterModel count in allCounters.Counters)
+                    foreach (PeopleCounterModel.IndividualCounterModel counter in allCounters.Counters)
                     {
-                        if (count.CounterFlashID == counterRuleEntry.KeyID)
+                        if (counter.CounterFlashID == counterRuleEntry.KeyID)
                         {
-                            set = count;
+                            matchingCounter = counter;
                             break;
                         }
                     }
 
-                    writer.WriteElementString("Rule", set.FriendlyName());
+                    writer.WriteElementString("Rule", matchingCounter.FriendlyName());
                 }
 
                 writer.WriteEndElement();
@@ -928,12 +928,12 @@ namespace UniversalModel
         {
             // Unit ID (On CANIO Board).
             writer.WriteStartElement("CANIO");
-            byte canioid = PeopleCounterModel.FlashEntryHelpers.getByte(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, 14336));
+            byte canioid = PeopleCounterModel.FlashEntryHelpers.getByte(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_ID));
             writer.WriteAttributeString("ID", canioid.ToString());
 
             // Channel Config Bits. It's a list of bytes. One byte for each channel.
             // Shorthand channel functionality of the above list-of-bytes channel configuration bits.
-            List<byte> configs = PeopleCounterModel.FlashEntryHelpers.getByteList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, 14337));
+            List<byte> configs = PeopleCounterModel.FlashEntryHelpers.getByteList(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(entries, (ushort)Flash_CANIO.FKE_CANIO_CONFIG));
             ushort channelindex = 0;
             foreach (byte b in configs)
             {
@@ -1004,21 +1004,21 @@ namespace UniversalModel
             flashCompareIDToStringMapping.Add(6153, DetectorModel.Translations.Translations.ADVANCED_DISCRIMINATION_SENSITIVITY);
             flashCompareIDToStringMapping.Add(6149, DetectorModel.Translations.Translations.NODE_LIST);
             flashCompareIDToStringMapping.Add(5122, DetectorModel.Translations.Translations.ADVANCED_ANTI_GHOST);
-            flashCompareIDToStringMapping.Add(7177, DetectorModel.Translations.Translations.COUNT_MODE);
-            flashCompareIDToStringMapping.Add(7176, DetectorModel.Translations.Translations.LOG_INTERVAL);
-            flashCompareIDToStringMapping.Add(7168, DetectorModel.Translations.Translations.COUNT_LINE_1);
-            flashCompareIDToStringMapping.Add(7169, DetectorModel.Translations.Translations.COUNT_LINE_2);
-            flashCompareIDToStringMapping.Add(7170, DetectorModel.Translations.Translations.COUNT_LINE_3);
-            flashCompareIDToStringMapping.Add(7171, DetectorModel.Translations.Translations.COUNT_LINE_4);
-            flashCompareIDToStringMapping.Add(7172, DetectorModel.Translations.Translations.COUNT_LINE_5);
-            flashCompareIDToStringMapping.Add(7173, DetectorModel.Translations.Translations.COUNT_LINE_6);
-            flashCompareIDToStringMapping.Add(7174, DetectorModel.Translations.Translations.COUNT_LINE_7);
-            flashCompareIDToStringMapping.Add(7175, DetectorModel.Translations.Translations.COUNT_LINE_8);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_OPMODE, DetectorModel.Translations.Translations.COUNT_MODE);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LOGPERIOD, DetectorModel.Translations.Translations.LOG_INTERVAL);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF0, DetectorModel.Translations.Translations.COUNT_LINE_1);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF1, DetectorModel.Translations.Translations.COUNT_LINE_2);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF2, DetectorModel.Translations.Translations.COUNT_LINE_3);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF3, DetectorModel.Translations.Translations.COUNT_LINE_4);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF4, DetectorModel.Translations.Translations.COUNT_LINE_5);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF5, DetectorModel.Translations.Translations.COUNT_LINE_6);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF6, DetectorModel.Translations.Translations.COUNT_LINE_7);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_LINEDEF7, DetectorModel.Translations.Translations.COUNT_LINE_8);
 
-            ushort canioBase = 7184;
+            ushort countLineBase = 7184;
             for (ushort i = 7184; i <= 7199; i++)
             {
-                ushort index = (ushort)((i - canioBase) + 1);
+                ushort index = (ushort)((i - countLineBase) + 1);
                 flashCompareIDToStringMapping.Add(i, DetectorModel.Translations.Translations.COUNT_LINE + index);
             }
 
@@ -1029,12 +1029,12 @@ namespace UniversalModel
                 flashCompareIDToStringMapping.Add(i, DetectorModel.Translations.Translations.LINE_STRING + index);
             }
 
-            flashCompareIDToStringMapping.Add(7680, DetectorModel.Translations.Translations.COUNTER_STATUS);
+            flashCompareIDToStringMapping.Add((ushort)Flash_Countlines.FKE_COUNTER_STATUS, DetectorModel.Translations.Translations.COUNTER_STATUS);
 
-            ushort canioBase2 = 7696;
+            ushort counterRuleBase = 7696;
             for (ushort i = 7696; i <= 7727; i++)
             {
-                ushort index = (ushort)((i - canioBase2) + 1);
+                ushort index = (ushort)((i - counterRuleBase) + 1);
                 flashCompareIDToStringMapping.Add(i, DetectorModel.Translations.Translations.COUNTER_RULE + index);
             }
 
@@ -1042,26 +1042,26 @@ namespace UniversalModel
             flashCompareIDToStringMapping.Add(11280, DetectorModel.Translations.Translations.RELAY_1);
             flashCompareIDToStringMapping.Add(11281, DetectorModel.Translations.Translations.RELAY_2);
 
-            ushort canioBase3 = 11282;
+            ushort canioRelayBase = 11282;
             for (ushort i = 11282; i <= 11291; i++)
             {
-                ushort index = (ushort)((i - canioBase3) + 1);
+                ushort index = (ushort)((i - canioRelayBase) + 1);
                 flashCompareIDToStringMapping.Add(i, DetectorModel.Translations.Translations.CANIO_RELAY + index);
             }
 
-            flashCompareIDToStringMapping.Add(14336, DetectorModel.Translations.Translations.CANIO_ID);
-            flashCompareIDToStringMapping.Add(14337, DetectorModel.Translations.Translations.CANIO_CONFIG);
-            flashCompareIDToStringMapping.Add(14338, DetectorModel.Translations.Translations.CANIO_PWGATE);
+            flashCompareIDToStringMapping.Add((ushort)Flash_CANIO.FKE_CANIO_ID, DetectorModel.Translations.Translations.CANIO_ID);
+            flashCompareIDToStringMapping.Add((ushort)Flash_CANIO.FKE_CANIO_CONFIG, DetectorModel.Translations.Translations.CANIO_CONFIG);
+            flashCompareIDToStringMapping.Add((ushort)Flash_CANIO.FKE_CANIO_PWGATE, DetectorModel.Translations.Translations.CANIO_PWGATE);
 
             flashCompareIDToStringMapping.Add(11, DetectorModel.Translations.Translations.ADVANCED_SUPERMARKET);
-            flashCompareIDToStringMapping.Add(0, DetectorModel.Translations.Translations.UNIT_DESCRIPTOR);
-            flashCompareIDToStringMapping.Add(1, DetectorModel.Translations.Translations.COMMS_ID);
-            flashCompareIDToStringMapping.Add(2, DetectorModel.Translations.Translations.DEVICE_ID);
-            flashCompareIDToStringMapping.Add(3, DetectorModel.Translations.Translations.SITE_NAME);
-            flashCompareIDToStringMapping.Add(4, DetectorModel.Translations.Translations.SITE_ID);
-            flashCompareIDToStringMapping.Add(5, DetectorModel.Translations.Translations.LOCALE);
-            flashCompareIDToStringMapping.Add(14, DetectorModel.Translations.Translations.TIME_ZONE);
-            flashCompareIDToStringMapping.Add(15, DetectorModel.Translations.Translations.USER_STRING);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_NAME, DetectorModel.Translations.Translations.UNIT_DESCRIPTOR);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_COMMS_ID, DetectorModel.Translations.Translations.COMMS_ID);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_DEVICE_ID, DetectorModel.Translations.Translations.DEVICE_ID);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_SITE_NAME, DetectorModel.Translations.Translations.SITE_NAME);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_SITE_ID, DetectorModel.Translations.Translations.SITE_ID);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_LOCALE_DESCRIPTION, DetectorModel.Translations.Translations.LOCALE);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_TIMEZONE, DetectorModel.Translations.Translations.TIME_ZONE);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_USER_STRING, DetectorModel.Translations.Translations.USER_STRING);
             flashCompareIDToStringMapping.Add(11265, DetectorModel.Translations.Translations.RELAY1_COUNTLINE_PW);
             flashCompareIDToStringMapping.Add(11266, DetectorModel.Translations.Translations.RELAY1_HEARTBEAT_PERIOD);
             flashCompareIDToStringMapping.Add(11267, DetectorModel.Translations.Translations.RELAY1_HEARTBEAT_PW);
@@ -1070,7 +1070,7 @@ namespace UniversalModel
             flashCompareIDToStringMapping.Add(11270, DetectorModel.Translations.Translations.RELAY2_HEARTBEAT_PERIOD);
             flashCompareIDToStringMapping.Add(11271, DetectorModel.Translations.Translations.RELAY2_HEARTBEAT_PW);
             flashCompareIDToStringMapping.Add(11268, DetectorModel.Translations.Translations.RELAY2_POLARITY);
-            flashCompareIDToStringMapping.Add(13, DetectorModel.Translations.Translations.PRODUCT_ID);
+            flashCompareIDToStringMapping.Add((ushort)Flash_General.GENERAL_PRODUCT_ID, DetectorModel.Translations.Translations.PRODUCT_ID);
         }
 
         #endregion

@@ -225,10 +225,10 @@ namespace UniversalModel
         /// <returns></returns>
         internal static UnitPositioningResults CheckUnitPositions(IEnumerable<CommsObjectState> commsObjects)
         {
-            // ErrorStrings only collects overlap messages. They are later moved into the warnings,
+            // overlapWarnings only collects overlap messages. They are later moved into the warnings,
             // so this method never returns ERRORS.
             List<string> WarningStrings = new List<string>();
-            List<string> ErrorStrings = new List<string>();
+            List<string> overlapWarnings = new List<string>();
 
             // units with separation problems
             List<byte> unitsWithSeperation = new List<byte>();
@@ -258,7 +258,7 @@ namespace UniversalModel
                 {
                     // check that only physical people counters are checked and that the build is not advanced detector tech or virtual camera.
                     // otherwise we will also end up testing with the advanced detector / valcam unit into the equation
-                    if (commsObject.Board != "ValCam" && commsObject.MainImage.Build != 49 && commsObject.DeviceType != 2u)
+                    if (commsObject.Board != "ValCam" && commsObject.MainImage.Build != BuildVersionValidator.MajorCANIOBuildVersion && commsObject.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                     {
                         // Every ordered pair is visited twice, as (A, B) and then (B, A). The set
                         // lists are guarded against duplicates, and per-pair messages are only
@@ -266,7 +266,7 @@ namespace UniversalModel
                         foreach (CommsObjectState nextCommsObject in commsObjects)
                         {
                             // only check physcial people counters and not the virtual camera in the unit testing and when units are not the same
-                            if (nextCommsObject.CanID != commsObject.CanID && nextCommsObject.Board != "ValCam" && nextCommsObject.MainImage.Build != 49 && nextCommsObject.DeviceType != 2u)
+                            if (nextCommsObject.CanID != commsObject.CanID && nextCommsObject.Board != "ValCam" && nextCommsObject.MainImage.Build != BuildVersionValidator.MajorCANIOBuildVersion && nextCommsObject.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                             {
                                 // make the comparison
                                 int overlappingResult = isOverlapping(commsObject, nextCommsObject);
@@ -311,7 +311,7 @@ namespace UniversalModel
                                             }
                                             if (commsObject.CanID < nextCommsObject.CanID)
                                             {
-                                                ErrorStrings.Add(MessageWithTwoUnits(ValidationResult.WARNING_MAXOVERLAP, commsObject.CanID, nextCommsObject.CanID));
+                                                overlapWarnings.Add(MessageWithTwoUnits(ValidationResult.WARNING_MAXOVERLAP, commsObject.CanID, nextCommsObject.CanID));
                                             }
                                             break;
                                         // 5 and 6 mean the units will have half pairs
@@ -330,7 +330,7 @@ namespace UniversalModel
                                             {
                                                 if (commsObject.CanID < nextCommsObject.CanID)
                                                 {
-                                                    ErrorStrings.Add(MessageWithTwoUnits(ValidationResult.WARNING_MAXOVERLAP, commsObject.CanID, nextCommsObject.CanID));
+                                                    overlapWarnings.Add(MessageWithTwoUnits(ValidationResult.WARNING_MAXOVERLAP, commsObject.CanID, nextCommsObject.CanID));
                                                 }
                                             }
                                             break;
@@ -358,7 +358,7 @@ namespace UniversalModel
                                             }
                                             if (commsObject.CanID < nextCommsObject.CanID)
                                             {
-                                                ErrorStrings.Add(MessageWithTwoUnits(ValidationResult.WARNING_MAXOVERLAP, commsObject.CanID, nextCommsObject.CanID));
+                                                overlapWarnings.Add(MessageWithTwoUnits(ValidationResult.WARNING_MAXOVERLAP, commsObject.CanID, nextCommsObject.CanID));
                                             }
                                             break;
                                     }
@@ -384,12 +384,12 @@ namespace UniversalModel
                         bool isCurrUnitFirstInPair = i % 2 == 0;
 
                         // find overlapping units already in groups and add to it
-                        for (int groupSize = 0; groupSize < groups.Count; groupSize++)
+                        for (int existingGroupIndex = 0; existingGroupIndex < groups.Count; existingGroupIndex++)
                         {
                             // if grouping already has unit or it should but not yet created, use this one
-                            if (groups[groupSize].Contains(currUnit) || (isCurrUnitFirstInPair == true && groups[groupSize].Contains(overlappingPairs[i + 1])))
+                            if (groups[existingGroupIndex].Contains(currUnit) || (isCurrUnitFirstInPair == true && groups[existingGroupIndex].Contains(overlappingPairs[i + 1])))
                             {
-                                groupIndex = groupSize;
+                                groupIndex = existingGroupIndex;
                                 groupedAlready = true;
                                 break;
                             }
@@ -482,7 +482,7 @@ namespace UniversalModel
                 {
                     // but check that only physical people counters are checked and that the build is not advanced detector tech or virtual camera.
                     // otherwise we will also end up testing with the advanced detector / valcam unit into the equation
-                    if (commsObject.Board != "ValCam" && commsObject.MainImage.Build != 49 && commsObject.DeviceType != 2u)
+                    if (commsObject.Board != "ValCam" && commsObject.MainImage.Build != BuildVersionValidator.MajorCANIOBuildVersion && commsObject.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                     {
                         bool isUnitGroupped = false;
                         foreach (List<byte> group in groups)
@@ -509,11 +509,11 @@ namespace UniversalModel
                 }
 
                 // add the messages for units overlapping too much
-                if (ErrorStrings.Count > 0)
+                if (overlapWarnings.Count > 0)
                 {
                     // Per-pair overlap messages are reported as warnings. They are placed after
                     // the gap message.
-                    WarningStrings.AddRange(ErrorStrings);
+                    WarningStrings.AddRange(overlapWarnings);
                 }
 
                 // add half paired units that are not too far seperated, together with their partners
@@ -546,7 +546,7 @@ namespace UniversalModel
                     // Sorting gives the IDs in ascending order in the message, whatever order the
                     // pairs were met in.
                     unitsWithIndividualProblems.Sort();
-                    WarningStrings.Add(MessageWithNoUnits(ValidationResult.WARNING_SEPERATION, unitsWithIndividualProblems));
+                    WarningStrings.Add(MessageWithUnitList(ValidationResult.WARNING_SEPERATION, unitsWithIndividualProblems));
                 }
 
                 // Result is only ever PASS or WARNINGS here.
@@ -766,7 +766,7 @@ namespace UniversalModel
             return Message;
         }
 
-        private static string MessageWithNoUnits(ValidationResult Problem, List<byte> Units)
+        private static string MessageWithUnitList(ValidationResult Problem, List<byte> Units)
         {
             string Message = "";
             // An empty list gives an empty string rather than a header with no IDs.

@@ -544,8 +544,8 @@ namespace UniversalModel
                                 {
                                     if (parsedUnitData != null)
                                     {
-                                        byte var = byte.Parse(reader.Value);
-                                        parsedUnitData.DSPVariant = var;
+                                        byte dspVariant = byte.Parse(reader.Value);
+                                        parsedUnitData.DSPVariant = dspVariant;
                                     }
                                 }
                                 else
@@ -668,8 +668,8 @@ namespace UniversalModel
                             CRC.CRC8 crcHelper = new CRC.CRC8();
                             for (int i = 0; i < stream.Length; i++)
                             {
-                                int bySeriously = stream.ReadByte();
-                                crcHelper.PutByte((byte)bySeriously);
+                                int nextByte = stream.ReadByte();
+                                crcHelper.PutByte((byte)nextByte);
                             }
                             byte crcVal = crcHelper.Done();
                             if (crcVal == crcByte)
@@ -770,10 +770,10 @@ namespace UniversalModel
             // then proceed as normal
             var flashEntries = vbf.FlashEntries;
 
-            var stream1 = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 7177);
+            var opModeEntry = PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_Countlines.FKE_OPMODE);
 
             // if there is nothing in here, nothing will convert
-            if (stream1 == null)
+            if (opModeEntry == null)
             {
                 return;
             }
@@ -783,9 +783,9 @@ namespace UniversalModel
             // create a list to describe blue/red from old format
             ushort stream2key;
             bool bluetoothPresent = false;
-            byte[] counterColours = new byte[32];
+            byte[] counterColours = new byte[PeopleCounterAlgorithmLayerDeviceModel.MaxCountersCanIO];
 
-            short installedBlocks = PeopleCounterModel.FlashEntryHelpers.getShort(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, 7177));
+            short installedBlocks = PeopleCounterModel.FlashEntryHelpers.getShort(PeopleCounterModel.FlashEntryHelpers.FindFlashEntry(flashEntries, (ushort)Flash_Countlines.FKE_OPMODE));
             short installedHigh = (short)((installedBlocks >> 8) & 0x0f);
             short installedLow = (short)(installedBlocks & 0x0f);
 
@@ -874,7 +874,7 @@ namespace UniversalModel
                 counterColours[stream2key] = 0;
             }
 
-            entries.Add(PeopleCounterModel.FlashEntryCreation.CreateByteArrayFlashEntry((ushort)7680, counterColours));
+            entries.Add(PeopleCounterModel.FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_Countlines.FKE_COUNTER_STATUS, counterColours));
 
             // always clear whatever it is from the file
             for (stream2key = 7192; stream2key <= 7199; stream2key++)
@@ -899,10 +899,10 @@ namespace UniversalModel
                 entries.Add(PeopleCounterModel.FlashEntryCreation.CreateShortFlashEntry(stream2key, (short)0));
             }
 
-            entries.Add(PeopleCounterModel.FlashEntryCreation.CreateByteFlashEntry((ushort)14336, (byte)0));
+            entries.Add(PeopleCounterModel.FlashEntryCreation.CreateByteFlashEntry((ushort)Flash_CANIO.FKE_CANIO_ID, (byte)0));
 
             byte[] byteCounts = new byte[10];
-            entries.Add(PeopleCounterModel.FlashEntryCreation.CreateByteArrayFlashEntry((ushort)14337, byteCounts));
+            entries.Add(PeopleCounterModel.FlashEntryCreation.CreateByteArrayFlashEntry((ushort)Flash_CANIO.FKE_CANIO_CONFIG, byteCounts));
 
             // if the old bluetooth is present we need to convert the settings to the new system new format
             if (bluetoothPresent)

@@ -26,7 +26,7 @@ namespace UniversalModel
             {
                 // Units of device type 2 are left out of the check, so a group that holds only
                 // those units is accepted.
-                if (state.DeviceType != 2u
+                if (state.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL
                     && !BuildVersionValidator.VerifyQueueMonitorNetworkUnitVersion(state.BuildVersion, 0))
                 {
                     return false;

@@ -21,7 +21,7 @@ namespace UniversalModel
             // Create new flash entries from those properties on the new master
             // Create new flash entries from other settings and mark them for default.
 
-            Dictionary<CommsObjectState, List<BlackfinFlashEntry>> oldData = new Dictionary<CommsObjectState,List<BlackfinFlashEntry>>();
+            Dictionary<CommsObjectState, List<BlackfinFlashEntry>> flashChanges = new Dictionary<CommsObjectState,List<BlackfinFlashEntry>>();
 
             CANIOModel canController = new CANIOModel();
             CountLinesModel countLinesModel = new CountLinesModel();
@@ -70,10 +70,10 @@ namespace UniversalModel
 
             // Add throws if newMaster and currentMaster are the same object, so the two must
             // differ.
-            oldData.Add(newMaster, newMasterFlashData);
-            oldData.Add(currentMaster, oldMasterFlashData);
+            flashChanges.Add(newMaster, newMasterFlashData);
+            flashChanges.Add(currentMaster, oldMasterFlashData);
 
-            return oldData;
+            return flashChanges;
         }
     }
 }

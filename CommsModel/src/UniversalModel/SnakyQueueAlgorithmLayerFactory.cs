@@ -22,7 +22,7 @@ namespace UniversalModel
         {
             foreach (CommsObjectState state in group.AllVirtualBlackfins)
             {
-                if (state.DeviceType != 2u
+                if (state.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL
                     && !BuildVersionValidator.VerifySnakyQueueNetworkUnitVersion(state.BuildVersion, 0))
                 {
                     return false;

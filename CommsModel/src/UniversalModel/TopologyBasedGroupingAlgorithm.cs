@@ -35,7 +35,7 @@ namespace UniversalModel
 
             foreach (CommsObjectState cos in m_commsObjects)
             {
-                if (cos.DeviceType != 2u)
+                if (cos.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     commsObjectsMinusTools.Add(cos);
                 }
@@ -71,12 +71,12 @@ namespace UniversalModel
                         if (commsResult == CommsTaskResult.PASS)
                         {
                             // Setup the queue
-                            CommsTaskQueue<NonSequentialCommsTaskQueueRunner, NonSequentialCommsTaskQueueRunnerFactory> queue2 =
+                            CommsTaskQueue<NonSequentialCommsTaskQueueRunner, NonSequentialCommsTaskQueueRunnerFactory> worldInfoQueue =
                                 new PerTaskCommsTaskQueue<NonSequentialCommsTaskQueueRunner, NonSequentialCommsTaskQueueRunnerFactory>();
 
                             // Gather world info
 
-                            queue2.AddTask(new GetWorldInfoCommsTask());
+                            worldInfoQueue.AddTask(new GetWorldInfoCommsTask());
 
                             List<CommsObjectState> filteredObjects = new List<CommsObjectState>();
 
@@ -86,7 +86,7 @@ namespace UniversalModel
                                 {
                                     // Tools, CAN IO modules and SDI gateways are left out of the
                                     // world info query.
-                                    if (cos.DeviceType != 2u &&
+                                    if (cos.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL &&
                                         !BuildVersionValidator.IsCANIOModule(cos.BuildVersion) &&
                                         !BuildVersionValidator.VerifySDIGatewayNetworkUnitVersion(cos.BuildVersion, 0))
                                     {
@@ -113,7 +113,7 @@ namespace UniversalModel
                             {
                                 try
                                 {
-                                    m_commsManager.ExecuteCommsTaskQueue(queue2, filteredObjects, handler);
+                                    m_commsManager.ExecuteCommsTaskQueue(worldInfoQueue, filteredObjects, handler);
                                 }
                                 catch (Exception)
                                 {
@@ -187,11 +187,10 @@ namespace UniversalModel
         {
             List<VirtualBlackfinGroupModel> groups = new List<VirtualBlackfinGroupModel>();
 
-            NetworkTopology.NetworkTopologyNode node = firstNode;
             VirtualBlackfinGroupModel group = new VirtualBlackfinGroupModel();
             // The root group is filled recursively and then appended last; groups split off during
             // recursion are already in the list.
-            ExtractGroups(node, group, groups);
+            ExtractGroups(firstNode, group, groups);
 
             groups.Add(group);
 

@@ -434,7 +434,7 @@ namespace UniversalModel
                     byte[] vdfData = data[i].RawData;
                     // The frame's byte offset in the data file is taken before writing and stored
                     // in the index entry, truncated to 32 bits.
-                    long oldIndex = stream.Position;
+                    long frameDataOffset = stream.Position;
 
                     stream.Write(vdfData, 0, vdfData.Length);
 
@@ -489,7 +489,7 @@ namespace UniversalModel
 
                     // Each index entry is 9 bytes: a data offset (uint), a length (uint) and a
                     // flags byte, in that order.
-                    indexStreamWriter.Write((uint)oldIndex);
+                    indexStreamWriter.Write((uint)frameDataOffset);
                     indexStreamWriter.Write((uint)vdfData.Length);
                     indexStreamWriter.Write((byte)(data[i].Flags));
                     ProcessFrame(data[i]);
@@ -519,7 +519,7 @@ namespace UniversalModel
         {
             // For example, with Frames = 103 and currentFrame = 100, 3 frames remain and the batch
             // is cut to 3.
-            uint remainingFrames = (uint)(VideoSession.Frames - currentFrame);
+            uint remainingFrames = (VideoSession.Frames - currentFrame);
             uint number = 0;
             if (remainingFrames < numberOfFramesPerRequest)
             {

@@ -303,7 +303,7 @@ namespace UniversalModel
         {
             // Example: 5120 bytes done, 1000 more in this transfer and 12240 in total gives about
             // 50 percent.
-            double percentProgress = ((double)(downloadedSoFar + progress) / (double)totalFileSize) * 100.0;
+            double percentProgress = ((downloadedSoFar + progress) / totalFileSize) * 100.0;
             if (ProgressHandler != null)
             {
                 if (downloadAsync != null)

@@ -28,7 +28,7 @@ namespace UniversalModel
         /// First blanking value written for Lark units whenever the frame rate is set; only the
         /// second blanking value is derived from the frame rate.
         /// </summary>
-        private const int BH = 320;
+        private const int LarkFirstBlanking = 320;
 
         /// <summary>
         /// Video Unit used for comms
@@ -662,20 +662,20 @@ namespace UniversalModel
         internal CommsTaskQueueCancellationToken GetFrameRate(Action<CommsTaskResult> handler)
         {
             // Create the tasks
-            List<UInt16> list = new List<UInt16>();
+            List<UInt16> flashIDs = new List<UInt16>();
 
             // Lark units keep frame rate as blanking values; other units use a separate frame rate
             // entry.
             if (this.videoUnit.UnitGen == CommsObjectState.UnitGeneration.Lark)
             {
-                list.Add((UInt16)12292);
+                flashIDs.Add((UInt16)12292);
             }
             else 
             {
-                list.Add((UInt16)12299);
+                flashIDs.Add((UInt16)12299);
             }
 
-            GetFlashCommsTask getFlash = new GetFlashCommsTask(list);
+            GetFlashCommsTask getFlash = new GetFlashCommsTask(flashIDs);
 
             // Add tasks to queue
             CommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory> queue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory>();
@@ -752,9 +752,9 @@ namespace UniversalModel
                 // 33177600 / 19200 - 1200 = 528. Rates below about 14 fps give values that do not
                 // fit the unit's expected range only if the short cast overflows; a frameRate of 0
                 // produces infinity before the cast.
-                int ThresholdBlanking = (int)((33177600 / (double)((double)frameRate * 1920)) - (double)1200);
+                int ThresholdBlanking = (int)((33177600 / ((double)frameRate * 1920)) - (double)1200);
                 List<short> blankings = new List<short>();
-                blankings.Add(BH);
+                blankings.Add(LarkFirstBlanking);
                 blankings.Add((short)ThresholdBlanking);
                 frameRateFlashEntry = FlashEntryCreation.CreateShortArrayFlashEntry((ushort)12292, blankings.ToArray());
             }
@@ -789,9 +789,9 @@ namespace UniversalModel
                             {
                                 // Recomputed with the same formula so the cache matches exactly
                                 // what was written to the unit.
-                                int ThresholdBlanking = (int)((33177600 / (double)((double)frameRate * 1920)) - (double)1200);
+                                int ThresholdBlanking = (int)((33177600 / ((double)frameRate * 1920)) - (double)1200);
                                 this.videoBlanking.Clear();
-                                this.videoBlanking.Add(BH);
+                                this.videoBlanking.Add(LarkFirstBlanking);
                                 this.videoBlanking.Add((short)ThresholdBlanking);
                             }
                         }
@@ -1032,10 +1032,10 @@ namespace UniversalModel
 
             // The unit stores schedules as a whole list, so deletion writes the full list minus
             // this schedule.
-            List<VideoSchedule> list = new List<VideoSchedule>();
-            list.AddRange(this.videoSchedules);
-            list.Remove(schedule);
-            WriteVideoSchedulesCommsTask writeSchedule = new WriteVideoSchedulesCommsTask(list);
+            List<VideoSchedule> remainingSchedules = new List<VideoSchedule>();
+            remainingSchedules.AddRange(this.videoSchedules);
+            remainingSchedules.Remove(schedule);
+            WriteVideoSchedulesCommsTask writeSchedule = new WriteVideoSchedulesCommsTask(remainingSchedules);
 
             // Add tasks to queue
             CommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory> queue = new PerCommsObjectCommsTaskQueue<SequentialCommsTaskQueueRunner, SequentialCommsTaskQueueRunnerFactory>();
@@ -1661,7 +1661,7 @@ namespace UniversalModel
             AutoResetEvent commsResultWait = new AutoResetEvent(false);
 
             // Create stream data
-            StreamData data = new StreamData(false, "Video Stream", 0x33, 16, 16, 2, 1, 1200);
+            StreamData data = new StreamData(false, "Video Stream", (byte)Commands.VIDEO, 16, 16, 2, 1, 1200);
 
             // Create comms task
             CommsTaskResult commsResult = CommsTaskResult.PASS;

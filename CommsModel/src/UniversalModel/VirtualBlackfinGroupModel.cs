@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommsModel;
+using DorlaTia.BlackfinCore;
 using System.Collections.ObjectModel;
 
 namespace UniversalModel
@@ -177,7 +178,7 @@ namespace UniversalModel
                 m_allUnitsMinusTools.Add(vbf);
                 // A unit with device type 2 is never taken as master, even if its world info says
                 // it is.
-                if (vbf.WorldInfo.Master && (vbf.DeviceType != 2u))
+                if (vbf.WorldInfo.Master && (vbf.DeviceType != VirtualBlackfin.DEVICE_TYPE_TOOL))
                 {
                     // If more than one unit claims master, the one with the highest CAN ID wins,
                     // but each of them is still added to the master-and-nodes list.
@@ -198,7 +199,7 @@ namespace UniversalModel
                         valCam = vbf;
                     }
                 }
-                else if (vbf.DeviceType == 2u)
+                else if (vbf.DeviceType == VirtualBlackfin.DEVICE_TYPE_TOOL)
                 {
                     m_tools.Add(vbf);
                     m_allUnitsMinusTools.Remove(vbf);
