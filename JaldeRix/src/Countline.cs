@@ -67,19 +67,19 @@ namespace JaldeRix
 
                         // calculate arrows
 
-                        double arrowAngle = .20;
+                        double arrowSizeFactor = .20;
                         PointCollection normalArrowPointCol = new PointCollection();
 
                         // calculate points of the arrowheads
-                        normalArrowPointCol.Add(new Point(normLine.X2 - normLineY * arrowAngle,
-                            normLine.Y2 + normLineX * arrowAngle));
+                        normalArrowPointCol.Add(new Point(normLine.X2 - normLineY * arrowSizeFactor,
+                            normLine.Y2 + normLineX * arrowSizeFactor));
                         // The outer point is the tip, 0.2 of the normal beyond its end. The other
                         // two are barbs 0.2 to either side. For a 25-long normal that is 5 units
                         // each.
-                        normalArrowPointCol.Add(new Point(normLine.X2 + normLineX * arrowAngle,
-                            normLine.Y2 + normLineY * arrowAngle));
-                        normalArrowPointCol.Add(new Point(normLine.X2 + normLineY * arrowAngle,
-                            normLine.Y2 - normLineX * arrowAngle));
+                        normalArrowPointCol.Add(new Point(normLine.X2 + normLineX * arrowSizeFactor,
+                            normLine.Y2 + normLineY * arrowSizeFactor));
+                        normalArrowPointCol.Add(new Point(normLine.X2 + normLineY * arrowSizeFactor,
+                            normLine.Y2 - normLineX * arrowSizeFactor));
 
                         NormalData n = new NormalData();
                         n.arrowPoints = normalArrowPointCol;
@@ -136,18 +136,18 @@ namespace JaldeRix
 
                     // calculate arrows
 
-                    double arrowAngle = .5;
+                    double arrowSizeFactor = .5;
                     PointCollection normalArrowPointCol = new PointCollection();
 
                     // calculate points of the arrowheads
-                    normalArrowPointCol.Add(new Point(normLine.X2 + (-normLineX - normLineY) * arrowAngle,
-                        normLine.Y2 + (-normLineY + normLineX) * arrowAngle));
+                    normalArrowPointCol.Add(new Point(normLine.X2 + (-normLineX - normLineY) * arrowSizeFactor,
+                        normLine.Y2 + (-normLineY + normLineX) * arrowSizeFactor));
                     // With factor 0.5 the tip is the line's end and the barbs lie 0.5·(-v ± perp)
                     // from it. For a 30-unit line that is 15 back and 15 to the side.
                     normalArrowPointCol.Add(new Point(normLine.X2,
                         normLine.Y2));
-                    normalArrowPointCol.Add(new Point(normLine.X2 + (-normLineX + normLineY) * arrowAngle,
-                        normLine.Y2 + (-normLineY - normLineX) * arrowAngle));
+                    normalArrowPointCol.Add(new Point(normLine.X2 + (-normLineX + normLineY) * arrowSizeFactor,
+                        normLine.Y2 + (-normLineY - normLineX) * arrowSizeFactor));
 
                     NormalData n = new NormalData();
                     n.arrowPoints = normalArrowPointCol;

@@ -660,8 +660,6 @@ namespace JaldeRix
 
                 SelectedPoint.RenderTransform = xlate;
 
-                Point newRawPoint = new Point(newPoint.X, newPoint.Y);
-
                 // Detaching around the edit stops the collection's own change notification from
                 // calling CreatePointsList, which would rebuild the points canvas and drop the
                 // ellipse being dragged.
@@ -670,12 +668,12 @@ namespace JaldeRix
                 {
                     IList<Point> newRawPoints =
                         (IList<Point>)((RawPoints as Freezable).CloneCurrentValue());
-                    newRawPoints[ActualSelectedPointIndex] = newRawPoint;
+                    newRawPoints[ActualSelectedPointIndex] = newPoint;
                     RawPoints = newRawPoints;
                 }
                 else
                 {
-                    RawPoints[ActualSelectedPointIndex] = newRawPoint;
+                    RawPoints[ActualSelectedPointIndex] = newPoint;
                 }
                 AddCollectionChangedHandler();
 

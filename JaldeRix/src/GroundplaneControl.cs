@@ -356,31 +356,31 @@ namespace JaldeRix
                 gridlines.Children.Add(CreateLineGeometry(new Point(w, j), new Point(-w, j), true));
             }
 
-            var l = new LineGeometry();
-            l.StartPoint = TranslateRenderPoint(new Point(-w, 0));
-            l.EndPoint = TranslateRenderPoint(new Point(w, 0));
+            var horizontalAxis = new LineGeometry();
+            horizontalAxis.StartPoint = TranslateRenderPoint(new Point(-w, 0));
+            horizontalAxis.EndPoint = TranslateRenderPoint(new Point(w, 0));
 
-            var t = new LineGeometry();
-            t.StartPoint = TranslateRenderPoint(new Point(0, h));
-            t.EndPoint = TranslateRenderPoint(new Point(0, -h));
+            var verticalAxis = new LineGeometry();
+            verticalAxis.StartPoint = TranslateRenderPoint(new Point(0, h));
+            verticalAxis.EndPoint = TranslateRenderPoint(new Point(0, -h));
 
-            axis.Children.Add(l);
-            axis.Children.Add(t);
+            axis.Children.Add(horizontalAxis);
+            axis.Children.Add(verticalAxis);
 
-            Path p = new Path();
-            p.Data = gridlines;
-            p.Fill = GroundplaneGridlinesColour;
-            p.Stroke = GroundplaneGridlinesColour;
+            Path gridlinesPath = new Path();
+            gridlinesPath.Data = gridlines;
+            gridlinesPath.Fill = GroundplaneGridlinesColour;
+            gridlinesPath.Stroke = GroundplaneGridlinesColour;
 
-            Path p2 = new Path();
-            p2.Data = axis;
-            p2.Fill = GroundplaneAxisColour;
-            p2.Stroke = GroundplaneAxisColour;
-            p2.StrokeThickness = 2;
+            Path axisPath = new Path();
+            axisPath.Data = axis;
+            axisPath.Fill = GroundplaneAxisColour;
+            axisPath.Stroke = GroundplaneAxisColour;
+            axisPath.StrokeThickness = 2;
 
 
-            drawingCanvas.Children.Add(p);
-            drawingCanvas.Children.Add(p2);
+            drawingCanvas.Children.Add(gridlinesPath);
+            drawingCanvas.Children.Add(axisPath);
 
             // Undoes the offset TranslateRenderPoint added. Example: 10 m wide and centred,
             // logical x 0 maps to canvas x 500, which renders at x 0.

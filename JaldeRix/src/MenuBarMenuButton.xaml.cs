@@ -33,7 +33,7 @@ namespace JaldeRix
             btn.Focusable = false;
             btn.Content = content;
 
-            (btn as Button).IsEnabled = canClick;
+            btn.IsEnabled = canClick;
 
             btn.Click += (object o, RoutedEventArgs e) =>
             {

@@ -244,9 +244,9 @@ namespace JaldeRix
             // those buttons.
             foreach (MenuBarMenuButton child in MenuGrid.Children)
             {
-                if (Grid.GetRow((UIElement)child) == 1 && Grid.GetColumn((UIElement)child) != column)
+                if (Grid.GetRow(child) == 1 && Grid.GetColumn(child) != column)
                 {
-                    (child as MenuBarMenuButton).Hide();
+                    child.Hide();
                 }
             }
         }

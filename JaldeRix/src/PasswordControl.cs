@@ -217,17 +217,17 @@ namespace JaldeRix
     }
 
     /// <summary>
-    /// While PasswordIsInvalid is true, both boxes stay in error colors whatever p says. Otherwise
-    /// p colors both boxes together.
+    /// While PasswordIsInvalid is true, both boxes stay in error colors whatever isInvalid says. Otherwise
+    /// isInvalid colors both boxes together.
     /// </summary>
-    private void InvalidatePasswordBorder(bool p)
+    private void InvalidatePasswordBorder(bool isInvalid)
     {
       if (txtPassword != null)
       {
         if (!PasswordIsInvalid)
         {
-          SetPasswordColors(txtPassword, p);
-          SetPasswordColors(txtPasswordConfirm, p);
+          SetPasswordColors(txtPassword, isInvalid);
+          SetPasswordColors(txtPasswordConfirm, isInvalid);
         }
         else
         {
@@ -240,14 +240,14 @@ namespace JaldeRix
     /// <summary>
     /// Same rule as InvalidatePasswordBorder: both boxes are always colored as a pair.
     /// </summary>
-    private void InvalidatePasswordConfirmBorder(bool p)
+    private void InvalidatePasswordConfirmBorder(bool isInvalid)
     {
       if (txtPassword != null)
       {
         if (!PasswordIsInvalid)
         {
-          SetPasswordColors(txtPassword, p);
-          SetPasswordColors(txtPasswordConfirm, p);
+          SetPasswordColors(txtPassword, isInvalid);
+          SetPasswordColors(txtPasswordConfirm, isInvalid);
         }
         else
         {

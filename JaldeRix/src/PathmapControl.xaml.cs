@@ -325,7 +325,7 @@ namespace JaldeRix
                 for (int i = 0; i < map.Width; i++)
                 {
                     // Source cells are 4 bytes each, in row-major order.
-                    int a = (j * map.Width + i) * 4;
+                    int sourceIndex = (j * map.Width + i) * 4;
                     for (int r = 0; r < scale; ++r)
                         for (int c = 0; c < scale; ++c)
                         {
@@ -337,10 +337,10 @@ namespace JaldeRix
                             // The byte order of each source cell is reversed into the B, G, R, A
                             // pixel layout. Pbgra32 expects the colour already multiplied by
                             // alpha, and no such conversion is done here.
-                            byteData[idx + 3] = map.Bitmap[a];
-                            byteData[idx + 2] = map.Bitmap[a + 1];
-                            byteData[idx + 1] = map.Bitmap[a + 2];
-                            byteData[idx] = map.Bitmap[a + 3];
+                            byteData[idx + 3] = map.Bitmap[sourceIndex];
+                            byteData[idx + 2] = map.Bitmap[sourceIndex + 1];
+                            byteData[idx + 1] = map.Bitmap[sourceIndex + 2];
+                            byteData[idx] = map.Bitmap[sourceIndex + 3];
                         }
                 }
             }

@@ -90,7 +90,7 @@ namespace JaldeRix
                 var child = VisualTreeHelper.GetChild(parent, i);
                 if (child is T)
                     return child as T;
-                var subchild = (DependencyObject)FindChildByType<T>(child);
+                var subchild = FindChildByType<T>(child);
                 if (subchild != null)
                     return subchild as T;
             }

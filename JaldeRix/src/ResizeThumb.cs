@@ -347,7 +347,7 @@ namespace JaldeRix
         {
             // Both limits start far above any real size so Math.Min picks whichever limit was
             // actually hit.
-            double horizontalEdgeDelta, maxSizeDelta = horizontalEdgeDelta = 1000000000;
+            double edgeDelta, maxSizeDelta = edgeDelta = 1000000000;
             bool distanceResize = false;
 
             edgeCase = false;
@@ -361,7 +361,7 @@ namespace JaldeRix
                         // left below MaxHeight.
                         if (System.Math.Abs(delta) >= Math.Abs(distanceToEdge) && Math.Abs(distanceToEdge) <= Element.MaxHeight - Element.ActualHeight)
                         {
-                            horizontalEdgeDelta = -Math.Abs(distanceToEdge);
+                            edgeDelta = -Math.Abs(distanceToEdge);
                             distanceResize = true;
                             edgeCase = true;
                         }
@@ -377,7 +377,7 @@ namespace JaldeRix
                         }
                         if (distanceResize)
                         {
-                            delta = Math.Min(horizontalEdgeDelta, maxSizeDelta);
+                            delta = Math.Min(edgeDelta, maxSizeDelta);
                         }
                     }
                     else if (delta > 0)
@@ -405,7 +405,7 @@ namespace JaldeRix
                     {
                         if (System.Math.Abs(delta) >= System.Math.Abs(distanceToEdge) && System.Math.Abs(distanceToEdge) <= Element.MaxWidth - Element.ActualWidth)
                         {
-                            horizontalEdgeDelta = -Math.Abs(distanceToEdge);
+                            edgeDelta = -Math.Abs(distanceToEdge);
                             distanceResize = true;
                             edgeCase = true;
                         }
@@ -417,7 +417,7 @@ namespace JaldeRix
                         }
                         if (distanceResize)
                         {
-                            delta = Math.Min(horizontalEdgeDelta, maxSizeDelta);
+                            delta = Math.Min(edgeDelta, maxSizeDelta);
                             edgeCase = true;
                         }
                     }

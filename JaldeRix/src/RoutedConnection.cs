@@ -331,10 +331,10 @@ namespace JaldeRix
         {
             IsBusyCallback(true);
             autoConnect = true;
-            var connection = routedConnectionCombobox.SelectedItem as RoutedConnectionEndPoint;
+            var selectedEndPoint = routedConnectionCombobox.SelectedItem as RoutedConnectionEndPoint;
             // With no endpoint selected there is nothing to build the API helper from, since
             // CreateAPIHelper dereferences the selected item, so the method fails at once.
-            if (connection == null)
+            if (selectedEndPoint == null)
             {
                 IsBusyCallback(false);
                 autoConnect = false;
@@ -703,9 +703,9 @@ namespace JaldeRix
         {
             var existing = routedConnectionCombobox.SelectedItem;
             AvailableRoutedConnections.Clear();
-            foreach (var vpn in tempRoutedConnections)
+            foreach (var endPoint in tempRoutedConnections)
             {
-                AvailableRoutedConnections.Add(vpn);
+                AvailableRoutedConnections.Add(endPoint);
             }
 
             if (existing != null)
@@ -817,8 +817,8 @@ namespace JaldeRix
 
             if (inputString.Count(c => c == '.') == 3)
             {
-                var uri = Uri.CheckHostName(inputString);
-                hostIsValidIP = uri == UriHostNameType.IPv4 || uri == UriHostNameType.IPv6;
+                var hostNameType = Uri.CheckHostName(inputString);
+                hostIsValidIP = hostNameType == UriHostNameType.IPv4 || hostNameType == UriHostNameType.IPv6;
             }
 
             hostIsValidDns = Uri.CheckHostName(inputString) == UriHostNameType.Dns;

@@ -28,9 +28,9 @@ namespace JaldeRix
         ConnectionDetailsClient m_client;
 
         /// <summary>
-        /// Number of devices pending details from the connection router
+        /// Number of counter servers pending details from the connection router
         /// </summary>
-        int m_pendingDevices;
+        int m_pendingCounterServers;
 
         /// <summary>
         /// Builds only the binding; Address stays null until SetAddress runs, and Connect throws
@@ -161,7 +161,7 @@ namespace JaldeRix
                 }, null);
             };
 
-            WCFClientOperationCompletedEvent c = delegate(bool bCSuccess)
+            WCFClientOperationCompletedEvent onRouterConnected = delegate(bool bCSuccess)
             {
                 if (!bCSuccess)
                 {
@@ -178,7 +178,7 @@ namespace JaldeRix
                 }
             };
 
-            Connect(c);
+            Connect(onRouterConnected);
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace JaldeRix
                 StartToolsServer(serialNumber, toolsServerCallback);
             };
 
-            WCFClientOperationCompletedEvent c = delegate(bool bCSuccess)
+            WCFClientOperationCompletedEvent onRouterConnected = delegate(bool bCSuccess)
             {
                 if (!bCSuccess)
                 {
@@ -337,7 +337,7 @@ namespace JaldeRix
                 StartToolsServer(serialNumber, toolsServerCallback);
             };
 
-            Connect(c);
+            Connect(onRouterConnected);
         }
 
         /// <summary>
@@ -486,22 +486,22 @@ namespace JaldeRix
                 try
                 {
                     CounterServerDetails[] results = e.Result.GetCounterServerDetailsResult;
-                    // m_pendingDevices counts down from the last index, and the network fetches
+                    // m_pendingCounterServers counts down from the last index, and the network fetches
                     // walk the servers from last to first.
-                    m_pendingDevices = results.Length;
+                    m_pendingCounterServers = results.Length;
 
-                    if (m_pendingDevices == 0)
+                    if (m_pendingCounterServers == 0)
                     {
                         callback(true);
                         return;
                     }
 
-                    for (int i = 0; i < m_pendingDevices; i++)
+                    for (int i = 0; i < m_pendingCounterServers; i++)
                     {
                         string[] endPoint = results[i].EndPointDetails.Split(':');
                         // An entry whose endpoint does not split into exactly host and port is
                         // skipped. This leaves CounterServers shorter than results, so the index i
-                        // and the later CounterServers[m_pendingDevices] lookups can miss or go
+                        // and the later CounterServers[m_pendingCounterServers] lookups can miss or go
                         // out of range.
                         if (endPoint.Count() == 2)
                         {
@@ -515,7 +515,7 @@ namespace JaldeRix
 
                     // With 3 servers, the fetches run for indexes 2, 1 and 0 in turn, one request
                     // in flight at a time.
-                    GetCountingNetworkDetails(--m_pendingDevices, callback);
+                    GetCountingNetworkDetails(--m_pendingCounterServers, callback);
                 }
                 catch (Exception)
                 {
@@ -540,16 +540,16 @@ namespace JaldeRix
             // Unlike the counter server handler, e.Error is not checked here, so reading e.Result
             // after a failed call throws on the WCF thread.
             var results = e.Result.GetCountingNetworkDetailsResult;
-            for ( int len = 0; len < results.Length; len++)
+            for ( int i = 0; i < results.Length; i++)
             {
-                CounterServers[m_pendingDevices].CountingNetworks.Add( 
-                    new ConnectionRouterCountingNetwork(results[len])); 
+                CounterServers[m_pendingCounterServers].CountingNetworks.Add( 
+                    new ConnectionRouterCountingNetwork(results[i])); 
             }
 
             // The final callback runs only after the index 0 server has been filled in.
-            if (m_pendingDevices > 0)
+            if (m_pendingCounterServers > 0)
             {
-                GetCountingNetworkDetails(--m_pendingDevices, callback);
+                GetCountingNetworkDetails(--m_pendingCounterServers, callback);
                 return;
             }
 

@@ -119,7 +119,7 @@ namespace JaldeRix.Utilities
 
             if (lensAngle == LensAngle.Degrees60)
             {
-                myFOV = ((float)(focalLength * Math.Tan((double)(focalLength / 11.0))) / (0.09090909F * focalLength)); //  Calculate FOV enabling strict FM calulations by protecting against the potential for / 0
+                myFOV = ((float)(focalLength * Math.Tan((focalLength / 11.0))) / (0.09090909F * focalLength)); //  Calculate FOV enabling strict FM calulations by protecting against the potential for / 0
                 // A mounting height of 0.95 m makes FOV_optical zero, and heights near 1.75 m or
                 // 0.15 m make its denominator zero, giving infinities or NaN.
                 float mountingHeightPost24 = mountingHeight - 0.95F;
@@ -141,7 +141,7 @@ namespace JaldeRix.Utilities
 
             else if (lensAngle == LensAngle.Degrees50)
             {
-                myFOV = ((float)(focalLength * Math.Tan((double)(focalLength / 12.0))) / (0.083333336F * focalLength)); //  Calculate FOV enabling strict FM calulations by protecting against the potential for / 0
+                myFOV = ((float)(focalLength * Math.Tan((focalLength / 12.0))) / (0.083333336F * focalLength)); //  Calculate FOV enabling strict FM calulations by protecting against the potential for / 0
                 float mountingHeightPost24 = mountingHeight - 0.95F;
                 float FOV_optical = (8.0F * mountingHeightPost24) / (0.46242774F * (mountingHeightPost24 * mountingHeightPost24 - 0.64000005F));
                 float FOV_mechanical = (8.0F) / (mountingHeight * 0.46242774F);

@@ -125,35 +125,35 @@ namespace JaldeRix.Utilities
                     Math.Sqrt(Math.Pow((p2.Y - p1.Y), 2) + Math.Pow((p2.X - p1.X), 2));
                 double theta = 0;
 
-                // The names are swapped: x_diff holds dy and y_diff holds dx, so theta =
+                // deltaY holds dy and deltaX holds dx, so theta =
                 // atan(dy/dx) gives the segment's heading.
-                double x_diff = (p2.Y - p1.Y);
-                double y_diff = (p2.X - p1.X);
+                double deltaY = (p2.Y - p1.Y);
+                double deltaX = (p2.X - p1.X);
 
                 // When dy is 0 and dx is negative, theta stays 0 and then gains pi below, giving a
                 // heading pointing left.
-                if (y_diff != 0 && x_diff != 0)
+                if (deltaX != 0 && deltaY != 0)
                 {
-                    theta = Math.Atan(x_diff / y_diff);
+                    theta = Math.Atan(deltaY / deltaX);
                 }
 
-                if (y_diff > 0 && x_diff < 0)
+                if (deltaX > 0 && deltaY < 0)
                 {
                     theta += (2 * Math.PI);
                 }
 
-                if (y_diff < 0)
+                if (deltaX < 0)
                 {
                     theta += Math.PI;
                 }
 
-                if (y_diff == 0)
+                if (deltaX == 0)
                 {
-                    if (x_diff > 0)
+                    if (deltaY > 0)
                     {
                         theta = Math.PI/2;
                     }
-                    else if (x_diff < 0)
+                    else if (deltaY < 0)
                     {
                         theta = 3*(Math.PI/2);
                     }
