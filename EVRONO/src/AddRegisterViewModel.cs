@@ -332,18 +332,18 @@ namespace EVRONO
                     }
                     else if (result == CommsTaskResult.FAIL)
                     {
-                        GlobalErrorDialogEvent goe = new GlobalErrorDialogEvent();
-                        goe.Show = true;
-                        goe.ErrorTitle = Resource.COUNTLINE_WRITE_FAIL_TITLE;
-                        goe.ErrorDescription = Resource.COUNTLINE_WRITE_FAIL_DESCRIPTION;
-                        goe.ErrorCode = Resource.COUNTLINE_WRITE_FAIL_ERROR_CODE;
-                        goe.ShowRetryButton = true;
+                        GlobalErrorDialogEvent errorEvent = new GlobalErrorDialogEvent();
+                        errorEvent.Show = true;
+                        errorEvent.ErrorTitle = Resource.COUNTLINE_WRITE_FAIL_TITLE;
+                        errorEvent.ErrorDescription = Resource.COUNTLINE_WRITE_FAIL_DESCRIPTION;
+                        errorEvent.ErrorCode = Resource.COUNTLINE_WRITE_FAIL_ERROR_CODE;
+                        errorEvent.ShowRetryButton = true;
                         // Retry calls SaveBackCountlines again, which hides this dialog and
                         // restarts the write.
-                        goe.RetryHandler = this.RetryCountlineWrite;
-                        goe.ShowDoneButton = true;
-                        goe.DoneHandler = this.DoneCountlineWrite;
-                        PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(goe);
+                        errorEvent.RetryHandler = this.RetryCountlineWrite;
+                        errorEvent.ShowDoneButton = true;
+                        errorEvent.DoneHandler = this.DoneCountlineWrite;
+                        PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(errorEvent);
                     }
                 });
         }
@@ -419,19 +419,19 @@ namespace EVRONO
                 else
                 {
                     this.ShowAddRegisterView = false;
-                    GlobalErrorDialogEvent goe = new GlobalErrorDialogEvent();
-                    goe.Show = true;
-                    goe.ErrorTitle = Resource.COUNTLINE_CREATION_FAILURE_TITLE;
-                    goe.ErrorDescription = result.Item2;
-                    goe.ErrorCode = Resource.COUNTLINE_CREATION_FAILURE_ERROR_CODE;                    
-                    goe.ShowRetryButton = false;
-                    goe.RetryHandler = null;
-                    goe.ShowDoneButton = true;
+                    GlobalErrorDialogEvent errorEvent = new GlobalErrorDialogEvent();
+                    errorEvent.Show = true;
+                    errorEvent.ErrorTitle = Resource.COUNTLINE_CREATION_FAILURE_TITLE;
+                    errorEvent.ErrorDescription = result.Item2;
+                    errorEvent.ErrorCode = Resource.COUNTLINE_CREATION_FAILURE_ERROR_CODE;                    
+                    errorEvent.ShowRetryButton = false;
+                    errorEvent.RetryHandler = null;
+                    errorEvent.ShowDoneButton = true;
                     // Done only closes the error dialog; unlike a write failure, the add-register
                     // dialog is not shown again.
-                    goe.DoneHandler = new DelegateCommand(o => 
+                    errorEvent.DoneHandler = new DelegateCommand(o => 
                         { PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(new GlobalErrorDialogEvent { Show = false }); }, o => true);
-                    PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(goe);
+                    PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(errorEvent);
                 }
             }            
             else if (this.AddAlternativeRegister)

@@ -93,7 +93,7 @@ namespace EVRONO
             // enumerating AvailableLinesOrRegisters directly would be emptied mid-query by the
             // deferred LINQ evaluation.
             var sorted = from l in tosort
-                         orderby (l as RegisterViewModel).Model.CounterModel.CounterIndex
+                         orderby l.Model.CounterModel.CounterIndex
                          select l;
 
             // Clearing and re-adding raises collection change notifications for every item, so
@@ -193,7 +193,7 @@ namespace EVRONO
 
                     // Every register in use is offered, whatever its type; only line registers
                     // carry a count line, others pass null.
-                    RegisterModel rm = new RegisterModel(c, countline, ((AlgorithmLayerBase)this.AlgorithmLayer).GroupModel.Master.BuildVersion);
+                    RegisterModel rm = new RegisterModel(c, countline, this.AlgorithmLayer.GroupModel.Master.BuildVersion);
                     RegisterViewModel rvm = new RegisterViewModel(rm);
                     this.AvailableLinesOrRegisters.Add(rvm);
                 }
@@ -217,7 +217,7 @@ namespace EVRONO
                 && (c.CounterIndex != this.counterModel.CounterIndex));
             foreach (var term in countersInUse)
             {
-                var rm = new RegisterModel(term.Key, this.GetCountlineFromCounter(term.Key), ((AlgorithmLayerBase)this.AlgorithmLayer).GroupModel.Master.BuildVersion);
+                var rm = new RegisterModel(term.Key, this.GetCountlineFromCounter(term.Key), this.AlgorithmLayer.GroupModel.Master.BuildVersion);
                 RegisterViewModel rvm = new RegisterViewModel(rm);
                 rvm.Subtract = term.Value;
                 this.LinesOrRegistersInUse.Add(rvm);
@@ -225,7 +225,7 @@ namespace EVRONO
 
             foreach (var availCounter in availableCounters)
             {
-                var rm = new RegisterModel(availCounter, this.GetCountlineFromCounter(availCounter), ((AlgorithmLayerBase)this.AlgorithmLayer).GroupModel.Master.BuildVersion);
+                var rm = new RegisterModel(availCounter, this.GetCountlineFromCounter(availCounter), this.AlgorithmLayer.GroupModel.Master.BuildVersion);
                 RegisterViewModel rvm = new RegisterViewModel(rm);
                 this.AvailableLinesOrRegisters.Add(rvm);
             }

@@ -133,17 +133,17 @@ namespace EVRONO
                 this.backupLocation = fullFilePath;
                 this.Save();
                 PritaraEventManager.GetInstance().FireEvent<GlobalCollectingCounterSettingsDialogEvent>(new GlobalCollectingCounterSettingsDialogEvent { Show = false });
-                GlobalButtonDialogEvent goe = new GlobalButtonDialogEvent();
-                goe.Show = true;
-                goe.Title = Resource.BACKUP_TITLE;
-                goe.Message = Resource.BACKUP_DESCRIPTION;
-                goe.LeftButtonVisibility = System.Windows.Visibility.Collapsed;
-                goe.RightButtonText = Resource.BUTTONTEXT_OK;
-                goe.RightButtonIsDefault = true;
-                goe.Show = true;
-                goe.Height = 50;
-                goe.RightButtonCommand = new DelegateCommand(o => { PritaraEventManager.GetInstance().FireEvent<GlobalButtonDialogEvent>(new GlobalButtonDialogEvent { Show = false }); }, o => true);
-                PritaraEventManager.GetInstance().FireEvent<GlobalButtonDialogEvent>(goe);
+                GlobalButtonDialogEvent dialogEvent = new GlobalButtonDialogEvent();
+                dialogEvent.Show = true;
+                dialogEvent.Title = Resource.BACKUP_TITLE;
+                dialogEvent.Message = Resource.BACKUP_DESCRIPTION;
+                dialogEvent.LeftButtonVisibility = System.Windows.Visibility.Collapsed;
+                dialogEvent.RightButtonText = Resource.BUTTONTEXT_OK;
+                dialogEvent.RightButtonIsDefault = true;
+                dialogEvent.Show = true;
+                dialogEvent.Height = 50;
+                dialogEvent.RightButtonCommand = new DelegateCommand(o => { PritaraEventManager.GetInstance().FireEvent<GlobalButtonDialogEvent>(new GlobalButtonDialogEvent { Show = false }); }, o => true);
+                PritaraEventManager.GetInstance().FireEvent<GlobalButtonDialogEvent>(dialogEvent);
             }
             
             // Runs whether the backup finished or was cancelled, so the property always ends up

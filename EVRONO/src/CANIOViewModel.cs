@@ -218,14 +218,13 @@ namespace EVRONO
                 ErrorInfo info = new ErrorInfo();
 
                 // Validate the this instance
-                var inputVal = value;
                 // With the upper limit disabled, the lower limit is checked against 65535; an
                 // enabled but unparsable upper limit gives null, which skips the cross-check.
                 var upperLimit = !this.PulseGateUpperLimitEnabled
                     ? (int?)ushort.MaxValue
                     : !int.TryParse(this.pulseGateUpperLimit, out upperLimitVal) ? (int?)null : upperLimitVal;
 
-                info = this.ValidatePulseWidthLowerGate(inputVal, upperLimit);
+                info = this.ValidatePulseWidthLowerGate(value, upperLimit);
 
                 // A null value counts as NotSet even though validation of an empty value also
                 // reports no error.
@@ -279,14 +278,13 @@ namespace EVRONO
                 int lowerLimitVal = 0;
                 ErrorInfo info = new ErrorInfo();
 
-                var inputVal = value;
                 // With the lower limit disabled, the upper limit is checked against 0; an enabled
                 // but unparsable lower limit gives null, which skips the cross-check.
                 var lowerLimit = !this.PulseGateLowerLimitEnabled
                     ? (int?)0
                     : !int.TryParse(this.pulseGateLowerLimit, out lowerLimitVal) ? (int?)null : lowerLimitVal;
 
-                info = this.ValidatePulseWidthUpperGate(inputVal, lowerLimit);
+                info = this.ValidatePulseWidthUpperGate(value, lowerLimit);
 
                 if (value == null)
                 {
@@ -617,9 +615,9 @@ namespace EVRONO
 
         private void AddEmptyRegister()
         {
-            SelectedRegister temp = new SelectedRegister(this);
-            temp.SelectedRegisterChanged += new EventHandler<EventArgs>(this.SelectedRegister_Changed);
-            this.SelectedRegisters.Add(temp);
+            SelectedRegister emptyRegister = new SelectedRegister(this);
+            emptyRegister.SelectedRegisterChanged += new EventHandler<EventArgs>(this.SelectedRegister_Changed);
+            this.SelectedRegisters.Add(emptyRegister);
         }
 
         private void SelectedRegister_Changed(object sender, EventArgs e)

@@ -534,14 +534,14 @@ namespace EVRONO
                 foreach (UnitConfigurationViewModel u in Units)
                 {
                     // Parse incoming string to a short.
-                    short? x = short.Parse(u.PositionX, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                    short x = short.Parse(u.PositionX, NumberStyles.Integer, CultureInfo.InvariantCulture);
                     // short.Parse throws on empty, non-numeric or out-of-range text, for example
                     // "40000", because short tops out at 32767. Saving is expected only after
                     // CanClickSave has ruled out error states.
-                    short? y = short.Parse(u.PositionY, NumberStyles.Integer, CultureInfo.InvariantCulture);
-                    short? height = short.Parse(u.Height, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                    short y = short.Parse(u.PositionY, NumberStyles.Integer, CultureInfo.InvariantCulture);
+                    short height = short.Parse(u.Height, NumberStyles.Integer, CultureInfo.InvariantCulture);
                     // The tuple order is (x, y, height).
-                    unitsValues.Add(u.Model, new Tuple<short, short, short>(x.Value, y.Value, height.Value));
+                    unitsValues.Add(u.Model, new Tuple<short, short, short>(x, y, height));
                 }
 
                 // Stop flashing when closed.

@@ -250,7 +250,7 @@ namespace EVRONO
                 uint serialNumber = FlashEntryHelpers.getULong(
                     FlashEntryHelpers.FindFlashEntry(
                             this.model.FlashEntries,
-                            6));
+                            (ushort)Flash_General.GENERAL_SERIALNUM));
 
                 return SerialNumberFormatter.SerialNumberToString(serialNumber);
             }
@@ -341,7 +341,7 @@ namespace EVRONO
             this.networkLayer.ChangeRelayMaster(
                 this.model, 
                 this.algorithmLayer.GroupModel.MasterAndCountingNodes.Except(new List<CommsObjectState> { this.model }), 
-                (pass, errorList) =>
+                (result, errorList) =>
                 {
                     // The saving dialog is hidden whatever the result; a result that is neither
                     // Pass nor Fail shows nothing further.
@@ -349,23 +349,23 @@ namespace EVRONO
                                                                     new GlobalSaveCounterSettingsDialogEvent { Show = false });
 
                     // refresh the ui by doing network validation
-                    if (pass == CommsTaskResult.PASS)
+                    if (result == CommsTaskResult.PASS)
                     {
                         PritaraEventManager.GetInstance().FireEvent<RestartNetworkValidationEvent>(new RestartNetworkValidationEvent());
                     }
-                    else if (pass == CommsTaskResult.FAIL)
+                    else if (result == CommsTaskResult.FAIL)
                     {
                         // show the error dialog with retry and done options
-                        GlobalErrorDialogEvent event1 = new GlobalErrorDialogEvent();
-                        event1.Show = true;
-                        event1.ErrorTitle = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_TITLE;
-                        event1.ErrorDescription = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_DESCRIPTION;
-                        event1.ErrorCode = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_ERROR_CODE;
-                        event1.ShowRetryButton = true;
-                        event1.RetryHandler = this.RetryButton;
-                        event1.ShowDoneButton = true;
-                        event1.DoneHandler = this.DoneButton;
-                        PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(event1);
+                        GlobalErrorDialogEvent errorEvent = new GlobalErrorDialogEvent();
+                        errorEvent.Show = true;
+                        errorEvent.ErrorTitle = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_TITLE;
+                        errorEvent.ErrorDescription = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_DESCRIPTION;
+                        errorEvent.ErrorCode = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_ERROR_CODE;
+                        errorEvent.ShowRetryButton = true;
+                        errorEvent.RetryHandler = this.RetryButton;
+                        errorEvent.ShowDoneButton = true;
+                        errorEvent.DoneHandler = this.DoneButton;
+                        PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(errorEvent);
                     }
                 });
         }
@@ -426,11 +426,11 @@ namespace EVRONO
             PritaraEventManager.GetInstance().FireEvent<GlobalSaveCounterSettingsDialogEvent>(
                                                                 new GlobalSaveCounterSettingsDialogEvent { Show = true });
 
-            this.algorithmLayer.DeviceModel.SetUnitPositions(settings, (pass, errorList) =>
+            this.algorithmLayer.DeviceModel.SetUnitPositions(settings, (result, errorList) =>
             {
                 PritaraEventManager.GetInstance().FireEvent<GlobalSaveCounterSettingsDialogEvent>(
                                                                     new GlobalSaveCounterSettingsDialogEvent { Show = false });
-                if (pass == CommsTaskResult.PASS)
+                if (result == CommsTaskResult.PASS)
                 {
                     // Positions are written first; the master change only happens after the write
                     // succeeds.
@@ -444,19 +444,19 @@ namespace EVRONO
                         PritaraEventManager.GetInstance().FireEvent<CounterSettingsUpdateEvent>(new CounterSettingsUpdateEvent());
                     }
                 }
-                else if (pass == CommsTaskResult.FAIL)
+                else if (result == CommsTaskResult.FAIL)
                 {
                     // show the error dialog with retry and done options
-                    GlobalErrorDialogEvent event1 = new GlobalErrorDialogEvent();
-                    event1.Show = true;
-                    event1.ErrorTitle = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_TITLE;
-                    event1.ErrorDescription = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_DESCRIPTION;
-                    event1.ErrorCode = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_ERROR_CODE;
-                    event1.ShowRetryButton = true;
-                    event1.RetryHandler = this.RetryButton;
-                    event1.ShowDoneButton = true;
-                    event1.DoneHandler = this.DoneButton;
-                    PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(event1);
+                    GlobalErrorDialogEvent errorEvent = new GlobalErrorDialogEvent();
+                    errorEvent.Show = true;
+                    errorEvent.ErrorTitle = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_TITLE;
+                    errorEvent.ErrorDescription = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_DESCRIPTION;
+                    errorEvent.ErrorCode = Resource.EDIT_COUNTER_SETTINGS_WRITE_FAIL_ERROR_CODE;
+                    errorEvent.ShowRetryButton = true;
+                    errorEvent.RetryHandler = this.RetryButton;
+                    errorEvent.ShowDoneButton = true;
+                    errorEvent.DoneHandler = this.DoneButton;
+                    PritaraEventManager.GetInstance().FireEvent<GlobalErrorDialogEvent>(errorEvent);
                 }
             });
         }

@@ -71,12 +71,12 @@ namespace EVRONO
 			// Polling is paused during the download. The callback restarts it only when a handler
 			// was supplied.
 			this.StopPollingForErrorsAndWarnings();
-			List<CommsObjectState> objs = new List<CommsObjectState>();
+			List<CommsObjectState> nodes = new List<CommsObjectState>();
 			// ER devices and CAN ID 0x7B are left out. Each node goes into a new CommsObjectState
 			// built from its CoreVbf rather than passing the original.
-			foreach(CommsObjectState obj in commsObjects.Where(c => c.DeviceType != DeviceEnumeration.ER && c.CanID!=0x7B))
+			foreach(CommsObjectState node in commsObjects.Where(c => c.DeviceType != DeviceEnumeration.ER && c.CanID!=0x7B))
 			{
-				objs.Add(new CommsObjectState(obj.CoreVbf));
+				nodes.Add(new CommsObjectState(node.CoreVbf));
 			}
 			try
 			{
@@ -102,11 +102,11 @@ namespace EVRONO
 				// With no device model, the network is queried through commsManager instead.
 				if(this.Model==null || this.Model.DeviceModel==null)
 				{
-					PeopleCounterAlgorithmLayerDeviceModel.GetNetworkErrorsAndWarnings(commsManager, (List<CommsTaskQueueCancellationToken>)null, objs, callback, true);
+					PeopleCounterAlgorithmLayerDeviceModel.GetNetworkErrorsAndWarnings(commsManager, (List<CommsTaskQueueCancellationToken>)null, nodes, callback, true);
 				}
 				else
 				{
-					this.Model.DeviceModel.GetNetworkErrorsAndWarnings(objs, callback, true);
+					this.Model.DeviceModel.GetNetworkErrorsAndWarnings(nodes, callback, true);
 				}
 			}
 			catch(InvalidOperationException)
@@ -136,45 +136,45 @@ namespace EVRONO
 
 					if(pass)
 					{
-						foreach(CommsObjectState o in this.Model.GroupModel.MasterAndCountingNodes)
+						foreach(CommsObjectState unit in this.Model.GroupModel.MasterAndCountingNodes)
 						{
-							foreach(LogEntry e in o.DiagnosticsLog.Entries.Values)
+							foreach(LogEntry entry in unit.DiagnosticsLog.Entries.Values)
 							{
 								// Timestamps are UTC and are formatted without conversion to local
 								// time.
-								DateTime dt = this.PritaraTimeToDateTime(e.TimeStamp);
+								DateTime dt = this.PritaraTimeToDateTime(entry.TimeStamp);
 								// The fatal bit is tested first, so an entry with both flag bits
 								// is shown as a fatal error. Entries with neither bit are dropped.
-								if((e.Type & 0x00800000) == 0x00800000)
+								if((entry.Type & 0x00800000) == 0x00800000)
 								{
 									model.UnitWarnings.Add(new WarningItemModel(){ DateTimeRecorded = dt, Warning = "[" + dt.ToShortDateString() + " " +
 									                                                                                                dt.ToShortTimeString() + "]" +
 									                                                                                                Resource.WARNINGS_AND_ERRORS_FATAL_ERROR +
-									                                                                                                " [0x" + e.Type.ToString("X") + "]"
+									                                                                                                " [0x" + entry.Type.ToString("X") + "]"
 									});
 								}
-								else if((e.Type & 0x00400000) == 0x00400000)
+								else if((entry.Type & 0x00400000) == 0x00400000)
 								{
 									//specific error messages, not fatal
-									if(e.Type==0x00400003 ||
-									   e.Type==0x00400004 ||
-									   e.Type==0x00400009)
+									if(entry.Type==0x00400003 ||
+									   entry.Type==0x00400004 ||
+									   entry.Type==0x00400009)
 									{
 										string message = "[" + dt.ToShortDateString() + " " + dt.ToShortTimeString() + "] ";
-										if(e.Type == 0x00400003)
+										if(entry.Type == 0x00400003)
 										{
 											message += Resource.WARNINGS_AND_ERRORS_SET + ": ";
 										}
-										if(e.Type == 0x00400004)
+										if(entry.Type == 0x00400004)
 										{
 											message += Resource.WARNINGS_AND_ERRORS_CLEAR + ": ";
 										}
-										if(e.Type == 0x00400009)
+										if(entry.Type == 0x00400009)
 										{
 											message += Resource.WARNINGS_AND_ERRORS_STILL_AT + ": ";
 										}
 										int id = 0;
-										MemoryStream ms = new MemoryStream(e.Data);
+										MemoryStream ms = new MemoryStream(entry.Data);
 										BinaryReader br = new BinaryReader(ms);
 										// The first four bytes of Data are read as a little-endian
 										// Int32. Data shorter than that makes ReadInt32 throw
@@ -268,11 +268,11 @@ namespace EVRONO
 			{
 				PeopleCounterAlgorithmLayerDeviceModel device = this.Model.DeviceModel;
 				System.Collections.ObjectModel.ReadOnlyCollection<CommsObjectState> commsObjects = this.Model.GroupModel.MasterAndCountingNodes;
-				device.ResetDeviceErrorsAndWarnings(commsObjects, pass =>
+				device.ResetDeviceErrorsAndWarnings(commsObjects, result =>
 				{
 					if(handler!=null)
 					{
-						handler(pass == CommsTaskResult.PASS);
+						handler(result == CommsTaskResult.PASS);
 					}
 					// An empty model is published so that views clear before the next poll.
 					PritaraEventManager.GetInstance().FireEvent<WarningsChangedEvent>(new WarningsChangedEvent() { Warnings = new WarningsModel() });

@@ -457,7 +457,7 @@ namespace EVRONO
 			// dimmed.
 			GlobalButtonModalOpacity = evt.ShowModal ? 1.0 : 0.0;
 
-			//AIQ-35096, Set the button default and cancel properties before actually displaying the dialog
+			// Set the button default and cancel properties before actually displaying the dialog
 			ShowGlobalButtonDialog = evt.Show;
 		}
 

@@ -62,7 +62,7 @@ namespace EVRONO
 
             // The unit property only forwards to MainViewModel, so a change notification has to be
             // raised by hand whenever the units change.
-            PritaraEventManager.GetInstance().HandleEvent<UnitsOfMeasurementChangedEvent>((handler) =>
+            PritaraEventManager.GetInstance().HandleEvent<UnitsOfMeasurementChangedEvent>((payload) =>
             {
                 this.NotifyPropertyChanged("CurrentUnitsOfMeasurement");
             }
@@ -203,12 +203,12 @@ namespace EVRONO
 
                     AllTargets.Add(new TargetsViewModel(algorithmLayerModel.GroupModel.Master));
                     
-                    foreach (IndividualCountLineModel y in algorithmLayerModel.DeviceModel.CountLines.CountLines)
+                    foreach (IndividualCountLineModel countLine in algorithmLayerModel.DeviceModel.CountLines.CountLines)
                     {
                         // Null entries in the device count line list are skipped.
-                        if (y != null)
+                        if (countLine != null)
                         {
-                            this.Countlines.Add(new CountlineViewModel(y));
+                            this.Countlines.Add(new CountlineViewModel(countLine));
                         }
                     }
                 }
@@ -364,14 +364,14 @@ namespace EVRONO
             // buttons no longer hold a reference back to this view model.
             if (cm != null)
             {
-                foreach (Control c1 in cm.Items)
+                foreach (Control item in cm.Items)
                 {
-                    MenuItem menuItem = c1 as MenuItem;
+                    MenuItem menuItem = item as MenuItem;
                     if (menuItem != null)
                     {
-                        foreach (Control c2 in menuItem.Items)
+                        foreach (Control child in menuItem.Items)
                         {
-                        	Button menuItemButton = c2 as Button;
+                        	Button menuItemButton = child as Button;
                             if (menuItemButton != null)
                             {
                             	// Only Button children are detached here, yet CreateButton puts
@@ -428,11 +428,11 @@ namespace EVRONO
             { // Create settings option
 
                 MenuItem cmSettings = new MenuItem();
-                Button testButton = CreateButton(theButtStyle, iconFontFamily, descriptionFamilyFont, "\uF040", Resource.CONTEXTMENU_EDIT);
-                cmSettings.Header = testButton;
+                Button cmSettingsButton = CreateButton(theButtStyle, iconFontFamily, descriptionFamilyFont, "\uF040", Resource.CONTEXTMENU_EDIT);
+                cmSettings.Header = cmSettingsButton;
                 cmSettings.Tag = "settings";
-                testButton.Tag = cmSettings;
-                testButton.IsEnabled = true;
+                cmSettingsButton.Tag = cmSettings;
+                cmSettingsButton.IsEnabled = true;
                 cm.Items.Add(cmSettings);
                 // Create separator
                 var sep2 = new Separator();
@@ -495,7 +495,7 @@ namespace EVRONO
             };
 
             //Need to use a button instead of a menu item style because text buttons are different heights
-            Button cmFlipButton = new Button
+            Button button = new Button
             {
                 Width = 100.0,
                 Style = theButtStyle,
@@ -504,9 +504,9 @@ namespace EVRONO
                 HorizontalContentAlignment = HorizontalAlignment.Left,
             };
 
-            cmFlipButton.Click += new RoutedEventHandler(ContextMenu_Click);
+            button.Click += new RoutedEventHandler(ContextMenu_Click);
 
-            return cmFlipButton;
+            return button;
         }
 
         /// <summary>
@@ -684,11 +684,11 @@ namespace EVRONO
             {
 				this.Countlines.Clear();
                 
-                foreach (IndividualCountLineModel y in this.algorithmLayerModel.DeviceModel.CountLines.CountLines)
+                foreach (IndividualCountLineModel countLine in this.algorithmLayerModel.DeviceModel.CountLines.CountLines)
                 { //sync counters
-                    if (y != null)
+                    if (countLine != null)
                     {
-                        this.Countlines.Add(new CountlineViewModel(y));
+                        this.Countlines.Add(new CountlineViewModel(countLine));
                     }
                 }
             }

@@ -78,8 +78,8 @@ namespace EVRONO {
                 } else {
                     // Cannot fail to find a match, because the Contains check above just found a
                     // category with this name.
-                    CategoryInfo data = categoryInformation.First(valIn => {
-                        if (valIn.Name == info.Category) {
+                    CategoryInfo data = categoryInformation.First(category => {
+                        if (category.Name == info.Category) {
                             return true;
                         } else {
                             return false;
@@ -218,9 +218,9 @@ namespace EVRONO {
             string words = header.Element("keywords").Value;
             // Keywords are not trimmed, so "a, b" yields " b" with a leading space, and an empty
             // keywords element yields one empty keyword.
-            string[] array = words.Split(',');
-            foreach (var item in array) {
-                topicInfo.Keywords.Add(item);
+            string[] keywords = words.Split(',');
+            foreach (var keyword in keywords) {
+                topicInfo.Keywords.Add(keyword);
             }
 
             // Category

@@ -250,12 +250,12 @@ namespace EVRONO
 
             var topicsByCategory = helpModel.GetCategoriesInfo();
 
-            foreach (var chmTopicInfo in topicsByCategory)
+            foreach (var category in topicsByCategory)
             {
-                var helpCatViewModel = new HelpCategoryViewModel() { Title = chmTopicInfo.Name };
+                var helpCatViewModel = new HelpCategoryViewModel() { Title = category.Name };
                 this.Categories.Add(helpCatViewModel);
 
-                foreach ( var topic in chmTopicInfo.TopicInfo)
+                foreach ( var topic in category.TopicInfo)
                 {
                     helpCatViewModel.Topics.Add(new HelpTopicViewModel(topic));
                 }    

@@ -400,11 +400,11 @@ namespace EVRONO
 
                     // These two identifiers pick the one-based channel IDs 9 and 10. The save step
                     // maps the same identifiers back to the zero-based external numbers 8 and 9.
-                    if (input.Identifier == 11292)
+                    if (input.Identifier == (ushort)FlashSettingsID.INPUTFET0)
                     {
                         item.ChannelID = 9;
                     }
-                    else if (input.Identifier == 11293)
+                    else if (input.Identifier == (ushort)FlashSettingsID.INPUTFET1)
                     {
                         item.ChannelID = 10;
                     }
@@ -711,30 +711,30 @@ namespace EVRONO
                     //Now we need to check every selected register and see if it is using the "first tier" available register
                     // things get little complicated since we would end up with 2 separate versions of each "available
                     // register" since they are different objects instantiated differently, hence they would have different reference etc.
-                    foreach (SelectedRegister selectedRegisters in io.SelectedRegisters)
+                    foreach (SelectedRegister selectedRegister in io.SelectedRegisters)
                     {
                         if (newItem)
                         {
-                            int index = selectedRegisters.AvailableRegisters.IndexOf(selectedRegisters.AvailableRegisters.FirstOrDefault(r => r.IsHeartBeat)) - 1;
+                            int index = selectedRegister.AvailableRegisters.IndexOf(selectedRegister.AvailableRegisters.FirstOrDefault(r => r.IsHeartBeat)) - 1;
                             if (index < 0)
                             {
-                                index = selectedRegisters.AvailableRegisters.Count;
+                                index = selectedRegister.AvailableRegisters.Count;
                             }
-                            selectedRegisters.AvailableRegisters.Insert(index, availRegister);
+                            selectedRegister.AvailableRegisters.Insert(index, availRegister);
                         }
                         else
                         {
                             // For an input that already existed, each selection list holds its own
                             // copy with the same InputChannelID. Only its name is refreshed here.
-                            var matchingFirstTierRegister = selectedRegisters.AvailableRegisters.FirstOrDefault(ar => ar.InputChannelID == caniosender.ChannelID);
+                            var matchingFirstTierRegister = selectedRegister.AvailableRegisters.FirstOrDefault(ar => ar.InputChannelID == caniosender.ChannelID);
                             matchingFirstTierRegister.Name = caniosender.Label;
                         }
 
                         // If the input is the current choice, the chosen register is renamed as
                         // well, so the selection shows the new label.
-                        if (selectedRegisters.Register.InputChannelID == caniosender.ChannelID)
+                        if (selectedRegister.Register.InputChannelID == caniosender.ChannelID)
                         {
-                            selectedRegisters.Register.Name = caniosender.Label;
+                            selectedRegister.Register.Name = caniosender.Label;
                         }
                      }
                 }
@@ -1138,7 +1138,7 @@ namespace EVRONO
                             // A relay record created here gets a flash ID counted up from 11282 by
                             // the zero-based channel number. For example, ChannelID 10 gives 11282
                             // + 9 = 11291.
-                            rm.RelayFlashID = (ushort)(11282 + (channel.ChannelID - 1));
+                            rm.RelayFlashID = (ushort)((ushort)FlashSettingsID.CANIO_MOD0_R0_SETTINGS + (channel.ChannelID - 1));
                             relayModel.RelaySettings.Add(rm);
 
                         }
@@ -1364,11 +1364,11 @@ namespace EVRONO
                     // "ChannelID - 1" rule used for CAN IO inputs. Any other identifier stays at
                     // 0.
                     int channelID = 0;
-                    if (fetModel.Identifier == 11292)
+                    if (fetModel.Identifier == (ushort)FlashSettingsID.INPUTFET0)
                     {
                         channelID = 8;
                     }
-                    if (fetModel.Identifier == 11293)
+                    if (fetModel.Identifier == (ushort)FlashSettingsID.INPUTFET1)
                     {
                         channelID = 9;
                     }
@@ -1442,22 +1442,22 @@ namespace EVRONO
         }
         private void ExecuteDisableCANIOCommand(object obj)
         {
-            bool dependants = false;
+            bool hasDependants = false;
             // Disabling CAN IO is refused if any external counter has dependants, searched deeply.
             // Otherwise those counters would lose their source.
             foreach(IndividualCounterModel counter in this.AlgorithmLayer.DeviceModel.Counters.Counters)
             {
                 if (counter.CounterType == AvailableCounterTypes.BASIC_EXTERNAL)
                 {
-                    var list = this.AlgorithmLayer.DeviceModel.Counters.GetDependantCounters(counter, CountersModel.DepedancySearchType.ALL);
-                    if (list.Count > 0)
+                    var dependantCounters = this.AlgorithmLayer.DeviceModel.Counters.GetDependantCounters(counter, CountersModel.DepedancySearchType.ALL);
+                    if (dependantCounters.Count > 0)
                     {
-                        dependants = true;
+                        hasDependants = true;
                     }
                 }
             }
 
-            if (dependants)
+            if (hasDependants)
             {
                 GlobalErrorDialogEvent errorEvent = new GlobalErrorDialogEvent()
                 {

@@ -491,7 +491,7 @@ namespace EVRONO
                     // A non-modal two-button dialog. OK accepts the new node list through
                     // SetNodeList, while Cancel, which is also the default button, calls
                     // ForceToValidationState.
-                    var warningFigure = new GlobalButtonDialogEvent()
+                    var expectedNodesDialog = new GlobalButtonDialogEvent()
                     {
                         Show = true,
                         Title = Resource.WIZARD_EXPECTED_NODES_TITLE,
@@ -522,7 +522,7 @@ namespace EVRONO
                             canExeObj => true),
 
                     };
-                    PritaraEventManager.GetInstance().FireEvent(warningFigure);
+                    PritaraEventManager.GetInstance().FireEvent(expectedNodesDialog);
                 }
 
                 else if (state == PeopleCounterAlgorithmLayer.ValidationState.CHECK_BUILD_VERSIONS)

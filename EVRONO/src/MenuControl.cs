@@ -264,9 +264,9 @@ namespace EVRONO
 
             view = (MenuButton)Template.FindName("view", this);
             video = (MenuButton)Template.FindName("video", this);
-            video.MouseEnter += HideMeasurementUnitsMenu;
+            video.MouseEnter += HideViewSubMenus;
             warnings = (MenuButton)Template.FindName("warnings", this);
-            warnings.MouseEnter += HideMeasurementUnitsMenu;
+            warnings.MouseEnter += HideViewSubMenus;
             pathMap = (MenuButton)Template.FindName("pathmap", this);
             pathMap.MouseEnter += PathMap_MouseEnter;
             resetPathMap = (MenuButton)Template.FindName("pathmapreset", this);
@@ -484,10 +484,10 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// Despite the name, this also closes the path map sub-menu. It is attached to video and
+        /// Closes both View sub-menus, measurement units and path map. It is attached to video and
         /// warnings, which have no sub-menu of their own.
         /// </summary>
-        private void HideMeasurementUnitsMenu(object sender, MouseEventArgs e)
+        private void HideViewSubMenus(object sender, MouseEventArgs e)
         {
             pathMapBorder.Visibility = Visibility.Hidden;
             enablePathMap.Visibility = Visibility.Hidden;

@@ -300,15 +300,15 @@ namespace EVRONO
 
             // Flash LED for selected unit
 
-            foreach (var itr in LiveUnits)
+            foreach (var unit in LiveUnits)
             {
-                if (itr.IsSelected)
+                if (unit.IsSelected)
                 {
-                    algorithmlayer.StartFlashingLEDs(itr.CommsObject);
+                    algorithmlayer.StartFlashingLEDs(unit.CommsObject);
                 }
                 else
                 {
-                    algorithmlayer.StopFlashingLEDs(itr.CommsObject);
+                    algorithmlayer.StopFlashingLEDs(unit.CommsObject);
                 }
             }
 
@@ -366,15 +366,15 @@ namespace EVRONO
                 {
                     // Item1 false means the file does not match the connected network. Item2 holds
                     // the detail appended to the message.
-                    Tuple<bool, string> isFileContentEmpty = restoreModel.ValidatePhysicalNetworkAgainstFileData(parseResult, LiveUnits.Select(lu => lu.CommsObject), fileSettings);
+                    Tuple<bool, string> networkMatchResult = restoreModel.ValidatePhysicalNetworkAgainstFileData(parseResult, LiveUnits.Select(lu => lu.CommsObject), fileSettings);
 
-                    if (!isFileContentEmpty.Item1)
+                    if (!networkMatchResult.Item1)
                     {
                         GlobalButtonDialogEvent gbd = new GlobalButtonDialogEvent
                         {
                             Show = true,
                             Title = Resource.RESTORE_INCOMPATIBLE_FILE_TITLE,
-                            Message = Resource.RESTORE_INCOMPATIBLE_FILE_TEXT + "\r\n\r\n" + isFileContentEmpty.Item2,
+                            Message = Resource.RESTORE_INCOMPATIBLE_FILE_TEXT + "\r\n\r\n" + networkMatchResult.Item2,
                             LeftButtonVisibility = Visibility.Collapsed,
                             RightButtonVisibility = Visibility.Visible,
                             RightButtonIsDefault = true,
@@ -418,12 +418,12 @@ namespace EVRONO
                     
                     // Only CANIO units are filtered from the file. Gateway and ValCam entries stay
                     // in the list.
-                    var lvUnits = from c in fileSettings
+                    var fileUnits = from c in fileSettings
                                   where c.MainImage.Build != BuildVersionValidator.MajorCANIOBuildVersion
                               orderby c.X, c.Y
                               select c;
 
-                    foreach (var cos in lvUnits)
+                    foreach (var cos in fileUnits)
                     {
                         UnitViewModel uvm = new UnitViewModel(cos);
 
@@ -621,11 +621,11 @@ namespace EVRONO
                         commandArgs.ReplyHandlerEvent += commandHandler;
 
                         // Reset system counts after restoring from Wizard
-                        var director = commsManager.CommsObjectsMinusTools.First(d => d.WorldInfo.Master);
+                        var master = commsManager.CommsObjectsMinusTools.First(d => d.WorldInfo.Master);
 
                         // The first argument is presumably a timeout value. After the reply,
                         // validation restarts whatever the result.
-                        director.CoreVbf.PeopleCounterCommands.WriteResetStreamCountsAsync(10000, commandArgs);
+                        master.CoreVbf.PeopleCounterCommands.WriteResetStreamCountsAsync(10000, commandArgs);
                     }
                 }
                 else

@@ -74,7 +74,7 @@ namespace EVRONO
                 this.countValesModel.ResetSystemCounts(payload.CompletionHandler);
             });
 
-            this.resetSystemCountCallback = new Action<bool>(this.ResetSystemCountLinesFailed);
+            this.resetSystemCountCallback = new Action<bool>(this.ResetSystemCountsCompleted);
             
             this.NotifyPropertyChanged(null);
         }
@@ -662,11 +662,11 @@ namespace EVRONO
 
             if(regModel.Model.CounterType == AvailableCounterTypes.BASIC_LINE)
             {
-                this.EditBasicRegisterHandler((regModel as RegisterViewModel).Model.CountLineModel);
+                this.EditBasicRegisterHandler(regModel.Model.CountLineModel);
             }
             else
             {
-                this.addRegisterViewModel.EditAdvancedRegister(regModel as RegisterViewModel);
+                this.addRegisterViewModel.EditAdvancedRegister(regModel);
             }
         }
 
@@ -870,10 +870,10 @@ namespace EVRONO
         }
 
         /// <summary>
-        /// ResetSystemCountLinesFailed
+        /// ResetSystemCountsCompleted
         /// </summary>
         /// <param name="result">result true if ok</param>
-        private void ResetSystemCountLinesFailed(bool result)
+        private void ResetSystemCountsCompleted(bool result)
         {
             // The progress dialog is closed whatever the result; only a failure raises the error
             // dialog.

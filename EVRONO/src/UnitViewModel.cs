@@ -59,7 +59,7 @@ namespace EVRONO
 				// The cos null test here never fails, since the constructor rejects null. The ID
 				// is read from flash entry 1 and formatted with the invariant culture, so it never
 				// gains group separators.
-				return this.cos != null ? FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(this.cos.FlashEntries, 1/* The special entry for ID */)).ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+				return this.cos != null ? FlashEntryHelpers.getShort(FlashEntryHelpers.FindFlashEntry(this.cos.FlashEntries, (ushort)Flash_General.GENERAL_COMMS_ID)).ToString(System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
 			}
 		}
 

@@ -96,18 +96,18 @@ namespace EVRONO
                     this.positionX = value;
 
                     // validate the input for x position
-                    var posXValidationArr = ValidateXPos(this.positionX);
+                    var xValidation = ValidateXPos(this.positionX);
 
                     // SetErrorState must run before ValidationUpdated so the save button's
                     // CanExecute reads the new error state, not the previous one.
-                    SetErrorState("PositionX", posXValidationArr);
+                    SetErrorState("PositionX", xValidation);
                     ValidationUpdated();
                     NotifyPropertyChanged("PositionX");
 
                     // The state and tooltip text are set after the value notification, so bindings
                     // see the new value first and then its validation.
-                    PositionXValidationState = ErrorStateFlagToValidationState(posXValidationArr.ErrorType);
-                    PositionXErrorString = posXValidationArr.Information;
+                    PositionXValidationState = ErrorStateFlagToValidationState(xValidation.ErrorType);
+                    PositionXErrorString = xValidation.Information;
                 }
             }
         }
@@ -162,14 +162,14 @@ namespace EVRONO
                     this.positionY = value;
 
                     // validate the input for y position
-                    var posYValidationArr = ValidateYPos(this.positionY);
+                    var yValidation = ValidateYPos(this.positionY);
 
-                    SetErrorState("PositionY", posYValidationArr);
+                    SetErrorState("PositionY", yValidation);
                     ValidationUpdated();
                     NotifyPropertyChanged("PositionY");
 
-                    PositionYValidationState = ErrorStateFlagToValidationState(posYValidationArr.ErrorType);
-                    PositionYErrorString = posYValidationArr.Information;
+                    PositionYValidationState = ErrorStateFlagToValidationState(yValidation.ErrorType);
+                    PositionYErrorString = yValidation.Information;
                 }
             }
         }
@@ -225,14 +225,14 @@ namespace EVRONO
                     this.height = value;
 
                     // validate the input for height
-                    var heightValidationsArr = ValidateHeight(this.height, this.lens);
+                    var heightValidation = ValidateHeight(this.height, this.lens);
 
-                    SetErrorState("Height", heightValidationsArr);
+                    SetErrorState("Height", heightValidation);
                     ValidationUpdated();
                     NotifyPropertyChanged("Height");
 
-                    HeightValidationState = ErrorStateFlagToValidationState(heightValidationsArr.ErrorType);
-                    HeightErrorString = heightValidationsArr.Information;
+                    HeightValidationState = ErrorStateFlagToValidationState(heightValidation.ErrorType);
+                    HeightErrorString = heightValidation.Information;
                 }
             }
         }
@@ -277,30 +277,30 @@ namespace EVRONO
         public void ValidateAllFields()
         {
             // Height, X pos, then Y pos.
-            var heightValidationsArr = ValidateHeight(this.height, this.lens);
+            var heightValidation = ValidateHeight(this.height, this.lens);
             // The order matches the setters: height, then X, then Y. The bound state and error
             // text are set before the error model is updated.
-            HeightValidationState = ErrorStateFlagToValidationState(heightValidationsArr.ErrorType);
-            HeightErrorString = heightValidationsArr.Information;
+            HeightValidationState = ErrorStateFlagToValidationState(heightValidation.ErrorType);
+            HeightErrorString = heightValidation.Information;
 
             // validate the input for x position
-            var posXValidationArr = ValidateXPos(this.positionX);
-            PositionXValidationState = ErrorStateFlagToValidationState(posXValidationArr.ErrorType);
-            PositionXErrorString = posXValidationArr.Information;
+            var xValidation = ValidateXPos(this.positionX);
+            PositionXValidationState = ErrorStateFlagToValidationState(xValidation.ErrorType);
+            PositionXErrorString = xValidation.Information;
 
             // validate the input for y position
-            var posYValidationArr = ValidateYPos(this.positionY);
-            PositionYValidationState = ErrorStateFlagToValidationState(posYValidationArr.ErrorType);
-            PositionYErrorString = posYValidationArr.Information;
+            var yValidation = ValidateYPos(this.positionY);
+            PositionYValidationState = ErrorStateFlagToValidationState(yValidation.ErrorType);
+            PositionYErrorString = yValidation.Information;
 
             // X Y Pos validations set here
-            SetErrorState("PositionX", posXValidationArr);
+            SetErrorState("PositionX", xValidation);
             // The error model is updated last and without calling ValidationUpdated; callers that
             // need the save button refreshed must call it themselves.
-            SetErrorState("PositionY", posYValidationArr);
+            SetErrorState("PositionY", yValidation);
 
             // Height validation check
-            SetErrorState("Height", heightValidationsArr);
+            SetErrorState("Height", heightValidation);
         }
 
         /// <summary>

@@ -23,16 +23,16 @@ namespace RemovePreWiXPCST
                     string prod = productCode.ToString();
 					// Strings passed as output buffers are not written back by the marshaller;
 					// these only give the call room, and the results are never read.
-					string sid = new String('\0', 40);
+					string installedProductCodeBuffer = new String('\0', 40);
 					uint context = 0;
-					string data = new String('\0', 300);
-					// Character count of the data buffer, matching its length of 300.
-					uint rc = 300;
+					string sidBuffer = new String('\0', 300);
+					// Character count of sidBuffer, matching its length of 300.
+					uint sidBufferLength = 300;
 
 					// Asks for the product under any context; only a zero return with a
 					// non-machine context triggers removal, so per-user and managed copies go and
 					// machine-wide ones stay.
-					if (NativeMethods.MsiEnumProductsEx(prod, "s-1-1-0", (uint)NativeMethods.MsiInstallContext.All, 0, sid, out context, data, ref rc) == 0 &&
+					if (NativeMethods.MsiEnumProductsEx(prod, "s-1-1-0", (uint)NativeMethods.MsiInstallContext.All, 0, installedProductCodeBuffer, out context, sidBuffer, ref sidBufferLength) == 0 &&
 						context != (uint)NativeMethods.MsiInstallContext.Machine)
                     {
                         // use the built-in uninstallation routine, so that a standard uninstall happens
