@@ -11,7 +11,7 @@ using Xunit;
 
 namespace UnitJobs.Tests
 {
-    /// <summary>Path maps: 003's PathMapModel (the GetWorldInfo task is run by every network validation).</summary>
+    /// <summary>Path maps: Pritara.ApiExtensions' PathMapModel (the GetWorldInfo task is run by every network validation).</summary>
     public class PathMapTests : IClassFixture<UnitLink>
     {
         private readonly UnitLink link;
