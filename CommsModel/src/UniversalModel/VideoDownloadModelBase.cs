@@ -27,6 +27,14 @@ namespace UniversalModel
             set { this.downloadState = value; }
         }
 
+        /// <summary>
+        /// True once a stop has been asked for: while it is stopping and after it has stopped.
+        /// </summary>
+        internal bool IsStoppingOrStopped
+        {
+            get { return this.State == DownloadState.Stopping || this.State == DownloadState.Stopped || this.State == DownloadState.StoppedAuto; }
+        }
+
         internal Action<int> ProgressHandler { get; set; }
         internal Action<CommsModel.CommsTaskResult> CompletionHandler { get; set; }
         #endregion

@@ -211,7 +211,7 @@ namespace UniversalModel
                         MetaData.Mk2VDTAddress = address;
                         // A short transfer counts as PASS only when a stop was requested; any
                         // other early end is a failure.
-                        if (!success || (State != DownloadState.Stopping && State != DownloadState.Stopped && State != DownloadState.StoppedAuto))
+                        if (!success || !IsStoppingOrStopped)
                         {
                             CleanupDownloadAndNotify(CommsTaskResult.FAIL);
                         }
@@ -258,7 +258,7 @@ namespace UniversalModel
                     else
                     {
                         MetaData.Mk2VDFAddress = address;
-                        if (!success || (State != DownloadState.Stopping && State != DownloadState.Stopped && State != DownloadState.StoppedAuto))
+                        if (!success || !IsStoppingOrStopped)
                         {
                             CleanupDownloadAndNotify(CommsTaskResult.FAIL);
                         }

@@ -458,7 +458,7 @@ namespace UniversalModel
             {
                 // Only downloads that are still active are stopped, but every download gets its
                 // own cleanup.
-                if (d.State != VideoDownloadModelBase.DownloadState.Stopped && d.State != VideoDownloadModelBase.DownloadState.StoppedAuto && d.State != VideoDownloadModelBase.DownloadState.Stopping)
+                if (!d.IsStoppingOrStopped)
                 {
                     d.StopDownload();
                 }
@@ -1405,7 +1405,7 @@ namespace UniversalModel
 
             foreach (VideoDownloadModelBase d in this.videoDownloads)
             {
-                if (d.State != VideoDownloadModelBase.DownloadState.Stopped && d.State != VideoDownloadModelBase.DownloadState.StoppedAuto && d.State != VideoDownloadModelBase.DownloadState.Stopping)
+                if (!d.IsStoppingOrStopped)
                 {
                     // Auto-stop rather than stop, which marks downloads StoppedAuto so the
                     // background monitor may resume them later.
