@@ -150,6 +150,7 @@ namespace CommsModel
       internal Dictionary<ICommsTask, ICommsTaskResultPayload> Payloads { get; set; }
       internal bool Error { get; set; }
       internal bool Canceled { get; set; }
+      internal bool Completed { get; set; }
 
       internal QueueState(CommsTaskQueueCancellationToken cancelToken)
       {

@@ -60,7 +60,6 @@ namespace CommsModel
 
       // Locally track the state of each Comms Task we process
       List<QueueState> queueState = new List<QueueState>();
-      HashSet<QueueState> completedStates = new HashSet<QueueState>();
       QueueRunnerFactory queueRunnerFactory = new QueueRunnerFactory();
       MultiCommsWaiter waiter = new MultiCommsWaiter();
       foreach(CommsObjectState commsObject in commsObjectList)
@@ -110,7 +109,7 @@ namespace CommsModel
 
           // we are done executing, no longer need to be canceled.
           newQueueState.RemoveCancellationHandler();
-          lock (completedStates) { completedStates.Add(newQueueState); }
+          newQueueState.Completed = true;
 
           try
           {
@@ -133,9 +132,7 @@ namespace CommsModel
         Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>> payloads = new Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>>();
         foreach (QueueState state in queueState)
         {
-          bool finished;
-          lock (completedStates) { finished = completedStates.Contains(state); }
-          if (!finished)
+          if (!state.Completed)
           {
             state.Error = true;
             state.ErrorStrings.Add("Timed out waiting for the comms tasks to complete");
