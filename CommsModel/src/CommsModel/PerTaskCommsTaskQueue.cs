@@ -125,14 +125,14 @@ namespace CommsModel
       }
 
       // Runs once every handle is set or has timed out; a timed-out object contributes its state
-      // as it stood at that moment, marked as an error.
+      // as it stood at that moment, marked as an error unless it was cancelled.
       waiter.SetHandler(() =>
       {
         Dictionary<CommsObjectState, List<string>> overallErrors = new Dictionary<CommsObjectState, List<string>>();
         Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>> payloads = new Dictionary<CommsObjectState, Dictionary<ICommsTask, ICommsTaskResultPayload>>();
         foreach (QueueState state in queueState)
         {
-          if (!state.Completed)
+          if (!state.Completed && !state.Canceled)
           {
             state.Error = true;
             state.ErrorStrings.Add("Timed out waiting for the comms tasks to complete");
