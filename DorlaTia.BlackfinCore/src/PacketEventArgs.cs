@@ -23,6 +23,7 @@ namespace DorlaTia.BlackfinCore
         private AsyncOperation       m_AsyncOp;
         protected        PacketWaitData m_WaitData;
         private AutoResetEvent       m_AutoResetEvent;
+        private readonly ManualResetEvent m_completedEvent = new ManualResetEvent(false);
         private int                  m_timeout;
         internal IPacketTransmitter  m_packetTransmitter;
         internal bool m_bSyncAPIOperation;
@@ -89,14 +90,12 @@ namespace DorlaTia.BlackfinCore
         }
 
         /// <summary>
-        /// This closes the event after waiting, so a later DataReceived hits
-        /// ObjectDisposedException, which DataReceived catches.
+        /// Waits on an event of its own, which DataReceived sets, so the registered wait on the
+        /// auto-reset event still sees the same signal.
         /// </summary>
         internal bool BlockWait()
         {
-            bool status = m_AutoResetEvent.WaitOne(m_timeout);
-            m_AutoResetEvent.Close();
-            return status;
+            return m_completedEvent.WaitOne(m_timeout);
         }
 
         internal virtual bool IsPacket(Packet pkt, byte command, byte subCommand)
@@ -118,6 +117,7 @@ namespace DorlaTia.BlackfinCore
         /// </summary>
         protected void DataReceived()
         {
+            m_completedEvent.Set();
             try
             {
                 m_AutoResetEvent.Set();

@@ -749,14 +749,8 @@ namespace DorlaTia.BlackfinCore
 				}
 			}
 
-			// The packet is handed out before the args are queued and started. The args are added
-			// to the list and started inside the same lock, so a reply is matched only after that
-			// step.
-			if (this.WriteDataEvent != null)
-			{
-				this.WriteDataEvent(this, new BlackfinEventArgs<Packet>(packet));
-			}
-
+			// The args are added to the list and started inside one lock before the packet is
+			// handed out, so a quick reply finds its request.
 			// Our internal heat beat (keep alive) packet also sets the args to null.
 			if (args != null)
 			{
@@ -766,6 +760,11 @@ namespace DorlaTia.BlackfinCore
 					m_pendingPackets.Add(args);
 					args.ExecuteAsync(this, command, subcommand, timeout);
 				}
+			}
+
+			if (this.WriteDataEvent != null)
+			{
+				this.WriteDataEvent(this, new BlackfinEventArgs<Packet>(packet));
 			}
 		}
 

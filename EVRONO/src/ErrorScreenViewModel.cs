@@ -10,8 +10,8 @@ using Resource = EVRONO.Windows.Resource;
 namespace EVRONO
 {
     /// <summary>
-    /// View Model responsible for all error indications
-    /// Error dialogs can be popped up by firing an event - GlobalErrorDialogEvent
+    /// View Model responsible for the wizard's error screen, set by MainWizardViewModel.
+    /// Error dialogs fired as a GlobalErrorDialogEvent are shown by GlobalDialogsViewModel.
     /// </summary>
     public class ErrorScreenViewModel : ViewModelBase
     {

@@ -997,9 +997,10 @@ namespace EVRONO
                 // (When a CAN IO is changed to a relay it can no longer be a input
                 foreach (CANIOChannelModel channel in canIOModel.Channels)
                 {
-                   // Only non-relay entries with this ChannelID are taken. Without one, the
-                   // channel is not in the list, and any external counter on it is deleted.
-                   CANIOViewModel canIOViewModel = InputOutputList.FirstOrDefault(c => c.ChannelID == channel.ChannelID && !c.IsRelay);
+                   // Only CAN IO entries that are not relays, with this ChannelID, are taken; the
+                   // FET inputs listed as 9 and 10 are not. Without one, the channel is not in the
+                   // list, and any external counter on it is deleted.
+                   CANIOViewModel canIOViewModel = InputOutputList.FirstOrDefault(c => c.IsCANIO && c.ChannelID == channel.ChannelID && !c.IsRelay);
                     if (canIOViewModel == null)
                     {
                         // We need to delete a CAN IO if there was one, it could have been changed into a relay on the UI

@@ -810,6 +810,10 @@ namespace EVRONO
                         }
                     }
 
+                    // The flag is cleared before the chained call below, which sets it again
+                    // while that read is pending.
+                    gettingDeviceDateTime = false;
+
                     // Closing the dialog stops the polling. If a tick came in while this request
                     // was running, the next read is chained at once instead of waiting for the
                     // following tick.
@@ -829,9 +833,6 @@ namespace EVRONO
                     }
 
                     NotifyPropertyChanged("CommunicationsSlow");
-                    // The flag is cleared after the chained call above, so that chained read runs
-                    // with the flag already false.
-                    gettingDeviceDateTime = false;
                 });
 		}
 

@@ -77,14 +77,14 @@ namespace EVRONO {
                 }
 
                 // LEDs are stopped both when the dialog opens and when it closes, so no unit
-                // flashes from an earlier session; a stop on an unconnected unit throws and ends
-                // the loop early.
-                try {
-                    foreach (UnitViewModel unit in this.Units) {
+                // flashes from an earlier session; a stop on an unconnected unit throws, and the
+                // loop goes on with the next unit.
+                foreach (UnitViewModel unit in this.Units) {
+                    try {
                         this.model.StopFlashingLEDs(unit.CommsObject);
+                    } catch (InvalidOperationException) {
+                        // Ignore as this occurs when all units are not connected.
                     }
-                } catch (InvalidOperationException) {
-                    // Ignore as this occurs when all units are not connected.
                 }
 
                 this.NotifyPropertyChanged("ShowRelayView");    

@@ -150,6 +150,12 @@ namespace JaldeRix
 
             // Set the visibility of spinner in relevance to the DisableSpinner property 
             DisableSpinnerChanged(this, new DependencyPropertyChangedEventArgs());
+
+            // A map set before the template was applied is drawn now.
+            if (PathmapData != null)
+            {
+                CreatePathmap();
+            }
         }
 
         /// <summary>
@@ -205,12 +211,13 @@ namespace JaldeRix
 
             if (boundaries != null)
             {
-                foreach (List<Point> boundary in boundaries)
+                foreach (List<Point> givenBoundary in boundaries)
                 {
-                    // Prepends the second-to-last point, so the first triple wraps around the
-                    // closing vertex. This assumes the boundary repeats its first point at the
-                    // end, and it changes the caller's list. Running it twice on the same data
-                    // prepends again. A boundary with fewer than 2 points throws here.
+                    // Prepends the second-to-last point to a copy, so the first triple wraps
+                    // around the closing vertex and the caller's list stays as it is. This
+                    // assumes the boundary repeats its first point at the end. A boundary with
+                    // fewer than 2 points throws here.
+                    List<Point> boundary = new List<Point>(givenBoundary);
                     boundary.Insert(0, boundary[boundary.Count - 2]);
 
                     PathFigure pFigure = new PathFigure();
@@ -271,6 +278,13 @@ namespace JaldeRix
         /// </summary>
         private void CreatePathmap()
         {
+            // Before the template is applied there are no parts to draw on; OnApplyTemplate
+            // draws the map then.
+            if (PathmapImage == null)
+            {
+                return;
+            }
+
             if (PathmapData == null)
             {
                 Reset();
@@ -286,8 +300,6 @@ namespace JaldeRix
             PathmapPathGeometry = CreatePath(PathmapData.Boundaries, new Point(this.Origin.X, this.Origin.Y + trueScale * PathmapData.Height), trueScale);
             CreateBMP(PathmapData, trueScale);
 
-            // Assumes the template has been applied; before that, the image, path and spinner
-            // parts are null.
             PathmapImage.Source = PathmapImageBitmap;
             Canvas.SetLeft(PathmapImage, Origin.X);
             Canvas.SetTop(PathmapImage, Origin.Y);

@@ -518,9 +518,9 @@ namespace Pritara.ApiExtensions
             var pairs = new List<KeyValuePair<int, int>>();
             var minusRegions = new List<Dictionary<int, object>>();
 
-            // Labels start at 60 and go up by 10 for each new region, and a byte holds them, so
-            // past 24 new regions the next label reaches 300, which wraps to 44 and then runs into
-            // 254 and 255 further on.
+            // Labels start at 60 and go up by 10 for each new region. They are kept as ints until
+            // the regions are joined, then numbered from 1 in the byte map.
+            var labels = new int[pData.Length];
             int lastLabel = 50;
             int increment = 10; // increment of the label
             for (int j = 0; j < ySize; j++)
@@ -538,20 +538,20 @@ namespace Pritara.ApiExtensions
                         // Check 4 Neigbors label
                         if (option == Connect4)
                         {
-                            var around = new byte[2];
-                            around[0] = (j > 0) ? pData[y_up*xSize + i] : (byte) 0; // upper
-                            around[1] = (i > 0) ? pData[j*xSize + x_left] : (byte) 0; // left
+                            var around = new int[2];
+                            around[0] = (j > 0) ? labels[y_up*xSize + i] : 0; // upper
+                            around[1] = (i > 0) ? labels[j*xSize + x_left] : 0; // left
 
                             var subRegions = new Dictionary<int, object>();
                             for (int k = 0; k < 2; k++)
                             {
-                                // 255 marks a pixel that has not been labelled yet; 0 is
-                                // background.
-                                if ((around[k] != 0) && (255 != around[k])) // 255:The objectboundaries have filled
+                                // 0 is background; a set pixel above or to the left has been
+                                // labelled already.
+                                if (around[k] != 0)
                                 {
                                     // When both neighbours carry labels, the later one in the
                                     // array wins, and the pair is recorded as equal below.
-                                    pData[j*xSize + i] = around[k];
+                                    labels[j*xSize + i] = around[k];
                                     if (!subRegions.ContainsKey(around[k]))
                                     {
                                         subRegions.Add(around[k], null);
@@ -562,7 +562,7 @@ namespace Pritara.ApiExtensions
                             if (subRegions.Count == 0)
                             {
                                 // A pixel with no labelled neighbour starts a new label.
-                                pData[j*xSize + i] = (byte) (lastLabel += increment);
+                                labels[j*xSize + i] = lastLabel += increment;
                             }
                             else if (subRegions.Count > 1)
                             {
@@ -583,21 +583,21 @@ namespace Pritara.ApiExtensions
                         else if (option == Connect8)
                         {
                             // Check 8 Neigbors label
-                            var around = new byte[4];
+                            var around = new int[4];
                             // Only neighbours already visited in raster order are checked: up,
                             // up-left, left and up-right.
-                            around[0] = (j > 0) ? pData[y_up*xSize + i] : (byte) 0; //upper
-                            around[1] = (j > 0) && (i > 0) ? pData[y_up*xSize + x_left] : (byte) 0; // left-upper
-                            around[2] = (i > 0) ? pData[j*xSize + x_left] : (byte) 0; // left
+                            around[0] = (j > 0) ? labels[y_up*xSize + i] : 0; //upper
+                            around[1] = (j > 0) && (i > 0) ? labels[y_up*xSize + x_left] : 0; // left-upper
+                            around[2] = (i > 0) ? labels[j*xSize + x_left] : 0; // left
 
-                            around[3] = (j > 0) && (i < xSize - 1) ? pData[y_up*xSize + x_right] : (byte) 0; // righr-upper
+                            around[3] = (j > 0) && (i < xSize - 1) ? labels[y_up*xSize + x_right] : 0; // righr-upper
 
                             var subRegions = new Dictionary<int, object>();
                             for (int k = 0; k < 4; k++)
                             {
-                                if ((around[k] != 0) && (255 != around[k]))
+                                if (around[k] != 0)
                                 {
-                                    pData[j*xSize + i] = around[k];
+                                    labels[j*xSize + i] = around[k];
                                     if (!subRegions.ContainsKey(around[k]))
                                     {
                                         subRegions.Add(around[k], null);
@@ -607,7 +607,7 @@ namespace Pritara.ApiExtensions
 
                             if (subRegions.Count == 0)
                             {
-                                pData[j*xSize + i] = (byte) (lastLabel += increment);
+                                labels[j*xSize + i] = lastLabel += increment;
                             }
                             else if (subRegions.Count > 1)
                             {
@@ -718,14 +718,28 @@ namespace Pritara.ApiExtensions
                 {
                     for (int x = 0; x < xSize; x++)
                     {
-                        int idx = pData[y*xSize + x];
+                        int idx = labels[y*xSize + x];
                         if (s.ContainsKey(idx))
                         {
-                            pData[y*xSize + x] = (byte) keys[0];
+                            labels[y*xSize + x] = keys[0];
                         }
                     }
                 }
                 minusRegions.RemoveAt(minusRegions.Count - 1);
+            }
+
+            // Each region's label is numbered from 1, in order of first appearance.
+            var regionLabels = new Dictionary<int, byte>();
+            for (int n = 0; n < labels.Length; n++)
+            {
+                if (labels[n] != 0)
+                {
+                    if (!regionLabels.ContainsKey(labels[n]))
+                    {
+                        regionLabels.Add(labels[n], (byte) (regionLabels.Count + 1));
+                    }
+                    pData[n] = regionLabels[labels[n]];
+                }
             }
         }
 

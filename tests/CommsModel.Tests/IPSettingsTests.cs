@@ -51,6 +51,7 @@ namespace CommsModel.Tests
         {
             Assert.True(IPSettingsModel.ValidateAddress(false, "10.20.0.7", "255.255.0.0").Item1);
             Assert.False(IPSettingsModel.ValidateAddress(false, "10.20.0.300", "255.255.0.0").Item1);
+            Assert.True(IPSettingsModel.ValidateAddress(true, "", "").Item1);
             Assert.False(IPSettingsModel.ValidateSubnetMask("255.0.255.0").Item1);
             Assert.False(IPSettingsModel.ValidateGateway("10.20.0").Item1);
             Assert.False(IPSettingsModel.ValidatePassword("with space").Item1);

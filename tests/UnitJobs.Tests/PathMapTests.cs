@@ -70,6 +70,22 @@ namespace UnitJobs.Tests
         }
 
         [Fact]
+        public void EachOfManySeparateRegionsKeepsALabelOfItsOwn()
+        {
+            // 144 set pixels, none touching another, are 144 regions.
+            var map = new byte[24 * 24];
+            for (int cell = 0; cell < map.Length; cell += 2)
+            {
+                map[cell] = (byte) ((cell / 24) % 2 == 0 ? 255 : 0);
+            }
+
+            PathMapFunctions.RegionLabelling(map, 24, 24, PathMapFunctions.Connect4);
+
+            Assert.Equal(144, map.Count(b => b != 0));
+            Assert.Equal(144, map.Where(b => b != 0).Distinct().Count());
+        }
+
+        [Fact]
         public void AResetTheMasterDoesNotAnswerFails()
         {
             PathMapModel model = this.link.Run(() => new PathMapModel(this.link[2].CoreVbf, new[] { this.link[2].CoreVbf }));

@@ -141,12 +141,12 @@ namespace UniversalModel
             //If DHCP is disabled, the following is required:
             //Valid address
             //Valid Subnet
-            if (!dhcpEnabled && !ValidateTheIPAddress(address) || !System.Net.IPAddress.TryParse(address, out addressObj))
+            if (!dhcpEnabled && (!ValidateTheIPAddress(address) || !System.Net.IPAddress.TryParse(address, out addressObj)))
             {
                 return new Tuple<bool, string>(false, "IP Address must be set and valid if DHCP is disabled");
             }
 
-            if (!dhcpEnabled && !ValidateTheIPAddress(subnetMask) || !System.Net.IPAddress.TryParse(subnetMask, out subnetObj))
+            if (!dhcpEnabled && (!ValidateTheIPAddress(subnetMask) || !System.Net.IPAddress.TryParse(subnetMask, out subnetObj)))
             {
                 return new Tuple<bool, string>(false, "Subnet Mask must be set and valid if DHCP is disabled");
             }

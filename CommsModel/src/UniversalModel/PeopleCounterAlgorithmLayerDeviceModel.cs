@@ -774,11 +774,10 @@ namespace UniversalModel
 
                                     if (partialPacketAmount != 0)
                                     {
-                                        // The partial request's end index is currentStartIndex +
-                                        // partialPacketAmount, not minus one. With 37 left from
-                                        // 450 the request covers 450-487, so it ends at endIndex
-                                        // itself.
-                                        ICommsTask partEntry = new GetDiagnosticsLogsEntriesCommsTask(currentStartIndex, currentStartIndex + partialPacketAmount);
+                                        // The partial request's end index is inclusive, as a
+                                        // full block's is. With 37 left from 450 the request
+                                        // covers 450-486, the entry before endIndex.
+                                        ICommsTask partEntry = new GetDiagnosticsLogsEntriesCommsTask(currentStartIndex, currentStartIndex + partialPacketAmount - 1);
                                         getLogEntries.AddTask(partEntry);
                                     }
 
